@@ -1,0 +1,31 @@
+using System.Xml.Serialization;
+
+/// <summary>
+/// Bed positions for each surgical team role.
+/// </summary>
+[XmlRoot]
+public class BedPositionsStaff : DatabaseEntry
+{
+	public BedPositionsStaff()
+	{
+	}
+
+	[XmlElement]
+	public BedPositions MainSurgeonPosition { get; private set; }
+
+	/// <summary>
+	/// The "Asistant" spelling is the XML element name; correcting it breaks loading of existing
+	/// data.
+	/// </summary>
+	[XmlElement]
+	public BedPositions SurgeonAsistantPosition { get; private set; }
+
+	[XmlElement]
+	public BedPositions AnesthesiologistPosition { get; private set; }
+
+	[XmlElement]
+	public BedPositions SurgeryNursePosition { get; private set; }
+
+	[XmlElement]
+	public BedPositions AssistantNursePosition { get; private set; }
+}

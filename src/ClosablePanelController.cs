@@ -1,0 +1,15 @@
+using UnityEngine;
+
+/// <summary>
+/// Hides its own GameObject when the close button is clicked.
+/// </summary>
+public class ClosablePanelController : MonoBehaviour {
+	public GameObject m_closeButton;
+
+	private void Start () {
+		//close button
+		m_closeButton.GetComponent<IconButtonController>().SetOnClickedDelegate(() => {
+			gameObject.SetActive(false);
+		});
+	}
+}

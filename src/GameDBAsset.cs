@@ -1,0 +1,15 @@
+using System.Xml.Serialization;
+using GLib;
+
+[XmlRoot]
+public class GameDBAsset : DatabaseEntry
+{
+	[XmlElement]
+	public string File { get; private set; }
+	[XmlElement]
+	public AssetType Type;
+
+	public GameDBAsset()
+	{
+	}
+}

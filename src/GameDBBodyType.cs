@@ -1,0 +1,13 @@
+using System.Xml.Serialization;
+using GLib;
+
+[XmlRoot]
+public class GameDBBodyType : DatabaseEntry
+{
+	[XmlElement]
+	public string Name { get; private set; }
+
+	public GameDBBodyType()
+	{
+	}
+}

@@ -1,0 +1,20 @@
+using System.Xml.Serialization;
+using GLib;
+
+[XmlRoot]
+public class GameDBClothes : DatabaseEntry
+{
+	/// <summary>
+	/// Each offset pairs a slice with a texture index.
+	/// </summary>
+	[XmlArray("TextureOffsets")]
+	[XmlArrayItem("GameDBTextureOffset")]
+	public GameDBTextureOffset[] TextureOffsets { get; private set; }
+
+	[XmlElement]
+	public bool SingleColor { get; private set; }
+
+	public GameDBClothes()
+	{
+	}
+}

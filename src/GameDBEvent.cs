@@ -1,0 +1,78 @@
+using System.Xml.Serialization;
+
+/// <summary>
+/// Game entry for event variation.
+/// </summary>
+[XmlRootAttribute("GameDBEvent")]
+public class GameDBEvent : DatabaseEntry {
+
+    /// <summary>
+    /// Name of script responsible for this event. The value is the same as class name.
+    /// </summary>
+    [XmlElement("EventScriptName")]
+    public string EventScriptName { get; private set; }
+
+    /// <summary>
+    /// Index to icon texture..
+    /// </summary>
+    [XmlElement("IconIndex")]
+    public int IconIndex { get; private set; }
+
+    /// <summary>
+    /// If true, day will be started with this event without popup - this is for static event
+    /// that is not influenced by player's perspective.
+    /// </summary>
+    [XmlElement("OnlyDay")]
+    public bool OnlyDay { get; private set; }
+
+    /// <summary>
+    /// Different variations of this event - gameplay behaviors.
+    /// </summary>
+    [XmlArray("Variations")]
+    [XmlArrayItem("Variation")]
+    public GameDBEventVariation[] Variations { get; private set; }
+} // end of GameDBEvent class
+
+
+/// <summary>
+/// One variation of event that is basically game behavior.
+/// </summary>
+public class GameDBEventVariation {
+    /// <summary>
+    /// Localized text visible on selection button.
+    /// </summary>
+    [XmlElement("DescriptionLocID")]
+    public string DescriptionLocID { get; private set; }
+
+    /// <summary>
+    /// Count of sick patients to generate in this event.
+    /// </summary>
+    [XmlElement("PatientCount")]
+    public int PatientCount { get; private set; }
+
+    /// <summary>
+    /// Count of sick patients to generate in this event if disaster is ongoing.
+    /// </summary>
+    [XmlElement("PatientCountDisaster")]
+    public int PatientCountDisaster { get; private set; }
+
+    /// <summary>
+    /// Duration of game event in hours.
+    /// </summary>
+    [XmlElement("DurationHours")]
+    public float DurationHours { get; private set; }
+ 
+    /// <summary>
+    /// Possible medical conditions in this event with its probabilistic weights.
+    /// </summary>
+    [XmlArray("MedicalConditions")]
+    [XmlArrayItem("MedicalConditionRef")]
+    public DatabaseEntryRef< GameDBMedicalCondition >[] MedicalConditions { get; private set; }
+
+    /// <summary>
+    /// Possible medical conditions in this event (in disaster state) with its probabilistic weights.
+    /// </summary>
+    [XmlArray("MedicalConditionsDisaster")]
+    [XmlArrayItem("MedicalConditionRef")]
+    public DatabaseEntryRef< GameDBMedicalCondition >[] MedicalConditionsDisaster { get; private set; }
+} // end of GameDBEventVariation class

@@ -1,0 +1,127 @@
+using System;
+using System.Xml.Serialization;
+
+/// <summary>
+/// Placeable prefab with one asset name per facing and a set of layer flags.
+/// </summary>
+[XmlRoot]
+public class GameDBPrefabObject : DatabaseEntry
+{
+	public GameDBPrefabObject()
+	{
+	}
+
+	[XmlElement]
+	public string AbbreviationLocID { get; private set; }
+
+	[XmlElement]
+	public string PrefabNW { get; private set; }
+
+	[XmlElement]
+	public string PrefabNE { get; private set; }
+
+	[XmlElement]
+	public string PrefabSW { get; private set; }
+
+	[XmlElement]
+	public string PrefabSE { get; private set; }
+
+	[XmlElement]
+	public int Cost { get; private set; }
+
+	[XmlElement]
+	public int IconIndex { get; private set; }
+
+	[XmlElement]
+	public string IconFile { get; private set; }
+
+	[XmlElement]
+	public bool AllFloors { get; private set; }
+
+	[XmlArray("Tags")]
+	[XmlArrayItem("Tag")]
+	public string[] Tags { get; private set; }
+
+	[XmlElement]
+	public bool LayerFloors { get; private set; }
+
+	[XmlElement]
+	public bool LayerWalls { get; private set; }
+
+	[XmlElement]
+	public bool LayerDoors { get; private set; }
+
+	[XmlElement]
+	public bool LayerObjects { get; private set; }
+
+	[XmlElement]
+	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; private set; }
+
+	public bool HasTag(string tag)
+	{
+		if (Tags == null)
+		{
+			return false;
+		}
+		return Array.IndexOf(Tags, tag) > -1;
+	}
+
+	/// <summary>
+	/// Unlike GameDBObject, a null Tags array is handled by HasTag, but a null argument still
+	/// throws.
+	/// </summary>
+	public bool HasAnyTag(string[] tags)
+	{
+		foreach (string tag in tags)
+		{
+			if (HasTag(tag))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Builds a bit mask: floors 8, doors 4, walls 2, objects 1. Floors plus objects gives 9.
+	/// </summary>
+	public int GetLayers()
+	{
+		int num = 0;
+		if (LayerFloors)
+		{
+			num |= 8;
+		}
+		if (LayerDoors)
+		{
+			num |= 4;
+		}
+		if (LayerWalls)
+		{
+			num |= 2;
+		}
+		if (LayerObjects)
+		{
+			num |= 1;
+		}
+		return num;
+	}
+
+	/// <summary>
+	/// The setters leave NW unchanged; only the other three facings can be replaced after load.
+	/// </summary>
+	public void SetPrefabNE(string prefabNE)
+	{
+		PrefabNE = prefabNE;
+	}
+
+	public void SetPrefabSE(string prefabSE)
+	{
+		PrefabSE = prefabSE;
+	}
+
+	public void SetPrefabSW(string prefabSW)
+	{
+		PrefabSW = prefabSW;
+	}
+}
