@@ -1,0 +1,111 @@
+// The start: registers a builder per scene, builds the splash scene and runs frames,
+// reading commands one a line from a file named on the command line or from standard input.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        Scenes.Start();
+        TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+        string line;
+        while ((line = input.ReadLine()) != null)
+        {
+            if (!Run(line, Console.Out))
+            {
+                return 1;
+            }
+        }
+        return 0;
+    }
+
+    // Runs one command; false when it is not understood.
+    public static bool Run(string line, TextWriter output)
+    {
+        string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+        if (words.Length == 0 || words[0].StartsWith("#"))
+        {
+            return true;
+        }
+        switch (words[0])
+        {
+            case "frames":
+                Engine.RunFrames(int.Parse(words[1]));
+                return true;
+            case "click":
+                GameObject target = Find(words[1]);
+                if (target == null || !EventSystem.SimulateClick(target))
+                {
+                    output.WriteLine("click: nothing active at " + words[1]);
+                }
+                Engine.RunFrame();
+                return true;
+            case "key":
+                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+                Input.SimulateKeyDown(key);
+                Engine.RunFrame();
+                Input.SimulateKeyUp(key);
+                Engine.RunFrame();
+                return true;
+            case "mouse":
+                Input.SimulateMousePosition(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0));
+                if (words.Length > 3)
+                {
+                    Input.SimulateMouseButton(0, words[3] == "down");
+                }
+                Engine.RunFrame();
+                return true;
+            case "screen":
+                Screen(output);
+                return true;
+        }
+        output.WriteLine("unknown command: " + line);
+        return false;
+    }
+
+    // An active object by its path from a root object, such as "Canvas/Menu/ButtonNewGame".
+    public static GameObject Find(string path)
+    {
+        string[] parts = path.Split(new[] { '/' }, 2);
+        foreach (GameObject root in Engine.RootObjects.Where(r => r.name == parts[0] && r.activeInHierarchy))
+        {
+            Transform found = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+            if (found != null && found.gameObject.activeInHierarchy)
+            {
+                return found.gameObject;
+            }
+        }
+        return null;
+    }
+
+    // Prints the active scene, then each active object's path with its visible text.
+    public static void Screen(TextWriter output)
+    {
+        output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
+        foreach (GameObject root in Engine.RootObjects.ToList())
+        {
+            Print(root.transform, root.name, output);
+        }
+    }
+
+    static void Print(Transform transform, string path, TextWriter output)
+    {
+        if (!transform.gameObject.activeInHierarchy)
+        {
+            return;
+        }
+        Text text = transform.GetComponent<Text>();
+        output.WriteLine(text != null && text.enabled && !string.IsNullOrEmpty(text.text) ? path + ": " + text.text.Replace("\n", " ") : path);
+        for (int i = 0; i < transform.childCount; i++)
+        {
+            Transform child = transform.GetChild(i);
+            Print(child, path + "/" + child.name, output);
+        }
+    }
+}
