@@ -69,13 +69,20 @@ public static class Program
         return false;
     }
 
-    // An active object by its path from a root object, such as "Canvas/Menu/ButtonNewGame".
+    // An active object by its path from a root object, such as "Canvas/Menu/ButtonNewGame";
+    // "Name#2" is the second of the children called Name, as `screen` prints it.
     public static GameObject Find(string path)
     {
-        string[] parts = path.Split(new[] { '/' }, 2);
+        string[] parts = path.Split('/');
         foreach (GameObject root in Engine.RootObjects.Where(r => r.name == parts[0] && r.activeInHierarchy))
         {
-            Transform found = parts.Length == 1 ? root.transform : root.transform.Find(parts[1]);
+            Transform found = root.transform;
+            foreach (string part in parts.Skip(1))
+            {
+                string[] nameIndex = part.Split('#');
+                found = found == null ? null : Enumerable.Range(0, found.childCount).Select(found.GetChild)
+                    .Where(c => c.name == nameIndex[0]).Skip(nameIndex.Length > 1 ? int.Parse(nameIndex[1]) - 1 : 0).FirstOrDefault();
+            }
             if (found != null && found.gameObject.activeInHierarchy)
             {
                 return found.gameObject;
@@ -105,7 +112,8 @@ public static class Program
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform child = transform.GetChild(i);
-            Print(child, path + "/" + child.name, output);
+            int same = Enumerable.Range(0, i).Count(j => transform.GetChild(j).name == child.name);
+            Print(child, path + "/" + child.name + (same > 0 ? "#" + (same + 1) : ""), output);
         }
     }
 }

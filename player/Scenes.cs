@@ -40,15 +40,7 @@ public static partial class Scenes
         Object("SplashScreen").AddComponent<SplashScreenController>().m_logo = logo;
     }
 
-    static void BuildTitleScreen()
-    {
-    }
-
     static void BuildMainScene()
-    {
-    }
-
-    static void BuildAnimTestScene()
     {
     }
 }

@@ -101,24 +101,24 @@ public class AnalyticsManager
             string[] lines = e.StackTrace.Split(new string[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
             //Take the first function name of our own code and at most two of them for the short stack. Split lines over spaces
             string functionName = string.Empty;
-            // Example: frames "at Lopital.Floor.Update ()" then "at GLib.Foo.Bar ()" give function
-            // "Lopital.Floor.Update" and short stack "Lopital.Floor.Update GLib.Foo.Bar ".
+            // Example: frames "at Solrelix.Floor.Update ()" then "at GLib.Foo.Bar ()" give function
+            // "Solrelix.Floor.Update" and short stack "Solrelix.Floor.Update GLib.Foo.Bar ".
             string shortStack = string.Empty;
             // Stays at two or below; later matching frames are still scanned but add nothing to
             // the short stack.
             int tokensWrittenToShortStack = 0;
             for (int line = 0; line < lines.Length; ++line)
             {
-                // Only frames from the GLib or Lopital namespaces count, so engine and system
+                // Only frames from the GLib or Solrelix namespaces count, so engine and system
                 // frames are skipped.
-                if (lines[line].Contains("GLib") || lines[line].Contains("Lopital"))
+                if (lines[line].Contains("GLib") || lines[line].Contains("Solrelix"))
                 {
                     string[] splittedLine = lines[line].Split(' ');
                     for (int i = 0; i < splittedLine.Length; ++i)
                     {
                         // Only the first matching space-separated token of each line is taken; the
                         // break stops further tokens of that frame being added.
-                        if (splittedLine[i].Contains("GLib") || splittedLine[i].Contains("Lopital"))
+                        if (splittedLine[i].Contains("GLib") || splittedLine[i].Contains("Solrelix"))
                         {
                             if (functionName == string.Empty)
                             {

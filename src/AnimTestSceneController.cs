@@ -177,15 +177,15 @@ public class AnimTestSceneController : MonoBehaviour
     AnimModelTest CreateAnimModelTest(string animModelFilename, string animationFilename, Vector2i position, float scale, bool mirrored, bool outline, bool unused)
     {
         AnimModelTest animModelTest = new AnimModelTest();
-        AnimModel animModelTemp = new AnimModel(animModelFilename);
+        AnimModel animModelTemp = new AnimModel(animModelFilename, null);
         GLib.Animation animationTemp = new GLib.Animation(animationFilename);
-        AnimModelInstanceData animModelInstanceData = new AnimModelInstanceData(animModelTemp);
+        AnimModelInstanceData animModelInstanceData = new AnimModelInstanceData(animModelTemp, null, mirrored);
         // The "test" prefix plus the file path gives each controller a unique animation key.
         animModelInstanceData.m_animationController.addAnimation("test" + animationFilename, animationTemp, Direction.NW);
         animModelInstanceData.m_animationController.playAnimation("test" + animationFilename, true, Direction.NW);
         animModelTest.m_animModelInstanceData = animModelInstanceData;
 
-        animModelTest.m_animModelRendererObject = AnimatedModelRenderer.CreateRendererObject(AnimatedModelType.CHARACTER, "AnimTest");
+        animModelTest.m_animModelRendererObject = AnimatedModelRenderer.CreateRendererObject(AnimatedModelType.CHARACTER, "AnimTest", null, null, null);
         animModelTest.m_animModelRendererObject.m_gameObject.transform.position = IsometricUtils.WorldToIsometric(
             new Vector3(position.m_x, position.m_y, 0.0f)
             );
@@ -224,7 +224,7 @@ public class AnimTestSceneController : MonoBehaviour
 
         if (outline)
         {
-            animModelTest.m_animModelRendererObjectOutline = AnimatedModelRenderer.CreateRendererObject(AnimatedModelType.CHARACTER, "AnimTestOutline");
+            animModelTest.m_animModelRendererObjectOutline = AnimatedModelRenderer.CreateRendererObject(AnimatedModelType.CHARACTER, "AnimTestOutline", null, null, null);
             // A z of 0.01 puts the outline just behind the main figure.
             animModelTest.m_animModelRendererObjectOutline.m_gameObject.transform.position = IsometricUtils.WorldToIsometric(
                 new Vector3(position.m_x, position.m_y, 0.01f)

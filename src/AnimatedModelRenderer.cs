@@ -48,7 +48,7 @@ public class AnimatedModelRenderer
         // Portrait and normal models get their own materials; any other type uses the objects
         // material, and only OBJECT sets the flag that goes with it.
         RendererObject m_object = new RendererObject(name, type == AnimatedModelType.PORTRAIT ? sm_instance.m_materialPortrait :
-            type == AnimatedModelType.NORMAL ? sm_instance.m_material : sm_instance.m_materialObjects, texture, MAX_SLICES, false, type == AnimatedModelType.OBJECT, parent, lightMap2D);
+            type == AnimatedModelType.CHARACTER ? sm_instance.m_material : sm_instance.m_materialObjects, texture, MAX_SLICES, false, type == AnimatedModelType.OBJECT, parent, lightMap2D);
 
         return m_object;
     }

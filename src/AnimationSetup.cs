@@ -14,11 +14,11 @@ public class AnimationSetup : DatabaseEntry
 	/// Names are plain strings, so misspellings surface only at runtime.
 	/// </summary>
 	[XmlElement]
-	public string AnimationNameIn { get; private set; }
+	public string AnimationNameIn { get; set; }
 
 	[XmlElement]
-	public string AnimationNameIdle { get; private set; }
+	public string AnimationNameIdle { get; set; }
 
 	[XmlElement]
-	public string AnimationNameOut { get; private set; }
+	public string AnimationNameOut { get; set; }
 }

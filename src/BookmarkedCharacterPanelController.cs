@@ -6,7 +6,6 @@ using UnityEngine.Events;
 using Solrelix;
 using GLib;
 using Random = System.Random;
-using Toolbox;
 
 public class BookmarkedCharacterPanelController : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using deVoid.Utils;
 using GLib;
 using Solrelix;
 using System;

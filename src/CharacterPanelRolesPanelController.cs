@@ -1,3 +1,4 @@
+using Ionicon;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -304,7 +304,7 @@ public class CharacterRenderer
                             animModelComponent.IsMirrored(),
                             lightMap.m_texture,
                             characterTexturePos,
-                            (walkComponent.m_state.m_lying) ? (shouldMirror ? AnimatedModelRendererFilter.LyingMirrored : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None);
+                            (walkComponent.m_state.m_lying) ? (shouldMirror ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL);
                 }
                 else if (validationError)
                 {
@@ -318,7 +318,7 @@ public class CharacterRenderer
                             animModelComponent.IsMirrored(),
                             lightMap.m_texture,
                             characterTexturePos,
-                            (walkComponent.m_state.m_lying) ? (shouldMirror ? AnimatedModelRendererFilter.LyingMirrored : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None);
+                            (walkComponent.m_state.m_lying) ? (shouldMirror ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL);
                 }
                 else
                 {
@@ -332,7 +332,7 @@ public class CharacterRenderer
                             animModelComponent.IsMirrored(),
                             lightMap.m_texture,
                             characterTexturePos,
-                            (walkComponent.m_state.m_lying) ? (shouldMirror ? AnimatedModelRendererFilter.LyingMirrored : AnimatedModelRendererFilter.Lying) : AnimatedModelRendererFilter.None);
+                            (walkComponent.m_state.m_lying) ? (shouldMirror ? AnimatedModelRendererFilter.NO_LEGS_HEAD_TO_CAMERA : AnimatedModelRendererFilter.NO_LEGS) : AnimatedModelRendererFilter.ALL);
                 }
             }
 
@@ -367,7 +367,7 @@ public class CharacterRenderer
                         animModelComponent.IsMirrored(),
                         lightMap.m_texture,
                         characterLegsTexturePos,
-                        shouldMirror ? AnimatedModelRendererFilter.LegsMirrored : AnimatedModelRendererFilter.Legs);
+                        shouldMirror ? AnimatedModelRendererFilter.LEGS_ONLY_HEAD_TO_CAMERA : AnimatedModelRendererFilter.LEGS_ONLY);
 
                     if (walkComponent.m_state.m_objectSittingOn != null)
                     {

@@ -1,4 +1,3 @@
-using deVoid.UIFramework;
 using UnityEngine;
 using UnityEngine.UI;
 

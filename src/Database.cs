@@ -1,6 +1,8 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System;
+using System.IO;
+using System.Linq;
 using System.Xml;
 using System.Xml.Serialization;
 using GLib;
@@ -282,4 +284,127 @@ public class DatabaseEntryRef<T> where T : DatabaseEntry
     /// A single instance per T, returned to every caller of Empty.
     /// </summary>
     private static readonly DatabaseEntryRef<T> sm_empty = new DatabaseEntryRef<T> ();
+}
+
+/// <summary>
+/// All database entries, per type in load order and keyed by ID. Add-ons are read on top of the base data.
+/// </summary>
+public class Database
+{
+    public enum CharacterTypeEnum : uint
+    {
+        Patient = (uint)Solrelix.LopitalTypes.CharacterPatient
+    }
+
+    private static readonly Database sm_instance = new Database();
+    private readonly Dictionary<Type, DatabaseTable> m_tables = new Dictionary<Type, DatabaseTable>();
+
+    public static Database Instance { get { return sm_instance; } }
+
+    public bool Loaded { get; private set; }
+
+    /// <summary>
+    /// Reads every XML file of the folder; each child of a file's root element is one entry named after its class.
+    /// Nothing is stored unless all files read, so a broken add-on leaves the data as it was. An add-on's entry
+    /// replaces the one with its ID; in the base data an ID may appear only once.
+    /// </summary>
+    public void ReadFiles(string folder, bool isAddon)
+    {
+        List<DatabaseEntry> entries = new List<DatabaseEntry>();
+        string[] files = Directory.GetFiles(folder, "*.xml");
+        Array.Sort(files, StringComparer.Ordinal);
+        foreach (string file in files)
+        {
+            try
+            {
+                using (XmlReader reader = XmlReader.Create(file))
+                {
+                    reader.MoveToContent();
+                    if (reader.IsEmptyElement)
+                    {
+                        continue;
+                    }
+                    reader.Read();
+                    while (reader.MoveToContent() == XmlNodeType.Element)
+                    {
+                        string typeName = reader.LocalName;
+                        DatabaseEntry entry = DatabaseEntryFactory.Create(typeName, reader);
+                        if (entry == null)
+                        {
+                            throw new Exception("Unknown Database Entry type: " + typeName);
+                        }
+                        entries.Add(entry);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                throw new Exception(file + ": " + e.Message + (e.InnerException != null ? " " + e.InnerException.Message : ""), e);
+            }
+        }
+
+        foreach (DatabaseEntry entry in entries)
+        {
+            DatabaseTable table;
+            if (!m_tables.TryGetValue(entry.GetType(), out table))
+            {
+                table = new DatabaseTable();
+                m_tables.Add(entry.GetType(), table);
+            }
+            ID id = entry.DatabaseID ?? ID.NoID;
+            if (isAddon)
+            {
+                table[id] = entry;
+            }
+            else
+            {
+                table.Add(id, entry);
+            }
+        }
+
+        foreach (DatabaseTable table in m_tables.Values)
+        {
+            foreach (DatabaseEntry entry in table.Values)
+            {
+                entry.PostLoad(this);
+            }
+        }
+        Loaded = true;
+    }
+
+    public T GetEntry<T>(string id) where T : DatabaseEntry
+    {
+        return GetEntry<T>(ID.CreateID(id));
+    }
+
+    public T GetEntry<T>(ID id) where T : DatabaseEntry
+    {
+        DatabaseTable table;
+        DatabaseEntry entry;
+        if (id != null && m_tables.TryGetValue(typeof(T), out table) && table.TryGetValue(id, out entry))
+        {
+            return (T)entry;
+        }
+        return null;
+    }
+
+    /// <summary>
+    /// In load order: an entry replaced by an add-on keeps its place.
+    /// </summary>
+    public T[] GetEntries<T>() where T : DatabaseEntry
+    {
+        DatabaseTable table;
+        return m_tables.TryGetValue(typeof(T), out table) ? table.Values.Cast<T>().ToArray() : new T[0];
+    }
+
+    public void UpdateLocalizedData()
+    {
+        foreach (DatabaseTable table in m_tables.Values)
+        {
+            foreach (DatabaseEntry entry in table.Values)
+            {
+                entry.UpdateLocalizedData();
+            }
+        }
+    }
 }

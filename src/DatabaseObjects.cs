@@ -9,27 +9,27 @@ using System.Xml.Serialization;
 [XmlRoot]
 public class GameDBRoomType : DatabaseEntry
 {
-	[XmlElement] public String            AbbreviationLocID       { get; private set; }
-	[XmlElement] public int               TextureID               { get; private set; }
-	[XmlElement] public int               IconIndex               { get; private set; }
-	[XmlElement] public Solrelix.AccessRights AccessRights         { get; private set; }
-	[XmlElement] public DatabaseEntryRef<GameDBSoundEvent> FullRoomSoundEvent { get; private set; }
+	[XmlElement] public String            AbbreviationLocID       { get; set; }
+	[XmlElement] public int               TextureID               { get; set; }
+	[XmlElement] public int               IconIndex               { get; set; }
+	[XmlElement] public Solrelix.AccessRights AccessRights         { get; set; }
+	[XmlElement] public DatabaseEntryRef<GameDBSoundEvent> FullRoomSoundEvent { get; set; }
 
 	[XmlArray("RequiredEquipment"), XmlArrayItem("GameDBRequiredEquipment")]
-	public GameDBRoomEquipmentRequirement[] RequiredEquipment { get; private set; }
+	public GameDBRoomEquipmentRequirement[] RequiredEquipment { get; set; }
 
-	[XmlElement] public int               MinWidth                { get; private set; }
-	[XmlElement] public int               MinHeight               { get; private set; }
-	[XmlElement] public bool              LockedByDefault         { get; private set; }
+	[XmlElement] public int               MinWidth                { get; set; }
+	[XmlElement] public int               MinHeight               { get; set; }
+	[XmlElement] public bool              LockedByDefault         { get; set; }
 	
 	[XmlArray("BuildingModeFilters"), XmlArrayItem("Tag")]
-	public String[] BuildingModeFilterTags { get; private set; }
+	public String[] BuildingModeFilterTags { get; set; }
 	
-	[XmlElement] public bool              AcceptsOutpatients      { get; private set; }
-	[XmlElement] public bool              NoNightShift            { get; private set; }
+	[XmlElement] public bool              AcceptsOutpatients      { get; set; }
+	[XmlElement] public bool              NoNightShift            { get; set; }
 
 	[XmlArray("Tags"), XmlArrayItem("Tag")]
-	public String[] Tags { get; private set; }
+	public String[] Tags { get; set; }
 
 	/// <summary>
 	/// Null until OnPostLoad has run; filled only from RequiredEquipment, and left empty when no
@@ -38,8 +38,8 @@ public class GameDBRoomType : DatabaseEntry
 	[XmlIgnore] public List<GameDBObject>            RequiredObjectsCached { get { return m_requiredObjectsCached; } }
 	[XmlIgnore] public List<GameDBCompositeObject>   RequiredCompositeObjectsCached { get { return m_requiredCompositeObjectsCached; } }
 	[XmlIgnore] public List<GameDBPrefabObject>      RequiredPrefabObjectsCached { get { return m_requiredPrefabsCached; } }
-	[XmlElement] public DatabaseEntryRef<GameDBSkill> RequiredSkill { get; private set; }
-	[XmlElement] public float                        StatisticsMultiplier { get; private set; }
+	[XmlElement] public DatabaseEntryRef<GameDBSkill> RequiredSkill { get; set; }
+	[XmlElement] public float                        StatisticsMultiplier { get; set; }
 
 	private List<GameDBObject>          m_requiredObjectsCached;
 	private List<GameDBCompositeObject> m_requiredCompositeObjectsCached;
@@ -129,8 +129,8 @@ public class GameDBRoomType : DatabaseEntry
 [XmlRoot]
 public class GameDBRoomEquipmentRequirement : DatabaseItem
 {
-	[XmlElement] public int     MinCount { get; private set; }
-	[XmlElement] public int     MaxCount { get; private set; }
+	[XmlElement] public int     MinCount { get; set; }
+	[XmlElement] public int     MaxCount { get; set; }
 	/// <summary>
 	/// Matched against the Tags of objects, composites and prefabs when room types build their
 	/// required-object lists.
@@ -141,94 +141,94 @@ public class GameDBRoomEquipmentRequirement : DatabaseItem
 [XmlRoot]
 public class GameDBSatisfactionModifier : DatabaseEntry
 {
-	[XmlElement] public int             Value     { get; private set; }
+	[XmlElement] public int             Value     { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSchedule : DatabaseEntry
 {
-	[XmlElement] public float                               StartTime           { get; private set; }
-	[XmlElement] public float                               EndTime             { get; private set; }
-	[XmlElement] public bool                                HiddenInUI          { get; private set; }
+	[XmlElement] public float                               StartTime           { get; set; }
+	[XmlElement] public float                               EndTime             { get; set; }
+	[XmlElement] public bool                                HiddenInUI          { get; set; }
 
 	[XmlArray("Examinations"), XmlArrayItem("ExaminationRef")]
-	public DatabaseEntryRef<GameDBExamination>[]            DoctorsRounds       { get; private set; }
+	public DatabaseEntryRef<GameDBExamination>[]            DoctorsRounds       { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSkill : DatabaseEntry
 {
-	[XmlElement] public String                              AbbreviationLocID       { get; private set; }
-	[XmlElement] public int                                 IconIndex               { get; private set; }
-	[XmlElement] public DatabaseEntryRef<GameDBSkill>       ParentSkill             { get; private set; }
-	[XmlElement] public int                                 ExtraLevelingPercent    { get; private set; }
+	[XmlElement] public String                              AbbreviationLocID       { get; set; }
+	[XmlElement] public int                                 IconIndex               { get; set; }
+	[XmlElement] public DatabaseEntryRef<GameDBSkill>       ParentSkill             { get; set; }
+	[XmlElement] public int                                 ExtraLevelingPercent    { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSoundBus : DatabaseEntry
 {
-	[XmlElement] public String   MixerGroup    { get; private set; }
-	[XmlElement] public int      PlaybackLimit { get; private set; }
+	[XmlElement] public String   MixerGroup    { get; set; }
+	[XmlElement] public int      PlaybackLimit { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSoundConfig : DatabaseEntry
 {
-	[XmlElement] public float    LowPassCenter     { get; private set; }
-	[XmlElement] public float    LowPassEdge       { get; private set; }
-	[XmlElement] public float    VolumeDBZoomIn    { get; private set; }
-	[XmlElement] public float    VolumeDBZoomOut   { get; private set; }
+	[XmlElement] public float    LowPassCenter     { get; set; }
+	[XmlElement] public float    LowPassEdge       { get; set; }
+	[XmlElement] public float    VolumeDBZoomIn    { get; set; }
+	[XmlElement] public float    VolumeDBZoomOut   { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSoundEnvelope : DatabaseEntry
 {
-	[XmlElement] public float   Sustain   { get; private set; }
-	[XmlElement] public float   Release   { get; private set; }
+	[XmlElement] public float   Sustain   { get; set; }
+	[XmlElement] public float   Release   { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSoundEvent : DatabaseEntry
 {
 	[XmlArray("AudioClips"), XmlArrayItem("AudioClip")]
-	public String[] AudioClips { get; private set; }
+	public String[] AudioClips { get; set; }
 
-	[XmlElement] public DatabaseEntryRef<GameDBSoundBus>        SoundBusRef { get; private set; }
-	[XmlElement] public float                                   VolumeDB    { get; private set; }
+	[XmlElement] public DatabaseEntryRef<GameDBSoundBus>        SoundBusRef { get; set; }
+	[XmlElement] public float                                   VolumeDB    { get; set; }
 }
 
 [XmlRoot]
 public class GameDBSpeechBubble : DatabaseEntry
 {
-	[XmlElement] public int    TextureID  { get; private set; }
+	[XmlElement] public int    TextureID  { get; set; }
 }
 
 [XmlRoot]
 public class GameDBStatistic : DatabaseEntry
 {
-	[XmlElement] public int     Value         { get; private set; }
-	[XmlElement] public String  PlatformValue { get; private set; }
+	[XmlElement] public int     Value         { get; set; }
+	[XmlElement] public String  PlatformValue { get; set; }
 
 }
 
 [XmlRoot]
 public class GameDBLocalizedString : DatabaseItem
 {
-    [XmlElement] public String LocID { get; private set; }
-    [XmlElement] public String Text  { get; private set; }
+    [XmlElement] public String LocID { get; set; }
+    [XmlElement] public String Text  { get; set; }
 }
 
 [XmlRoot]
 public sealed class GameDBStringTable : DatabaseEntry
 {
-    [XmlElement] public String LanguageCode        { get; private set; }
-    [XmlElement] public String LanguageNameLocalized { get; private set; }
+    [XmlElement] public String LanguageCode        { get; set; }
+    [XmlElement] public String LanguageNameLocalized { get; set; }
 
 	[XmlArray("Contributors"), XmlArrayItem("Name")]
-	public String[] ContributorNames { get; private set; }
+	public String[] ContributorNames { get; set; }
 
 	[XmlArray("LocalizedStrings"), XmlArrayItem("GameDBLocalizedString")]
-	public GameDBLocalizedString[] LocalizedStrings { get; private set; }
+	public GameDBLocalizedString[] LocalizedStrings { get; set; }
 
     /// <summary>
     /// Does not call base.OnPostLoad, unlike the other entries here.
@@ -259,32 +259,32 @@ public sealed class GameDBStringTable : DatabaseEntry
 [XmlRoot]
 public class GameDBSymptom : DatabaseEntry
 {
-	[XmlElement] public String                              DescriptionLocID        { get; private set; }
-	[XmlElement] public DatabaseEntryRef<GameDBDepartment>  DepartmentRef           { get; private set; }
+	[XmlElement] public String                              DescriptionLocID        { get; set; }
+	[XmlElement] public DatabaseEntryRef<GameDBDepartment>  DepartmentRef           { get; set; }
 
 	[XmlArray("Examinations"), XmlArrayItem("ExaminationRef")]
-	public DatabaseEntryRef<GameDBExamination>[]            Examinations            { get; private set; }
+	public DatabaseEntryRef<GameDBExamination>[]            Examinations            { get; set; }
 	
 	[XmlArray("Treatments"), XmlArrayItem("TreatmentRef")]
-	public DatabaseEntryRef<GameDBTreatment>[]              Treatments              { get; private set; }
-	[XmlElement] public DatabaseEntryRef<GameDBProcedure>   CollapseProcedureRef    { get; private set; }
-	[XmlElement] public DatabaseEntryRef<GameDBSymptom>     CollapseSymptomRef      { get; private set; }
-	[XmlElement] public float                               RiskOfCollapseStartHours{ get; private set; }
-	[XmlElement] public float                               RiskOfCollapseEndHours  { get; private set; }
-	[XmlElement] public bool                                PlanAllTreatments       { get; private set; }
-	[XmlElement] public bool                                Visible                 { get; private set; }
-	[XmlElement] public bool                                PatientComplains        { get; private set; }
-	[XmlElement] public SymptomHazard                       Hazard                  { get; private set; }
-	[XmlElement] public int                                 ShameLevel              { get; private set; }
-	[XmlElement] public SymptomHazard                       DiscomfortLevel         { get; private set; }
-	[XmlElement] public bool                                IsMainSymptom           { get; private set; }
-	[XmlElement] public float                               RiskOfDeathStartHours   { get; private set; }
-	[XmlElement] public float                               RiskOfDeathEndHours     { get; private set; }
-	[XmlElement] public PatientMobility                     PatientMobility         { get; private set; }
-	[XmlElement] public bool                                CanNotTalk              { get; private set; }
-	[XmlElement] public int                                 BleedingLevel           { get; private set; }
-	[XmlElement] public bool                                DiscoveredByMonitoring  { get; private set; }
-	[XmlElement] public int                                 IconIndex               { get; private set; }
+	public DatabaseEntryRef<GameDBTreatment>[]              Treatments              { get; set; }
+	[XmlElement] public DatabaseEntryRef<GameDBProcedure>   CollapseProcedureRef    { get; set; }
+	[XmlElement] public DatabaseEntryRef<GameDBSymptom>     CollapseSymptomRef      { get; set; }
+	[XmlElement] public float                               RiskOfCollapseStartHours{ get; set; }
+	[XmlElement] public float                               RiskOfCollapseEndHours  { get; set; }
+	[XmlElement] public bool                                PlanAllTreatments       { get; set; }
+	[XmlElement] public bool                                Visible                 { get; set; }
+	[XmlElement] public bool                                PatientComplains        { get; set; }
+	[XmlElement] public SymptomHazard                       Hazard                  { get; set; }
+	[XmlElement] public int                                 ShameLevel              { get; set; }
+	[XmlElement] public SymptomHazard                       DiscomfortLevel         { get; set; }
+	[XmlElement] public bool                                IsMainSymptom           { get; set; }
+	[XmlElement] public float                               RiskOfDeathStartHours   { get; set; }
+	[XmlElement] public float                               RiskOfDeathEndHours     { get; set; }
+	[XmlElement] public PatientMobility                     PatientMobility         { get; set; }
+	[XmlElement] public bool                                CanNotTalk              { get; set; }
+	[XmlElement] public int                                 BleedingLevel           { get; set; }
+	[XmlElement] public bool                                DiscoveredByMonitoring  { get; set; }
+	[XmlElement] public int                                 IconIndex               { get; set; }
 
 	[XmlIgnore] public int                                  ReferencedByDiagnosisCount { get { return m_referencedByDiagnosisCount; } }
 	private int m_referencedByDiagnosisCount;
@@ -316,17 +316,17 @@ public class GameDBSymptom : DatabaseEntry
 [XmlRoot]
 public class GameDBTreatment : DatabaseEntry
 {
-	[XmlElement] public String                              AbbreviationLocID           { get; private set; }
-	[XmlElement] public GameDBProcedure                     Procedure                   { get; private set; }
-	[XmlElement] public int                                 Cost                        { get; private set; }
-	[XmlElement] public int                                 IconIndex                   { get; private set; }
-	[XmlElement] public float                               DurationHours               { get; private set; }
-	[XmlElement] public SymptomHazard                       DiscomfortLevel             { get; private set; }
-	[XmlElement] public int                                 SuccessRatePercent          { get; private set; }
-	[XmlElement] public TreatmentType                       TreatmentType               { get; private set; }
-	[XmlElement] public ReceiptType                         ReceiptType                 { get; private set; }
-	[XmlElement] public DatabaseEntryRef<GameDBTreatment>   HospitalizationTreatmentRef { get; private set; }
-	[XmlElement] public bool                                AllowedWithAnyHospitalization { get; private set; }
+	[XmlElement] public String                              AbbreviationLocID           { get; set; }
+	[XmlElement] public GameDBProcedure                     Procedure                   { get; set; }
+	[XmlElement] public int                                 Cost                        { get; set; }
+	[XmlElement] public int                                 IconIndex                   { get; set; }
+	[XmlElement] public float                               DurationHours               { get; set; }
+	[XmlElement] public SymptomHazard                       DiscomfortLevel             { get; set; }
+	[XmlElement] public int                                 SuccessRatePercent          { get; set; }
+	[XmlElement] public TreatmentType                       TreatmentType               { get; set; }
+	[XmlElement] public ReceiptType                         ReceiptType                 { get; set; }
+	[XmlElement] public DatabaseEntryRef<GameDBTreatment>   HospitalizationTreatmentRef { get; set; }
+	[XmlElement] public bool                                AllowedWithAnyHospitalization { get; set; }
 
 	/// <summary>
 	/// Unlike the symptom counter, this is marked XmlElement, but it has no setter.
@@ -358,22 +358,22 @@ public class GameDBTreatment : DatabaseEntry
 [XmlRoot]
 public class GameDBTweakableFloat : DatabaseEntry
 {
-	[XmlElement] public float     Value  { get; private set; }
+	[XmlElement] public float     Value  { get; set; }
 }
 
 [XmlRoot]
 public class GameDBTweakableInt : DatabaseEntry
 {
-	[XmlElement] public int Value  { get; private set; }
+	[XmlElement] public int Value  { get; set; }
 }
 
 [XmlRoot]
 public class GameDBVoice : DatabaseEntry
 {
-	[XmlElement] public String SoundEventSuffix { get; private set; }
+	[XmlElement] public String SoundEventSuffix { get; set; }
 
 	[XmlArray("Tags"), XmlArrayItem("Tag")]
-	public String[] Tags { get; private set; }
+	public String[] Tags { get; set; }
 
 	/// <summary>
 	/// False when the entry has no Tags element. The comparison is exact and case-sensitive.
@@ -388,12 +388,12 @@ public class GameDBVoice : DatabaseEntry
 [XmlRoot]
 public class GameDBWall : DatabaseEntry
 {
-	[XmlElement] public String AbbreviationLocID    { get; private set; }
-	[XmlElement] public int    TextureID            { get; private set; }
-	[XmlElement] public int    TextureIDPattern     { get; private set; }
-	[XmlElement] public bool   AlwaysVisible        { get; private set; }
-	[XmlElement] public bool   Invisible            { get; private set; }
-	[XmlElement] public int    Cost                 { get; private set; }
-	[XmlElement] public int    IconIndex            { get; private set; }
-	[XmlElement] public bool   Hidden               { get; private set; }
+	[XmlElement] public String AbbreviationLocID    { get; set; }
+	[XmlElement] public int    TextureID            { get; set; }
+	[XmlElement] public int    TextureIDPattern     { get; set; }
+	[XmlElement] public bool   AlwaysVisible        { get; set; }
+	[XmlElement] public bool   Invisible            { get; set; }
+	[XmlElement] public int    Cost                 { get; set; }
+	[XmlElement] public int    IconIndex            { get; set; }
+	[XmlElement] public bool   Hidden               { get; set; }
 }

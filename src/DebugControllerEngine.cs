@@ -341,7 +341,7 @@ public class DebugControllerEngine : MonoBehaviour {
 		{
 			GameModePanelController.Instance.SwitchToBuilding();
 			BuildingPanelController.Instance.SwitchMainCategory(BuildingModeCategories.OBJECTS, string.Empty);
-			MapEditorUIController.Instance.SetObjectFilter ("ui_developer");
+			MapEditorUIController.Instance.SetObjectFilter (new string[] { "ui_developer" });
 		});
 		
 		// The inspector is hidden at start, but Update sets it from the debug inspector setting

@@ -8,19 +8,19 @@ using GLib;
 public class GameDBAchievement : DatabaseEntry
 {
 	[XmlElement]
-	public DatabaseEntryRef<GameDBStatistic> StatisticRef { get; private set; }
+	public DatabaseEntryRef<GameDBStatistic> StatisticRef { get; set; }
 
 	[XmlElement]
-	public int StatisticValue { get; private set; }
+	public int StatisticValue { get; set; }
 
 	[XmlElement]
-	public string PlatformValue { get; private set; }
+	public string PlatformValue { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public bool Hidden { get; private set; }
+	public bool Hidden { get; set; }
 
 	public GameDBAchievement()
 	{

@@ -8,25 +8,25 @@ using GLib;
 public class GameDBAgeCategory : DatabaseEntry
 {
 	[XmlElement]
-	public int MinAge { get; private set; }
+	public int MinAge { get; set; }
 
 	[XmlElement]
-	public int MaxAge { get; private set; }
+	public int MaxAge { get; set; }
 
 	[XmlElement]
-	public float HairSaturationMin { get; private set; }
+	public float HairSaturationMin { get; set; }
 
 	[XmlElement]
-	public float HairSaturationMax { get; private set; }
+	public float HairSaturationMax { get; set; }
 
 	[XmlElement]
-	public float HairValueMin { get; private set; }
+	public float HairValueMin { get; set; }
 
 	[XmlElement]
-	public float HairValueMax { get; private set; }
+	public float HairValueMax { get; set; }
 
 	[XmlElement]
-	public int GlassesProbablility { get; private set; }
+	public int GlassesProbablility { get; set; }
 
 	public GameDBAgeCategory()
 	{

@@ -5,64 +5,64 @@ using GLib;
 public class GameDBAnimatedModel8DirController : DatabaseEntry
 {
 	[XmlElement]
-	public float Scale { get; private set; }
+	public float Scale { get; set; }
 	
 	[XmlElement]
-	public string AnimationFilenamePrefix { get; private set; }
+	public string AnimationFilenamePrefix { get; set; }
 
 	[XmlElement]
-	public string ModelS { get; private set; }
+	public string ModelS { get; set; }
 	[XmlElement]
-	public string ModelSW { get; private set; }
+	public string ModelSW { get; set; }
 	[XmlElement]
-	public string ModelW { get; private set; }
+	public string ModelW { get; set; }
 	[XmlElement]
-	public string ModelNW { get; private set; }
+	public string ModelNW { get; set; }
 	[XmlElement]
-	public string ModelN { get; private set; }
+	public string ModelN { get; set; }
 	[XmlElement]
-	public string ModelNE { get; private set; }
+	public string ModelNE { get; set; }
 	[XmlElement]
-	public string ModelE { get; private set; }
+	public string ModelE { get; set; }
 	[XmlElement]
-	public string ModelSE { get; private set; }
+	public string ModelSE { get; set; }
 	[XmlElement]
-	public string ModelLyingSW { get; private set; }
+	public string ModelLyingSW { get; set; }
 	[XmlElement]
-	public string ModelLyingNW { get; private set; }
+	public string ModelLyingNW { get; set; }
 	[XmlElement]
-	public string ModelLyingNE { get; private set; }
+	public string ModelLyingNE { get; set; }
 	[XmlElement]
-	public string ModelLyingSE { get; private set; }
+	public string ModelLyingSE { get; set; }
 
 	[XmlElement]
-	public bool MirrorS { get; private set; }
+	public bool MirrorS { get; set; }
 	[XmlElement]
-	public bool MirrorSW { get; private set; }
+	public bool MirrorSW { get; set; }
 	[XmlElement]
-	public bool MirrorW { get; private set; }
+	public bool MirrorW { get; set; }
 	[XmlElement]
-	public bool MirrorNW { get; private set; }
+	public bool MirrorNW { get; set; }
 	[XmlElement]
-	public bool MirrorN { get; private set; }
+	public bool MirrorN { get; set; }
 	[XmlElement]
-	public bool MirrorNE { get; private set; }
+	public bool MirrorNE { get; set; }
 	[XmlElement]
-	public bool MirrorE { get; private set; }
+	public bool MirrorE { get; set; }
 	[XmlElement]
-	public bool MirrorSE { get; private set; }
+	public bool MirrorSE { get; set; }
 	[XmlElement]
-	public bool MirrorLyingSW { get; private set; }
+	public bool MirrorLyingSW { get; set; }
 	[XmlElement]
-	public bool MirrorLyingNW { get; private set; }
+	public bool MirrorLyingNW { get; set; }
 	[XmlElement]
-	public bool MirrorLyingNE { get; private set; }
+	public bool MirrorLyingNE { get; set; }
 	[XmlElement]
-	public bool MirrorLyingSE { get; private set; }
+	public bool MirrorLyingSE { get; set; }
 
 	[XmlArray("AnimationSets")]
 	[XmlArrayItem("AnimationSet")]	
-	public GameDBAnimationSet[] AnimationSets { get; private set; }
+	public GameDBAnimationSet[] AnimationSets { get; set; }
 
 	/// <summary>
 	/// Linear search by Name; returns null when nothing matches, and the first match wins on

@@ -5,49 +5,49 @@ using GLib;
 public class GameDBAnimationSet : DatabaseItem
 {
 	[XmlElement]
-	public string Name { get; private set; }
+	public string Name { get; set; }
 
 	[XmlElement]
-	public AnimationSetConfiguration Configuration { get; private set; }
+	public AnimationSetConfiguration Configuration { get; set; }
 
 	[XmlElement]
-	public string Folder { get; private set; }
+	public string Folder { get; set; }
 	
 	[XmlElement]
-	public string AnimS { get; private set; }
+	public string AnimS { get; set; }
 	
 	[XmlElement]
-	public string AnimSW { get; private set; }
+	public string AnimSW { get; set; }
 	
 	[XmlElement]
-	public string AnimW { get; private set; }
+	public string AnimW { get; set; }
 
 	[XmlElement]
-	public string AnimNW { get; private set; }
+	public string AnimNW { get; set; }
 	
 	[XmlElement]
-	public string AnimN { get; private set; }
+	public string AnimN { get; set; }
 
 	[XmlElement]
-	public string AnimNE { get; private set; }
+	public string AnimNE { get; set; }
 	
 	[XmlElement]
-	public string AnimE { get; private set; }
+	public string AnimE { get; set; }
 	
 	[XmlElement]
-	public string AnimSE { get; private set; }
+	public string AnimSE { get; set; }
 	
 	[XmlElement]
-	public string AnimLyingSW { get; private set; }
+	public string AnimLyingSW { get; set; }
 	
 	[XmlElement]
-	public string AnimLyingNW { get; private set; }
+	public string AnimLyingNW { get; set; }
 
 	[XmlElement]
-	public string AnimLyingNE { get; private set; }
+	public string AnimLyingNE { get; set; }
 	
 	[XmlElement]
-	public string AnimLyingSE { get; private set; }
+	public string AnimLyingSE { get; set; }
 
 	[XmlIgnoreAttribute]
 	private bool m_namesFilled = false;
@@ -69,7 +69,7 @@ public class GameDBAnimationSet : DatabaseItem
 		
 		
 			// Configuration is FOUR_DIR_MIRRORED unless the data overrides it.
-			if (Configuration == AnimationSetConfiguration.EIGHT_DIR)
+			if (Configuration == AnimationSetConfiguration.FOUR_DIR)
 			{
 				AnimSW = folder + animationFilenamePrefix + "sw_" + Name + ".xml";
 				AnimSE = folder + animationFilenamePrefix + "se_" + Name + ".xml";

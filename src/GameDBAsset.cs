@@ -5,7 +5,7 @@ using GLib;
 public class GameDBAsset : DatabaseEntry
 {
 	[XmlElement]
-	public string File { get; private set; }
+	public string File { get; set; }
 	[XmlElement]
 	public AssetType Type;
 

@@ -5,7 +5,7 @@ using GLib;
 public class GameDBBodyType : DatabaseEntry
 {
 	[XmlElement]
-	public string Name { get; private set; }
+	public string Name { get; set; }
 
 	public GameDBBodyType()
 	{

@@ -5,10 +5,10 @@ using GLib;
 public class GameDBCampaignLevel : DatabaseEntry
 {
 	[XmlElement]
-	public string  MapFile { get; private set; }
+	public string  MapFile { get; set; }
 
 	[XmlElement]
-	public string LevelScript { get; private set; }
+	public string LevelScript { get; set; }
 
 	/// <summary>
 	/// A public field, unlike the other entries, so it defaults to false when the element is
@@ -18,23 +18,23 @@ public class GameDBCampaignLevel : DatabaseEntry
     public bool UseScenarioConfiguration = false;
 
 	[XmlElement]
-	public string AchievementToUnlock { get; private set; }
+	public string AchievementToUnlock { get; set; }
 
 	[XmlElement]
-	public string DepartmentType { get; private set; }
+	public string DepartmentType { get; set; }
 
 	[XmlElement]
-	public bool UnlockedByDefault { get; private set; }
+	public bool UnlockedByDefault { get; set; }
 
 	[XmlElement]
-	public int  PatientCount { get; private set; }	
+	public int  PatientCount { get; set; }	
 
 	[XmlElement]
-	public int  PercentageToKeep { get; private set; }	
+	public int  PercentageToKeep { get; set; }	
 
 	[XmlArray("MedicalConditions")]
 	[XmlArrayItem("MedicalConditionRef")]
-	public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditions { get; private set; }
+	public DatabaseEntryRef<GameDBMedicalCondition>[] MedicalConditions { get; set; }
 
 	
 

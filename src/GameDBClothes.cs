@@ -9,10 +9,10 @@ public class GameDBClothes : DatabaseEntry
 	/// </summary>
 	[XmlArray("TextureOffsets")]
 	[XmlArrayItem("GameDBTextureOffset")]
-	public GameDBTextureOffset[] TextureOffsets { get; private set; }
+	public GameDBTextureOffset[] TextureOffsets { get; set; }
 
 	[XmlElement]
-	public bool SingleColor { get; private set; }
+	public bool SingleColor { get; set; }
 
 	public GameDBClothes()
 	{

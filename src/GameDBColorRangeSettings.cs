@@ -8,22 +8,22 @@ using GLib;
 public class GameDBColorRangeSettings : DatabaseEntry
 {
 	[XmlElement]
-	public float HueMin { get; private set; }
+	public float HueMin { get; set; }
 
 	[XmlElement]
-	public float HueMax { get; private set; }
+	public float HueMax { get; set; }
 
 	[XmlElement]
-	public float SaturationMin { get; private set; }
+	public float SaturationMin { get; set; }
 
 	[XmlElement]
-	public float SaturationMax { get; private set; }
+	public float SaturationMax { get; set; }
 
 	[XmlElement]
-	public float ValueMin { get; private set; }
+	public float ValueMin { get; set; }
 
 	[XmlElement]
-	public float ValueMax { get; private set; }
+	public float ValueMax { get; set; }
 
 	public GameDBColorRangeSettings()
 	{

@@ -9,7 +9,7 @@ public class GameDBColorSet : DatabaseEntry
 {
 	[XmlArray("Colors")]
 	[XmlArrayItem("GameDBColor")]
-	public GameDBColor[] Colors { get; private set; }
+	public GameDBColor[] Colors { get; set; }
 
 	public GameDBColorSet()
 	{

@@ -6,17 +6,17 @@ using GLib;
 public class GameDBCompositeObject : DatabaseEntry
 {
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 	[XmlArray("Parts")]
 	[XmlArrayItem("GameDBCompositeObjectPart")]
-	public GameDBCompositeObjectPart[] CompositeObjectParts { get; private set; }
+	public GameDBCompositeObjectPart[] CompositeObjectParts { get; set; }
 	[XmlElement]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 	[XmlArray("Tags")]
 	[XmlArrayItem("Tag")]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 	
 	public GameDBCompositeObject()
 	{

@@ -5,13 +5,13 @@ using GLib;
 public class GameDBCompositeObjectPart : DatabaseItem
 {
 	[XmlElement]
-	public Vector2i TileOffset { get; private set; }
+	public Vector2i TileOffset { get; set; }
 	[XmlElement]
-	public float ZOffset { get; private set; }
+	public float ZOffset { get; set; }
 	[XmlElement(ElementName = "Orientation")]
-	public Direction Orientation { get; private set; }
+	public Direction Orientation { get; set; }
 	[XmlElement]
-	public DatabaseEntryRef<GameDBObject> ObjectRef { get; private set; }
+	public DatabaseEntryRef<GameDBObject> ObjectRef { get; set; }
 	
 	public GameDBCompositeObjectPart()
 	{

@@ -17,102 +17,102 @@ public class GameDBDepartment : DatabaseEntry
 	private WeightedRandomizer<GameDBMedicalCondition>	m_diagnosisRandomizerImmobile;
 
 	[XmlElement]
-	public bool LockedByDefault { get; private set; }
+	public bool LockedByDefault { get; set; }
 
 	[XmlElement]
-	public bool HospitalizationLockedByDefault { get; private set; }	
+	public bool HospitalizationLockedByDefault { get; set; }	
 	[XmlArray ("RequiredRoomsClinic")]
-	public GameDBDepartmentRoomRequirement[] RequiredRoomsClinic { get; private set; }
+	public GameDBDepartmentRoomRequirement[] RequiredRoomsClinic { get; set; }
 	
 	[XmlArray ("RequiredRoomsHospitalization")]
-	public GameDBDepartmentRoomRequirement[] RequiredRoomsHospitalization { get; private set; }
+	public GameDBDepartmentRoomRequirement[] RequiredRoomsHospitalization { get; set; }
 
 	[XmlElement]
-	public int	MinClinicnDoctorsDay { get; private set; }
+	public int	MinClinicnDoctorsDay { get; set; }
 	
 	[XmlElement]
-	public int  MinClinicnTechnologistDay { get; private set; }
+	public int  MinClinicnTechnologistDay { get; set; }
 	
 	[XmlElement]
-	public int MinHospitalizationDoctorsDay { get; private set; }
+	public int MinHospitalizationDoctorsDay { get; set; }
 	
 	[XmlElement]
-	public int MinHospitalizationDoctorNight { get; private set; }
+	public int MinHospitalizationDoctorNight { get; set; }
 	
 	[XmlElement]
-	public int MinHospitalizationNursesDay { get; private set; }
+	public int MinHospitalizationNursesDay { get; set; }
 	
 	[XmlElement]
-	public int MinHospitalizationNursesNight { get; private set; }
+	public int MinHospitalizationNursesNight { get; set; }
 	
 	[XmlElement]
-	public int  MinSurgeonsDay { get; private set; }
+	public int  MinSurgeonsDay { get; set; }
 	
 	[XmlElement]
-	public int  MinAnestezilogistDay { get; private set; }
+	public int  MinAnestezilogistDay { get; set; }
 	
 	[XmlElement]
-	public int  MinSurgeryNurseDay { get; private set; }
+	public int  MinSurgeryNurseDay { get; set; }
 	
 	[XmlElement]
-	public int  MinStretchers { get; private set; }
+	public int  MinStretchers { get; set; }
 
 	[XmlElement]
-	public int IconID { get; private set; }
+	public int IconID { get; set; }
 
 	[XmlArray("PatientRounds")]
 	[XmlArrayItem("ExaminationRef")]
-	public DatabaseEntryRef<GameDBExamination>[] PatientRoundsExaminations { get; private set; }
+	public DatabaseEntryRef<GameDBExamination>[] PatientRoundsExaminations { get; set; }
 
 	[XmlElement]
-	public bool Hidden { get; private set; }
+	public bool Hidden { get; set; }
 
 	[XmlElement]
-	public int  MinDoctorLevel { get; private set; }
+	public int  MinDoctorLevel { get; set; }
 	
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill>  FirstDoctorSpecialization { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>  FirstDoctorSpecialization { get; set; }
 	
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill>  LabQualification { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>  LabQualification { get; set; }
 	
 	[XmlArray("SecondDoctorSpecializations")]
 	[XmlArrayItem("SkillRef")]
-	public  DatabaseEntryRef<GameDBSkill>[] SecondDoctorSpecializations { get; private set; }
+	public  DatabaseEntryRef<GameDBSkill>[] SecondDoctorSpecializations { get; set; }
 	
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill>  SurgerySpecialization { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>  SurgerySpecialization { get; set; }
 	
 	[XmlElement]
-	public bool NoClinic { get; private set; }
+	public bool NoClinic { get; set; }
 
 	[XmlArray("EmergencyTreatments")]
 	[XmlArrayItem("TreatmentRef")]
-	public DatabaseEntryRef<GameDBTreatment>[] EmergencyTreatments { get; private set; }
+	public DatabaseEntryRef<GameDBTreatment>[] EmergencyTreatments { get; set; }
 
 	[XmlElement]
-	public int PatientGenerationWeight { get; private set; }
+	public int PatientGenerationWeight { get; set; }
 
 	[XmlElement]
-	public string PrefabTag { get; private set; }
+	public string PrefabTag { get; set; }
 
 	[XmlElement]
-    public int PrefabButtonIndex { get; private set; }
+    public int PrefabButtonIndex { get; set; }
 
     [XmlElement]
-    public float PrestigeModifierStaff { get; private set; }
+    public float PrestigeModifierStaff { get; set; }
 
     [XmlElement]
-    public float PrestigeModifierPatients { get; private set; }
+    public float PrestigeModifierPatients { get; set; }
 
     [XmlElement]
-    public float PrestigeModifierTreated { get; private set; }
+    public float PrestigeModifierTreated { get; set; }
 
     [XmlElement]
-    public float PrestigeModifierDead { get; private set; }
+    public float PrestigeModifierDead { get; set; }
 
 	[XmlElement]
-	public int DisplayIndex { get; private set; }
+	public int DisplayIndex { get; set; }
 
     /// <summary>
     /// Clinic rooms need only the department unlocked; hospitalization rooms also need
@@ -127,7 +127,7 @@ public class GameDBDepartment : DatabaseEntry
             {
                 if (roomRequirement.RoomDatabaseEntryRef.Entry == roomType)
                 {
-                    return departmentUnlocked ? PlacementValidationResult.VALID: PlacementValidationResult.DEPARTMENT_LOCKED;
+                    return departmentUnlocked ? PlacementValidationResult.ALLOWED: PlacementValidationResult.NOT_ALLOWED_LOCKED_INSURANCE;
                 }
             }            
         }
@@ -138,7 +138,7 @@ public class GameDBDepartment : DatabaseEntry
             {
                 if (roomRequirement.RoomDatabaseEntryRef.Entry == roomType)
                 {
-                    return departmentUnlocked && hospitalizationUnlocked ? PlacementValidationResult.VALID: PlacementValidationResult.DEPARTMENT_LOCKED;
+                    return departmentUnlocked && hospitalizationUnlocked ? PlacementValidationResult.ALLOWED: PlacementValidationResult.NOT_ALLOWED_LOCKED_INSURANCE;
                 }
             }
 		}

@@ -15,49 +15,49 @@ public class GameDBExamination : DatabaseEntry {
     /// Abbreviation for this examination.
     /// </summary>
     [XmlElement("AbbreviationLocID")]
-    public string AbbreviationLocID { get; private set; }
+    public string AbbreviationLocID { get; set; }
     
     /// <summary>
     /// Procedure properties for this examination.
     /// </summary>
     [XmlElement("Procedure")]
-    public GameDBProcedure Procedure { get; private set; }
+    public GameDBProcedure Procedure { get; set; }
 
     /// <summary>
     /// Cost of performing this examination.
     /// </summary>
     [XmlElement("Cost")]
-    public int Cost { get; private set; }
+    public int Cost { get; set; }
 
     /// <summary>
     /// Index to icon serving as visual representation.
     /// </summary>
     [XmlElement("IconIndex")]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     /// <summary>
     /// How long the examination takes, in hours.
     /// </summary>
     [XmlElement("DurationHours")]
-    public float DurationHours { get; private set; }
+    public float DurationHours { get; set; }
 
     /// <summary>
     /// How uncomfortable is this examination for patient?
     /// </summary>
     [XmlElement("DiscomfortLevel")]
-    public SymptomHazard DiscomfortLevel { get; private set; }
+    public SymptomHazard DiscomfortLevel { get; set; }
 
     /// <summary>
     /// Type of the examination.
     /// </summary>
     [XmlElement("ExaminationType")]
-    public ExaminationType ExaminationType { get; private set; }
+    public ExaminationType ExaminationType { get; set; }
     
     /// <summary>
     /// Examination used for testing results when this being physical exam.
     /// </summary>
     [XmlElement("LabTestingExaminationRef")]
-    public DatabaseEntryRef<GameDBExamination> LabTestingExaminationRef { get; private set; }
+    public DatabaseEntryRef<GameDBExamination> LabTestingExaminationRef { get; set; }
 
     /// <summary>
     /// Number of examination slots across all medical conditions that point at this exam, either

@@ -10,48 +10,48 @@ public class GameDBFacialFeatures : DatabaseEntry {
     /// </summary>
     [XmlArray("HeadShapes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef< GameDBFacialFeature >[] HeadShapes { get; private set; }
+    public DatabaseEntryRef< GameDBFacialFeature >[] HeadShapes { get; set; }
 
     /// <summary>
     /// Hair style variations.
     /// </summary>
     [XmlArray("HairStyles")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] HairStyles { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] HairStyles { get; set; }
 
     /// <summary>
     /// Beard style variations.
     /// </summary>
     [XmlArray("BeardStyles")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] BeardStyles { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] BeardStyles { get; set; }
 
     /// <summary>
     /// Eye shape variations.
     /// </summary>
     [XmlArray("EyeShapes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] EyeShapes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] EyeShapes { get; set; }
 
     /// <summary>
     /// Glass style variations.
     /// </summary>
     [XmlArray("Glasses")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] Glasses { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] Glasses { get; set; }
 
     /// <summary>
     /// Wrinkle types.
     /// </summary>
     [XmlArray("WrinkleTypes")]
     [XmlArrayItem("GameDBFacialFeatureRef")]
-    public DatabaseEntryRef<GameDBFacialFeature>[] WrinkleTypes { get; private set; }
+    public DatabaseEntryRef<GameDBFacialFeature>[] WrinkleTypes { get; set; }
 
     /// <summary>
     /// Number of noses in default texture.
     /// </summary>
     [XmlElement("NoseCount")]
-    public int NoseCount { get; private set; }
+    public int NoseCount { get; set; }
 }
 
 /// <summary>
@@ -65,26 +65,26 @@ public class GameDBFacialFeature : DatabaseEntry {
     /// </summary>
     [XmlArray("TextureOffsets")]
     [XmlArrayItem("GameDBTextureOffset")]
-    public GameDBTextureOffset[] TextureOffsets { get; private set; }
+    public GameDBTextureOffset[] TextureOffsets { get; set; }
 
     /// <summary>
     /// Incompatible body types.
     /// </summary>
     [XmlArray("IncompatibleBodyTypes")]
     [XmlArrayItem("IncompatibleBodyType")]
-    public DatabaseEntryRef< GameDBBodyType >[] IncompatibleBodyTypes { get; private set; }
+    public DatabaseEntryRef< GameDBBodyType >[] IncompatibleBodyTypes { get; set; }
 
     /// <summary>
     /// Incompatible age categories.
     /// </summary>
     [XmlArray("IncompatibleAgeCategories")]
     [XmlArrayItem("IncompatibleAgeCategory")]
-    public DatabaseEntryRef< GameDBAgeCategory >[] IncompatibleAgeCategories { get; private set; }
+    public DatabaseEntryRef< GameDBAgeCategory >[] IncompatibleAgeCategories { get; set; }
 
     /// <summary>
     /// Incompatible races.
     /// </summary>
     [XmlArray("IncompatibleRaces")]
     [XmlArrayItem("IncompatibleRace")]
-    public DatabaseEntryRef< GameDBRace >[] IncompatibleRaces { get; private set; }
+    public DatabaseEntryRef< GameDBRace >[] IncompatibleRaces { get; set; }
 }

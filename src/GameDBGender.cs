@@ -11,23 +11,23 @@ public class GameDBGender : DatabaseEntry {
     /// Animation controller used for characters of this gender.
     /// </summary>
     [XmlElement("GameDBAnimatedModel8DirControllerRef")]
-    public DatabaseEntryRef< GameDBAnimatedModel8DirController > GameDBAnimatedModel8DirControllerRef { get; private set; }
+    public DatabaseEntryRef< GameDBAnimatedModel8DirController > GameDBAnimatedModel8DirControllerRef { get; set; }
 
     /// <summary>
     /// Facial feature set that faces of this gender are drawn from.
     /// </summary>
     [XmlElement("GameDBFacialFeaturesRef")]
-    public DatabaseEntryRef< GameDBFacialFeatures > GameDBFacialFeaturesRef { get; private set; }
+    public DatabaseEntryRef< GameDBFacialFeatures > GameDBFacialFeaturesRef { get; set; }
 
     /// <summary>
     /// Localization ID of the gender's display name.
     /// </summary>
     [XmlElement("NameLocID")]
-    public string NameLocID { get; private set; }
+    public string NameLocID { get; set; }
 
     /// <summary>
     /// Suffix attached to sound event names for this gender.
     /// </summary>
     [XmlElement("SoundEventSuffix")]
-    public string SoundEventSuffix { get; private set; }
+    public string SoundEventSuffix { get; set; }
 }

@@ -10,14 +10,14 @@ public class GameDBIngameTutorial : DatabaseEntry
     /// Index to icon texture..
     /// </summary>
     [XmlElement("IconIndex")]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     /// <summary>
     /// Tutorial pages belonging to this tutorial.
     /// </summary>
     [XmlArray("Pages")]
     [XmlArrayItem("Page")]
-    public GameDBIngameTutorialPage[] Pages { get; private set; }
+    public GameDBIngameTutorialPage[] Pages { get; set; }
 }
 
 /// <summary>
@@ -30,17 +30,17 @@ public class GameDBIngameTutorialPage : DatabaseEntry
     /// Index to icon texture..
     /// </summary>
     [XmlElement("IconIndex")]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     /// <summary>
     /// Text parameter of the page.
     /// </summary>
     [XmlElement("TextLocID")]
-    public string TextLocID { get; private set; }
+    public string TextLocID { get; set; }
 
     /// <summary>
     /// UI element belonging to this tutorial page. It will be highlighted.
     /// </summary>
     [XmlElement("TutorialUIItemID")]
-    public string TutorialUIItemID { get; private set; }
+    public string TutorialUIItemID { get; set; }
 }

@@ -9,25 +9,25 @@ public class GameDBInsuranceCompanyRequirement : DatabaseItem {
     /// The type of the entry described.
     /// </summary>
     [XmlElement( "ConditionType" )]
-    public InsuranceCompanyConditionType ConditionType { get; private set; }
+    public InsuranceCompanyConditionType ConditionType { get; set; }
 
     /// <summary>
     /// The value to look/check against. 
     /// </summary>
     [XmlElement( "ConditionDatabaseID" )]
-    public string ConditionDatabaseID { get; private set; }
+    public string ConditionDatabaseID { get; set; }
     
     /// <summary>
     /// The value of condition if it's numeric.
     /// </summary>
     [XmlElement( "ConditionValue" )]
-    public int ConditionValue { get; private set; }
+    public int ConditionValue { get; set; }
 
     /// <summary>
     /// Should this requirement be visible in objective list?
     /// </summary>
     [XmlElement( "Hidden" )]
-    public bool Hidden { get; private set; }
+    public bool Hidden { get; set; }
 } // end of GameDBInsuranceCompanyRequirements class
 
 
@@ -41,13 +41,13 @@ public class GameDBInsuranceCompanyReward : DatabaseItem {
     /// The desired type of the entry described.
     /// </summary>
     [XmlElement( "RewardType" )]
-    public InsuranceCompanyReward RewardType { get; private set; }
+    public InsuranceCompanyReward RewardType { get; set; }
     
     /// <summary>
     /// The desired value to assign. 
     /// </summary>
     [XmlElement( "RewardParam" )]
-    public string RewardParam { get; private set; }
+    public string RewardParam { get; set; }
 } // end of GameDBInsuranceCompanyReward class
 
 
@@ -62,12 +62,12 @@ public class GameDBInsuranceCompanyObjective : DatabaseItem
     /// Difficulty description for player.
     /// </summary>
     [XmlElement("Requirement")]
-    public GameDBInsuranceCompanyRequirement Requirement { get; private set; }
+    public GameDBInsuranceCompanyRequirement Requirement { get; set; }
     /// <summary>
     /// Reward granted for meeting the requirement above.
     /// </summary>
     [XmlElement("Reward")]
-    public GameDBInsuranceCompanyReward Reward { get; private set; }
+    public GameDBInsuranceCompanyReward Reward { get; set; }
 } // end of GameDBInsuranceCompanyObjective class
 
 
@@ -81,88 +81,88 @@ public class GameDBInsuranceCompany : DatabaseEntry {
     /// Index to icon texture..s
     /// </summary>
     [XmlElement("IconIndex")]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 
     /// <summary>
     /// Conditions the player has to satisfy for this insurance company.
     /// </summary>
     [XmlArray("Requirements")]
     [XmlArrayItem("Requirement")]
-    public GameDBInsuranceCompanyRequirement[] Requirements { get; private set; }
+    public GameDBInsuranceCompanyRequirement[] Requirements { get; set; }
 
     /// <summary>
     /// Requirement and reward pairs offered by this company.
     /// </summary>
     [XmlArray("Objectives")]
     [XmlArrayItem("Objective")]
-    public GameDBInsuranceCompanyObjective[] Objectives { get; private set; }
+    public GameDBInsuranceCompanyObjective[] Objectives { get; set; }
 
     /// <summary>
     /// Relative weights for spawning patients. Their sum is given by GetOverallSpawnRate.
     /// </summary>
     [XmlArray("PatientSpawnRates")]
     [XmlArrayItem("PatientSpawnRate")]
-    public int[] PatientSpawnRates { get; private set; }
+    public int[] PatientSpawnRates { get; set; }
 
     /// <summary>
     /// Percentage of treatment cost that the company covers.
     /// </summary>
     [XmlElement("CoverCostPercent")]
-    public int CoverCostPercent { get; private set; }
+    public int CoverCostPercent { get; set; }
 
     /// <summary>
     /// When true, the company does not have to be unlocked before it can be used.
     /// </summary>
     [XmlElement("AlwaysAvailable")]
-    public bool AlwaysAvailable { get; private set; }
+    public bool AlwaysAvailable { get; set; }
 
     /// <summary>
     /// Default amount of patients visiting per day.
     /// </summary>
     [XmlElement( "PatientsPerDay" )]
-	public int PatientsPerDay { get; private set; }
+	public int PatientsPerDay { get; set; }
 	
     /// <summary>
     /// Linear factor for amount of patients.
     /// </summary>
 	[XmlElement( "PatientsPerDayIncrease" )]
-	public int PatientsPerDayIncrease { get; private set; }
+	public int PatientsPerDayIncrease { get; set; }
 
     /// <summary>
     /// Immobile patients per day.
     /// </summary>
 	[XmlElement( "ImmobilePerDay" )]
-	public int ImmobilePerDay { get; private set; }
+	public int ImmobilePerDay { get; set; }
 	
     /// <summary>
     /// Immobile patient growth linear factor.
     /// </summary>
 	[XmlElement( "ImmobilePerDayIncrease" )]
-	public int ImmobilePerDayIncrease { get; private set; }
+	public int ImmobilePerDayIncrease { get; set; }
 
     /// <summary>
     /// When unlocked, insurance will add this to numbers of patients per day.
     /// </summary>
     [XmlElement("UnlockedExtraPatientsPerDay")]
-    public int UnlockedExtraPatientsPerDay { get; private set; }
+    public int UnlockedExtraPatientsPerDay { get; set; }
 
     /// <summary>
     /// When unlocked, insurance will add this to numbers of immobile per day.
     /// </summary>
     [XmlElement("UnlockedExtraImmobilePerDay")]
-    public int UnlockedExtraImmobilePerDay { get; private set; }
+    public int UnlockedExtraImmobilePerDay { get; set; }
 
     /// <summary>
     /// Unlock another company (by DatabaseName) after finishing this one.
     /// </summary>
     [XmlElement("UnlockCompany")]
-    public string UnlockCompany { get; private set; }
+    public string UnlockCompany { get; set; }
 
     /// <summary>
     /// Entry is hidden by default so it can't be accessed by button.
     /// </summary>
     [XmlElement("HiddenByDefault")]
-    public bool HiddenByDefault { get; private set; }
+    public bool HiddenByDefault { get; set; }
 
     /// <summary>
     /// Sums all spawn weights, for example 5, 3 and 2 give 10. PatientSpawnRates must not be null,

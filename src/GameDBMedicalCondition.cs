@@ -12,7 +12,7 @@ public class GameDBDiagnosisOccurrence : DatabaseEntry
     /// </summary>
     [XmlElement("OccurrenceRate")]
     public int OccurrenceRate {
-        get; private set;
+        get; set;
     }
 
 } // end of class GameDBDiagnosisOccurrence
@@ -28,20 +28,20 @@ public class GameDBMedicalCondition : DatabaseEntry
     /// Localization ID of the short name.
     /// </summary>
     [XmlElement("AbbreviationLocID")]
-    public string AbbreviationLocID { get; private set;}
+    public string AbbreviationLocID { get; set;}
 
     /// <summary>
     /// Days after the last recovery of the first relapse.
     /// </summary>
     [XmlElement("Duration")]
-    public int Duration { get; private set; }
+    public int Duration { get; set; }
 
     /// <summary>
     /// Symptom properties.
     /// </summary>
     [XmlArray("Symptoms")]
     [XmlArrayItem("GameDBSymptomRules")]
-    public GameDBSymptomRules[] Symptoms { get; private set; }
+    public GameDBSymptomRules[] Symptoms { get; set; }
 
     /// <summary>
     /// Examinations for this condition. GameDBExamination post-load counts its references from this
@@ -49,60 +49,60 @@ public class GameDBMedicalCondition : DatabaseEntry
     /// </summary>
     [XmlArray("Examinations")]
     [XmlArrayItem("ExaminationRef")]
-    public DatabaseEntryRef<GameDBExamination>[] Examinations { get; private set; }
+    public DatabaseEntryRef<GameDBExamination>[] Examinations { get; set; }
 
     /// <summary>
     /// Treatments for this condition. Post-load checks them against the main symptom's treatments.
     /// </summary>
     [XmlArray("Treatments")]
     [XmlArrayItem("TreatmentRef")]
-    public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; private set; }
+    public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; set; }
 
     /// <summary>
     /// When true, the condition is flagged as disabled.
     /// </summary>
     [XmlElement("Disabled")]
-    public bool Disabled { get; private set; }
+    public bool Disabled { get; set; }
 
     /// <summary>
     /// Index of the icon shown for this condition.
     /// </summary>
     [XmlElement("IconIndex")]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
     /// <summary>
     /// Suffix chosen for the walk animation of patients with this condition.
     /// </summary>
     [XmlElement( "WalkAnimSuffix" )]
-    public string WalkAnimSuffix { get; private set; }
+    public string WalkAnimSuffix { get; set; }
 
     /// <summary>
     /// Multiplier applied to patients' walking speed.
     /// </summary>
     [XmlElement("WalkSpeedModifier")]
-    public float WalkSpeedModifier { get; private set; }
+    public float WalkSpeedModifier { get; set; }
 
     /// <summary>
     /// How often we see this medical condition. The higher value is, the more rare diagnosis is.
     /// </summary>
     [XmlElement("OccurrenceRef")]
-    public DatabaseEntryRef<GameDBDiagnosisOccurrence> OccurrenceRef { get; private set; }
+    public DatabaseEntryRef<GameDBDiagnosisOccurrence> OccurrenceRef { get; set; }
     /// <summary>
     /// Department responsible for this condition.
     /// </summary>
     [XmlElement("DepartmentRef")]
-    public DatabaseEntryRef<GameDBDepartment> DepartmentRef { get; private set; }
+    public DatabaseEntryRef<GameDBDepartment> DepartmentRef { get; set; }
     /// <summary>
     /// Amount the insurer pays for this condition.
     /// </summary>
     [XmlElement("InsurancePayment")]
-    public int InsurancePayment { get; private set; }
+    public int InsurancePayment { get; set; }
 
     /// <summary>
     /// Free-form tags; the list may be absent, which HasTag allows for.
     /// </summary>
     [XmlArray("Tags")]
     [XmlArrayItem("Tag")]
-    public string[] Tags { get; private set; }
+    public string[] Tags { get; set; }
 
 
     /// <summary>

@@ -10,24 +10,24 @@ public class GameDBNeed : DatabaseEntry
     /// Procedure carried out to satisfy this need.
     /// </summary>
     [XmlElement("Procedure")]
-    public GameDBProcedure Procedure { get; private set; }
+    public GameDBProcedure Procedure { get; set; }
 
     /// <summary>
     /// Percentage by which the need changes each second.
     /// </summary>
     [XmlElement("ChangePerSecondPercent")]
-    public float ChangePerSecondPercent { get; private set; }
+    public float ChangePerSecondPercent { get; set; }
 
     /// <summary>
     /// Happiness change when this need is satisified.
     /// </summary>
     [XmlElement("SatisfactionModifierSatisfied")]
-    public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierSatisfied { get; private set; }
+    public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierSatisfied { get; set; }
     /// <summary>
     /// Happiness change when this need is in critical level.
     /// </summary>
     [XmlElement("SatisfactionModifierCritical")]
-    public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierCritical { get; private set; }
+    public DatabaseEntryRef<GameDBSatisfactionModifier> SatisfactionModifierCritical { get; set; }
 
 } // end of GameDBNeed class
 
@@ -40,10 +40,10 @@ public class NeedLevel : DatabaseEntry {
     /// Localization ID of the level's name.
     /// </summary>
     [XmlElement("NameLocId")]
-    public string NameLocId { get; private set; }
+    public string NameLocId { get; set; }
     /// <summary>
     /// Localization ID of the level's description.
     /// </summary>
     [XmlElement("DescriptionLocId")]
-    public string DescriptionLocId { get; private set; }
+    public string DescriptionLocId { get; set; }
 }

@@ -9,41 +9,41 @@ public class GameDBNotification : DatabaseEntry {
     /// Localized text of notification.
     /// </summary>
     [XmlElement("TextLocID")]
-    public string TextLocID { get; private set; }
+    public string TextLocID { get; set; }
 
     /// <summary>
     /// Configuration of message to display - console vs. HUD and message color.
     /// </summary>
     [XmlElement("DefaultMessageLevel")]
-    public Solrelix.NotificationLevel DefaultMessageLevel { get; private set; }
+    public Solrelix.NotificationLevel DefaultMessageLevel { get; set; }
 
     /// <summary>
     /// Button 1 dialog definition for notifications that are displayed as popup.
     /// </summary>
     [XmlElement("PopupButtonActionA")]
-    public PopupButtonAction PopupButtonActionA { get; private set; }
+    public PopupButtonAction PopupButtonActionA { get; set; }
     
     /// <summary>
     /// Button 2 dialog definition for notifications that are displayed as popup.
     /// </summary>
     [XmlElement("PopupButtonActionB")]
-    public PopupButtonAction PopupButtonActionB { get; private set; }
+    public PopupButtonAction PopupButtonActionB { get; set; }
     
     /// <summary>
     /// Button 3 dialog definition for notifications that are displayed as popup.
     /// </summary>
     [XmlElement("PopupButtonActionC")]
-    public PopupButtonAction PopupButtonActionC { get; private set; }
+    public PopupButtonAction PopupButtonActionC { get; set; }
 
     /// <summary>
     /// Sound event played with the notification. It is a reference entry and may be left unset.
     /// </summary>
     [XmlElement("SoundEventRef")]
-    public DatabaseEntryRef< GameDBSoundEvent > SoundEventRef { get; private set; }
+    public DatabaseEntryRef< GameDBSoundEvent > SoundEventRef { get; set; }
 
     /// <summary>
     /// Index to icon serving as visual representation.
     /// </summary>
     [XmlElement("IconIndex")]
-    public int IconIndex { get; private set; }
+    public int IconIndex { get; set; }
 }

@@ -3,8 +3,7 @@ using System.Xml.Serialization;
 using GLib;
 
 /// <summary>
-/// Object type definition read from XML; properties have private setters so only deserialization
-/// and OnPostLoad fill them.
+/// Object type definition read from XML; deserialization and OnPostLoad fill its properties.
 /// </summary>
 [XmlRoot]
 public class GameDBObject : DatabaseEntry
@@ -28,269 +27,269 @@ public class GameDBObject : DatabaseEntry
 	}
 
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public string Texture { get; private set; }
+	public string Texture { get; set; }
 
 	[XmlElement]
-	public TextureAtlasLayout TextureAtlasLayout { get; private set; }
+	public TextureAtlasLayout TextureAtlasLayout { get; set; }
 
 	[XmlElement]
-	public SpriteShape SpriteShape { get; private set; }
+	public SpriteShape SpriteShape { get; set; }
 
 	[XmlElement]
-	public int TextureIDNW { get; private set; }
+	public int TextureIDNW { get; set; }
 
 	[XmlElement]
-	public int TextureIDNE { get; private set; }
+	public int TextureIDNE { get; set; }
 
 	[XmlElement]
-	public int TextureIDSE { get; private set; }
+	public int TextureIDSE { get; set; }
 
 	[XmlElement]
-	public int TextureIDSW { get; private set; }
+	public int TextureIDSW { get; set; }
 
 	[XmlElement]
-	public int TextureIDBackNW { get; private set; }
+	public int TextureIDBackNW { get; set; }
 
 	[XmlElement]
-	public int TextureIDBackNE { get; private set; }
+	public int TextureIDBackNE { get; set; }
 
 	[XmlElement]
-	public int TextureIDBackSE { get; private set; }
+	public int TextureIDBackSE { get; set; }
 
 	[XmlElement]
-	public int TextureIDBackSW { get; private set; }
+	public int TextureIDBackSW { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; private set; }
+	public DatabaseEntryRef<GameDBAnimatedModel8DirController> GameDBAnimatedModel8DirControllerRef { get; set; }
 
 	[XmlElement]
-	public ObjectPlacement Placement { get; private set; }
+	public ObjectPlacement Placement { get; set; }
 
 	[XmlElement]
-	public bool PlacedToEdge { get; private set; }
+	public bool PlacedToEdge { get; set; }
 
 	[XmlElement]
-	public bool AttachedToWall { get; private set; }
+	public bool AttachedToWall { get; set; }
 
 	[XmlElement]
-	public bool AttachedToCeiling { get; private set; }
+	public bool AttachedToCeiling { get; set; }
 
 	[XmlElement]
-	public bool NonBlocking { get; private set; }
+	public bool NonBlocking { get; set; }
 
 	[XmlElement]
-	public bool NotInteractable { get; private set; }
+	public bool NotInteractable { get; set; }
 
 	[XmlElement]
-	public float HeightOffset { get; private set; }
+	public float HeightOffset { get; set; }
 
 	[XmlElement]
-	public GameDBAttachmentSlot AttachmentSlot { get; private set; }
+	public GameDBAttachmentSlot AttachmentSlot { get; set; }
 
 	[XmlArray("ConnectedSlots")]
 	[XmlArrayItem("ConnectedSlot")]
-	public GameDBConnectedSlot[] ConnectedSlots { get; private set; }
+	public GameDBConnectedSlot[] ConnectedSlots { get; set; }
 
 	[XmlArray("RequiredObjectsInRoom")]
 	[XmlArrayItem("RequiredObject")]
-	public GameDBRequiredObject[] RequiredObjectsInRoom { get; private set; }
+	public GameDBRequiredObject[] RequiredObjectsInRoom { get; set; }
 
 	[XmlElement]
-	public bool AttachedToObject { get; private set; }
+	public bool AttachedToObject { get; set; }
 
 	[XmlElement]
-	public bool PartOfCompositeObject { get; private set; }
+	public bool PartOfCompositeObject { get; set; }
 
 	[XmlElement]
-	public bool AllowsObjectsOnWallsAbove { get; private set; }
+	public bool AllowsObjectsOnWallsAbove { get; set; }
 
 	[XmlElement]
-	public bool BlockedAboveOtherObjects { get; private set; }
+	public bool BlockedAboveOtherObjects { get; set; }
 
 	[XmlArray("AccessPositions")]
 	[XmlArrayItem("AccessPosition")]
-	public Vector2i[] AccessPositions { get; private set; }
+	public Vector2i[] AccessPositions { get; set; }
 
 	[XmlElement]
-	public bool AccessPositionsHaveToBeFree { get; private set; }
+	public bool AccessPositionsHaveToBeFree { get; set; }
 
 	[XmlElement]
-	public string UseDirection { get; private set; }
+	public string UseDirection { get; set; }
 
 	[XmlElement]
-	public float UseOffsetXNW { get; private set; }
+	public float UseOffsetXNW { get; set; }
 
 	[XmlElement]
-	public float UseOffsetYNW { get; private set; }
+	public float UseOffsetYNW { get; set; }
 
 	[XmlElement]
-	public float UseOffsetXNE { get; private set; }
+	public float UseOffsetXNE { get; set; }
 
 	[XmlElement]
-	public float UseOffsetYNE { get; private set; }
+	public float UseOffsetYNE { get; set; }
 
 	[XmlElement]
-	public float UseOffsetXSE { get; private set; }
+	public float UseOffsetXSE { get; set; }
 
 	[XmlElement]
-	public float UseOffsetYSE { get; private set; }
+	public float UseOffsetYSE { get; set; }
 
 	[XmlElement]
-	public float UseOffsetXSW { get; private set; }
+	public float UseOffsetXSW { get; set; }
 
 	[XmlElement]
-	public float UseOffsetYSW { get; private set; }
+	public float UseOffsetYSW { get; set; }
 
 	[XmlElement]
-	public string AttachedCharacterDirection { get; private set; }
+	public string AttachedCharacterDirection { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetXNW { get; private set; }
+	public float AttachedCharacterOffsetXNW { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetYNW { get; private set; }
+	public float AttachedCharacterOffsetYNW { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetXNE { get; private set; }
+	public float AttachedCharacterOffsetXNE { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetYNE { get; private set; }
+	public float AttachedCharacterOffsetYNE { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetXSE { get; private set; }
+	public float AttachedCharacterOffsetXSE { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetYSE { get; private set; }
+	public float AttachedCharacterOffsetYSE { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetXSW { get; private set; }
+	public float AttachedCharacterOffsetXSW { get; set; }
 
 	[XmlElement]
-	public float AttachedCharacterOffsetYSW { get; private set; }
+	public float AttachedCharacterOffsetYSW { get; set; }
 
 	[XmlElement]
-	public Direction AttachedToCharacterDirection { get; private set; }
+	public Direction AttachedToCharacterDirection { get; set; }
 
 	[XmlElement]
-	public float AttachedToCharacterOffsetX { get; private set; }
+	public float AttachedToCharacterOffsetX { get; set; }
 
 	[XmlElement]
-	public float AttachedToCharacterOffsetY { get; private set; }
+	public float AttachedToCharacterOffsetY { get; set; }
 
 	[XmlArray("UseAnimationsStart")]
 	[XmlArrayItem("Animation")]
-	public string[] DefaultUseStartAnimations { get; private set; }
+	public string[] DefaultUseStartAnimations { get; set; }
 
 	[XmlArray("UseAnimations")]
 	[XmlArrayItem("Animation")]
-	public string[] DefaultUseAnimations { get; private set; }
+	public string[] DefaultUseAnimations { get; set; }
 
 	[XmlArray("UseAnimationsEnd")]
 	[XmlArrayItem("Animation")]
-	public string[] DefaultUseEndAnimations { get; private set; }
+	public string[] DefaultUseEndAnimations { get; set; }
 
 	[XmlElement]
-	public AnimationSetup AnimationSetupSitting { get; private set; }
+	public AnimationSetup AnimationSetupSitting { get; set; }
 
 	[XmlElement]
-	public string CallbackMessageName { get; private set; }
+	public string CallbackMessageName { get; set; }
 
 	[XmlArray("Tags")]
 	[XmlArrayItem("Tag")]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 
 	[XmlElement]
-	public int AnimationFramesNW { get; private set; }
+	public int AnimationFramesNW { get; set; }
 
 	[XmlElement]
-	public int AnimationFramesNE { get; private set; }
+	public int AnimationFramesNE { get; set; }
 
 	[XmlElement]
-	public int AnimationFramesSE { get; private set; }
+	public int AnimationFramesSE { get; set; }
 
 	[XmlElement]
-	public int AnimationFramesSW { get; private set; }
+	public int AnimationFramesSW { get; set; }
 
 	[XmlElement]
-	public bool AnimationOnlyForceFrame { get; private set; }
+	public bool AnimationOnlyForceFrame { get; set; }
 
 	[XmlElement]
-	public bool RequiresMaintenance { get; private set; }
+	public bool RequiresMaintenance { get; set; }
 
 	[XmlElement]
-	public int Durability { get; private set; }
+	public int Durability { get; set; }
 
 	[XmlElement]
-	public int LightLevelRed { get; private set; }
+	public int LightLevelRed { get; set; }
 
 	[XmlElement]
-	public int LightLevelGreen { get; private set; }
+	public int LightLevelGreen { get; set; }
 
 	[XmlElement]
-	public int LightLevelBlue { get; private set; }
+	public int LightLevelBlue { get; set; }
 
 	[XmlElement]
-	public int LightRange { get; private set; }
+	public int LightRange { get; set; }
 
 	[XmlElement]
-	public bool LightIsDirectional { get; private set; }
+	public bool LightIsDirectional { get; set; }
 
 	[XmlElement]
-	public bool LightAutomatic { get; private set; }
+	public bool LightAutomatic { get; set; }
 
 	[XmlElement]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseStartRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseStartRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseLoopRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseLoopRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseEndRef { get; private set; }
+	public DatabaseEntryRef<GameDBSoundEvent> SoundEventUseEndRef { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; private set; }
+	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; set; }
 
 	[XmlElement]
-	public bool IsWall { get; private set; }
+	public bool IsWall { get; set; }
 
 	[XmlElement]
-	public bool NeverChunked { get; private set; }
+	public bool NeverChunked { get; set; }
 
 	[XmlElement]
-	public bool Sliding { get; private set; }
+	public bool Sliding { get; set; }
 
 	[XmlElement]
-	public float Scale { get; private set; }
+	public float Scale { get; set; }
 
 	[XmlElement]
-	public int MinWallDistance { get; private set; }
+	public int MinWallDistance { get; set; }
 
 	[XmlElement]
-	public int LensflareID { get; private set; }
+	public int LensflareID { get; set; }
 
 	[XmlElement]
-	public float LensflareHeightOffset { get; private set; }
+	public float LensflareHeightOffset { get; set; }
 
 	[XmlElement]
-	public float OffsetZNW { get; private set; }
+	public float OffsetZNW { get; set; }
 
 	[XmlElement]
-	public float OffsetZNE { get; private set; }
+	public float OffsetZNE { get; set; }
 
 	[XmlElement]
-	public float OffsetZSE { get; private set; }
+	public float OffsetZSE { get; set; }
 
 	[XmlElement]
-	public float OffsetZSW { get; private set; }
+	public float OffsetZSW { get; set; }
 
 	/// <summary>
 	/// Returns false when the entry has no Tags element; matching is exact and case-sensitive.

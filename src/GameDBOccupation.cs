@@ -12,45 +12,45 @@ public class GameDBOccupation : DatabaseEntry
 
 	[XmlArray("IncompatibleBodyTypes")]
 	[XmlArrayItem("BodyTypeRef")]
-	public DatabaseEntryRef<GameDBBodyType>[] IncompatibleBodyTypes { get; private set; }
+	public DatabaseEntryRef<GameDBBodyType>[] IncompatibleBodyTypes { get; set; }
 
 	[XmlArray("IncompatibleAgeCategories")]
 	[XmlArrayItem("AgeCategoryRef")]
-	public DatabaseEntryRef<GameDBAgeCategory>[] IncompatibleAgeCategories { get; private set; }
+	public DatabaseEntryRef<GameDBAgeCategory>[] IncompatibleAgeCategories { get; set; }
 
 	[XmlArray("CompatibleClothingStyles")]
 	[XmlArrayItem("ClothingStyleRef")]
-	public DatabaseEntryRef<GameDBClothingStyle>[] CompatibleClothingStyles { get; private set; }
+	public DatabaseEntryRef<GameDBClothingStyle>[] CompatibleClothingStyles { get; set; }
 
 	[XmlArray("IncompatibleClothingStyles")]
 	[XmlArrayItem("ClothingStyleRef")]
-	public DatabaseEntryRef<GameDBClothingStyle>[] IncompatibleClothingStyles { get; private set; }
+	public DatabaseEntryRef<GameDBClothingStyle>[] IncompatibleClothingStyles { get; set; }
 
 	[XmlElement]
-	public bool CanBeGenerated { get; private set; }
+	public bool CanBeGenerated { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBGender> PreferredGender { get; private set; }
+	public DatabaseEntryRef<GameDBGender> PreferredGender { get; set; }
 
 	/// <summary>
 	/// Chance, by its name a percentage, that PreferredGender is chosen.
 	/// </summary>
 	[XmlElement]
-	public int PreferredGenderProbability { get; private set; }
+	public int PreferredGenderProbability { get; set; }
 
 	[XmlElement]
-	public int SalaryBase { get; private set; }
+	public int SalaryBase { get; set; }
 
 	[XmlElement]
-	public int SalaryPerLevel { get; private set; }
+	public int SalaryPerLevel { get; set; }
 
 	/// <summary>
 	/// The hired-extra minimum and maximum bound a per-level range; nothing here checks that the
 	/// minimum is not above the maximum.
 	/// </summary>
 	[XmlElement]
-	public int SalaryHiredExtraPerLevelMin { get; private set; }
+	public int SalaryHiredExtraPerLevelMin { get; set; }
 
 	[XmlElement]
-	public int SalaryHiredExtraPerLevelMax { get; private set; }
+	public int SalaryHiredExtraPerLevelMax { get; set; }
 }

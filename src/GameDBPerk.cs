@@ -11,20 +11,20 @@ public class GameDBPerk : DatabaseEntry
 	}
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> ModifiedSkill { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> ModifiedSkill { get; set; }
 
 	/// <summary>
 	/// Amount applied to ModifiedSkill; may be negative.
 	/// </summary>
 	[XmlElement]
-	public int ModifiedSkillValue { get; private set; }
+	public int ModifiedSkillValue { get; set; }
 
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public bool HiddenByDefault { get; private set; }
+	public bool HiddenByDefault { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 }

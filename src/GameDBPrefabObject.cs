@@ -12,50 +12,50 @@ public class GameDBPrefabObject : DatabaseEntry
 	}
 
 	[XmlElement]
-	public string AbbreviationLocID { get; private set; }
+	public string AbbreviationLocID { get; set; }
 
 	[XmlElement]
-	public string PrefabNW { get; private set; }
+	public string PrefabNW { get; set; }
 
 	[XmlElement]
-	public string PrefabNE { get; private set; }
+	public string PrefabNE { get; set; }
 
 	[XmlElement]
-	public string PrefabSW { get; private set; }
+	public string PrefabSW { get; set; }
 
 	[XmlElement]
-	public string PrefabSE { get; private set; }
+	public string PrefabSE { get; set; }
 
 	[XmlElement]
-	public int Cost { get; private set; }
+	public int Cost { get; set; }
 
 	[XmlElement]
-	public int IconIndex { get; private set; }
+	public int IconIndex { get; set; }
 
 	[XmlElement]
-	public string IconFile { get; private set; }
+	public string IconFile { get; set; }
 
 	[XmlElement]
-	public bool AllFloors { get; private set; }
+	public bool AllFloors { get; set; }
 
 	[XmlArray("Tags")]
 	[XmlArrayItem("Tag")]
-	public string[] Tags { get; private set; }
+	public string[] Tags { get; set; }
 
 	[XmlElement]
-	public bool LayerFloors { get; private set; }
+	public bool LayerFloors { get; set; }
 
 	[XmlElement]
-	public bool LayerWalls { get; private set; }
+	public bool LayerWalls { get; set; }
 
 	[XmlElement]
-	public bool LayerDoors { get; private set; }
+	public bool LayerDoors { get; set; }
 
 	[XmlElement]
-	public bool LayerObjects { get; private set; }
+	public bool LayerObjects { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; private set; }
+	public DatabaseEntryRef<GameDBColorSet> ColorSetRef { get; set; }
 
 	public bool HasTag(string tag)
 	{

@@ -36,7 +36,7 @@ public class GameDBProcedure : DatabaseEntry
 	/// Number of employees needed for the procedure.
 	/// </summary>
 	[XmlElement]
-	public int RequiredIndistinctEmployeeCount { get; private set; }
+	public int RequiredIndistinctEmployeeCount { get; set; }
 
 	/// <summary>
 	/// Skills needed to prescribe, kept separate from the doctor and nurse qualification lists
@@ -44,7 +44,7 @@ public class GameDBProcedure : DatabaseEntry
 	/// </summary>
 	[XmlArray("RequiredSkillsToPrescribe")]
 	[XmlArrayItem("SkillRef")]
-	public DatabaseEntryRef<GameDBSkill>[] RequiredSkillsToPrescribe { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>[] RequiredSkillsToPrescribe { get; set; }
 
 	/// <summary>
 	/// The XML list element is RequiredDoctorQualificationList while the property drops "List";
@@ -52,83 +52,83 @@ public class GameDBProcedure : DatabaseEntry
 	/// </summary>
 	[XmlArray("RequiredDoctorQualificationList")]
 	[XmlArrayItem("SkillRef")]
-	public DatabaseEntryRef<GameDBSkill>[] RequiredDoctorQualifications { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>[] RequiredDoctorQualifications { get; set; }
 
 	[XmlArray("RequiredDoctorRoles")]
 	[XmlArrayItem("RoleRef")]
-	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredDoctorRoles { get; private set; }
+	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredDoctorRoles { get; set; }
 
 	[XmlArray("RequiredNurseQualificationList")]
 	[XmlArrayItem("SkillRef")]
-	public DatabaseEntryRef<GameDBSkill>[] RequiredNurseQualifications { get; private set; }
+	public DatabaseEntryRef<GameDBSkill>[] RequiredNurseQualifications { get; set; }
 
 	[XmlArray("RequiredNurseRoles")]
 	[XmlArrayItem("RoleRef")]
-	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredNurseRoles { get; private set; }
+	public DatabaseEntryRef<GameDBEmployeeRole>[] RequiredNurseRoles { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBSkill> RequiredStatLabQualificationRef { get; private set; }
+	public DatabaseEntryRef<GameDBSkill> RequiredStatLabQualificationRef { get; set; }
 
 	/// <summary>
 	/// Each entry names equipment by tag, so any object carrying that tag qualifies.
 	/// </summary>
 	[XmlArray("RequiredEquipmentList")]
 	[XmlArrayItem("RequiredEquipment")]
-	public RequiredEquipment[] RequiredEquipment { get; private set; }
+	public RequiredEquipment[] RequiredEquipment { get; set; }
 
 	[XmlArray("RequiredRoomTypeList")]
 	[XmlArrayItem("RequiredRoomTypeRef")]
-	public DatabaseEntryRef<GameDBRoomType>[] RequiredRoomTypes { get; private set; }
+	public DatabaseEntryRef<GameDBRoomType>[] RequiredRoomTypes { get; set; }
 
 	/// <summary>
 	/// Lets the procedure take place without a room from RequiredRoomTypes.
 	/// </summary>
 	[XmlElement]
-	public bool AllowedOutsideOfRoom { get; private set; }
+	public bool AllowedOutsideOfRoom { get; set; }
 
 	[XmlElement]
-	public string ProcedureScript { get; private set; }
+	public string ProcedureScript { get; set; }
 
 	[XmlElement]
-	public int Priority { get; private set; }
+	public int Priority { get; set; }
 
 	[XmlElement]
-	public int AnimationFrame { get; private set; }
+	public int AnimationFrame { get; set; }
 
 	[XmlElement]
-	public AnimationSetup AnimationSetupLying { get; private set; }
+	public AnimationSetup AnimationSetupLying { get; set; }
 
 	[XmlElement]
-	public AnimationSetup AnimationSetupSitting { get; private set; }
+	public AnimationSetup AnimationSetupSitting { get; set; }
 
 	[XmlElement]
-	public bool Biohazard { get; private set; }
+	public bool Biohazard { get; set; }
 
 	[XmlElement]
-	public bool BottomProcedure { get; private set; }
+	public bool BottomProcedure { get; set; }
 
 	/// <summary>
 	/// Each complication is rolled independently with its own probability.
 	/// </summary>
 	[XmlArray("Complications")]
 	[XmlArrayItem("Complication")]
-	public GameDBProcedureComplication[] Complications { get; private set; }
+	public GameDBProcedureComplication[] Complications { get; set; }
 
 	[XmlElement]
-	public DatabaseEntryRef<GameDBDepartment> DetachedDepartmentRef { get; private set; }
+	public DatabaseEntryRef<GameDBDepartment> DetachedDepartmentRef { get; set; }
 
 	/// <summary>
 	/// Where each surgical staff role stands at the bed.
 	/// </summary>
 	[XmlElement]
-	public BedPositionsStaff BedPositionsStaff { get; private set; }
+	public BedPositionsStaff BedPositionsStaff { get; set; }
 
 	[XmlElement]
-	public bool ReplacementSurgery { get; private set; }
+	public bool ReplacementSurgery { get; set; }
 
 	[XmlElement]
-	public string SpeechBubbleRefPlease { get; private set; }
+	public string SpeechBubbleRefPlease { get; set; }
 
 	[XmlElement]
-	public string SpeechBubbleRefUse { get; private set; }
+	public string SpeechBubbleRefUse { get; set; }
 }

@@ -13,9 +13,9 @@ public class GameDBProcedureCollapseTreatment : DatabaseItem
 
 	[XmlArray("Treatments")]
 	[XmlArrayItem("TreatmentRef")]
-	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; private set; }
+	public DatabaseEntryRef<GameDBTreatment>[] Treatments { get; set; }
 
 	[XmlArray("HospitalizationLevels")]
 	[XmlArrayItem("HospitalizationLevel")]
-	public HospitalizationLevel[] Hospitalizations { get; private set; }
+	public HospitalizationLevel[] Hospitalizations { get; set; }
 }

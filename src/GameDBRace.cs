@@ -15,53 +15,53 @@ public class GameDBRace : DatabaseEntry
 	/// above max.
 	/// </summary>
 	[XmlElement]
-	public float SkinHueMin { get; private set; }
+	public float SkinHueMin { get; set; }
 
 	[XmlElement]
-	public float SkinHueMax { get; private set; }
+	public float SkinHueMax { get; set; }
 
 	[XmlElement]
-	public float SkinSaturationMin { get; private set; }
+	public float SkinSaturationMin { get; set; }
 
 	[XmlElement]
-	public float SkinSaturationMax { get; private set; }
+	public float SkinSaturationMax { get; set; }
 
 	[XmlElement]
-	public float SkinValueMin { get; private set; }
+	public float SkinValueMin { get; set; }
 
 	[XmlElement]
-	public float SkinValueMax { get; private set; }
+	public float SkinValueMax { get; set; }
 
 	[XmlElement]
-	public float HairHueMin { get; private set; }
+	public float HairHueMin { get; set; }
 
 	[XmlElement]
-	public float HairHueMax { get; private set; }
+	public float HairHueMax { get; set; }
 
 	[XmlElement]
-	public float HairSaturationMin { get; private set; }
+	public float HairSaturationMin { get; set; }
 
 	[XmlElement]
-	public float HairSaturationMax { get; private set; }
+	public float HairSaturationMax { get; set; }
 
 	[XmlElement]
-	public float HairValueMin { get; private set; }
+	public float HairValueMin { get; set; }
 
 	[XmlElement]
-	public float HairValueMax { get; private set; }
+	public float HairValueMax { get; set; }
 
 	/// <summary>
 	/// Hair and eye indices are integer bounds; whether the max is inclusive depends on the caller.
 	/// </summary>
 	[XmlElement]
-	public int HairIndexMin { get; private set; }
+	public int HairIndexMin { get; set; }
 
 	[XmlElement]
-	public int HairIndexMax { get; private set; }
+	public int HairIndexMax { get; set; }
 
 	[XmlElement]
-	public int EyeIndexMin { get; private set; }
+	public int EyeIndexMin { get; set; }
 
 	[XmlElement]
-	public int EyeIndexMax { get; private set; }
+	public int EyeIndexMax { get; set; }
 }

@@ -9,26 +9,26 @@ public class GameDBAttachmentSlot : DatabaseItem {
     /// Optional diagonal offset of attachment.
     /// </summary>
     [XmlElement("HeightOffset")]
-    public float HeightOffset { get; private set; }
+    public float HeightOffset { get; set; }
     
     /// <summary>
     /// Optional depthwise offset of attachment.
     /// </summary>
     [XmlElement("DepthOffset")]
-    public float DepthOffset { get; private set; }
+    public float DepthOffset { get; set; }
     
     /// <summary>
     /// Tags that are allowed to be attached to this slot.
     /// </summary>
     [XmlArray("AllowedTags")]
     [XmlArrayItem("Tag")]
-    public string[] AllowedTags { get; private set; }
+    public string[] AllowedTags { get; set; }
 
     /// <summary>
     /// When true, an attachment in this slot takes the slot's orientation.
     /// </summary>
     [XmlElement("ForcesAttachmentOrientation")]
-    public bool ForcesAttachmentOrientation { get; private set; }
+    public bool ForcesAttachmentOrientation { get; set; }
 } // end of GameDBAttachmentSlot class
 
 
@@ -41,38 +41,38 @@ public class GameDBConnectedSlot : DatabaseItem {
     /// Relative position of slot - this is rotated by furniture orientation.
     /// </summary>
     [XmlElement("PositionX")]
-    public int PositionX { get; private set; }
+    public int PositionX { get; set; }
 
     /// <summary>
     /// Relative position of slot - this is rotated by furniture orientation.
     /// </summary>
     [XmlElement("PositionY")]
-    public int PositionY { get; private set; }
+    public int PositionY { get; set; }
 
     /// <summary>
     /// Tags that are allowed to be attached to this slot.
     /// </summary>
     [XmlArray("AllowedTags")]
     [XmlArrayItem("Tag")]
-    public string[] AllowedTags { get; private set; }
+    public string[] AllowedTags { get; set; }
 
     /// <summary>
     /// Direction kept as raw text; it is not parsed in this class.
     /// </summary>
     [XmlElement("ForcedDirection")]
-    public string ForcedDirection { get; private set; }
+    public string ForcedDirection { get; set; }
 
     /// <summary>
     /// The room tag to use - will be added to every tile on that level.
     /// </summary>
     [XmlElement("RoomTag")]
-    public string RoomTag { get; private set; }
+    public string RoomTag { get; set; }
 
     /// <summary>
     /// Is connected slot required (if at least of of these is not satisfied, the room is not buildable?).
     /// </summary>
     [XmlElement("Required")]
-    public bool Required { get; private set; }
+    public bool Required { get; set; }
 } // end of GameDBConnectedSlot class
 
 
@@ -85,17 +85,17 @@ public class GameDBRequiredObject : DatabaseItem {
     /// Tag that is checked on other tiles.
     /// </summary>
     [XmlElement("Tag")]
-    public string Tag { get; private set; }
+    public string Tag { get; set; }
 
     /// <summary>
     /// Maximal distance in tiles from within this tile must be such object.
     /// </summary>
     [XmlElement("MaxDistance")]
-    public int MaxDistance { get; private set; }
+    public int MaxDistance { get; set; }
 
     /// <summary>
     /// Only objects of this type are to be considered also outside of this room (in adjacent rooms).
     /// </summary>
     [XmlElement("RoomTag")]
-    public string RoomTag { get; private set; }
+    public string RoomTag { get; set; }
 } // end of GameDBRequiredObject class

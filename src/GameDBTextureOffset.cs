@@ -5,10 +5,10 @@ using GLib;
 public sealed class GameDBTextureOffset : DatabaseItem	 
 {
 	[XmlElement]
-	public string SliceID { get; private set; }
+	public string SliceID { get; set; }
 	
 	[XmlElement]
-	public int TextureID { get; private set; }
+	public int TextureID { get; set; }
 
 	public GameDBTextureOffset()
 	{

@@ -3,12 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using GLib;
 
-public enum LogisticsUIControllerMode
-{
-    ACTIVE_DEPARTMENT,
-    BY_SPECIALIZATION
-};
-
 public class LogisticsUIController : MonoBehaviour
 {
     public GameObject m_prefabLogisticsWorkspacePanel;

@@ -1,5 +1,4 @@
 using System;
-using CM.UIComponents;
 using GLib;
 using Solrelix;
 using UnityEngine;

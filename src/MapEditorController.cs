@@ -335,7 +335,7 @@ public class MapEditorController :  MonoBehaviour{
 	/// <summary>
 	/// Object-placing states refresh the object palette so it matches the newly selected entry.
 	/// </summary>
-	public void SetState(MapEditorState state, String currentObjectDatabaseID)
+	public void SetState(MapEditorState state, String currentObjectDatabaseID = "")
 	{
 		m_mapEditorState = state;
 		m_currentObjectDatabaseID = currentObjectDatabaseID;
@@ -369,7 +369,7 @@ public class MapEditorController :  MonoBehaviour{
 				// a tile takes paint only when its outdoor state matches the floor type's Outdoors
 				// flag and the tile is not forbidden.
 				if ((f.m_floorIndex == Hospital.Instance.m_floors.Count - 1 && f.IsRoof(new Vector2i(x, y))) ||
-					(f.m_floorIndex < Hospital.Instance.m_floors.Count - 1 && floorType.Outdoors == f.IsOutdoors(new Vector2i(x, y)) && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN)) {
+					(f.m_floorIndex < Hospital.Instance.m_floors.Count - 1 && floorType.Outdoors == f.IsOutdoors(new Vector2i(x, y)) && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED)) {
 					// Sequential variations cycle through the texture variations. A tile of the
 					// same type moves to its current variation plus one, wrapping at
 					// TextureVariations: with 4 variations, variation 3 becomes 0. A tile of a new
@@ -439,7 +439,7 @@ public class MapEditorController :  MonoBehaviour{
 		for (int x = safeStart.m_x; x <= safeEnd.m_x; x++) {
 			for (int y = safeStart.m_y; y <= safeEnd.m_y; y++) {
 				if ((f.m_floorIndex == Hospital.Instance.m_floors.Count - 1 && f.IsRoof(new Vector2i(x, y))) ||
-					(f.m_floorIndex < Hospital.Instance.m_floors.Count - 1 && floorType.Outdoors == f.IsOutdoors(new Vector2i(x, y)) && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN)) {
+					(f.m_floorIndex < Hospital.Instance.m_floors.Count - 1 && floorType.Outdoors == f.IsOutdoors(new Vector2i(x, y)) && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED)) {
 					if (f.m_mapPersistentData.m_tiles[x,y].FloorType != floorType) {
 						cost++;
 					}
@@ -462,7 +462,7 @@ public class MapEditorController :  MonoBehaviour{
             for (int y = safeStart.m_y; y <= safeEnd.m_y; y++) {
                 // Forbidden tiles keep their access rights. Any room on a changed tile is marked
                 // dirty so ValidateRooms re-evaluates it.
-                if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+                if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
                     f.m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x,y] = accessRights;
                     if (f.m_roomTiles[x,y] != null)
                         f.m_roomTiles[x,y].m_dirty = true;
@@ -770,8 +770,8 @@ public class MapEditorController :  MonoBehaviour{
 		for (int x = safeSelection.m_start.m_x; x <= safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y; y <= safeSelection.m_end.m_y; y++) {
 				// Tiles that are already foundation, or forbidden, are skipped and not charged.
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FOUNDATION && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
-					f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.STATE_FOUNDATION;
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.FOUNDATIONS && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
+					f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.FOUNDATIONS;
 			
 					if (f.m_mapPersistentData.m_tiles[x,y].FloorType != wallType) {
 						cost ++;
@@ -819,7 +819,7 @@ public class MapEditorController :  MonoBehaviour{
 		int cost = 0;
 		for (int x = safeSelection.m_start.m_x; x <= safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y; y <= safeSelection.m_end.m_y; y++) {
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FOUNDATION && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.FOUNDATIONS && f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
 					
 			
 					if (f.m_mapPersistentData.m_tiles[x,y].FloorType != wallType) {
@@ -869,7 +869,7 @@ public class MapEditorController :  MonoBehaviour{
 	
 		for (int x = safeSelection.m_start.m_x; x <= safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y; y <= safeSelection.m_end.m_y; y++) {
-				f.m_mapPersistentData.m_foundationsLayer.m_foundations[x, y] = locked ? FoundationsLayer.STATE_FORBIDDEN : FoundationsLayer.STATE_NONFOUNDATION;
+				f.m_mapPersistentData.m_foundationsLayer.m_foundations[x, y] = locked ? FoundationsLayer.LOCKED : FoundationsLayer.OUTDOORS;
 			}
 		}
 		f.UpdateStaticNavigationData();
@@ -892,8 +892,8 @@ public class MapEditorController :  MonoBehaviour{
 
 		for (int x = start.m_x; x < end.m_x; x++) {
 			for (int y = start.m_y; y < end.m_y; y++) {
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_FOUNDATION) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.STATE_EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.STATE_FORBIDDEN) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.FOUNDATIONS) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.LOCKED) {
 						if (f.m_mapPersistentData.m_tileWalls[x+1,y].m_wallSE == null) {
 							f.SetWallSE (new Vector2i(x+1,y), wallType, MapEditorUIController.Instance.m_materialColorWalls);
 							f.SetWallSEOpposite (new Vector2i(x+1,y), wallType, MapEditorUIController.Instance.m_materialColorWalls);
@@ -902,8 +902,8 @@ public class MapEditorController :  MonoBehaviour{
 						}
 					}
 				}
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_FOUNDATION) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.STATE_EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.STATE_FORBIDDEN) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.FOUNDATIONS) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.LOCKED) {
 						if (f.m_mapPersistentData.m_tileWalls[x,y].m_wallSE == null) {
 							f.SetWallSE (new Vector2i(x,y), wallType, MapEditorUIController.Instance.m_materialColorWalls);
 							f.SetWallSEOpposite (new Vector2i(x,y), wallType, MapEditorUIController.Instance.m_materialColorWalls);
@@ -912,8 +912,8 @@ public class MapEditorController :  MonoBehaviour{
 					}
 				}
 
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_FOUNDATION) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.STATE_EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.STATE_FORBIDDEN) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.FOUNDATIONS) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.LOCKED) {
 						if (f.m_mapPersistentData.m_tileWalls[x,y+1].m_wallSW == null) {
 							f.SetWallSW (new Vector2i(x,y+1), wallType, MapEditorUIController.Instance.m_materialColorWalls);
 							f.SetWallSWOpposite (new Vector2i(x,y+1), wallType, MapEditorUIController.Instance.m_materialColorWalls);
@@ -921,8 +921,8 @@ public class MapEditorController :  MonoBehaviour{
 						}
 					}
 				}
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_FOUNDATION) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.STATE_EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.STATE_FORBIDDEN) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.FOUNDATIONS) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.EDGE || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.LOCKED) {
 						if (f.m_mapPersistentData.m_tileWalls[x,y].m_wallSW == null) {
 							f.SetWallSW (new Vector2i(x,y), wallType, MapEditorUIController.Instance.m_materialColorWalls);
 							f.SetWallSWOpposite (new Vector2i(x,y), wallType, MapEditorUIController.Instance.m_materialColorWalls);
@@ -956,27 +956,27 @@ public class MapEditorController :  MonoBehaviour{
 		for (int x = safeSelection.m_start.m_x; x < safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y; y < safeSelection.m_end.m_y; y++) {
 
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_EDGE) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.STATE_EDGE) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.EDGE) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x+1,y] == FoundationsLayer.EDGE) {
 						f.SetWallSE (new Vector2i(x+1,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 						f.SetWallSEOpposite (new Vector2i(x+1,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 					}
 				}
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_EDGE) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.STATE_EDGE) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.EDGE) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x-1,y] == FoundationsLayer.EDGE) {
 						f.SetWallSE (new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 						f.SetWallSEOpposite (new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 					}
 				}
 
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_EDGE) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.STATE_EDGE) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.EDGE) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y+1] == FoundationsLayer.EDGE) {
 						f.SetWallSW (new Vector2i(x,y+1), null, MapEditorUIController.Instance.m_materialColorWalls);
 						f.SetWallSWOpposite (new Vector2i(x,y+1), null, MapEditorUIController.Instance.m_materialColorWalls);
 					}
 				}
-				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.STATE_EDGE) {
-					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.STATE_NONFOUNDATION || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.STATE_EDGE) {
+				if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] == FoundationsLayer.EDGE) {
+					if (f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.OUTDOORS || f.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y-1] == FoundationsLayer.EDGE) {
 						f.SetWallSW (new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 						f.SetWallSWOpposite (new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 					}
@@ -1005,11 +1005,11 @@ public class MapEditorController :  MonoBehaviour{
 				
 				
 				if (IsNeighbouringFoundations(floor.m_mapPersistentData.m_foundationsLayer.m_foundations, new Vector2i(x,y), floor) && floor.m_mapPersistentData.m_tiles[x,y].FloorType.Outdoors &&
-					floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_EDGE) {
+					floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.EDGE) {
 					// The edge state is recorded only on floor 0. Other floors get only the tile
 					// type.
 					if (floor.m_floorIndex == 0) {
-					floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.STATE_EDGE;
+					floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.EDGE;
 					}
 			
 					if (floor.m_mapPersistentData.m_tiles[x,y].FloorType != floorTypeEdge) {
@@ -1036,7 +1036,7 @@ public class MapEditorController :  MonoBehaviour{
 				
 				if ((x == safeSelection.m_start.m_x - 1  || x == safeSelection.m_end.m_x + 1 || y == safeSelection.m_start.m_y - 1 || y == safeSelection.m_end.m_y + 1)) {
 					if (floor.m_mapPersistentData.m_tiles[x,y].FloorType.Outdoors &&
-						floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_EDGE) {
+						floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.EDGE) {
 						if (floor.m_mapPersistentData.m_tiles[x,y].FloorType != floorTypeEdge) {
 							cost ++;
 						}
@@ -1088,7 +1088,7 @@ public class MapEditorController :  MonoBehaviour{
 		} else {
 		for (int x = safeSelection.m_start.m_x; x <= safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y; y <= safeSelection.m_end.m_y; y++) {
-					if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+					if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
 						floor.RemoveAllObjects(new Vector2i(x,y));
 					}
 				}
@@ -1119,7 +1119,7 @@ public class MapEditorController :  MonoBehaviour{
 	
 		for (int x = safeSelection.m_start.m_x; x <= safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y; y <= safeSelection.m_end.m_y; y++) {
-				if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+				if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
 					floor.RemoveAllObjects(new Vector2i(x,y));
 					if (destroyFoundationsAndRooms) {
 						if (isGroundFloor) {
@@ -1128,7 +1128,7 @@ public class MapEditorController :  MonoBehaviour{
 							bool aboveThisTileIsIndoor = ! Hospital.Instance.m_floors[floor.m_floorIndex-1].IsOutdoors(new Vector2i(x, y));
 							floor.SetTile(new Vector2i(x,y), aboveThisTileIsIndoor ? road : none, UnityEngine.Color.black);
 						}
-						floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.STATE_NONFOUNDATION;
+						floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.OUTDOORS;
 					}	
 				}
 			}
@@ -1145,9 +1145,9 @@ public class MapEditorController :  MonoBehaviour{
 			Range2i safeRangeSmallerBy1 = this.GetSafeRange(safeRange.m_start, safeRange.m_end);
 			for (int x = safeRangeSmallerBy1.m_start.m_x; x <= safeRangeSmallerBy1.m_end.m_x; x++) {
 				for (int y = safeRangeSmallerBy1.m_start.m_y; y <= safeRangeSmallerBy1.m_end.m_y; y++) {
-					if (isGroundFloor && floor.m_mapPersistentData.m_tiles[x,y].FloorType == middle && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+					if (isGroundFloor && floor.m_mapPersistentData.m_tiles[x,y].FloorType == middle && floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
 						floor.SetTile(new Vector2i(x,y), grass, UnityEngine.Color.black);
-						floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.STATE_NONFOUNDATION;
+						floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] = FoundationsLayer.OUTDOORS;
 					}
 					MapScriptInterface.Instance.CleanTile(new Vector2i(x,y), floor.m_floorIndex);
 				}
@@ -1157,7 +1157,7 @@ public class MapEditorController :  MonoBehaviour{
 		// selection's start boundary are handled separately below.
 		for (int x = safeSelection.m_start.m_x + 1; x <= safeSelection.m_end.m_x; x++) {
 			for (int y = safeSelection.m_start.m_y + 1; y <= safeSelection.m_end.m_y; y++) {
-				if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+				if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,y] != FoundationsLayer.LOCKED) {
 					floor.SetWallSW(new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 					floor.SetWallSWOpposite(new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
 					floor.SetWallSE(new Vector2i(x,y), null, MapEditorUIController.Instance.m_materialColorWalls);
@@ -1168,13 +1168,13 @@ public class MapEditorController :  MonoBehaviour{
 		for (int x = safeSelection.m_start.m_x + 1; x <= safeSelection.m_end.m_x; x++) {
 			// On the start row only the SE face is cleared, and on the start column only the SW
 			// face. The wall on the boundary edge itself is kept.
-			if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,safeSelection.m_start.m_y] != FoundationsLayer.STATE_FORBIDDEN) {
+			if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x,safeSelection.m_start.m_y] != FoundationsLayer.LOCKED) {
 				floor.SetWallSE(new Vector2i(x, safeSelection.m_start.m_y), null, MapEditorUIController.Instance.m_materialColorWalls);
 			}
 		}
 		
 		for (int y = safeSelection.m_start.m_y + 1; y <= safeSelection.m_end.m_y; y++) {
-			if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[safeSelection.m_start.m_x,y] != FoundationsLayer.STATE_FORBIDDEN) {
+			if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[safeSelection.m_start.m_x,y] != FoundationsLayer.LOCKED) {
 				floor.SetWallSW(new Vector2i(safeSelection.m_start.m_x, y), null, MapEditorUIController.Instance.m_materialColorWalls);
 			}
 		}
@@ -1218,19 +1218,19 @@ public class MapEditorController :  MonoBehaviour{
 		if (position.m_x <= 0 || position.m_y <= 0 || position.m_x >= floor.Size.m_x - 1 || position.m_y >= floor.Size.m_y - 1) {
 			return false;
 		}
-		if (foundations[position.m_x, position.m_y] == FoundationsLayer.STATE_FOUNDATION) {
+		if (foundations[position.m_x, position.m_y] == FoundationsLayer.FOUNDATIONS) {
 			return false;
 		}
-		if ( foundations[position.m_x + 1, position.m_y] == FoundationsLayer.STATE_FOUNDATION ||
-			 foundations[position.m_x - 1, position.m_y] == FoundationsLayer.STATE_FOUNDATION ||
-			 foundations[position.m_x, position.m_y + 1] == FoundationsLayer.STATE_FOUNDATION ||
-			 foundations[position.m_x, position.m_y - 1] == FoundationsLayer.STATE_FOUNDATION) {
+		if ( foundations[position.m_x + 1, position.m_y] == FoundationsLayer.FOUNDATIONS ||
+			 foundations[position.m_x - 1, position.m_y] == FoundationsLayer.FOUNDATIONS ||
+			 foundations[position.m_x, position.m_y + 1] == FoundationsLayer.FOUNDATIONS ||
+			 foundations[position.m_x, position.m_y - 1] == FoundationsLayer.FOUNDATIONS) {
 			return true;
 		}
-		if ( foundations[position.m_x + 1, position.m_y + 1] == FoundationsLayer.STATE_FOUNDATION ||
-			 foundations[position.m_x + 1, position.m_y - 1] == FoundationsLayer.STATE_FOUNDATION ||
-			 foundations[position.m_x - 1, position.m_y + 1] == FoundationsLayer.STATE_FOUNDATION ||
-			 foundations[position.m_x - 1, position.m_y - 1] == FoundationsLayer.STATE_FOUNDATION) {
+		if ( foundations[position.m_x + 1, position.m_y + 1] == FoundationsLayer.FOUNDATIONS ||
+			 foundations[position.m_x + 1, position.m_y - 1] == FoundationsLayer.FOUNDATIONS ||
+			 foundations[position.m_x - 1, position.m_y + 1] == FoundationsLayer.FOUNDATIONS ||
+			 foundations[position.m_x - 1, position.m_y - 1] == FoundationsLayer.FOUNDATIONS) {
 			return true;
 		}
 		return false;

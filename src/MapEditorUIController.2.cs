@@ -208,14 +208,14 @@ public partial class MapEditorUIController : MonoBehaviour
 		this.UpdatePrefabButtons(BuildingModeCategories.SAVED_USER_PREFABS);
 		this.UpdatePrefabButtons(BuildingModeCategories.SAVED_DEV_PREFABS);
 
-		// The tile selection holds 9604 quads. It is unlit, unlike the edge and line selections.
-		this.m_selectionObject = new RendererObject("TileSelection", "Materials/floor_selection", "Textures/tiles_4096_atlas.png", 9604, isLit: false, hasNormalMap: true, this.m_selectionHierarchyParent);
+		// The tile selection holds 9604 quads. It has vertex colours, unlike the edge and line selections.
+		this.m_selectionObject = new RendererObject("TileSelection", "Materials/floor_selection", "Textures/tiles_4096_atlas.png", 9604, twoTextures: false, vertexColors: true, this.m_selectionHierarchyParent);
 		this.m_edgeSelectionObject = new RendererObject("EdgeSelection", "Materials/walls", "Textures/tiles_4096_atlas.png", 1, this.m_selectionHierarchyParent);
 		this.m_lineSelectionObject = new RendererObject("LineSelection", "Materials/floor", "Textures/tiles_4096_atlas.png", 128, this.m_selectionHierarchyParent);
-		this.m_crosshairSelectionObjectSWNE = new RendererObject("CrossHairSelection", "Materials/floor_selection", "Textures/tiles_4096_atlas.png", 96, isLit: false, hasNormalMap: true, this.m_selectionHierarchyParent);
+		this.m_crosshairSelectionObjectSWNE = new RendererObject("CrossHairSelection", "Materials/floor_selection", "Textures/tiles_4096_atlas.png", 96, twoTextures: false, vertexColors: true, this.m_selectionHierarchyParent);
 		// The crosshair lines are drawn at 20% opacity so the tiles under them stay visible.
 		this.m_crosshairSelectionObjectSWNE.m_gameObject.GetComponent<Renderer>().material.SetFloat("_Opacity", 0.2f);
-		this.m_crosshairSelectionObjectSENW = new RendererObject("CrossHairSelection", "Materials/floor_selection", "Textures/tiles_4096_atlas.png", 96, isLit: false, hasNormalMap: true, this.m_selectionHierarchyParent);
+		this.m_crosshairSelectionObjectSENW = new RendererObject("CrossHairSelection", "Materials/floor_selection", "Textures/tiles_4096_atlas.png", 96, twoTextures: false, vertexColors: true, this.m_selectionHierarchyParent);
 		this.m_crosshairSelectionObjectSENW.m_gameObject.GetComponent<Renderer>().material.SetFloat("_Opacity", 0.2f);
 		this.m_cursorObject = new GameObject("Cursor");
 		this.m_cursorTextObject = new GameObject("CursorText");
@@ -591,7 +591,7 @@ public partial class MapEditorUIController : MonoBehaviour
         gameObject.GetComponentInChildren<Text>().text = string.Empty;
 		gameObject.GetComponent<Button>().onClick.AddListener(delegate
 		{
-			this.OnFloorButtonAction(floorTypeID, doMarkRooms: true);
+			this.OnFloorButtonAction(floorTypeID);
 		});
 		gameObject.AddComponent<HoverTooltipDelay>();
 		gameObject.AddComponent<BuildingModeButtonController>().Init(BuildingModeItemType.FLOOR, floorTypeID);

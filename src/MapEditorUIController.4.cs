@@ -798,7 +798,7 @@ public partial class MapEditorUIController : MonoBehaviour
         // A zero-direction, zero-distance 2D ray returns the collider under the point. A hit
         // counts only in Idle mode.
         RaycastHit2D hit = Physics2D.Raycast(mouseCoords, Vector2.zero, 0f);
-        if (hit.collider != null && m_mouseMode == MouseSelectionMode.Idle)
+        if (hit.collider != null && m_mouseMode == MouseSelectionMode.None)
         {
             Entity entity = GameObjectManager.Instance.GetEntity(hit.collider.gameObject);
             return entity;
@@ -896,7 +896,7 @@ public partial class MapEditorUIController : MonoBehaviour
             {
                 UpdateLongEdgeDragging();
             }
-            else if (m_mouseMode == MouseSelectionMode.Idle)
+            else if (m_mouseMode == MouseSelectionMode.None)
             {
                 UpdateMouseIdle(mouseCoords);
             }

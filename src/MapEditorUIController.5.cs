@@ -172,7 +172,7 @@ public partial class MapEditorUIController : MonoBehaviour
                     m_mouseTilePosition = GetTilePosition();
                     // Besides VALID, these three results are also allowed; the blocking-neighbour
                     // case is allowed on purpose, as the inline note explains.
-                    if (this.m_lastLocationValid == Solrelix.PlacementValidationResult.VALID ||
+                    if (this.m_lastLocationValid == Solrelix.PlacementValidationResult.ALLOWED ||
                      this.m_lastLocationValid == Solrelix.PlacementValidationResult.CONNECTED ||
                      this.m_lastLocationValid == Solrelix.PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS || /* but path find fails because of it with given PATHFINDING_ALLOWS_OPENING_BLOCKING_NEIGHBOURS tweakable settings: (if setting is 0, then the neighbour is not found)*/
                      this.m_lastLocationValid == Solrelix.PlacementValidationResult.ALLOWED_NOT_ACCESSIBLE)
@@ -267,7 +267,7 @@ public partial class MapEditorUIController : MonoBehaviour
         if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingObject ||
             MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingObject)
         {
-            if (this.m_lastLocationValid == Solrelix.PlacementValidationResult.VALID ||
+            if (this.m_lastLocationValid == Solrelix.PlacementValidationResult.ALLOWED ||
              this.m_lastLocationValid == Solrelix.PlacementValidationResult.CONNECTED ||
              this.m_lastLocationValid == Solrelix.PlacementValidationResult.NOT_ALLOWED_BLOCKING_NEIGHBOURS || /* but path find fails because of it with given PATHFINDING_ALLOWS_OPENING_BLOCKING_NEIGHBOURS tweakable settings: (if setting is 0, then the neighbour is not found)*/
              this.m_lastLocationValid == Solrelix.PlacementValidationResult.ALLOWED_NOT_ACCESSIBLE)
@@ -334,11 +334,11 @@ public partial class MapEditorUIController : MonoBehaviour
                         // been placed.
                         m_hiringPanel.transform.parent.gameObject.SetActive(true);
                     }
-                    else if (MapEditorController.sm_instance.m_currentEntityType == (uint)Solrelix.EntityType.CHARACTER_PATIENT || MapEditorController.sm_instance.m_currentEntityType == (uint)Solrelix.EntityType.CHARACTER_PATIENT_IN_BED)
+                    else if (MapEditorController.sm_instance.m_currentEntityType == (uint)LopitalTypes.CharacterPatient || MapEditorController.sm_instance.m_currentEntityType == (uint)LopitalTypes.CharacterPatientInBed)
                     {
                         GLib.Entity character = LopitalEntityFactory.CreateCharacterByEntityType(Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType(), floor, m_mouseTilePosition, MapEditorController.sm_instance.m_currentEntityType, MapEditorController.sm_instance.m_currentObjectDatabaseID);
                         floor.AddCharacter(character);
-                        if (MapEditorController.sm_instance.m_currentEntityType == (uint)Solrelix.EntityType.CHARACTER_PATIENT)
+                        if (MapEditorController.sm_instance.m_currentEntityType == (uint)LopitalTypes.CharacterPatient)
                         {
                             // Only a walking patient is sent to a doctor. A patient in bed is only
                             // added to the floor.
@@ -664,7 +664,7 @@ public partial class MapEditorUIController : MonoBehaviour
                         m_textBalance.GetComponent<Blinker>().Blink();
                     }
                 }
-                else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingCompositeObject && MapEditorController.sm_instance.CanPlaceCompositeObject(compositeObject, m_mouseTilePosition, MapEditorController.sm_instance.m_currentObjectOrientation, Hospital.Instance.GetCurrentFloor()) == PlacementValidationResult.VALID)
+                else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.MovingCompositeObject && MapEditorController.sm_instance.CanPlaceCompositeObject(compositeObject, m_mouseTilePosition, MapEditorController.sm_instance.m_currentObjectOrientation, Hospital.Instance.GetCurrentFloor()) == PlacementValidationResult.ALLOWED)
                 {
                     MapEditorController.sm_instance.UpdateObject(false);
                     MapEditorController.sm_instance.m_objectMover.OnCompositeObjectPlaced();

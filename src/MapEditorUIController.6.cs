@@ -80,7 +80,7 @@ public partial class MapEditorUIController : MonoBehaviour
         }
         else
         {
-            if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.Idle)
+            if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.None)
                 UpdateHoverOverObjects(true, mouseCoords);
         }
     }
@@ -402,7 +402,7 @@ public partial class MapEditorUIController : MonoBehaviour
     /// </summary>
     private bool IsMouseInUI()
     {
-        if (InGameMenuController.Instance != null && InGameMenuController.Instance.m_activeDialogType != DialogType.NONE)
+        if (InGameMenuController.Instance != null && InGameMenuController.Instance.m_activeDialogType != DialogType.None)
         {
             return true;
         }

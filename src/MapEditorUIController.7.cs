@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using Solrelix;
 using GLib;
-using LTEvents;
 
 public partial class MapEditorUIController : MonoBehaviour 
 { 
@@ -409,7 +408,7 @@ public partial class MapEditorUIController : MonoBehaviour
 			}
 			else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingPrefab)
 			{
-				PrefabInstance prefabInst = GetCurrentPrefab();
+				Prefab prefabInst = GetCurrentPrefab();
 				
 				UpdatePrefabPreview(prefabInst);
 
@@ -441,7 +440,7 @@ public partial class MapEditorUIController : MonoBehaviour
 				m_cursorObject.SetActive(true);
                 m_cursorObject.GetComponent<SpriteRenderer>().sprite = null;
 
-				if(GameModePanelController.Instance.m_UILevel == GameModePanelUILevelState.ADVANCED)
+				if(GameModePanelController.Instance.m_UILevel == GameModeUILevel.DEBUG)
 				{
 					m_cursorTextObject.GetComponent<TextMesh>().text = "    " + tilePosition.m_x + ", " + tilePosition.m_y;
 				}
@@ -508,7 +507,7 @@ public partial class MapEditorUIController : MonoBehaviour
 			PlacementValidationResult allowed = CanPlaceRoom(min, max);
 			// Three results count as placeable. A size failure gets its own highlight so it reads
 			// differently from other rejections.
-			SelectionValidationHighlighting selectionHighlighting = (allowed == PlacementValidationResult.ALLOWED || allowed == PlacementValidationResult.CONNECTED || allowed == PlacementValidationResult.ALLOWED_ROOM) ? SelectionValidationHighlighting.VALID : (allowed == PlacementValidationResult.SIZE_REQUIREMENT_NOT_MATCHED) ? SelectionValidationHighlighting.INVALID_SIZE : SelectionValidationHighlighting.INVALID;
+			SelectionValidationHighlighting selectionHighlighting = (allowed == PlacementValidationResult.ALLOWED || allowed == PlacementValidationResult.CONNECTED || allowed == PlacementValidationResult.ALLOWED_ROOM) ? SelectionValidationHighlighting.VALID : (allowed == PlacementValidationResult.SIZE_REQUIREMENT_NOT_MATCHED) ? SelectionValidationHighlighting.INVALID : SelectionValidationHighlighting.INVALID;
 
 			UpdateTileSelection(min, max, selectionHighlighting, false);
 

@@ -1,5 +1,4 @@
 using GLib;
-using GLib.XmlSerialization;
 using Solrelix;
 using System;
 using UnityEngine;

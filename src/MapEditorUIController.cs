@@ -4,7 +4,6 @@ using UnityEngine;
 using System;
 using GLib;
 using Ionic.Zip;
-using UnityEngine.Assertions;
 using UnityEngine.UI;
 using Solrelix;
 using UnityEngine.SceneManagement;
@@ -98,7 +97,7 @@ public partial class MapEditorUIController : MonoBehaviour
     public Vector2i m_selectionStart;
     public Vector2i m_selectionEnd;
     public Vector2i m_objectPlacementPosition;
-    public Direction m_selectedEdge = Direction.NORTH;
+    public Direction m_selectedEdge = Direction.N;
 
     public Entity m_selectedObject = null;
     public Entity m_hoverOverObject = null;
@@ -242,7 +241,7 @@ public partial class MapEditorUIController : MonoBehaviour
         if (m_buildingPanel.GetComponent<BuildingPanelController>().m_textStatusBar != null)
         {
             m_buildingPanel.GetComponent<BuildingPanelController>().m_textStatusBar.SetActive(false);
-            m_buildingPanel.GetComponent<BuildingPanelController>().m_panelTime.SetActive((ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME) && !TutorialController.Instance.IsUIElementHidden(TutorialUIElements.StandardUIGameTimePanel));
+            m_buildingPanel.GetComponent<BuildingPanelController>().m_panelTime.SetActive((ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS) && !TutorialController.Instance.IsUIElementHidden(TutorialUIElements.StandardUIGameTimePanel));
             m_buildingPanel.GetComponent<BuildingPanelController>().m_panelDayNight.SetActive(ViewModeController.Instance.m_currentMode == ViewModes.LOGISTICS && MapEditorController.sm_instance.m_mapEditorState != MapEditorState.PlacingRoom && (MapEditorController.sm_instance.m_mapEditorState != MapEditorState.SettingAccessRights));
         }
 

@@ -839,7 +839,7 @@ public class MapRenderer
 
 				Color colorToApply = colorRed;
 
-				if (highlighting == SelectionValidationHighlighting.NOTHING)
+				if (highlighting == SelectionValidationHighlighting.VALID)
 				{
 					colorToApply = Color.white;
 				}
@@ -987,7 +987,7 @@ public class MapRenderer
 
 					Color colorToApply = colorRed;
 
-					if (highlighting == SelectionValidationHighlighting.NOTHING)
+					if (highlighting == SelectionValidationHighlighting.VALID)
 					{
 						colorToApply = Color.white;
 					}

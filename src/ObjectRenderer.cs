@@ -843,7 +843,7 @@ public class ObjectRenderer
             var entry = tileObject.m_state.m_gameDBObject.Entry;
             if (entry.GameDBAnimatedModel8DirControllerRef != null || tileObject.IsAttachedToCharacter() ||
                 entry.PlacedToEdge) return false;
-            if (entry.AttachedToCharacterDirection != Direction.NONE) return false;
+            if (entry.AttachedToCharacterDirection != Direction.None) return false;
             // Only sprites from the small object atlas can be merged, because every chunk is bound
             // to that one material.
             if (entry.Texture != "Textures/objects_small_atlas.png") return false;
@@ -1074,9 +1074,9 @@ public class ObjectRenderer
             
             var crossSection = SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_ALWAYS;
             // A tall 2x4 sprite switches to its cross-section form when something is behind it,
-            // even with cross sections set to never, so it does not hide what stands behind it.
+            // even with walls set fully visible, so it does not hide what stands behind it.
             if (objectType.SpriteShape == SpriteShape.SHAPE_2_X_4
-                && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_NEVER
+                && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.FULLY_VISIBLE
                 && Floor.IsAnythingBehind(worldPosition, floor, 5, true))
             {
                 crossSection = true;
@@ -1435,7 +1435,7 @@ public class ObjectRenderer
 
             var crossSection = SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_ALWAYS;
             if (objectType.SpriteShape == SpriteShape.SHAPE_2_X_4
-                && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_NEVER
+                && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.FULLY_VISIBLE
                 && Floor.IsAnythingBehind(worldPosition, floor, 5, true))
             {
                 crossSection = true;

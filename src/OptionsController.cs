@@ -62,7 +62,7 @@ public class BoolFlagPanel
 }
 
 /// <summary>
-/// One options row that switches a notification message between POPUP and FULL_LOG_AND_POPUP in the
+/// One options row that switches a notification message between POPUP and LOG in the
 /// player profile.
 /// </summary>
 public class MessageLevelPanel
@@ -88,7 +88,7 @@ public class MessageLevelPanel
                 Solrelix.NotificationLevel value = PlayerProfile.Instance.GetNotificationLevel( messageID );
                 // Any level other than POPUP becomes POPUP, so the button only cycles between
                 // those two values.
-                PlayerProfile.Instance.SetNotificationLevel( messageID, value == NotificationLevel.POPUP ? NotificationLevel.FULL_LOG_AND_POPUP : NotificationLevel.POPUP );
+                PlayerProfile.Instance.SetNotificationLevel( messageID, value == NotificationLevel.POPUP ? NotificationLevel.LOG : NotificationLevel.POPUP );
                 PlayerProfile.Instance.Save();
 
                 UISoundManager.sm_instance.PlaySoundEvent("SFX_UI_BEEP", 1.0f);

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI; 
 using Solrelix;
 using GLib;
-using GLib.Loader;
 
 /// <summary>
 /// Holds references to a room button's preview and lock icons.

@@ -11,17 +11,17 @@ public class RequiredEquipment : DatabaseEntry
 	}
 
 	[XmlElement]
-	public string Tag { get; private set; }
+	public string Tag { get; set; }
 
 	/// <summary>
 	/// When true, the procedure can still take place without this equipment.
 	/// </summary>
 	[XmlElement]
-	public bool EquipmentOptional { get; private set; }
+	public bool EquipmentOptional { get; set; }
 
 	[XmlElement]
-	public float DurationHours { get; private set; }
+	public float DurationHours { get; set; }
 
 	[XmlElement]
-	public bool BlocksSpecialist { get; private set; }
+	public bool BlocksSpecialist { get; set; }
 }

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Solrelix;
 using UnityEngine;
-using Room = Lopital.Room;
+using Room = Solrelix.Room;
 
 /// <summary>
 /// Keeps one RoomData per room, created on first draw and destroyed once the room leaves the floor,
@@ -62,7 +62,7 @@ public class RoomRenderer
 
         // The early return also skips removing rooms that are gone, so their objects stay until
         // the overlay is next drawn.
-        if (floorRenderData.m_floorRenderMode != FloorRenderMode.NORMAL || ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME)
+        if (floorRenderData.m_floorRenderMode != FloorRenderMode.NORMAL || ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS)
         {
             m_roomFolderSceneObject.SetActive(false);
             return;

@@ -7,18 +7,6 @@ using System;
 using Solrelix;
 
 /// <summary>
-/// The values select the background sprite in SetItem. NONE items have no button background, so
-/// their icon is the first Image.
-/// </summary>
-public enum SegmentItemInteractivity
-{
-	INTERACTIVE = 0,
-	NONE = 1,
-	DISABLED = 2,
-	CHECKBOX = 3
-}
-
-/// <summary>
 /// Lays out a grid of icon items under a heading, with one page of items visible at a time. Pages
 /// change by arrow buttons or mouse wheel.
 /// </summary>
@@ -513,7 +501,7 @@ public class SegmentController : MonoBehaviour
     /// An index outside the current page, but below the slot count, falls back to the first item's
     /// component.
     /// </summary>
-    public T GetItemComponent<T>(int index) where T : Component
+    public T GetItemComponent<T>(int index) where T : UnityEngine.Component
     {
         var localIndex = index - m_page * m_displayedItemCount;
         if (localIndex >= m_items.Count)
@@ -533,7 +521,7 @@ public class SegmentController : MonoBehaviour
         }
     }
 
-    public T GetItemComponent<T>(int index, int componentIndex) where T : Component
+    public T GetItemComponent<T>(int index, int componentIndex) where T : UnityEngine.Component
     {
         var localIndex = index - m_page * m_displayedItemCount;
         if (localIndex >= m_items.Count)

@@ -46,10 +46,10 @@ public class StreamingAssetManager : MonoBehaviour
     public Object m_segmentItemPortraitDoctorPrefab;
     public Object m_segmentItemPortraitNursePrefab;
     public Object m_segmentItemObjectButtonNoText;
-    public Object m_segmentItemSmallIconTextTextPrefab;
+    public GameObject m_segmentItemSmallIconTextTextPrefab;
     public Object m_segmentItemPortraitStarsLargePrefab;
     public Object m_segmentItemPortraitStarsMediumPrefab;
-    public Object m_segmentPanelHeadingPrefab;
+    public GameObject m_segmentPanelHeadingPrefab;
     public Object m_segmentPanelWithSeparatorPrefab;
     public Object m_segmentPanelNoSeparatorPrefab;
     public Object m_prefabCharacterLevelPanelDoctor;
@@ -419,8 +419,8 @@ public class StreamingAssetManager : MonoBehaviour
         m_segmentItemPortraitStarsLargePrefab = Resources.Load("Prefabs/UI/CharacterPortraitSegmentStarsLarge");
         m_segmentItemPortraitStarsMediumPrefab = Resources.Load("Prefabs/UI/CharacterPortraitSegmentStarsMedium");
         m_segmentItemObjectButtonNoText = Resources.Load("Prefabs/UI/ObjectButtonNoText");
-        m_segmentItemSmallIconTextTextPrefab = Resources.Load("Prefabs/UI/SegmentItemIconTextText");
-        m_segmentPanelHeadingPrefab = Resources.Load("Prefabs/UI/SegmentPanelHeading");
+        m_segmentItemSmallIconTextTextPrefab = Resources.Load("Prefabs/UI/SegmentItemIconTextText") as GameObject;
+        m_segmentPanelHeadingPrefab = Resources.Load("Prefabs/UI/SegmentPanelHeading") as GameObject;
         m_segmentPanelWithSeparatorPrefab = Resources.Load("Prefabs/UI/SegmentPanelWithSeparator");
         m_segmentPanelNoSeparatorPrefab = Resources.Load("Prefabs/UI/SegmentPanelNoSeparator");
         m_prefabCharacterLevelPanelDoctor = Resources.Load("Prefabs/UI/CharacterLevelSegmentPanelDoctor");

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using GLib;
 using Solrelix;
-using GameDBMedicalCondition = Lopital.GameDBMedicalCondition;
 
 
 public class TooltipPrefabObject : TooltipBase

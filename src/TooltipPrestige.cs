@@ -4,7 +4,6 @@ using GLib;
 using Solrelix;
 using System.Collections.Generic;
 using Updater = UnityEngine.Events.UnityAction;
-using GameDBMedicalCondition = Lopital.GameDBMedicalCondition;
 
 public class TooltipPrestige : TooltipBase
 {

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using GLib;
 using Solrelix;
 using Updater = UnityEngine.Events.UnityAction;
-using GameDBMedicalCondition = Lopital.GameDBMedicalCondition;
 
 public class TooltipPrestigeDepartment : TooltipBase
 {

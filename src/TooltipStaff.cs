@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using GLib;
 using Solrelix;
 using Updater = UnityEngine.Events.UnityAction;
-using GameDBMedicalCondition = Lopital.GameDBMedicalCondition;
 
 public class TooltipStaff : TooltipBase
 {

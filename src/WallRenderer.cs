@@ -379,9 +379,9 @@ public class WallRenderer
 
 			float zOffset = 0.0f;
 
-			// In PRIMARY_ONLY mode an SE wall is drawn only when the tile at x - 1 is outdoors,
+			// In BELOW mode an SE wall is drawn only when the tile at x - 1 is outdoors,
 			// and an SW wall only when y - 1 is. Only walls facing outside remain.
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i - 1, j))))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i - 1, j))))
 			{
 				// Animated doors are skipped in the chunk. Tiles with passable doors are drawn by
 				// RenderWall instead, where the wall can be split in front of and behind the door.
@@ -407,7 +407,7 @@ public class WallRenderer
 			int wallIndexA = wallIndex.m_x + wallModifiersSW.m_x;
 			int wallIndexB = wallIndex.m_x + wallModifiersSW.m_y;
 
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i, j - 1))))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i, j - 1))))
 			{
 				if (floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW == null || floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW.m_state.m_gameDBDoor.Entry.AnimationFrames <= 1)
 				{
@@ -440,7 +440,7 @@ public class WallRenderer
 			int wallIndexB = wallIndex.m_x + wallModifiersSW.m_y;
 
 			// Render
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i, j - 1))))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i, j - 1))))
 			{
 				if (floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW != null && floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW.m_state.m_gameDBDoor.Entry.AnimationFrames > 1)
 				{
@@ -489,7 +489,7 @@ public class WallRenderer
 				zOffset = -0.01f;
 			}
 
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i - 1, j))))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i - 1, j))))
 			{
 				if (floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE != null && floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE.m_state.m_gameDBDoor.Entry.AnimationFrames > 1)
 				{
@@ -533,7 +533,7 @@ public class WallRenderer
 		{
 			// In the logistics view only passable doors are shown.
 			bool doorVisible = ViewModeController.Instance.m_currentMode != ViewModes.LOGISTICS || doorSW.Passable;
-			if (doorVisible && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i, j - 1))))
+			if (doorVisible && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i, j - 1))))
 			{
 				// Segment
 				int textureIndex = (floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW.m_state.m_orientation == GLib.Direction.SW ? doorSW.TextureIDBackSW : doorSW.TextureIDSW) + floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW.GetAnimationFrame();
@@ -557,7 +557,7 @@ public class WallRenderer
 		if (floor.m_mapPersistentData.m_tileWalls[i, j] != null && doorSE != null && doorSE.SlideDirection == 0)
 		{
 			bool doorVisible = ViewModeController.Instance.m_currentMode != ViewModes.LOGISTICS || doorSE.Passable;
-			if (doorVisible && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i - 1, j))))
+			if (doorVisible && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i - 1, j))))
 			{
 				// Segment
 				int textureIndex = (floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE.m_state.m_orientation == GLib.Direction.SE ? doorSE.TextureIDBackSE : doorSE.TextureIDSE) + floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE.GetAnimationFrame();
@@ -578,7 +578,7 @@ public class WallRenderer
 
 		if (floor.m_mapPersistentData.m_tileWalls[i, j] != null && floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW != null && floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW.m_state.m_gameDBDoor.Entry.SlideDirection != 0)
 		{
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i, j - 1))))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i, j - 1))))
 			{
 				int textureIndex = floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSW.m_state.m_gameDBDoor.Entry.TextureIDSW;
 				Vector2i doorIndex = TileTextureHelper.GetDoorTextureOffsets(textureIndex);
@@ -597,7 +597,7 @@ public class WallRenderer
 
 		if (floor.m_mapPersistentData.m_tileWalls[i, j] != null && floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE != null && floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE.m_state.m_gameDBDoor.Entry.SlideDirection != 0)
 		{
-			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.PRIMARY_ONLY && floor.IsOutdoors(new Vector2i(i - 1, j))))
+			if (floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL || (floorRenderData.m_floorRenderMode == FloorRenderMode.BELOW && floor.IsOutdoors(new Vector2i(i - 1, j))))
 			{
 				int textureIndex = floor.m_mapPersistentData.m_tileWalls[i, j].m_doorSE.m_state.m_gameDBDoor.Entry.TextureIDSE;
 				Vector2i doorIndex = TileTextureHelper.GetDoorTextureOffsets(textureIndex);
@@ -627,7 +627,7 @@ public class WallRenderer
 		bool crossSectionForced = SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_ALWAYS && floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL;
 
 		// Render walls and ceilings
-		bool crossSectionByRoofCheck = floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_WHEN_ROOF_OBSCURED && !gameDBWall.AlwaysVisible && !floor.IsOutdoors(new Vector2i(i, j));
+		bool crossSectionByRoofCheck = floorRenderData.m_floorRenderMode == FloorRenderMode.NORMAL && SettingsManager.Instance.m_viewSettings.m_wallVisibility.m_value == WallVisibility.CROSS_SECTION_AUTO && !gameDBWall.AlwaysVisible && !floor.IsOutdoors(new Vector2i(i, j));
 
 		return openEditor || crossSectionForced || crossSectionByRoofCheck;
 	}

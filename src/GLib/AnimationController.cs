@@ -41,7 +41,7 @@ namespace GLib
             m_rotationAdditivePose = new AnimModelPose();
             m_rotationAdditivePose.m_boneTransforms[boneID] =
                 new AnimModelBoneTransform(rotation, Vector2f.ZERO_VECTOR, Vector2f.ZERO_VECTOR, Vector2f.UNIT_VECTOR, 0,
-                                           false);
+                                           false, null, null);
             m_rotationAdditivePose.buildBoneIndices(m_animModelInstance.m_animModelSkeletonInstance.m_skeleton);
         }
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using Priority_Queue;
 
 namespace GLib
 {
@@ -142,7 +143,7 @@ namespace GLib
             Vector2i pS = node.Position + new Vector2i(0, -1); //S
 
             //should we check for ground accessibility only?
-            bool checkGroundAccessibilityOnly = (((int)flags & (int)PathfinderFlags.GROUND_NAVIGATION_ONLY) > 0);
+            bool checkGroundAccessibilityOnly = (((int)flags & (int)PathfinderFlags.IGNORE_OBJECTS) > 0);
 
             //SW?
             if (navigationInfoProvider.IsAccessible(node.Position, pW, start, end, accessRightsLevel, checkGroundAccessibilityOnly))

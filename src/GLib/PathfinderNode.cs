@@ -1,3 +1,5 @@
+using Priority_Queue;
+
 namespace GLib
 {
 	/// <summary>

@@ -150,7 +150,8 @@ public enum ViewModes
     GAME_NO_WALLS,
     BUILDING,
     BUILDING_FLOORS,
-    LOGISTICS
+    LOGISTICS,
+    USER_INTERFACE
 };
 /// <summary>
 /// The two CROSS_SECTION modes cut walls away, FULLY_VISIBLE shows every wall.
@@ -714,7 +715,8 @@ namespace Solrelix
     {
         WAIT_TO_BE_CERTAIN,
         RANDOM,
-        AMBIGUOUS
+        AMBIGUOUS,
+        FIRST
     }
     /// <summary>
     /// This enum is stored in a byte, so it can hold at most 256 values, from 0 to 255.
@@ -778,7 +780,7 @@ namespace Solrelix
     {
         #region CharacterTypes
         /// <summary>
-        /// Character types start at 1, so 0 names no type. The list runs up to CharacterLast = 10,
+        /// Character types start at 1, so 0 names no type. The list runs up to CharacterLast = 11,
         /// the value just after the final character type. Adding a character before CharacterLast
         /// moves it up by one. The block can grow to 63 before it meets Door = 64.
         /// </summary>
@@ -791,6 +793,7 @@ namespace Solrelix
         CharacterLabSpecialist,
         CharacterParamedic,
         CharacterVisitor,
+        CharacterPatientInBed,
         CharacterLast,
         #endregion
         /// <summary>
@@ -818,9 +821,9 @@ namespace Solrelix
     {
        /// <summary>
        /// These numbers do not follow the order the members are written in. ALLOWED is 0 and the
-       /// other allowed results are 13 to 16. The refusals are 1 to 12 and 19 to 23, with 17, 18
+       /// other allowed results are 13 to 16. The refusals are 1 to 12, 19 to 23 and 25, with 17, 18
        /// and 24 set apart. A single numeric range can therefore not tell allowed from refused. A
-       /// new member needs a number no one uses yet, such as 25.
+       /// new member needs a number no one uses yet, such as 26.
        /// </summary>
        ALLOWED = 0,
 	   ALLOWED_ROOM = 13,
@@ -849,7 +852,8 @@ namespace Solrelix
         /// </summary>
         MISSING_REQUIREMENT = 17,
         SIZE_REQUIREMENT_NOT_MATCHED = 18,
-        CONNECTED = 24
+        CONNECTED = 24,
+        NOT_ALLOWED_IS_OUT_OF_BOUNDS = 25
     };
     public enum ParamedicState
     {

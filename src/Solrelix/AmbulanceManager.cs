@@ -119,7 +119,7 @@ namespace Solrelix
 				{
 					// Upkeep is charged once per own ambulance per day; external ambulances cost
 					// nothing.
-					Hospital.Instance.Spend(Database.Instance.GetEntry<LopitalStructs.GameDBTweakableInt>("TWEAKABLE_AMBULANCE_MAINENANCE_COST").Value, ExpenseCategory.AMBULANCES);
+					Hospital.Instance.Spend(Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_AMBULANCE_MAINENANCE_COST").Value, ExpenseCategory.AMBULANCES);
 				}
 			}
 		}
@@ -185,12 +185,12 @@ namespace Solrelix
 			foreach (Ambulance medicalCenterAmbulance in m_ambulances)
 			{
 				if (medicalCenterAmbulance.m_state.m_patient == null &&
-					medicalCenterAmbulance.m_state.m_state == AmbulanceState.IDLE &&
+					medicalCenterAmbulance.m_state.m_state == AmbulanceState.PARKED &&
 					!medicalCenterAmbulance.m_state.m_external)
 				{
 					// Event calls ignore the daily call limit but still need an idle, empty,
 					// running ambulance.
-					if (medicalCenterAmbulance.m_state.m_callCount < Database.Instance.GetEntry<LopitalStructs.GameDBTweakableInt>("AMBULANCE_MAX_CALLS_PER_DAY").Value ||
+					if (medicalCenterAmbulance.m_state.m_callCount < Database.Instance.GetEntry<GameDBTweakableInt>("AMBULANCE_MAX_CALLS_PER_DAY").Value ||
 					    forEvent)
 					{
 						if (!medicalCenterAmbulance.m_state.m_stopped)
@@ -213,7 +213,7 @@ namespace Solrelix
 				if(medicalCenterAmbulance.m_state.m_external)
 				{
 					if(medicalCenterAmbulance.m_state.m_patient == null &&
-					   medicalCenterAmbulance.m_state.m_state == AmbulanceState.IDLE)
+					   medicalCenterAmbulance.m_state.m_state == AmbulanceState.PARKED)
 					{
 						return medicalCenterAmbulance;
 					}
@@ -227,7 +227,7 @@ namespace Solrelix
 			// Reached only when there is no external ambulance yet; it is spawned on the road
 			// column, 10 tiles from the top edge of the ground floor.
 			CompositeObject ambulance = Hospital.Instance.GetGroundFloor().AddCompositeObject(
-				Database.Instance.GetEntry<LopitalClasses.GameDBCompositeObject>("COMPOSITE_OBJECT_AMBULANCE_01"),
+				Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_AMBULANCE_01"),
 				new Vector2i(m_currentRoadX, Hospital.Instance.GetGroundFloor().Size.m_y - 10),
 				Direction.NE,
 				Color.black,
@@ -243,9 +243,9 @@ namespace Solrelix
 		{
 			foreach(Ambulance ambulance in m_ambulances)
 			{
-				// Any state other than IDLE or OUT_ON_A_MISSION counts as unloading; the first
+				// Any state other than PARKED or OUT_ON_A_MISSION counts as unloading; the first
 				// such ambulance is returned.
-				if(ambulance.m_state.m_state != AmbulanceState.IDLE &&
+				if(ambulance.m_state.m_state != AmbulanceState.PARKED &&
 				   ambulance.m_state.m_state != AmbulanceState.OUT_ON_A_MISSION)
 				{
 					return ambulance;

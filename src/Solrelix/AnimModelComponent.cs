@@ -328,7 +328,7 @@ namespace Solrelix
             {
                 m_state.m_direction = direction;
             }
-            if(direction == GLib.Direction.ERROR)
+            if(direction == GLib.Direction.None)
             {
                 m_entity.LogWarning("Broken direction!");
             }

@@ -82,7 +82,7 @@ namespace Solrelix
 
 			if (GetComponent<EmployeeComponent>() != null)
 			{
-				if (GetComponent<MoodComponent>().m_state.m_needs[(int)NeedType.STAMINA].m_currentValue > EXHAUSTED_LIMIT)
+				if (GetComponent<MoodComponent>().m_state.m_needs[2].m_currentValue > EXHAUSTED_LIMIT)
 				{
 					exhaustedModifier = EXHAUSTED_WALK_SPEED;
 				}

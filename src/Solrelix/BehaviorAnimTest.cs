@@ -1,5 +1,4 @@
 using GLib;
-using GLib.XMLSchema;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml.Serialization;

@@ -43,7 +43,7 @@ namespace Solrelix
             {
                 TileObject workspace = MapScriptInterface.Instance.FindClosestWorkspace(this.GetComponent<WalkComponent>().GetDestinationTile(), Hospital.Instance.GetCurrentFloor().m_floorIndex, Hospital.Instance.m_activeDepartment.GetEntity(), this.GetWorkspaceRoomTag(), component.m_state.m_shift, component);
                 if (workspace != null)
-                    component.SetWorkplace(workspace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, DayTime.Instance.GetShift(), (Room)null);
+                    component.SetWorkplace(workspace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, DayTime.Instance.GetShift(), (TileObject)null);
                 else
                     component.GoToCommonRoom();
             }
@@ -531,12 +531,12 @@ namespace Solrelix
             float num = (4f - skillLevel) * 10f;
             if ((float)UnityEngine.Random.Range(0, 100) < num)
             {
-                // At certainty up to 33 the guess is random, up to 66.7 a roughly even split of
-                // satisfactory or good, above that ambiguous.
+                // At certainty up to 33 the guess is random, up to 66.7 the first (most likely)
+                // diagnosis, above that ambiguous.
                 if ((double)certainty <= 33.0)
                     this.m_state.m_nextDiagnosticApproach = DiagnosticApproach.RANDOM;
                 else if (certainty <= 66.7f)
-                    this.m_state.m_nextDiagnosticApproach = UnityEngine.Random.Range(0, 100) <= 50 ? DiagnosticApproach.SATISFACTORY : DiagnosticApproach.GOOD;
+                    this.m_state.m_nextDiagnosticApproach = DiagnosticApproach.FIRST;
                 else
                     this.m_state.m_nextDiagnosticApproach = DiagnosticApproach.AMBIGUOUS;
             }

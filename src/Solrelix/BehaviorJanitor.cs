@@ -4,41 +4,6 @@ using GLib;
 
 namespace Solrelix
 {
-	[XmlRoot]
-	public enum BehaviorJanitorState
-	{
-		AtHome,
-		Walking,
-		GoingToWorkplace,
-		GoingHome,
-		FulfillingNeeds,
-		Cleaning,
-		GoingToReturnCart,
-		ReturningCart,
-		WalkingToCart,
-		WalkingToCartToNextRoom,
-		WalkingToNextRoom,
-		FiredAtHome
-	};
-
-	[XmlRoot]
-	public class BehaviorJanitorStateData
-	{
-		public BehaviorJanitorState m_janitorState = BehaviorJanitorState.AtHome;
-		public float m_timeInState;
-		public EntityIDPointer<Room> m_room = null;
-		public EntityIDPointer<TileObject> m_cart = null;
-		public EntityIDPointer<TileObject> m_object = null;
-		public Vector2i m_reservedTile = new Vector2i(0, 0);
-		public bool m_cartAvailable;
-		public bool m_bookmarked;
-		public bool m_finished;
-		public Vector2i m_cartHomeTile;
-		public int m_cartHomeFloorIndex;
-		public float m_cartHomeOrientation;
-		public float m_cleaningTime;
-	}
-
 	public class BehaviorJanitor : Behavior
 	{
 		public BehaviorJanitorStateData m_state;

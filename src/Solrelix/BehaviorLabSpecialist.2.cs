@@ -209,7 +209,7 @@ namespace Solrelix
 			// animation are reset and the lunch flag cleared so the next shift can eat again.
 			if (DayTime.Instance.GetShift() != GetComponent<EmployeeComponent>().m_state.m_shift || component.IsFired() || GetDepartment().m_departmentPersistentData.m_closed)
 			{
-				GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition());
+				GetComponent<WalkComponent>().SetDestination(MapScriptInterface.Instance.GetRandomSpawnPosition(), 0);
 				SwitchState(LabSpecialistState.GoingHome);
 				
 				TileObject item = GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity();

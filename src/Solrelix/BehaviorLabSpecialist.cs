@@ -4,25 +4,6 @@ using GLib;
 namespace Solrelix
 {
 	[XmlRoot]
-	public enum LabSpecialistState
-	{
-		AtHome,
-		Walking,
-		GoingToWorkplace,
-		GoingHome,
-		FulfillingNeeds,
-		WaitingForLabSpecimen,
-		WalkingToLab,
-		UsingEquipment,
-		ProcessingResults,
-		Idle,
-		Repair,
-		WalkingInDepartment,
-		Browsing,
-		FiredAtHome
-	};
-
-	[XmlRoot]
 	public class BehaviorLabSpecialistData
 	{
 		/// <summary>

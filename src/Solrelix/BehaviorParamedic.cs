@@ -140,7 +140,7 @@ namespace Solrelix
                 // Composite objects are removed from the ground floor only; on any other floor the
                 // stretcher is left where it stands and a warning is logged.
                 if (GetComponent<WalkComponent>().GetFloorIndex() == 0)
-                    Hospital.Instance.GetGroundFloor().RemoveCompositeObjects(m_state.m_stretcherParamedicSide.GetEntity().m_state.m_position, true);
+                    Hospital.Instance.GetGroundFloor().RemoveCompositeObjects(m_state.m_stretcherParamedicSide.GetEntity().m_state.m_position, true, false);
                 else
                     m_entity.LogWarning("Paramedic didn't return to ground floor!");
 

@@ -1356,10 +1356,10 @@ namespace Solrelix
         {
             if (!GetComponent<WalkComponent>().IsBusy())
             {
-                // Picks one of three lying directions starting at LyingS, assuming the lying
+                // Picks one of three lying directions starting at LyingSW, assuming the lying
                 // directions are consecutive in the enum.
                 m_entity.GetComponent<AnimModelComponent>()
-                    .SetDirection(Direction.LyingS + Random.Range(0, 3));
+                    .SetDirection(Direction.LyingSW + Random.Range(0, 3));
                 m_entity.GetComponent<AnimModelComponent>().PlayLyingAnimation("lie_collapsed_idle", true);
                 m_entity.GetComponent<WalkComponent>().m_state.m_lying = true;
                 GetComponent<ProcedureComponent>()
@@ -2603,7 +2603,7 @@ namespace Solrelix
                 }
                 // Doctor-run treatments go first, in the current room. Room-based ones are
                 // reserved and walked to, and receipts are tried here and then in the office.
-                if (selectedTreatment.Procedure.StaffSelectionRules == StaffSelectionRules.DEFAULT ||
+                if (selectedTreatment.Procedure.StaffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS ||
                     selectedTreatment.Procedure.StaffSelectionRules == StaffSelectionRules.REQUIRED_ROOM_OR_DEFAULT_ROOM)
                 {                    
                     if (GetComponent<ProcedureComponent>()

@@ -118,7 +118,7 @@ namespace Solrelix
         /// </summary>
         private void Reset()
         {
-            GetComponent<CharacterPersonalInfoComponent>().m_personalInfo = CharacterPersonalInfo.CreateRandomPersonalInfo();
+            GetComponent<CharacterPersonalInfoComponent>().m_personalInfo = CharacterPersonalInfo.CreateRandomPersonalInfo(null, null);
             this.GetComponent<AnimModelComponent>().Reset();
         }
 

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using UnityEngine;
 using Solrelix;
-using LopitalClasses;
 
 namespace Solrelix
 {

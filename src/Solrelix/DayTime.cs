@@ -1,6 +1,4 @@
 using UnityEngine;
-using LopitalClasses;
-using LopitalStructs;
 using Solrelix;
 using GLib;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using GLib;
 using UnityEngine.UI;
-using Service;
 
 namespace Solrelix
 {
@@ -794,7 +793,7 @@ namespace Solrelix
         }
 
         /// <summary>
-        /// Returns true on the first patient who is still untreated, not in the Default, Leaving or
+        /// Returns true on the first patient who is still untreated, not in the Spawned, Leaving or
         /// Left state, and not hospitalized. Unresolvable entries are skipped.
         /// </summary>
         public bool HasAnyWaitingPatients()
@@ -805,7 +804,7 @@ namespace Solrelix
                 {
                     BehaviorPatient behaviorPatient = characterRef.GetEntity().GetComponent<BehaviorPatient>();
                     if (behaviorPatient.HasBeenTreated() ||
-                        behaviorPatient.m_state.m_patientState == PatientState.Default ||
+                        behaviorPatient.m_state.m_patientState == PatientState.Spawned ||
                         behaviorPatient.m_state.m_patientState == PatientState.Leaving ||
                         behaviorPatient.m_state.m_patientState == PatientState.Left)
                     {

@@ -41,7 +41,10 @@ namespace Solrelix
 
         private const float CLOSE_SPEED = 4.0f;
 
-        public Door(GameDBDoor doorType, Vector2i position, Direction orientation, int floorIndex, TileWalls parent, PrefabInstance prefabParent = null) : base("Door")
+        // Values of GameDBDoor.SlideDirection: the sign of the sliding offset along the wall.
+        public const int SLIDE_DIRECTION_LEFT = -1, SLIDE_DIRECTION_RIGHT = 1;
+
+        public Door(GameDBDoor doorType, Vector2i position, Direction orientation, int floorIndex, TileWalls parent, PrefabInstance prefabParent = null) : base("Door", 64U)
         {
 			// For NE/NW walls with an inverse type, the inverse entry is stored with the opposite
 			// direction, so the saved orientation differs from the one passed in.

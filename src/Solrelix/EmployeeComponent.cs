@@ -11,7 +11,7 @@ namespace Solrelix
 	/// Employee state for a staff entity: workplace desk and room, shift, salary, experience and
 	/// level, skills and the bitmask of roles they may take.
 	/// </summary>
-	public class EmployeeComponent : Component
+	public class EmployeeComponent : GLib.Component
 	{
 		public EmployeeComponentPersistentData m_state;
 

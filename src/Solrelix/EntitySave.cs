@@ -97,7 +97,7 @@ namespace Solrelix
 			m_name = entity.Name;
 			m_persistentData = entity.GetPersistentData();
 
-			foreach(Component component in entity.GetComponents())
+			foreach(GLib.Component component in entity.GetComponents())
 			{
 				if(component.GetPersistentData() != null)
 				{
@@ -116,7 +116,7 @@ namespace Solrelix
 		}
 
 		// Saves an entity with one single component; the entity-level data is still included.
-		public EntitySave(Entity entity, Component component)
+		public EntitySave(Entity entity, GLib.Component component)
 		{
 			m_entityComponentData = new List<object>();
 			

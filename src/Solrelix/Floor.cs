@@ -1611,7 +1611,7 @@ namespace Solrelix
             }            
 
             return isValidConnection
-                ? PlacementValidationResult.ALLOWED_CONNECTED
+                ? PlacementValidationResult.CONNECTED
                 : PlacementValidationResult.ALLOWED;
         }
 
@@ -3120,8 +3120,8 @@ namespace Solrelix
                 var entity = LopitalEntityFactory.LoadEntity(entitySave, this);
                 if (entity != null)
                 {
-                    // Entity types numbered at or below PROCEDURMANUAL are loaded as characters.
-                    if (EntityIDHumanReadable.GetType(entity.GetEntityID()) <= (uint) EntityIDHumanReadable.EntityTypes.PROCEDURMANUAL)
+                    // Entity types numbered below CharacterLast are loaded as characters.
+                    if (EntityIDHumanReadable.GetType(entity.GetEntityID()) < (uint) LopitalTypes.CharacterLast)
                     {
                         Hospital.Instance.m_characters.Add(entity);
                         PortraitManager.Instance.CreatePortraitSlot(entity);
@@ -3637,7 +3637,7 @@ namespace Solrelix
                         room.m_roomPersistentData.m_valid |= RoomValidity.MISSING_STAFF;
                     }
                 }
-                else if (room.m_roomPersistentData.m_roomType.Entry.HasTag(LabSpecialistWorkspace.LAB_SPECIALIST_WORKSPACE_TAG)
+                else if (room.m_roomPersistentData.m_roomType.Entry.HasTag("lab_specialist_workspace")
                         && !HasEmployee<BehaviorLabSpecialist>(room))
                 {
                     room.m_roomPersistentData.m_valid |= RoomValidity.MISSING_STAFF;
@@ -4111,7 +4111,7 @@ namespace Solrelix
                             var nearbyRoom = m_roomTiles[x, y];
                             if (nearbyRoom != null && nearbyRoom != waitingRoom && nearbyRoom.GetFloorIndex() == waitingRoom.GetFloorIndex())
                             {
-                                if (nearbyRoom.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients || nearbyRoom.m_roomPersistentData.m_roomType.Entry.HasTag(LabSpecialistWorkspace.LAB_SPECIALIST_WORKSPACE_TAG))
+                                if (nearbyRoom.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients || nearbyRoom.m_roomPersistentData.m_roomType.Entry.HasTag("lab_specialist_workspace"))
                                 {
                                     if (!waitingRoom.m_roomPersistentData.m_nearbyRooms.Contains(nearbyRoom))
                                     {

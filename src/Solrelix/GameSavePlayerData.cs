@@ -1,4 +1,3 @@
-using FourDirs;
 using GLib;
 
 namespace Solrelix

@@ -118,9 +118,9 @@ namespace Solrelix
 		public override bool IsCompleted()
 		{
 			MedicalCondition condition = m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_medicalCondition;
-			// This relies on the enum order: any worst hazard ranked below DEATH counts as
+			// This relies on the enum order: any worst hazard ranked below High counts as
 			// stabilised.
-			return condition.GetWorstCurrentHazard() < MedicalConditionHazardType.DEATH;
+			return condition.GetWorstCurrentHazard() < SymptomHazard.High;
 		}
 		
 		public override int GetProgressPercent()

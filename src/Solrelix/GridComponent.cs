@@ -21,7 +21,7 @@ namespace Solrelix
 	/// Holds only the object's grid cell. Update does nothing; the position changes only through
 	/// SetGridPosition.
 	/// </summary>
-	public class GridComponent : Component, GridObject
+	public class GridComponent : GLib.Component, GridObject
 	{
 		GridComponentPersistentData m_state;
 

@@ -1,8 +1,6 @@
 using GLib;
-using Game;
 using System;
 using UnityEngine;
-using GLibEngine;
 
 namespace Solrelix
 {

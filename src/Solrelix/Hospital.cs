@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Policy;
 using GLib;
-using GLib.XML;
 using Solrelix;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
@@ -12,6 +11,9 @@ namespace Solrelix
 {
 	public class Hospital : Entity
 	{
+		// Foundation-layer codes; the flood fills take GRASS (1) as seed and FOUNDATIONS (2) as unreached.
+		public const byte FLOOR_CONSTRUCTION = FoundationsLayer.OUTDOORS, FLOOR_GRASS = FoundationsLayer.EDGE, FLOOR_FOUNDATIONS = FoundationsLayer.FOUNDATIONS, FLOOR_BLACK_SQUARE = FoundationsLayer.LOCKED;
+
 		public HospitalPersistentData m_state;
 
 		public List<Floor> m_floors;
@@ -795,7 +797,7 @@ namespace Solrelix
 				{
 					if (patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState !=
 					    PatientState.Left 
-						&& patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.Invalid
+						&& patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState != PatientState.Spawned
 					    && patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_patientState !=PatientState.OverriddenByHospitalization)
 					{
 						count++;

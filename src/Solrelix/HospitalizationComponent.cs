@@ -458,11 +458,11 @@ namespace Solrelix
 			}
 			// Automatic diagnosis and planning only happen for AI-controlled patients.
 			// Player-controlled ones reach the notification branch below.
-			if (patient.m_state.m_controlMode == PatientControlMode.AIControl)
+			if (patient.m_state.m_controlMode == PatientControlMode.AI)
 			{
 				TryToDiagnose();
 			}
-			if (patient.GetWorstKnownHazard() == SymptomHazard.High && patient.m_state.m_controlMode == PatientControlMode.AIControl)
+			if (patient.GetWorstKnownHazard() == SymptomHazard.High && patient.m_state.m_controlMode == PatientControlMode.AI)
 			{
 				procedures.PlanAllTreatments(patient.m_state.m_medicalCondition, true, true);
 			}
@@ -470,7 +470,7 @@ namespace Solrelix
 			{
 				return TryToStartScheduledTreatment();
 			}
-			if (procedures.m_state.m_procedureQueue.m_plannedExaminations.Count == 0 && patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && patient.m_state.m_controlMode == PatientControlMode.AIControl)
+			if (procedures.m_state.m_procedureQueue.m_plannedExaminations.Count == 0 && patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && patient.m_state.m_controlMode == PatientControlMode.AI)
 			{
 				// Patients who are not critical yield to a department that has critical patients.
 				// Returning false lets the normal idle tick continue.
@@ -487,11 +487,11 @@ namespace Solrelix
 			{
 				return TryToStartScheduledExamination();
 			}
-			if (patient.m_state.m_controlMode == PatientControlMode.AIControl && !m_state.m_oustideRoom && m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU") && CheckPatientPlacement())
+			if (patient.m_state.m_controlMode == PatientControlMode.AI && !m_state.m_oustideRoom && m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_ICU") && CheckPatientPlacement())
 			{
 				return true;
 			}
-			if (!m_state.m_preemptiveExaminatioPlanned && patient.m_state.m_controlMode == PatientControlMode.AIControl)
+			if (!m_state.m_preemptiveExaminatioPlanned && patient.m_state.m_controlMode == PatientControlMode.AI)
 			{
 				if (patient.GetWorstKnownHazard() < SymptomHazard.High && m_state.m_hospitalizationTreatment.Entry != Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") && patient.GetDepartment().HasAnyCriticalPatients())
 				{
@@ -503,7 +503,7 @@ namespace Solrelix
 				Room room = MapScriptInterface.Instance.GetRoomAt(m_entity.GetComponent<WalkComponent>());
 				procedures.PlanPreemptiveExaminationsForMedicalCondition(patient.m_state.m_medicalCondition, patient.m_state.m_department.GetEntity(), room, false);
 			}
-			if (patient.m_state.m_controlMode == PatientControlMode.AIControl && !m_state.m_oustideRoom)
+			if (patient.m_state.m_controlMode == PatientControlMode.AI && !m_state.m_oustideRoom)
 			{
 				if (DoctorPlannedTreatment())
 				{
@@ -524,7 +524,7 @@ namespace Solrelix
 				return true;
 			}
 			// While lab results are pending, the doctor is released to attend other patients.
-			if (procedures.m_state.m_procedureQueue.m_labProcedures.Count > 0 && patient.m_state.m_controlMode == PatientControlMode.AIControl)
+			if (procedures.m_state.m_procedureQueue.m_labProcedures.Count > 0 && patient.m_state.m_controlMode == PatientControlMode.AI)
 			{
 				if (patient.m_state.m_doctor != null)
 				{
@@ -532,7 +532,7 @@ namespace Solrelix
 				}
 				return false;
 			}
-			if (patient.m_state.m_controlMode != PatientControlMode.AIControl && !patient.m_state.m_waitingForPlayer)
+			if (patient.m_state.m_controlMode != PatientControlMode.AI && !patient.m_state.m_waitingForPlayer)
 			{
 				if (patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null)
 				{
@@ -1184,7 +1184,7 @@ namespace Solrelix
 			BehaviorPatient patient = m_entity.GetComponent<BehaviorPatient>();
 			if (patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition == null && patient.m_state.m_controlMode != PatientControlMode.PlayerControl && m_entity.GetComponent<BehaviorPatient>().m_state.m_doctor.GetEntity() != null)
 			{
-				patient.Diagnose(patient.GetDepartment().m_departmentPersistentData.m_thresholdOfCertainty, collapsed: false);
+				patient.Diagnose(patient.GetDepartment().m_departmentPersistentData.m_thresholdOfCertainty, false);
 			}
 		}
 
@@ -1409,7 +1409,7 @@ namespace Solrelix
 				}
 				// A player-controlled patient, or one waiting on the player, is held in
 				// WaitingToBeReleased instead of going home.
-				if (patient.m_state.m_waitingForPlayer || patient.m_state.m_controlMode != PatientControlMode.AIControl)
+				if (patient.m_state.m_waitingForPlayer || patient.m_state.m_controlMode != PatientControlMode.AI)
 				{
 					NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_CONTROLLED_HOSPITALIZATION_OVER");
 					SwitchState(HospitalizationState.WaitingToBeReleased);
@@ -1451,11 +1451,11 @@ namespace Solrelix
 			ResetHospitalization();
 			if (patient.ShouldPatientPay())
 			{
-				patient.GetDepartment().Pay(patient.GetInsurancePayment(withCoPay: true), PaymentCategory.INSURANCE_HOSPITALIZED, m_entity);
+				patient.GetDepartment().Pay(patient.GetInsurancePayment(true), PaymentCategory.INSURANCE_HOSPITALIZED, m_entity);
 				m_entity.GetComponent<SoundSourceComponent>().PlaySoundEvent("SFX_ENV_PATIENT_PAYS", SoundEventCategory.SFX, 1f, 0f, true, false);
 				if (SettingsManager.Instance.m_gameSettings.m_showPaymentsInGame.m_value)
 				{
-					NotificationManager.GetInstance().AddFloatingIngameNotification(m_entity, "$" + patient.GetInsurancePayment(withCoPay: false), new Color(0.5f, 1f, 0.5f));
+					NotificationManager.GetInstance().AddFloatingIngameNotification(m_entity, "$" + patient.GetInsurancePayment(false), new Color(0.5f, 1f, 0.5f));
 				}
 			}
 			patient.m_state.m_department.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_treatedPatients++;
@@ -1995,7 +1995,7 @@ namespace Solrelix
 			// Any existing reservation is dropped so the collapse procedure can take the patient
 			// at once.
 			procedures.CancelReservation();
-			if (procedures.ReserveProcedure(patient.m_state.m_collapseProcedure.Entry, m_entity, patient.GetDepartment(), null, AccessRights.PATIENT_PROCEDURE, preemptive: true))
+			if (procedures.ReserveProcedure(patient.m_state.m_collapseProcedure.Entry, m_entity, patient.GetDepartment(), null, AccessRights.PATIENT_PROCEDURE, true))
 			{
 				// The pointer is reassigned from its own entry, which refreshes the stored
 				// reference before the procedure starts.

@@ -254,7 +254,7 @@ namespace Solrelix
                     requirementPassed = true;
                 }
             }
-            else if( requirement.ConditionType == InsuranceCompanyConditionType.TOTAL_TREATED_PATIENTS )
+            else if( requirement.ConditionType == InsuranceCompanyConditionType.TREATED_PATIENTS )
             {
                 // For example, treating 20 patients total
                 int totalPatients = Hospital.Instance.m_state.m_allTimeStatistics.m_treatedPatients + Hospital.Instance.m_state.m_dailyStatistics.m_treatedPatients;
@@ -442,7 +442,7 @@ namespace Solrelix
                 return StringTable.GetInstance().GetLocalizedText( requirement.ConditionType.ToString(),
                                                         requirement.ConditionValue + "%" );
             }
-            else if( requirement.ConditionType == InsuranceCompanyConditionType.TOTAL_TREATED_PATIENTS ||
+            else if( requirement.ConditionType == InsuranceCompanyConditionType.TREATED_PATIENTS ||
                      requirement.ConditionType == InsuranceCompanyConditionType.TREATED_PATIENTS_PER_DAY ||
                      requirement.ConditionType == InsuranceCompanyConditionType.TREATED_IMMOBILE_PATIENTS  ||
                      requirement.ConditionType == InsuranceCompanyConditionType.NUMBER_OF_AMBULANCES ||
@@ -964,7 +964,7 @@ namespace Solrelix
                 behaviorPatient.m_state.m_medicalCondition.UpdatePossibleDiagnoses( character );
 
                 behaviorPatient.ChangeDepartment( MapScriptInterface.Instance.GetDepartmentOfType(
-                    behaviorPatient.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DepartmentRef.Entry ) );
+                    behaviorPatient.m_state.m_medicalCondition.m_gameDBMedicalCondition.Entry.DepartmentRef.Entry ), false );
 
                 behaviorPatient.GetComponent<BehaviorPatient>().m_state.m_finishedAtReception = false;
             }

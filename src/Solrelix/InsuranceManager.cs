@@ -1,7 +1,6 @@
 using GLib;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using GLibEngine;
 using UnityEngine;
 
 namespace Solrelix

@@ -79,7 +79,7 @@ namespace Solrelix
             }
 
             // Check if the patient has been sent home / Nobody took the patient
-            if (patient != null && patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientBehaviorState.Healthy && m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(24))
+            if (patient != null && patient.GetComponent<BehaviorPatient>().m_state.m_patientState == PatientState.Left && m_state.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(24))
             {
                 m_state.m_labProcedureState = LabProcedureState.Finished;
                 patient.GetComponent<ProcedureComponent>().FinishLabProceduresWithResultsReady();

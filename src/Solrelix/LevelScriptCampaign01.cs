@@ -2,7 +2,6 @@ namespace Solrelix
 {
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
-	using I2.Loc;
 
 	/// <summary>
 	/// Campaign level 01 as a linear state machine: each tutorial "next" click or game event moves

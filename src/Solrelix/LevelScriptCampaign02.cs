@@ -2,7 +2,6 @@ namespace Solrelix
 {
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
-	using I2.Loc;
 
 	/// <summary>
 	/// Campaign level 02: a chain of text steps, then a loan-repayment task that ends on a

@@ -2,7 +2,6 @@ namespace Solrelix
 {
 	using UnityEngine;
 	using UnityEngine.SceneManagement;
-	using I2.Loc;
 	
 	/// <summary>
 	/// Campaign level 03: after the text steps, three objectives are added and polled every frame.

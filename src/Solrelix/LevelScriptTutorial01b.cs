@@ -42,7 +42,7 @@ namespace Solrelix
 		{
 			m_stateData.m_currentLevel = PlayerProfile.Instance.m_currentLevel;
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_FIXED", UISettings.Instance.TUTORIAL_BOX_X_POSITION, false);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_FIXED", 384, false);
 
 
 			TutorialController.Instance.HideUIElement(TutorialUIElements.StandardUIGameTimePanel);
@@ -117,7 +117,7 @@ namespace Solrelix
 			// switching state, so the player reads each explanation with the game stopped.
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_BOOKMARK", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_BOOKMARK", 384, true);
 
 			Color arrowColor = UISettings.Instance.TUTORIAL_COLOR_INFO;
 			TutorialController.Instance.ChangeIElementColor(TutorialUIElements.ArrowBookMark, arrowColor);
@@ -131,7 +131,7 @@ namespace Solrelix
 			TutorialController.Instance.SetPaused(false);
 
 			TutorialController.Instance.HideUIElement(TutorialUIElements.ArrowBookMark);
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_BOOKMARKED", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_BOOKMARKED", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_BOOKMARKED);
@@ -140,7 +140,7 @@ namespace Solrelix
 		void CardOptions(){
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_CARD_OPTIONS", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_CARD_OPTIONS", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_CARD_OPTIONS);
@@ -151,7 +151,7 @@ namespace Solrelix
 		void TimeManipulation(){
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_TIME_MANIPULATION", UISettings.Instance.TUTORIAL_BOX_X_POSITION, false);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_TIME_MANIPULATION", 384, false);
 
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.StandardUIGameTimePanel);
 
@@ -173,7 +173,7 @@ namespace Solrelix
 
 			TutorialController.Instance.HideUIElement(TutorialUIElements.ArrowTimeManipulation);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_WAITING_FOR_RESULTS", UISettings.Instance.TUTORIAL_BOX_X_POSITION, false);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_WAITING_FOR_RESULTS", 384, false);
 
 			SwitchState(STATE_WAITING_WAITING_FOR_STAT_LAB);
 		}
@@ -184,7 +184,7 @@ namespace Solrelix
 			// Uncovers the diagnoses on the patient card now that results can be shown.
 			TutorialController.Instance.HideUIElement(TutorialUIElements.BlockPatientCardDiagnoses);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_STAT_LAB_RESULTS", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_STAT_LAB_RESULTS", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_STAT_LAB_RESULTS);
@@ -193,7 +193,7 @@ namespace Solrelix
 		void PopUp() {
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_POP_UP", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_POP_UP", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_POP_UP);
@@ -202,7 +202,7 @@ namespace Solrelix
 		void PopUpClose() {
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_POP_UP_CLOSE", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_POP_UP_CLOSE", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_POP_UP_CLOSE);
@@ -211,7 +211,7 @@ namespace Solrelix
 		void LogExplained(){
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_LOG", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_LOG", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_LOG);
@@ -221,7 +221,7 @@ namespace Solrelix
 		void FinalDiagnose(){
 			TutorialController.Instance.SetPaused(false);
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_FINAL_DIAGNOSE", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_FINAL_DIAGNOSE", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_FINAL_DIAGNOSE);
@@ -237,7 +237,7 @@ namespace Solrelix
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.ArrowPlayersControl);
 
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_PRIORITIES", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_PRIORITIES", 384, true);
 
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_PRIORITIES);
@@ -265,7 +265,7 @@ namespace Solrelix
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.ArrowSObjective);
 			
 			
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_OBJECTIVES", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_OBJECTIVES", 384, true);
 			
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.EventsAndObjectives);
 
@@ -327,7 +327,7 @@ namespace Solrelix
 
 			m_stateData.m_objectives.Clear();
 
-			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_TUTORIAL_1_FINISHED", UISettings.Instance.TUTORIAL_BOX_X_POSITION);
+			TutorialController.Instance.ShowTextBox("TUTORIAL_TEXT_TUTORIAL_1_FINISHED", 384, true);
 
 			AchievementManager.Instance.UnlockCustomAchievement (Database.Instance.GetEntry<GameDBAchievement> ("ACHIEVEMENT_LEVEL_1"));
 
@@ -401,7 +401,7 @@ namespace Solrelix
 		/// </summary>
 		public override void OnShiftStart(Shift shift)
 		{
-			if(shift == Shift.MORNING)
+			if(shift == Shift.DAY)
 			{
 				SpawnNewPatients();
 			}

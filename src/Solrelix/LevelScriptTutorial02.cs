@@ -768,7 +768,7 @@ namespace Solrelix
         {
             // Patients arrive only at the start of each morning shift, in addition to the
             // immediate batch spawned when the treatment step begins.
-            if (shift == Shift.MORNING)
+            if (shift == Shift.DAY)
             {
                 SpawnNewPatients(false);
             }

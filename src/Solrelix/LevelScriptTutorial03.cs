@@ -415,7 +415,7 @@ namespace Solrelix
             TutorialController.Instance.ShowUIElement( TutorialUIElements.ArrowLogisticsMode );
             TutorialController.Instance.ShowUIElement( TutorialUIElements.StandardUIGameModePanel );
 
-            TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_DEPARTMENT_CARD_OPEN", 391 );
+            TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_DEPARTMENT_CARD_OPEN", 391, false );
             TutorialController.Instance.SetPaused(true);
             SwitchState(STATE_WAITING_DEPARTMENT_CARD_OPEN);
         }
@@ -499,7 +499,7 @@ namespace Solrelix
             TutorialController.Instance.HideUIElement(TutorialUIElements.CoverStaffStatistics);
             TutorialController.Instance.HideUIElement(TutorialUIElements.CoverPatientsPanel);
             TutorialController.Instance.HideUIElement(TutorialUIElements.CoverRoomPanel);
-            TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_HIRING", 92 );
+            TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_HIRING", 92, false );
             TutorialController.Instance.SetPaused(true);
             SwitchState(STATE_WAITING_HIRING);
         }
@@ -587,7 +587,7 @@ namespace Solrelix
             GameModePanelController.Instance.OnButtonGameClicked();
             TutorialController.Instance.HideUIElement(TutorialUIElements.CoverHiringCard);
 
-            TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_EMPLOYEE_CARD", 384 );
+            TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_EMPLOYEE_CARD", 384, false );
             TutorialController.Instance.SetPaused(true);
             SwitchState(STATE_WAITING_EMPLOYEE_CARD);
         }
@@ -669,7 +669,7 @@ namespace Solrelix
 			TutorialController.Instance.HideUIElement(TutorialUIElements.CoverNightTime);
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.ArrowNightTime);
 
-			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_NIGHT_SHIFT", 104 );
+			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_NIGHT_SHIFT", 104, false );
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_NIGHT_SHIFT);
 		}
@@ -693,7 +693,7 @@ namespace Solrelix
 
 			TutorialController.Instance.ChangeIElementColor(TutorialUIElements.ArrowHMdepartment, objectiveColor);
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.ArrowHMdepartment);
-			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_DEPARTMENTS", 225 );
+			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_DEPARTMENTS", 225, false );
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_DEPATMENTS);
 		}
@@ -721,7 +721,7 @@ namespace Solrelix
 			TutorialController.Instance.HideUIElement(TutorialUIElements.CoverInsurance);
 			TutorialController.Instance.ShowUIElement(TutorialUIElements.ArrowInsurance);
 
-			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_INSURANCE_COMPANY", 227 );
+			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_INSURANCE_COMPANY", 227, false );
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_INSURANCE);
 		}
@@ -771,7 +771,7 @@ namespace Solrelix
 
 			TutorialController.Instance.HideUIElement(TutorialUIElements.CoverBudget);
 			TutorialController.Instance.HideUIElement(TutorialUIElements.CoverCardBudget);
-			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_BUDGET", 229 );
+			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_BUDGET", 229, false );
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_BUDGET);
 		}
@@ -796,7 +796,7 @@ namespace Solrelix
 
 			TutorialController.Instance.HideUIElement(TutorialUIElements.CoverStatistics);
 			TutorialController.Instance.HideUIElement(TutorialUIElements.CoverCardStatistics);
-			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_STATISTICS", 231 );
+			TutorialController.Instance.ShowTextBox( "TUTORIAL_TEXT_STATISTICS", 231, false );
 			TutorialController.Instance.SetPaused(true);
 			SwitchState(STATE_WAITING_STATISTICS);
 		}

@@ -462,16 +462,16 @@ public class LopitalEntityFactory
 
     public static ProcedureScript InstantiateProcedureScript( GameDBProcedure procedure )
     {
-        // The script class must be in the Lopital namespace and have a constructor with no
+        // The script class must be in the Solrelix namespace and have a constructor with no
         // parameters. If Type.GetType finds nothing or the cast fails, the script is null.
-        ProcedureScript procedureScript = Activator.CreateInstance( Type.GetType( "Lopital." + procedure.ProcedureScript ) ) as ProcedureScript;
+        ProcedureScript procedureScript = Activator.CreateInstance( Type.GetType( "Solrelix." + procedure.ProcedureScript ) ) as ProcedureScript;
         ProcedureManager.GetInstance().AddScript( procedureScript );
         return procedureScript;
     }
 
     public static ProcedureScript InstantiateProcedureScript( string scriptName, ProcedureScriptPersistentData persistentData = null )
     {
-        ProcedureScript procedureScript = Activator.CreateInstance( Type.GetType( "Lopital." + scriptName ) ) as ProcedureScript;
+        ProcedureScript procedureScript = Activator.CreateInstance( Type.GetType( "Solrelix." + scriptName ) ) as ProcedureScript;
 
         // If we are going to serialize these objects, we should first always instantiate objects and immediately
         // give them serialized data. Otherwise, there could be a problem with some event data.
@@ -496,7 +496,7 @@ public class LopitalEntityFactory
 
     public static GlobalScript InstantiateGlobalScript( string scriptName, GlobalScriptPersistentData persistentData = null )
     {
-        GlobalScript globalScript = Activator.CreateInstance( Type.GetType( "Lopital." + scriptName ) ) as GlobalScript;
+        GlobalScript globalScript = Activator.CreateInstance( Type.GetType( "Solrelix." + scriptName ) ) as GlobalScript;
 
         if( persistentData != null )
         {
@@ -519,8 +519,8 @@ public class LopitalEntityFactory
     public static GlobalScript InstantiateGlobalScript( GameDBEvent gameDBEvent, GlobalScriptPersistentData persistentData = null )
     {
         // The script class name comes from the event entry and must be a GlobalScript in the
-        // Lopital namespace.
-        GlobalScript globalScript = Activator.CreateInstance( Type.GetType( "Lopital." + gameDBEvent.EventScriptName ) ) as GlobalScript;
+        // Solrelix namespace.
+        GlobalScript globalScript = Activator.CreateInstance( Type.GetType( "Solrelix." + gameDBEvent.EventScriptName ) ) as GlobalScript;
 
         if( persistentData != null )
         {

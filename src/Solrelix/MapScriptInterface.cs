@@ -1030,7 +1030,7 @@ namespace Solrelix
                         // A tile passes if its access right is at or below the caller's. For
                         // patients it also passes if the patient accessibility map does not mark
                         // it inaccessible.
-                        if (floor.m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, y] <= accessRights || (accessRights == AccessRights.PATIENT && floor.m_accessibilityPatients[x, y] != (int)FloorAccessibility.INACCESSIBLE))
+                        if (floor.m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, y] <= accessRights || (accessRights == AccessRights.PATIENT && floor.m_accessibilityPatients[x, y] != FoundationsLayer.FOUNDATIONS))
                         {
                             int squaredDistance = (x - position.m_x) * (x - position.m_x) + (y - position.m_y) * (y - position.m_y);
                             // Distance is checked once per tile, so every object on one tile is
@@ -1285,7 +1285,7 @@ namespace Solrelix
                             // patient access.
                             if (accessRights == AccessRights.PATIENT)
                             {
-                                if (floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y] == null || floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType.Entry.AccessRights <= RoomTypeAccesRights.PATIENT)
+                                if (floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y] == null || floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType.Entry.AccessRights <= AccessRights.PATIENT)
                                 {                      
                                     foundObject = tileObject;
                                     minSquaredDistance = squaredDistance;
@@ -1374,7 +1374,7 @@ namespace Solrelix
                                 {
                                     if (accessRights == AccessRights.PATIENT)
                                     {
-                                        if (floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y] == null || floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType.Entry.AccessRights <= RoomTypeAccesRights.PATIENT)
+                                        if (floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y] == null || floor.m_roomTiles[tileObject.m_state.m_position.m_x, tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType.Entry.AccessRights <= AccessRights.PATIENT)
                                         {
                                             foundObject = tileObject;
                                             minSquaredDistance = squaredDistance;
@@ -1445,7 +1445,7 @@ namespace Solrelix
                                 {
                                     if (accessRights == AccessRights.PATIENT)
                                     {
-                                        if (room == null || room.m_roomPersistentData.m_roomType.Entry.AccessRights <= RoomTypeAccesRights.PATIENT)
+                                        if (room == null || room.m_roomPersistentData.m_roomType.Entry.AccessRights <= AccessRights.PATIENT)
                                         {
                                             foundObject = tileObject;
                                             minSquaredDistance = squaredDistance;
@@ -2272,7 +2272,7 @@ namespace Solrelix
 
         /// <summary>
         /// Finds the nearest centre of a 3x3 block where every tile is unreserved, has foundation
-        /// value 2, has an access right below ROOM_INMATE, has no center or blocking object, and is
+        /// value 2, has an access right below PATIENT_PROCEDURE, has no center or blocking object, and is
         /// accessible. Scanning from 1 to size-2 keeps the ±1 neighbours in range.
         /// </summary>
         public Vector2i FindClosestTileToCollapseOn(Vector2i position, int floorIndex)
@@ -2312,10 +2312,10 @@ namespace Solrelix
 
                                 if (floor.m_mapPersistentData.m_tiles[x + dx, y + dy].m_user != null ||
                                     floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x + dx, y + dy] != 2 ||
-                                    floor.m_roomAccessRights[x + dx, y + dy] >= AccessRights.ROOM_INMATE ||
+                                    floor.m_roomAccessRights[x + dx, y + dy] >= AccessRights.PATIENT_PROCEDURE ||
                                     floor.m_tileObjects[x + dx, y + dy].IsAnyObjectBlocking() ||
                                     floor.m_tileObjects[x + dx, y + dy].m_centerObject != null ||
-                                    floor.m_accessibility[x + dx, y + dy] == (int)FloorAccessibility.INACCESSIBLE)
+                                    floor.m_accessibility[x + dx, y + dy] == FoundationsLayer.FOUNDATIONS)
                                 {
                                     suitable = false;
                                     break;
@@ -2385,7 +2385,7 @@ namespace Solrelix
                                     floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x + dx, y + dy] != 2 ||
                                     floor.m_tileObjects[x + dx, y + dy].IsAnyObjectBlocking() ||
                                     floor.m_tileObjects[x + dx, y + dy].m_centerObject != null ||
-                                    floor.m_accessibility[x + dx, y + dy] == (int)FloorAccessibility.INACCESSIBLE)
+                                    floor.m_accessibility[x + dx, y + dy] == FoundationsLayer.FOUNDATIONS)
                                 {
                                     suitable = false;
                                     break;
@@ -2694,8 +2694,8 @@ namespace Solrelix
                     TileObject potentialElevator = floor.m_tileObjects[x, y].m_centerObject;
                     if (potentialElevator != null && potentialElevator.HasTag("elevator"))
                     {
-                        if (floor.m_accessibilityPatients[x, y] != (int)FloorAccessibility.INACCESSIBLE
-                            || (walkComponent.m_entity.GetComponent<EmployeeComponent>() != null && floor.m_accessibility[x,y] != (int)FloorAccessibility.INACCESSIBLE ))
+                        if (floor.m_accessibilityPatients[x, y] != FoundationsLayer.FOUNDATIONS
+                            || (walkComponent.m_entity.GetComponent<EmployeeComponent>() != null && floor.m_accessibility[x,y] != FoundationsLayer.FOUNDATIONS ))
                         {
                             int squareDistance = (potentialElevator.m_state.m_position.m_x - pathfindingTile.m_x) * (potentialElevator.m_state.m_position.m_x - pathfindingTile.m_x) +
                                             (potentialElevator.m_state.m_position.m_y - pathfindingTile.m_y) * (potentialElevator.m_state.m_position.m_y - pathfindingTile.m_y);
@@ -2753,7 +2753,7 @@ namespace Solrelix
                 {
                     continue;
                 }
-                if (departmentType.AllowsRoom(roomType, true, true) == AllowRoomError.OK)
+                if (departmentType.AllowsRoom(roomType, true, true) == PlacementValidationResult.ALLOWED)
                 {
                     roomTypes.Add(roomType);
                 }
@@ -2808,7 +2808,7 @@ namespace Solrelix
                 {
                     continue;
                 }
-                if (departmentType.AllowsRoom(roomType, true, true) == AllowRoomError.OK)
+                if (departmentType.AllowsRoom(roomType, true, true) == PlacementValidationResult.ALLOWED)
                 {
                     roomTypes.Add(roomType);
                 }

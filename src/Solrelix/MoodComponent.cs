@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GLib;
 using UnityEngine;
-using MedView;
 
 namespace Solrelix
 {
@@ -10,7 +9,7 @@ namespace Solrelix
     /// Holds an entity's needs and satisfaction and discomfort modifiers; satisfaction is cached in
     /// m_totalSatisfaction and is only current after UpdateTotalSatisfaction runs.
     /// </summary>
-    public class MoodComponent : Component
+    public class MoodComponent : GLib.Component
     {
         public Mood m_state;
 
@@ -23,7 +22,7 @@ namespace Solrelix
         {
             m_state = new Mood();
 
-            if (EntityIDHumanReadable.GetType(parent.GetEntityID()) == EntityIDHumanReadable.Type.PATIENT)
+            if (EntityIDHumanReadable.GetType(parent.GetEntityID()) == (uint)LopitalTypes.CharacterPatient)
             {
                 m_state.m_needs = NeedsFactory.CreatePatientNeeds();
             }

@@ -132,9 +132,9 @@ namespace Solrelix
                 return;
             }
 
-            // Notifications set to DISABLED in the player profile are not recorded at all. The log
+            // Notifications set to NONE in the player profile are not recorded at all. The log
             // index is still updated below.
-            if (PlayerProfile.Instance.GetNotificationLevel(notification.DatabaseID.ToString()) > NotificationLevel.DISABLED)
+            if (PlayerProfile.Instance.GetNotificationLevel(notification.DatabaseID.ToString()) > NotificationLevel.NONE)
             {
                 NotificationMessage message = new NotificationMessage()
                 {

@@ -67,7 +67,7 @@ namespace Solrelix
                 if (showNotifications)
                 {
                     NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_PERK_REVEALED",
-                        StringTable.GetInstance().GetLocalizedText(perkDatabaseID), NotificationPriority.Info);
+                        StringTable.GetInstance().GetLocalizedText(perkDatabaseID));
                 }
             }
         }
@@ -81,7 +81,7 @@ namespace Solrelix
                 if (showNotifications)
                 {
                     NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_PERK_REVEALED",
-                        StringTable.GetInstance().GetLocalizedText(revealedPerk.m_perk.Entry), NotificationPriority.Info);
+                        StringTable.GetInstance().GetLocalizedText(revealedPerk.m_perk.Entry));
                 }
 
                 revealedPerk = m_perkSet.RevealFirstHiddenPerk();

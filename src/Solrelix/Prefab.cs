@@ -4,11 +4,11 @@ using UnityEngine;
 
 namespace Solrelix {
 public class Prefab : Entity {
-    public const int ALL_PREFAB_COMPONENTS = (int)PrefabComponents.Foundations |
-                                             (int)PrefabComponents.Tiles |
-                                             (int)PrefabComponents.Walls |
-                                             (int)PrefabComponents.Doors |
-                                             (int)PrefabComponents.Objects;
+    public const int ALL_PREFAB_COMPONENTS = (int)PrefabComponents.FLOORS |
+                                             (int)PrefabComponents.FLOORS |
+                                             (int)PrefabComponents.WALLS |
+                                             (int)PrefabComponents.DOORS |
+                                             (int)PrefabComponents.OBJECTS;
     public PrefabTile[,] m_tiles;
     public PrefabTileWalls[,] m_tileWalls;
     public PrefabTileObjects[,] m_tileObjects;
@@ -64,7 +64,7 @@ public class Prefab : Entity {
                     m_tileWalls[i, j].m_doorColorSE = floor.m_mapPersistentData.m_tileWalls[i + start.m_x, j + start.m_y].m_doorSE.Color;
                     // A door without an orientation is given a fixed default, so placement and
                     // rotation always have a direction to work with.
-                    if (doorDirection == Direction.NONE) {
+                    if (doorDirection == Direction.None) {
                         doorDirection = Direction.NW;
                         Debug.LogWarning("Missing door orientation fixed to NW");
                     }
@@ -74,7 +74,7 @@ public class Prefab : Entity {
                     m_tileWalls[i, j].m_doorSW = floor.m_mapPersistentData.m_tileWalls[i + start.m_x, j + start.m_y].m_doorSW.m_state.m_gameDBDoor.Entry;
                     Direction doorDirection = floor.m_mapPersistentData.m_tileWalls[i + start.m_x, j + start.m_y].m_doorSW.m_state.m_orientation;
                     m_tileWalls[i, j].m_doorColorSW = floor.m_mapPersistentData.m_tileWalls[i + start.m_x, j + start.m_y].m_doorSW.Color;
-                    if (doorDirection == Direction.NONE) {
+                    if (doorDirection == Direction.None) {
                         doorDirection = Direction.NE;
                         Debug.LogWarning("Missing door orientation fixed to NE");
                     }
@@ -272,14 +272,14 @@ public class Prefab : Entity {
             for (int y = 0; y < m_persistentData.m_size.m_y - 1 ; y++) {
                 // Locked foundations block placement only when foundations or objects are being
                 // placed. Placing walls or doors alone ignores them.
-                if ((components & (int)PrefabComponents.Foundations) > 0 || (components & (int)PrefabComponents.Objects) > 0) {
-                    if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x + x, position.m_y + y] == (int)TileFoundations.LOCKED) {
+                if ((components & (int)PrefabComponents.FLOORS) > 0 || (components & (int)PrefabComponents.OBJECTS) > 0) {
+                    if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x + x, position.m_y + y] == FoundationsLayer.LOCKED) {
                         return PlacementValidationResult.NOT_ALLOWED_LOCKED_AREA;
                     }
                 }
                 // A zero foundation or an outdoor tile is counted only for room templates. This
                 // count is used at the end to require rooms to be built inside.
-                if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x + x, position.m_y + y] == 0 || floor.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x + x, position.m_y + y] == (int)TileFoundations.OUTSIDE) {
+                if (floor.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x + x, position.m_y + y] == 0 || floor.m_mapPersistentData.m_foundationsLayer.m_foundations[position.m_x + x, position.m_y + y] == FoundationsLayer.EDGE) {
                     if (m_persistentData.m_rooms.Count > 0) {//additionally needs to be inside
                         prefabRoomTiles++;
                     }
@@ -287,7 +287,7 @@ public class Prefab : Entity {
                 Vector2i tilePosition = new Vector2i(x, y) + position;
                 if (m_tileObjects[x, y] != null) {
                     if (m_tileObjects[x, y].m_centerObject != null) {
-                        var placeObj = floor.CanPlaceObject(m_tileObjects[x, y].m_centerObject.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_centerObject.m_orientation, caseInSize: true);
+                        var placeObj = floor.CanPlaceObject(m_tileObjects[x, y].m_centerObject.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_centerObject.m_orientation, ignoreWalls: true);
                         if (placeObj == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
                             return placeObj;
                         }
@@ -304,16 +304,16 @@ public class Prefab : Entity {
                     }
                     // Side objects fail placement only when the result is blocked. Any other
                     // result is ignored.
-                    if (m_tileObjects[x, y].m_objectNE != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectNE.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectNE.m_orientation, caseInSize: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
+                    if (m_tileObjects[x, y].m_objectNE != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectNE.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectNE.m_orientation, ignoreWalls: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
                         return PlacementValidationResult.NOT_ALLOWED_BLOCKED;
                     }
-                    if (m_tileObjects[x, y].m_objectNW != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectNW.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectNW.m_orientation, caseInSize: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
+                    if (m_tileObjects[x, y].m_objectNW != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectNW.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectNW.m_orientation, ignoreWalls: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
                         return PlacementValidationResult.NOT_ALLOWED_BLOCKED;
                     }
-                    if (m_tileObjects[x, y].m_objectSE != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectSE.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectSE.m_orientation, caseInSize: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
+                    if (m_tileObjects[x, y].m_objectSE != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectSE.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectSE.m_orientation, ignoreWalls: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
                         return PlacementValidationResult.NOT_ALLOWED_BLOCKED;
                     }
-                    if (m_tileObjects[x, y].m_objectSW != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectSW.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectSW.m_orientation, caseInSize: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
+                    if (m_tileObjects[x, y].m_objectSW != null && floor.CanPlaceObject(m_tileObjects[x, y].m_objectSW.m_gameDBObject.Entry, tilePosition, m_tileObjects[x, y].m_objectSW.m_orientation, ignoreWalls: true) == PlacementValidationResult.NOT_ALLOWED_BLOCKED) {
                         return PlacementValidationResult.NOT_ALLOWED_BLOCKED;
                     }
                 }
@@ -340,7 +340,7 @@ public class Prefab : Entity {
             }
         }
         if (prefabRoomTiles > 0) {
-            return PlacementValidationResult.NOT_ALLOWED_ROOM_MUST_BE_INSIDE;
+            return PlacementValidationResult.NOT_ALLOWED_ONLY_INDOORS;
         }
         return PlacementValidationResult.ALLOWED;
     }
@@ -349,23 +349,23 @@ public class Prefab : Entity {
     /// Returns null unless createInstance is set. Each component flag applies its own pass, and the
     /// passes run in a fixed order: foundations and tiles, then walls, doors, and objects.
     /// </summary>
-    public PrefabInstance Instantiate(Floor floor, Vector2i position, Direction orientation, GameDBColorSet colorSet, GameDBPrefabObject gameDBPrefab, int prefabComponents = (int)(PrefabComponents.Foundations | PrefabComponents.Tiles | PrefabComponents.Walls | PrefabComponents.Doors | PrefabComponents.Objects), bool createInstance = false) {
+    public PrefabInstance Instantiate(Floor floor, Vector2i position, Direction orientation, GameDBColorSet colorSet, GameDBPrefabObject gameDBPrefab, int prefabComponents = (int)(PrefabComponents.FLOORS | PrefabComponents.FLOORS | PrefabComponents.WALLS | PrefabComponents.DOORS | PrefabComponents.OBJECTS), bool createInstance = false) {
         PrefabInstance prefabInstance = null;
         if (createInstance) {
             prefabInstance = new PrefabInstance();
-            prefabInstance.Init((int)EntityType.PREFAB);
+            prefabInstance.Init((uint)LopitalTypes.PrefabInstance);
             prefabInstance.m_persistentData.m_position = position;
             prefabInstance.m_persistentData.m_orientation = orientation;
             prefabInstance.m_persistentData.m_prefabObject = gameDBPrefab;
         }
         // Half-done foundations are completed, and post-foundation data is updated, before floor
         // types are written over those tiles.
-        if ((prefabComponents & (int)PrefabComponents.Foundations) > 0) {
+        if ((prefabComponents & (int)PrefabComponents.FLOORS) > 0) {
             for (int x = 0; x < m_persistentData.m_size.m_x ; x++) {
                 for (int y = 0; y < m_persistentData.m_size.m_y ; y++) {
                     if (m_tiles[x,y] != null) {
                         Vector2i tilePosition = new Vector2i(x, y) + position;
-                        if (m_tiles[x,y].m_foundations == (int)TileFoundations.HALFDONE)  MapEditorController.sm_instance.FillFoundations(tilePosition, tilePosition, true, true);
+                        if (m_tiles[x,y].m_foundations == FoundationsLayer.FOUNDATIONS)  MapEditorController.sm_instance.FillFoundations(tilePosition, tilePosition, true, true);
                     }
                 }
             }
@@ -387,7 +387,7 @@ public class Prefab : Entity {
             }
             floor.ComputeTileTextures();
         }
-        if ((prefabComponents & (int)PrefabComponents.Walls) > 0) {        
+        if ((prefabComponents & (int)PrefabComponents.WALLS) > 0) {        
             for (int x = 0; x < m_persistentData.m_size.m_x; x++) {
                 for (int y = 0; y < m_persistentData.m_size.m_y; y++) {
                     if (m_tileWalls[x, y] != null) {
@@ -423,7 +423,7 @@ public class Prefab : Entity {
                 }
             }
         }
-        if ((prefabComponents & (int)PrefabComponents.Doors) > 0) {        
+        if ((prefabComponents & (int)PrefabComponents.DOORS) > 0) {        
             bool dirtyAll = false;
             for (int x = 0; x < m_persistentData.m_size.m_x; x++) {
                 for (int y = 0; y < m_persistentData.m_size.m_y; y++) {
@@ -443,7 +443,7 @@ public class Prefab : Entity {
                             // When only doors, or doors and walls, are being placed, the door
                             // color comes from the color currently selected in the UI. In every
                             // other case, the template's stored color is used.
-                            if (prefabComponents == ((int)(PrefabComponents.Doors | PrefabComponents.Walls)) || prefabComponents == (int)(PrefabComponents.Doors)) {
+                            if (prefabComponents == ((int)(PrefabComponents.DOORS | PrefabComponents.WALLS)) || prefabComponents == (int)(PrefabComponents.DOORS)) {
                                 GameDBColorSet colorSetDoors = MapEditorUIController.GetColorSet(this.m_tileWalls[x, y].m_doorSE.Entry);
                                 floor.m_mapPersistentData.m_tileWalls[x + position.m_x, y + position.m_y].m_doorSE.Color = MapEditorController.GetUnityColor(colorSetDoors.Colors[MapEditorUIController.Instance.m_materialColorDoors[colorSetDoors]]);
                             } else {
@@ -460,7 +460,7 @@ public class Prefab : Entity {
                             if (prefabInstance != null) {
                                 prefabInstance.m_persistentData.m_doors.Add(floor.m_mapPersistentData.m_tileWalls[x + position.m_x, y + position.m_y].m_doorSW);
                             }
-                            if (prefabComponents == ((int)(PrefabComponents.Doors | PrefabComponents.Walls)) || prefabComponents == (int)(PrefabComponents.Doors)) {
+                            if (prefabComponents == ((int)(PrefabComponents.DOORS | PrefabComponents.WALLS)) || prefabComponents == (int)(PrefabComponents.DOORS)) {
                                 GameDBColorSet colorSetDoors = MapEditorUIController.GetColorSet(this.m_tileWalls[x, y].m_doorSW.Entry);
                                 floor.m_mapPersistentData.m_tileWalls[x + position.m_x, y + position.m_y].m_doorSW.Color = MapEditorController.GetUnityColor(colorSetDoors.Colors[MapEditorUIController.Instance.m_materialColorDoors[colorSetDoors]]);
                             } else {
@@ -478,7 +478,7 @@ public class Prefab : Entity {
                 floor.ConnectDoors();
             }
         }
-        if ((prefabComponents & (int)PrefabComponents.Objects) > 0) {        
+        if ((prefabComponents & (int)PrefabComponents.OBJECTS) > 0) {        
             // Composite objects are added before single tile objects.
             foreach (var compositeObjectPersistentData in m_persistentData.m_compositeObjects) {
                 floor.AddCompositeObject(compositeObjectPersistentData.m_compositeObject.Entry, compositeObjectPersistentData.m_position + position, compositeObjectPersistentData.m_orientation, 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Eppy;
 
 namespace Solrelix
 {
@@ -1738,7 +1737,7 @@ namespace Solrelix
             foreach (GLib.EntityIDPointer<LabProcedure> labID in m_state.m_procedureQueue.m_labProcedures)
             {
                 LabProcedure labProcedure = labID.GetEntity();
-                if (labProcedure.m_state.m_labProcedureState == LabProcedureState.SampleNotTaken)
+                if (labProcedure.m_state.m_labProcedureState == LabProcedureState.SamplingFinished)
                 {
                     labProcedure.m_state.m_labProcedureState = LabProcedureState.SampleBeingDelivered;
                     labProcedure.m_state.m_statLab = m_entity.GetComponent<BehaviorPatient>().m_state.m_labSpecialist.GetEntity().GetComponent<EmployeeComponent>().m_state.m_homeRoom.GetEntity();

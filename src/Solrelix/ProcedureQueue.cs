@@ -104,7 +104,7 @@ public class ProcedureQueue
 	{
 		// The index only advances when nothing is removed, so an entry whose entity no longer
 		// resolves is dropped and the next one, now at the same index, is checked. The first
-		// WaitingToBeDelivered procedure in list order wins; null when none is waiting.
+		// SamplingFinished procedure in list order wins; null when none is waiting.
 		for(int i=0; i<m_labProcedures.Count; )
         {
             GLib.EntityIDPointer<LabProcedure> lpp = m_labProcedures[i];
@@ -114,7 +114,7 @@ public class ProcedureQueue
 				Debug.LogWarning("Removed a deleted lab procedure from procedure queue");
 				m_labProcedures.RemoveAt(i);
 			}
-			else if(lp.m_state.m_labProcedureState == LabProcedureState.WaitingToBeDelivered)
+			else if(lp.m_state.m_labProcedureState == LabProcedureState.SamplingFinished)
 				return lp;				
 			else
 			   i++;

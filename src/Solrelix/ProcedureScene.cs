@@ -130,35 +130,35 @@ public class ProcedureScene
 	/// </summary>
 	public static bool IsProcedureAvailable(ProcedureSceneAvailability availability)
 	{
-		if((availability & ProcedureSceneAvailability.NO_BED) > 0)
+		if((availability & ProcedureSceneAvailability.NO_FREE_BED) > 0)
 			return false;
-        if ((availability & ProcedureSceneAvailability.TOO_FAR_FROM_DOCTOR) > 0)
+        if ((availability & ProcedureSceneAvailability.PATIENT_CAN_NOT_TALK) > 0)
 			return false;
-        if ((availability & ProcedureSceneAvailability.NO_EQUIPMENT) > 0)
+        if ((availability & ProcedureSceneAvailability.EQUIPMENT_UNAVAILABLE) > 0)
 			return false;
-        if ((availability & ProcedureSceneAvailability.WRONG_DOCTOR_SPECIALTY) > 0)
+        if ((availability & ProcedureSceneAvailability.STAFF_NOT_QUALIFIED) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.WRONG_EQUIPMENT) > 0)
+		if ((availability & ProcedureSceneAvailability.ONLY_CLINIC) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_EMPLOYEE) > 0)
+		if ((availability & ProcedureSceneAvailability.STAFF_UNAVAILABLE) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_DOCTOR) > 0)
+		if ((availability & ProcedureSceneAvailability.DOCTOR_CAN_NOT_PRESCRIBE) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_LAB_SPECIALIST) > 0)
+		if ((availability & ProcedureSceneAvailability.STAFF_UNAVAILABLE_LAB) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.TOO_FAR_FROM_EQUIPMENT) > 0)
+		if ((availability & ProcedureSceneAvailability.ALREADY_HOSPITALIZED) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_OPERATIONROOM) > 0)
+		if ((availability & ProcedureSceneAvailability.EMERGENCY_NO_SURGERY) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_SURGEON) > 0)
+		if ((availability & ProcedureSceneAvailability.REQUIRED_HOSPITALIZATION_UNAVAILABLE) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_ANESTHESIST) > 0)
+		if ((availability & ProcedureSceneAvailability.EMERGENCY_NO_HOSPITALIZATION) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.DEPARTMENT_CLOSED) > 0)
+		if ((availability & ProcedureSceneAvailability.NOT_AVAILABLE_DEPARTMENT) > 0)
 			return false;
 		if ((availability & ProcedureSceneAvailability.NO_ROOM) > 0)
 			return false;
-		if ((availability & ProcedureSceneAvailability.NO_NURSE) > 0)
+		if ((availability & ProcedureSceneAvailability.STAFF_UNAVAILABLE_NIGHT) > 0)
 			return false;
 		return true;
 	}

@@ -235,7 +235,7 @@ namespace Solrelix
         /// <summary>
         /// A null dialogueID skips the voice line, but the text bubble is always set.
         /// </summary>
-        public void SpeakCharacter(Entity entity, string dialogueID, string message, float bubbleTime)
+        public void SpeakCharacter(Entity entity, string dialogueID, string message, float bubbleTime = -1)
         {
             if (dialogueID != null)
             {
@@ -245,7 +245,7 @@ namespace Solrelix
             entity.GetComponent<SpeechComponent>().SetBubble(message, bubbleTime);
         }
 
-        public void SpeakCharacter(Entity entity, string dialogueID, int bubbleIcon, float bubbleTime)
+        public void SpeakCharacter(Entity entity, string dialogueID, int bubbleIcon, float bubbleTime = -1)
         {
             if (dialogueID != null)
             {

@@ -626,7 +626,7 @@ namespace Solrelix
 
             }
             // A free stretcher means the patient has been set down on the new bed.
-            if (patientEntity.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherState.isFree)
+            if (patientEntity.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherComponentState.Idle)
             {
                 ReleaseStretcherNurse();
                 // A patient not meant to survive dies here, once settled on the bed, with
@@ -1033,7 +1033,7 @@ namespace Solrelix
                     m_stateData.m_procedureScene.m_indistinctEmployees[1].GetEntity().GetComponent<AnimModelComponent>().SetDirection(bed.GetAccessOrientation(bed.GetAccessTile(0)));
                     // The doctor begins treatment only once the stretcher has arrived. Until then
                     // the doctor stands idle at the bed.
-                    if (patientEntity.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherState.isFree)
+                    if (patientEntity.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherComponentState.Idle)
                     {
                         m_stateData.m_procedureScene.m_indistinctEmployees[1].GetEntity().GetComponent<AnimModelComponent>().QueueAnimation("stand_treatment_in", false, true);
                         m_stateData.m_procedureScene.m_indistinctEmployees[1].GetEntity().GetComponent<AnimModelComponent>().QueueAnimation("stand_treatment_idle", true, false);
@@ -1053,7 +1053,7 @@ namespace Solrelix
             }
             // The waiting timeouts apply only after the patient is on the bed and the script is in
             // the staff-check state. During transport this method only gathers staff.
-            if (patientEntity.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherState.isFree && m_stateData.m_state == STATE_CHECK_NEW_DEFIBRILATION_STAFF)
+            if (patientEntity.GetComponent<StretcherComponent>().m_state.m_stretcherState == StretcherComponentState.Idle && m_stateData.m_state == STATE_CHECK_NEW_DEFIBRILATION_STAFF)
             {
                 if (m_stateData.m_timeInState > DayTime.Instance.IngameTimeHoursToRealTimeSeconds(SURGERY_OFFSET_HEAD) && GetParam(PARAM_LONG_WAIT_REPORTED) < 1)
                 {
@@ -1415,7 +1415,7 @@ namespace Solrelix
 
         LyingState CheckLyingstate()
         {
-            LyingState currentLyingstate = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") ? LyingState.Lying : LyingState.Sitting;
+            LyingState currentLyingstate = m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<HospitalizationComponent>().m_state.m_hospitalizationTreatment.Entry == Database.Instance.GetEntry<GameDBTreatment>("TRT_HOSPITALIZATION_TRAUMA") ? LyingState.COVERED : LyingState.UNCOVERED;
             return currentLyingstate;
         }
     }

@@ -94,7 +94,7 @@ namespace Solrelix
 			int num = UnityEngine.Random.Range(0, 100);
 			if (num < 1)
 			{
-				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_GAME", 5f, false, false, null, 0);
+				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_GAME", 5f);
 				if (mainCharacter.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_GAMER"))
 				{
 					// Gamers play for longer, 40 to 59 seconds, which replaces the default set
@@ -105,7 +105,7 @@ namespace Solrelix
 			}
 			else if (num > 0x63)
 			{
-				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_FREETIME", 5f, false, false, null, 0);
+				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_FREETIME", 5f);
 				this.SwitchState("RESTING");
 			}
 			else if (this.GetNurse() != null)
@@ -201,7 +201,7 @@ namespace Solrelix
 			}
 			if (!mainCharacter.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_BORED"))
 			{
-				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_BORED", 5f, false, false, null, 0);
+				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_BORED", 5f);
 				mainCharacter.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_BORED");
 			}
 			this.SwitchState("BLOCKED_CONFUSED");

@@ -106,7 +106,7 @@ namespace Solrelix
 
 			// Only logs an unexpected doctor state. Activation still continues.
 			if (doctorEntity.GetComponent<BehaviorDoctor>() != null &&
-			    doctorEntity.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToProcedure &&
+			    doctorEntity.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle &&
 			    doctorEntity.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && 
 				doctorEntity.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace) {
 				doctorEntity.LogError ("Doctor is in a wrong state: " + doctorEntity.GetComponent<BehaviorDoctor>().m_state.m_doctorState);
@@ -414,10 +414,10 @@ namespace Solrelix
 			Entity patientEntity = m_stateData.m_procedureScene.m_patient.GetEntity();
 
 			// Plays the patient's "ouch" line at most once per exam, after one second in the loop
-			// and only for discomfort above LIGHT. PARAM_PATIENT_SAID_OUCH is the once-only latch.
+			// and only for discomfort above Low. PARAM_PATIENT_SAID_OUCH is the once-only latch.
 			if (m_stateData.m_timeInState > 1f && GetParam(PARAM_PATIENT_SAID_OUCH) < 1f) {
 				SetParam(PARAM_PATIENT_SAID_OUCH, 1f);
-				if ((int)m_stateData.m_examination.Entry.DiscomfortLevel>(int)DiscomfortLevel.LIGHT) {
+				if ((int)m_stateData.m_examination.Entry.DiscomfortLevel>(int)SymptomHazard.Low) {
 					patientEntity.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
 				}
 			}

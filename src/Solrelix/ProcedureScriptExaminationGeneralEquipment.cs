@@ -172,7 +172,7 @@ namespace Solrelix
                 }
             }
 
-            if (employee.GetComponent<BehaviorDoctor>() != null && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.NoProcedure &&
+            if (employee.GetComponent<BehaviorDoctor>() != null && employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle &&
                 employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure &&
                 employee.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace)
             {
@@ -230,7 +230,7 @@ namespace Solrelix
                 if (employeeCurrentRoom != patientCurrentRoom)
                 {
                     // nurse works in another room than the patient => find free mobile_workstation first
-                    TileObject mobileWorkstation = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(patient, null, walkComponent.GetCurrentTile(), patientCurrentRoom, "mobile_workstation");
+                    TileObject mobileWorkstation = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(patient, null, walkComponent.GetCurrentTile(), patientCurrentRoom, "mobile_workstation", AccessRights.STAFF);
 
                     if (mobileWorkstation != null)
                     {
@@ -399,7 +399,7 @@ namespace Solrelix
                     Vector2i start = walkComponent.GetCurrentTile();
 
                     // Check Biohazard
-                    TileObject closestBiohazard = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(patient, this, start, MapScriptInterface.Instance.GetRoomAt(walkComponent), "biohazard_trash");
+                    TileObject closestBiohazard = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(patient, this, start, MapScriptInterface.Instance.GetRoomAt(walkComponent), "biohazard_trash", AccessRights.STAFF);
 
                     if (m_stateData.GetProcedure().Biohazard == true && closestBiohazard != null && GetParam(PARAM_EQUIPMENT_RETURNED) < 1.0f)
                     {
@@ -605,7 +605,7 @@ namespace Solrelix
                 {
                     patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_AAA");
                 }
-                else if (m_stateData.m_examination.Entry.DiscomfortLevel > 2)
+                else if (m_stateData.m_examination.Entry.DiscomfortLevel > SymptomHazard.Low)
                 {
                     patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
                 }

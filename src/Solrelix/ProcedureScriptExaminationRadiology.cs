@@ -246,7 +246,7 @@ namespace Solrelix
 
                 AnimModelComponent anim = employee.GetComponent<AnimModelComponent>();
                 BehaviorPatient behavPatient = patientEntity.GetComponent<BehaviorPatient>();
-                Orientation interactOrientation = behavPatient.GetFacingInteractionOrientation();
+                Direction interactOrientation = behavPatient.GetFacingInteractionOrientation();
 
                 anim.SetDirection(interactOrientation);
                 // The first animation is queued with its last flag set to true and the next two
@@ -493,7 +493,7 @@ namespace Solrelix
             Entity patientEntity = m_stateData.m_procedureScene.m_patient.GetEntity();
             // The rewards, 10 skill points and 10 boredom reduction, are given once, in this
             // terminal step.
-            employee.GetComponent<EmployeeComponent>().AddPointsToAnyApplicableSkillLevel(m_stateData.GetProcedure().RequiredStatLabQualificationRef, 10);
+            employee.GetComponent<EmployeeComponent>().AddPointsToAnyApplicableSkillLevel(new DatabaseEntryRef<GameDBSkill>[] { m_stateData.GetProcedure().RequiredStatLabQualificationRef }, 10);
             patientEntity.GetComponent<BehaviorPatient>().ReceiveMessage(new Message(Messages.BOREDOM_REDUCED, 10f));
             List<TileObject> viewerList = MapScriptInterface.Instance.FindAllObjectWithTags(MapScriptInterface.Instance.GetRoomAt(patientEntity.GetComponent<WalkComponent>()), new string[1] { "radiology_viewer" }, AccessRights.PATIENT_PROCEDURE);
             foreach (TileObject viewer in viewerList)

@@ -70,7 +70,7 @@ namespace Solrelix
 
 			// Possible diagnoses are refreshed both before questioning and after symptoms are
 			// uncovered.
-			Character tmp = patient.GetComponent<BehaviorPatient>();
+			BehaviorPatient tmp = patient.GetComponent<BehaviorPatient>();
 			tmp.m_state.m_medicalCondition.UpdatePossibleDiagnoses(patient);
 
 			SwitchState(STATE_NURSE_TALKING);
@@ -116,7 +116,7 @@ namespace Solrelix
 					{
 						nurse.GetComponent<PerkComponent>().RevealPerk("PERK_PEOPLE_PERSON", true);
 					}
-					Character patientCharacter = patient.GetComponent<BehaviorPatient>();
+					BehaviorPatient patientCharacter = patient.GetComponent<BehaviorPatient>();
 					patient.GetComponent<PerkComponent>().RevealAllPerks(patientCharacter.IsBookmarked());
 				}
 
@@ -147,7 +147,7 @@ namespace Solrelix
 
 				behavior.ScheduleExamination(Database.Instance.GetEntry<GameDBExamination>("EXM_INTERVIEW"));
 
-				Character tmp = patient.GetComponent<BehaviorPatient>();
+				BehaviorPatient tmp = patient.GetComponent<BehaviorPatient>();
 				tmp.m_state.m_medicalCondition.UpdatePossibleDiagnoses(patient);
 
 				patient.GetComponent<SpeechComponent>().HideBubble();

@@ -1,7 +1,5 @@
 using UnityEngine;
-using StringKey = GLib.StringKey;
 using EntityID = GLib.EntityID;
-using Rng = GLib.Rng;
 
 namespace Solrelix
 {

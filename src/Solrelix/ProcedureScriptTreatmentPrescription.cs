@@ -1,7 +1,6 @@
 using UnityEngine;
-using StringKey = GLib.StringKey;
+using GLib;
 using EntityID = GLib.EntityID;
-using Rng = GLib.Rng;
 
 namespace Solrelix
 {
@@ -61,7 +60,7 @@ namespace Solrelix
 
 			// Only logs the unexpected state; the scene still goes on.
 			if(    doctor.GetComponent<BehaviorDoctor>() != null
-			       && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Null
+			       && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle
 			       && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure
 			       && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace
 			)

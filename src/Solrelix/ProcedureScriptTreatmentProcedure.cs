@@ -608,7 +608,7 @@ namespace Solrelix
 			if (m_stateData.m_timeInState > 1.0f && GetParam(PARAM_PATIENT_SAID_OUCH) < 1.0f)
 			{
 				SetParam(PARAM_PATIENT_SAID_OUCH, 1.0f);
-				if (m_stateData.m_treatment.Entry.DiscomfortLevel > TreatmentDiscomfortLevel.LOW_DISCOMFORT)
+				if (m_stateData.m_treatment.Entry.DiscomfortLevel > SymptomHazard.Low)
 				{
                     patient.GetComponent<SpeechComponent>().PlayDialogue("DIALOGUE_PATIENT_OUCH");
 				}
@@ -722,7 +722,7 @@ namespace Solrelix
 			GLib.Entity patient = m_stateData.m_procedureScene.m_patient.GetEntity();
 			// A patient who is not naked goes through the 3 second dress step. A naked patient
 			// gets DressLevelAfter straight away and skips that wait.
-			if (patient.GetComponent<AnimModelComponent>().m_state.m_dressLevel != PatientDressType.NAKED)
+			if (patient.GetComponent<AnimModelComponent>().m_state.m_dressLevel != DressLevel.NONE)
 			{
 				GLib.Entity employeeCharacter = m_stateData.m_procedureScene.EmployeeCharacter;
                 SpeakCharacter(employeeCharacter, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_DRESS", 3.0f);

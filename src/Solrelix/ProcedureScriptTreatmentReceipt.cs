@@ -1,16 +1,8 @@
-using modapi.scripting;
 
 using GLib;
 
-using MASH.Data;
-using metadata;
 
 using System;
-using MASH.Xml;
-using MASH.Scenario;
-using MASH.Character;
-using MASH.TileMap;
-using MASH.Component;
 
 namespace Solrelix {
 	/// <summary>
@@ -105,7 +97,7 @@ namespace Solrelix {
 			Entity patient = this.m_stateData.m_procedureScene.m_patient.GetEntity();
 
 			// emergency fix for doctors starting the treatment in busy state
-			if ( doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.IDLE &&
+			if ( doctor.GetComponent<BehaviorDoctor>() != null && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.Idle &&
 				doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.FinishedProcedure && doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState != DoctorState.GoingToWorkPlace ) {
 
 				doctor.LogError("Doctor is in a wrong state: " + doctor.GetComponent<BehaviorDoctor>().m_state.m_doctorState );

@@ -1,9 +1,4 @@
 using GLib;
-using MASH.Data;
-using MASH.Xml;
-using metadata;
-using modapi.scripting;
-using MASH.Scenario;
 
 
 
@@ -13,7 +8,7 @@ namespace Solrelix
 	/// The doctor shows the home bubble for 5 s, then the script goes idle. It neither moves nor
 	/// releases anyone.
 	/// </summary>
-	public class ProcedureScriptTreatmentRestAtHome : metadata.ProcedureScript
+	public class ProcedureScriptTreatmentRestAtHome : ProcedureScript
 	{
 		public const string STATE_IDLE = "IDLE";
 		public const string STATE_DOCTOR_TALKING = "DOCTOR_TALKING";

@@ -1,11 +1,4 @@
 using GLib;
-using MASH.Data;
-using metadata;
-using MASH.Xml;
-using modapi.scripting;
-using MASH.Scenario;
-using MASH.Component;
-using MASH.TileMap;
 
 namespace Solrelix {
 	/// <summary>
@@ -13,7 +6,7 @@ namespace Solrelix {
 	/// reserve them. Once both arrive, the later states pass straight through to the finish in one
 	/// step per update, and the tiles are released there.
 	/// </summary>
-	public class ProcedureScriptTreatmentResuscitation : metadata.ProcedureScript {
+	public class ProcedureScriptTreatmentResuscitation : ProcedureScript {
 
 		public const string STATE_IDLE = "IDLE";
 		public const string STATE_WAIT_FOR_CHARACTERS = "WAIT_FOR_CHARACTERS";

@@ -100,7 +100,7 @@ namespace Solrelix
             // The search starts at the bed's use tile and is limited to the procedure room, so a
             // machine elsewhere is ignored.
             TileObject aneWall = MapScriptInterface.Instance.FindClosestObjectWithTags(bedObj.GetDefaultUseTile(),
-                m_stateData.m_procedureScene.m_room.GetEntity(), "anesthetic_machine");
+                m_stateData.m_procedureScene.m_room.GetEntity(), new string[] { "anesthetic_machine" });
 
 
             // Storing null here is deliberate; later states test this slot to decide whether the

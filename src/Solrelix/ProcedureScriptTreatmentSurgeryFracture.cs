@@ -94,6 +94,8 @@ namespace Solrelix
         private const int PARAM_SURGERY_MAIN_SURGEON_TIME = 14;
         private const int PARAM_SURGERY_ASSISTANT_DOCTOR_TIME = 15;
         private const int PARAM_SURGERY_ANESTHEZIOLOGIST_TIME = 16;
+        private const float FLAG_OFF = 0.0f;
+        private const float FLAG_REACHED = 1.0f;
 
         private const int SURGEON = 0;
         private const int ANESTHESIOLOGIST = 1;
@@ -868,7 +870,7 @@ namespace Solrelix
                 // The patient switches to the respirator pose once the anesthesiologist's prepare
                 // animations have all finished.
                 m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<AnimModelComponent>().PlayLyingAnimation("lie_op_table_head_respirator", true);
-                SpeakCharacter(anesthesiologist, null, BubbleActions.BubbleThumbUp, 2);
+                SpeakCharacter(anesthesiologist, null, "BUBBLE_THUMB_UP", 2);
 
                 // Operating lights are found by tag in the patient's room and turned off again in
                 // UpdateStateStartEndSequence.
@@ -899,7 +901,7 @@ namespace Solrelix
                 AnimModelComponent nursemodel = nurseA.GetComponent<AnimModelComponent>();
                 // The scalpel handover starts here. The next state waits for both pass and take
                 // animations to finish.
-                SpeakCharacter(surgeon, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleScalpelPlease, 2);
+                SpeakCharacter(surgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_SCALPEL_PLEASE", 2);
                 nursemodel.PlayAnimation("pass_item_side_right", false);
                 surgeonModel.PlayAnimation("take_item_side_left", false);
 
@@ -923,7 +925,7 @@ namespace Solrelix
                 animModelComponentTwo.PlayAnimation("stand_idle", true);
 
                 Entity asitantDOctor = GetDoctor(ASSISTANT);
-                SpeakCharacter(asitantDOctor, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleElecPenPlease, 2);
+                SpeakCharacter(asitantDOctor, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_ELEC_PEN_PLEASE", 2);
 
                 SwitchState(STATE_GOING_FOR_ELEC_PEN);
             }
@@ -1002,7 +1004,7 @@ namespace Solrelix
             {
 
                 animModelComponentOne.PlayAnimation("stand_idle_surgery", true);
-                SpeakCharacter(asitantDOctor, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleSuccionPenPlease, 2);
+                SpeakCharacter(asitantDOctor, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_SUCCION_PEN_PLEASE", 2);
 
                 TileObject cabinetNurseOne = GetEquipment(SUCTION_MACHINE);
                 nurse.GetComponent<WalkComponent>().SetDestination(cabinetNurseOne.GetDefaultUsePosition(), cabinetNurseOne.GetFloorIndex(), MovementType.WALKING);
@@ -1092,7 +1094,7 @@ namespace Solrelix
             Entity surgeon = GetDoctor(SURGEON);
             AnimModelComponent animModelComponentOne = surgeon.GetComponent<AnimModelComponent>();
 
-            SpeakCharacter(surgeon, null, BubbleActions.BubbleScalpelUse, 2);
+            SpeakCharacter(surgeon, null, "BUBBLE_SCALPEL_USE", 2);
             animModelComponentOne.QueueAnimation("surgery_chest_in", false, true);
             animModelComponentOne.QueueAnimation("surgery_chest_idle", true, false);
 
@@ -1133,14 +1135,14 @@ namespace Solrelix
                 {
                     AnesteziologistMachineCheck();
                     SetParam(PARAM_CYCLES_SWITCH, FLAG_REACHED);
-                    SpeakCharacter(asitantDOctor, null, BubbleActions.BubbleElecPenUse, 2);
+                    SpeakCharacter(asitantDOctor, null, "BUBBLE_ELEC_PEN_USE", 2);
                     SwitchState(STATE_USING_PEN);
                 }
                 else
                 {
                     AnesteziologistPatientCheck();
                     SetParam(PARAM_CYCLES_SWITCH, FLAG_OFF);
-                    SpeakCharacter(asitantDOctor, null, BubbleActions.BubbleSuccionPenUse, 2);
+                    SpeakCharacter(asitantDOctor, null, "BUBBLE_SUCCION_PEN_USE", 2);
                     SwitchState(STATE_USING_PEN);
                 }
             }
@@ -1193,7 +1195,7 @@ namespace Solrelix
             }
             else
             {
-                SpeakCharacter(surgeon, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleDrillPlease, 2);
+                SpeakCharacter(surgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_DRILL_PLEASE", 2);
             }
             SwitchState(STATE_GIVING_HACKSAW_DRILL_PROSTHESIS);
         }
@@ -1216,7 +1218,7 @@ namespace Solrelix
                 }
                 else
                 {
-                    SpeakCharacter(surgeon, null, BubbleActions.BubbleDrillUse, 2);
+                    SpeakCharacter(surgeon, null, "BUBBLE_DRILL_USE", 2);
                 }
                 animModelComponentOne.PlayAnimation("stand_idle_surgery", true);
                 animModelComponentTwo.QueueAnimation("surgery_chest_in", false, true);
@@ -1260,7 +1262,7 @@ namespace Solrelix
                 {
                     Entity asitantDOctor = GetDoctor(ASSISTANT);
                     AnimModelComponent animModelComponentTwo = asitantDOctor.GetComponent<AnimModelComponent>();
-                    SpeakCharacter(asitantDOctor, null, BubbleActions.BubbleElecPenUse, 2);
+                    SpeakCharacter(asitantDOctor, null, "BUBBLE_ELEC_PEN_USE", 2);
                     animModelComponentTwo.QueueAnimation("surgery_assistant_chest_in", false, true);
                     animModelComponentTwo.QueueAnimation("surgery_assistant_chest_idle", true, false);
 
@@ -1302,7 +1304,7 @@ namespace Solrelix
         private void PrepareToCloseUpPatient()
         {
             Entity surgeon = GetDoctor(SURGEON);
-            SpeakCharacter(surgeon, DialogueType.DialogueStaffOrderPatient, BubbleActions.BubbleClosingUp, 2);
+            SpeakCharacter(surgeon, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_CLOSING_UP", 2);
             AnimModelComponent animModelComponent = surgeon.GetComponent<AnimModelComponent>();
             animModelComponent.QueueAnimation("surgery_chest_in", false, true);
             animModelComponent.QueueAnimation("surgery_chest_idle", true, false);
@@ -1329,7 +1331,7 @@ namespace Solrelix
                 AnesteziologistMachineCheck();
 
                 Entity surgeon = GetDoctor(SURGEON);
-                SpeakCharacter(surgeon, DialogueType.DialogueStaffStatement, BubbleActions.BubbleThumbUp, 2);
+                SpeakCharacter(surgeon, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_THUMB_UP", 2);
                 CloseUpPatient();
 
                 TileObject surgeryTable = GetEquipment(SURGERY_INSTRUMENTS);
@@ -1580,7 +1582,7 @@ namespace Solrelix
 
                 Entity anestheziologist = GetDoctor(ANESTHESIOLOGIST);
 
-                SpeakCharacter(anestheziologist, DialogueType.DialogueStaffStatement, BubbleActions.BubbleWakeUp, 2);
+                SpeakCharacter(anestheziologist, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_WAKE_UP", 2);
                 // Removing the respirator pose is how the patient is shown waking up.
                 m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<AnimModelComponent>().PlayLyingAnimation("lie_op_table_head", true);
                 AnesteziologistPatientCheck();
@@ -1598,7 +1600,7 @@ namespace Solrelix
             {
                 nurseOne.GetComponent<AnimModelComponent>().SetDirection(AsssignOrientation(m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
 
-                SpeakCharacter(m_stateData.m_procedureScene.m_patient.GetEntity(), DialogueType.DialoguePatientStatementBarelyAudible, BubbleActions.BubbleThumbUp, 2);
+                SpeakCharacter(m_stateData.m_procedureScene.m_patient.GetEntity(), "DIALOGUE_PATIENT_STATEMENT_BARELY_AUDIBLE", "BUBBLE_THUMB_UP", 2);
 
                 AnimModelComponent animModelComponent = nurseOne.GetComponent<AnimModelComponent>();
                 // The same cover animation is played in reverse terms here: UnCoverPatient runs
@@ -1886,7 +1888,7 @@ namespace Solrelix
             if (!walkComponentOne.IsBusy() && patientHospitalizationComponent.m_state.m_hospitalizationState == HospitalizationState.BeingTreated && GetParam(PARAM_ASSISTANT_NURSE_CHECK_ACTION_2) < FLAG_REACHED)
             {
                 SetParam(PARAM_ASSISTANT_NURSE_CHECK_ACTION_2, FLAG_REACHED);
-                SpeakCharacter(nurseOne, DialogueType.DialogueStaffStatement, BubbleActions.BubbleExclamation, 2);
+                SpeakCharacter(nurseOne, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_EXCLAMATION", 2);
             }
         }
 
@@ -1962,15 +1964,15 @@ namespace Solrelix
             // is said.
             if (GetParam(PARAM_ITEM_ROUNDS) < FLAG_REACHED)
             {
-                SpeakCharacter(surgeon, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleHacksawPlease, 2);
+                SpeakCharacter(surgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_HACKSAW_PLEASE", 2);
             }
             else if (GetParam(PARAM_ITEM_ROUNDS) < 2)
             {
-                SpeakCharacter(surgeon, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleDrillPlease, 2);
+                SpeakCharacter(surgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_DRILL_PLEASE", 2);
             }
             else if (GetParam(PARAM_ITEM_ROUNDS) < 3)
             {
-                SpeakCharacter(surgeon, DialogueType.DialogueStaffSurgeonTool, BubbleActions.BubbleProsthesisPlease, 2);
+                SpeakCharacter(surgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_PROSTHESIS_PLEASE", 2);
             }
         }
 
@@ -1983,16 +1985,16 @@ namespace Solrelix
             if (GetParam(PARAM_ITEM_ROUNDS) < FLAG_REACHED)
             {
                 SetParam(PARAM_ITEM_ROUNDS, FLAG_REACHED);
-                SpeakCharacter(surgeon, null, BubbleActions.BubbleHacksawUse, 2);
+                SpeakCharacter(surgeon, null, "BUBBLE_HACKSAW_USE", 2);
             }
             else if (GetParam(PARAM_ITEM_ROUNDS) < 2)
             {
                 SetParam(PARAM_ITEM_ROUNDS, 2);
-                SpeakCharacter(surgeon, null, BubbleActions.BubbleDrillUse, 2);
+                SpeakCharacter(surgeon, null, "BUBBLE_DRILL_USE", 2);
             }
             else if (GetParam(PARAM_ITEM_ROUNDS) < 3)
             {
-                SpeakCharacter(surgeon, null, BubbleActions.BubbleProsthesisUse, 2);
+                SpeakCharacter(surgeon, null, "BUBBLE_PROSTHESIS_USE", 2);
                 SetParam(PARAM_ITEM_ROUNDS, 3);
             }
         }

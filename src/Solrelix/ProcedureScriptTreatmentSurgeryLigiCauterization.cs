@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using SimpleJSON;
-using WalkComponent = Lopital.WalkComponent;
 using GLib;
-using TilePosition = Lopital.TilePosition;
-using TileRect = Lopital.TileRect;
 
 
 namespace Solrelix

@@ -273,12 +273,12 @@ namespace Solrelix
 		}
 
 		/// <summary>
-		/// Any shift other than Day reads the night owner. The result is null when no owner is set
+		/// Any shift other than DAY reads the night owner. The result is null when no owner is set
 		/// for that shift.
 		/// </summary>
 		public Entity GetWorkspaceOwner(Shift shift)
 		{
-			if (shift == Shift.Day)
+			if (shift == Shift.DAY)
 			{
 				if (m_state.m_workspaceOwnerDay == null)
 				{

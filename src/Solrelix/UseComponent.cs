@@ -108,7 +108,7 @@ namespace Solrelix
                 {
                     // BRIEF use ends after one pass through the sequence; any other mode loops
                     // until interrupted.
-                    if (m_state.m_mode == UseComponentMode.BRIEF)
+                    if (m_state.m_mode == UseComponentMode.SINGLE_USE)
                     {
                         // The callback goes to the user's Behavior before the end animation, so
                         // the behavior learns of completion one end clip early.
@@ -205,7 +205,7 @@ namespace Solrelix
         /// Turns the reservation into active use. Without a reservation it only warns and the state
         /// stays unchanged.
         /// </summary>
-        public void Activate(UseComponentMode mode)
+        public void Activate(UseComponentMode mode = UseComponentMode.SINGLE_USE)
         {
             if (m_state.m_reservedObject != null)
             {

@@ -94,7 +94,7 @@ namespace Solrelix {
 
 		public void SwitchState(WalkState state) {
 			if (SettingsManager.Instance.m_debugSettings.m_printComponentMessages.m_value) {
-				GetEntity().Log("WalkComponent switched to " + state);
+				m_entity.Log("WalkComponent switched to " + state);
 			}
 
 			m_state.m_walkState = state;
@@ -115,7 +115,7 @@ namespace Solrelix {
 			return m_state.m_walkState == WalkState.Walking;
 		}
 
-		public void SetDestination(Vector2i destinationTile, int floorIndex, MovementType movementType = MovementType.WALKING) {
+		public void SetDestination(Vector2i destinationTile, int floorIndex = 0, MovementType movementType = MovementType.WALKING) {
 			if (m_state.m_walkState == WalkState.ChangingFloor) {
 				// We have NOT moved to the new floor anymore, so HACK-fix it.
 				m_entity.GetComponent<AnimModelComponent>().FadeIn(FADE_TIME);
@@ -351,8 +351,8 @@ namespace Solrelix {
 		/// destination.
 		/// </summary>
 		private void SetupJob(bool ingnoreObjects, bool ignoreLookAhead) {
-			PathfinderFlags pathfinderFlags = (SettingsManager.Instance.m_gameSettings.m_8DirMovement ? PathfinderFlags.Eight : PathfinderFlags.None) |
-				(ingnoreObjects ? PathfinderFlags.IgnoreObjects : PathfinderFlags.None);
+			PathfinderFlags pathfinderFlags = (SettingsManager.Instance.m_gameSettings.m_8DirMovement ? PathfinderFlags.DIAGONALS : 0) |
+				(ingnoreObjects ? PathfinderFlags.IGNORE_OBJECTS : 0);
 
 			if (m_state.m_objectSittingOn != null) {
 				Vector2i testPosition = new Vector2i((int)(m_state.m_objectSittingOn.GetEntity().m_state.m_position.m_x + 0.5f), (int)(m_state.m_objectSittingOn.GetEntity().m_state.m_position.m_y + 0.5f));
@@ -603,7 +603,7 @@ namespace Solrelix {
 					if (floor.m_tileObjects[tile.m_x, tile.m_y].HasAnyObject() == false) {
 						bool blood = AddBlood(tile);
 						if (blood == false) {
-							if (floor.m_mapPersistentData.m_tiles[tile.m_x, tile.m_y].m_dirtType == DirtType.NONE) {
+							if (floor.m_mapPersistentData.m_tiles[tile.m_x, tile.m_y].m_dirtType == DirtType.DIRT) {
 								floor.m_mapPersistentData.m_tiles[tile.m_x, tile.m_y].m_dirtLevel += m_entity.GetComponent<Behavior>().GetFeetPekModifier();
 								// HACK for movement bug; Outdoors floor doesn't set m_noDirt
 								if (floor.IsOutdoors(tile)) {
@@ -671,7 +671,7 @@ namespace Solrelix {
 						// previous one. m_blockedCount is reset only when a destination is set, so
 						// at most two re-plans happen per destination. After that the character
 						// keeps walking the stale route.
-						if (m_state.m_routeIndex > 0 && m_floor.IsAccessible(m_route.Nodes[m_state.m_routeIndex].Position, m_route.Nodes[m_state.m_routeIndex - 1].Position, m_route.Nodes[0].Position, m_route.Nodes[m_route.Nodes.Count - 1].Position, (int)m_entity.GetComponent<Behavior>().GetAccessRights()) == false && m_blockedCount < 2) {
+						if (m_state.m_routeIndex > 0 && m_floor.IsAccessible(m_route.Nodes[m_state.m_routeIndex].Position, m_route.Nodes[m_state.m_routeIndex - 1].Position, m_route.Nodes[0].Position, m_route.Nodes[m_route.Nodes.Count - 1].Position, (int)m_entity.GetComponent<Behavior>().GetAccessRights(), false) == false && m_blockedCount < 2) {
 							m_blockedCount++;
 							m_route = null;
 							SwitchState(WalkState.DestinationSet);
@@ -681,7 +681,7 @@ namespace Solrelix {
 						// also checked, so a blockage is noticed before the character walks into
 						// it. This uses the same two-re-plan budget.
 						for (int i = 1; i <= 2; i++) {
-							if (m_entity.GetComponent<Behavior>().GetLookAheadDistance() > i && m_state.m_routeIndex < m_route.Nodes.Count - i && m_state.m_routeIndex > 0 && m_floor.IsAccessible(m_route.Nodes[m_state.m_routeIndex + i].Position, m_route.Nodes[m_state.m_routeIndex + i - 1].Position, m_route.Nodes[0].Position, m_route.Nodes[m_route.Nodes.Count - 1].Position, (int)m_entity.GetComponent<Behavior>().GetAccessRights()) == false && m_blockedCount < 2) {
+							if (m_entity.GetComponent<Behavior>().GetLookAheadDistance() > i && m_state.m_routeIndex < m_route.Nodes.Count - i && m_state.m_routeIndex > 0 && m_floor.IsAccessible(m_route.Nodes[m_state.m_routeIndex + i].Position, m_route.Nodes[m_state.m_routeIndex + i - 1].Position, m_route.Nodes[0].Position, m_route.Nodes[m_route.Nodes.Count - 1].Position, (int)m_entity.GetComponent<Behavior>().GetAccessRights(), false) == false && m_blockedCount < 2) {
 								m_blockedCount++;
 								m_route = null;
 								SwitchState(WalkState.DestinationSet);
@@ -918,7 +918,7 @@ namespace Solrelix {
 						m_destinationFloor = m_state.m_destinationFloor
 					};
 				} else {
-					GetEntity().LogWarning("No elevator!");
+					m_entity.LogWarning("No elevator!");
 				}
 			} else if (m_floor.IsOnConnectedArea(GetCurrentTile(), GetDestinationTile()) == false) {
 				TileObject originElevator = m_floor.GetClosestElevator(GetCurrentTile());
@@ -962,7 +962,7 @@ namespace Solrelix {
 			// While sitting down, the character follows the target object; otherwise it follows
 			// the current seat.
 			TileObject objectToMatch = m_state.m_walkState == WalkState.SittingDown ? m_state.m_objectToSitOn.GetEntity() : m_state.m_objectSittingOn.GetEntity();
-			if (objectToMatch != null && objectToMatch.m_state.m_gameDBObject.Entry.AttachedToCharacterDirection != Direction.NONE) {
+			if (objectToMatch != null && objectToMatch.m_state.m_gameDBObject.Entry.AttachedToCharacterDirection != Direction.None) {
 				// A nonzero m_movePosition selects the move-use position. Otherwise only a lying
 				// character is repositioned, to the lying spot.
 				bool sitting = objectToMatch.m_state.m_movePosition.lengthSquared() > 0;
@@ -970,7 +970,7 @@ namespace Solrelix {
 					Vector2f pos = sitting ? objectToMatch.GetMoveUsePosition() : objectToMatch.GetLyingPosition();
 					ForceWorldPosition(pos.m_x, pos.m_y);
 					if (m_state.m_lying) {
-						Direction dir = TileObject.TransformOrientation(objectToMatch.m_state.m_moveOrientation != Direction.NONE ? objectToMatch.m_state.m_moveOrientation : objectToMatch.Orientation, objectToMatch.AttachedCharacterDirectionUntransformed());
+						Direction dir = TileObject.TransformOrientation(objectToMatch.m_state.m_moveOrientation != Direction.None ? objectToMatch.m_state.m_moveOrientation : objectToMatch.Orientation, objectToMatch.AttachedCharacterDirectionUntransformed());
 						if (m_state.m_lying) {
 							m_entity.GetComponent<AnimModelComponent>().SetDirection(Pathfinder.GetLyingDirection(dir));
 						} else {
@@ -1023,7 +1023,7 @@ namespace Solrelix {
 			// A bleeding patient indoors marks a tile in 4 of 100 steps, since Range(0, 100) gives
 			// 0 to 99 and only 96 to 99 pass. forceBlood skips that roll.
 			if ((!floor.IsOutdoors(position) && m_entity.GetComponent<BehaviorPatient>() != null && m_entity.GetComponent<BehaviorPatient>().GetBleedingLevel() > 0 && UnityEngine.Random.Range(0, 100) > 95) || forceBlood) {
-				if (floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_dirtType == DirtType.NONE) {
+				if (floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_dirtType == DirtType.DIRT) {
 					floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_dirtType = DirtType.BLOOD;
 					// Picks one of four variants, 0 to 3; forced blood gets a level of 1 to 5.
 					floor.m_mapPersistentData.m_tiles[position.m_x, position.m_y].m_randomDirtType = UnityEngine.Random.Range(0, 4);

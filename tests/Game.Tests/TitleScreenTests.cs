@@ -1,0 +1,191 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// Each test starts the title screen with a fresh persistent data folder.
+public class TitleScreenTests : IDisposable
+{
+    public TitleScreenTests()
+    {
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        Scenes.Start();
+        SceneManager.LoadScene("title_screen");
+        Engine.RunFrames(1);
+    }
+
+    public void Dispose()
+    {
+        Directory.Delete(Application.persistentDataPath, true);
+        Application.persistentDataPath = Path.Combine(Application.dataPath, "PersistentData");
+    }
+
+    static void Click(string path)
+    {
+        StringWriter output = new StringWriter();
+        Program.Run("click " + path, output);
+        Assert.Equal("", output.ToString());
+    }
+
+    static string Shown(string path) => Program.Find(path).GetComponent<Text>().text;
+
+    static string Scene => SceneManager.GetActiveScene().name;
+
+    static string Localized(string id) => StringTable.GetInstance().GetLocalizedText(id);
+
+    // Runs the player as a process of its own, the commands on its standard input.
+    static (string, int) RunPlayer(string commands)
+    {
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "player.dll")) { RedirectStandardInput = true, RedirectStandardOutput = true };
+        using Process player = Process.Start(start);
+        player.StandardInput.Write(commands);
+        player.StandardInput.Close();
+        string output = player.StandardOutput.ReadToEnd();
+        player.WaitForExit();
+        return (output, player.ExitCode);
+    }
+
+    [Fact]
+    public void MenuOpensEachScreenAndBack()
+    {
+        foreach (var (button, screen, back) in new[] { ("ButtonSandbox", "SandboxScreen", "ButtonBack"), ("ButtonCampaign", "CampaignScreen", "ButtonBack"),
+            ("ButtonLoad", "LoadScreen", "ButtonCancel"), ("ButtonOptions", "OptionsScreen", "ButtonBack"), ("ButtonCredits", "CreditsScreen", "ButtonBack") })
+        {
+            Click("Canvas/Menu/" + button);
+            Assert.NotNull(Program.Find("Canvas/" + screen));
+            Click("Canvas/" + screen + "/" + back);
+            Assert.Null(Program.Find("Canvas/" + screen));
+        }
+    }
+
+    [Fact]
+    public void TexturesButtonFlipsItsLabel()
+    {
+        string before = Shown("Canvas/ButtonTextures/Text");
+        Click("Canvas/ButtonTextures");
+        string after = Shown("Canvas/ButtonTextures/Text");
+        Assert.Equal(new[] { Localized("TEXTURES_HI_RES"), Localized("TEXTURES_LO_RES") }.OrderBy(s => s), new[] { before, after }.OrderBy(s => s));
+        Assert.DoesNotContain("!LOC!", before + after);
+        Click("Canvas/ButtonTextures");
+        Assert.Equal(before, Shown("Canvas/ButtonTextures/Text"));
+    }
+
+    [Fact]
+    public void OptionsChangeAndPersistThroughPlayerPrefs()
+    {
+        bool autosave = SettingsManager.Instance.m_gameSettings.m_autosaveEnabled.m_value;
+        Click("Canvas/Menu/ButtonOptions");
+        Assert.Equal(Localized("OPTIONS_VOLUME_MUSIC"), Shown("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Name"));
+        Click("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Button");
+        Assert.Equal(Localized("AUTOSAVE_ENABLED"), Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Name"));
+        Click("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Button");
+        Assert.Equal(autosave ? "[  ]" : "[X]", Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Button/Text"));
+        string prefs = File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"));
+        Assert.Contains("OPTIONS_VOLUME_MUSIC\tf0.5", prefs);
+        Assert.Contains("AUTOSAVE_ENABLED\ti" + (autosave ? 0 : 1), prefs);
+    }
+
+    [Fact]
+    public void SandboxTogglesSetTheSandboxConfiguration()
+    {
+        Solrelix.HospitalConfiguration configuration = PlayerProfile.Instance.m_sandboxHospitalConfiguration;
+        var (death, unlockAll, freeBuilding) = (configuration.m_deathEnabled, configuration.m_unlockAll, configuration.m_freeBuilding);
+        Click("Canvas/Menu/ButtonSandbox");
+        Click("Canvas/SandboxScreen/ToggleDeath");
+        Click("Canvas/SandboxScreen/ToggleFreeBuilding");
+        Assert.Equal((!death, unlockAll, !freeBuilding), (configuration.m_deathEnabled, configuration.m_unlockAll, configuration.m_freeBuilding));
+        Assert.Equal(!death, Program.Find("Canvas/SandboxScreen/ToggleDeath/Checked") != null);
+        Assert.Equal(freeBuilding, Program.Find("Canvas/SandboxScreen/ToggleFreeBuilding/Unchecked") != null);
+        Click("Canvas/SandboxScreen/LEVEL_SANDBOX");
+        Assert.Equal("main_scene_default", Scene);
+        Assert.Same(configuration, PlayerProfile.Instance.m_sandboxHospitalConfiguration);
+    }
+
+    [Fact]
+    public void LockedCampaignLevelDoesNotStartAnUnlockedOneDoes()
+    {
+        Click("Canvas/Menu/ButtonCampaign");
+        Click("Canvas/CampaignScreen/LEVEL_CAMPAIGN_01");
+        Assert.Equal("title_screen", Scene);
+        Click("Canvas/CampaignScreen/LEVEL_TUTORIAL_01");
+        Assert.Equal("main_scene_default", Scene);
+        Assert.Equal("LEVEL_TUTORIAL_01", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+    }
+
+    [Fact]
+    public void LoadScreenListsTheSavesAndStartsTheChosenOne()
+    {
+        string maps = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "maps")).FullName;
+        File.WriteAllText(Path.Combine(maps, "my_hospital.zip"), "");
+        File.WriteAllText(Path.Combine(maps, "notes.txt"), "");
+        Click("Canvas/Menu/ButtonLoad");
+        Assert.Equal("my_hospital.zip", Shown("Canvas/LoadScreen/Scroll/Files/FileRow(Clone)/Name"));
+        Assert.Null(Program.Find("Canvas/LoadScreen/Scroll/Files/FileRow(Clone)#2"));
+        Click("Canvas/LoadScreen/Scroll/Files/FileRow(Clone)");
+        Click("Canvas/LoadScreen/ButtonOk");
+        Assert.Equal("main_scene_default", Scene);
+        Assert.Equal("my_hospital.zip", PlayerProfile.Instance.m_currentSave);
+    }
+
+    [Fact]
+    public void BugAndTranslationButtonsOpenTheirAddresses()
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            Click("Canvas/ButtonBugs");
+            Click("Canvas/ButtonTranslations");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Contains("OpenURL: https://forum.example/f21-bug-reports\n", output.ToString());
+        Assert.Contains("OpenURL: https://forum.example/f17-translations\n", output.ToString());
+    }
+
+    [Fact]
+    public void QuitEndsTheProgramAfterASecond()
+    {
+        var (output, exitCode) = RunPlayer("frames 95\nclick Canvas/Menu/ButtonQuit\nframes 20\nscreen\nframes 20\nscreen\n");
+        Assert.Single(output.Split('\n'), line => line == "scene: title_screen");
+        Assert.NotEqual(0, exitCode);
+    }
+
+    [Fact]
+    public void TitleMusicIsRequestedAndPlaysOnceTheDatabaseIsLoaded()
+    {
+        UISoundManager sound = UISoundManager.sm_instance;
+        Assert.Equal(UISoundManager.MenuMusicState.TITLE_SCREEN_MUSIC_REQUESTED, sound.m_titleScreenMusicState);
+        Engine.RunFrames(5);
+        Assert.Equal(UISoundManager.MenuMusicState.TITLE_SCREEN_MUSIC_PLAYING, sound.m_titleScreenMusicState);
+        AudioSource music = sound.m_musicSoundSourceTitleScreen.m_audioSourceForOneshotSounds;
+        Assert.True(music.isPlaying);
+        Assert.Same(StreamingAssetManager.GetInstance().GetAudioClip(Database.Instance.GetEntry<GameDBSoundEvent>("MUS_TITLE_SCREEN").AudioClips[0]), music.clip);
+    }
+
+    [Fact]
+    public void BrokenAddonShowsInTheErrorText()
+    {
+        string addon = Path.Combine(Application.streamingAssetsPath, "Addons", "BrokenTestAddon");
+        Directory.CreateDirectory(Path.Combine(addon, "Database"));
+        File.WriteAllText(Path.Combine(addon, "Database", "broken.xml"), "<Database><GameDBNoSuchThing ID=\"X\"/></Database>");
+        try
+        {
+            SceneManager.LoadScene("title_screen");
+            Engine.RunFrames(1);
+        }
+        finally
+        {
+            Directory.Delete(addon, true);
+        }
+        Assert.Contains("broken.xml: Unknown Database Entry type: GameDBNoSuchThing", Shown("Canvas/ErrorText"));
+        Assert.DoesNotContain("!LOC!", Shown("Canvas/ButtonTextures/Text"));
+    }
+}
