@@ -39,8 +39,4 @@ public static partial class Scenes
         GameObject logo = Object("Logo", canvas, typeof(RectTransform), typeof(Image));
         Object("SplashScreen").AddComponent<SplashScreenController>().m_logo = logo;
     }
-
-    static void BuildMainScene()
-    {
-    }
 }

@@ -286,8 +286,8 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
             Entity character = m_character.GetEntity();
             EmployeeComponent employee = character.GetComponent<EmployeeComponent>();
 
-            // Toggles between Morning and Night. Any shift other than Morning becomes Morning.
-            Shift newShift = employee.m_state.m_shift == Shift.Morning ? Shift.Night : Shift.Morning;
+            // Toggles between DAY and NIGHT. Any shift other than DAY becomes DAY.
+            Shift newShift = employee.m_state.m_shift == Shift.DAY ? Shift.NIGHT : Shift.DAY;
             LogisticsUIController.SwitchShift(character, newShift);
 
             // The department is validated again because its shift staffing changed.
@@ -567,7 +567,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                     // The dismiss icon changes with the fired state, and the shift icon with the
                     // current shift.
                     m_buttonDismiss.GetComponent<IconButtonController>().SetIcon(employee.m_state.m_fired ? 83 : 82);
-                    m_buttonSwtichShift.GetComponent<IconButtonController>().SetIcon(employee.m_state.m_shift == Shift.Morning ? 232 : 233);
+                    m_buttonSwtichShift.GetComponent<IconButtonController>().SetIcon(employee.m_state.m_shift == Shift.DAY ? 232 : 233);
                     skillDisplaySet = employee.m_state.m_skillSet;
                     if (employee.IsFired())
                     {

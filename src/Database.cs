@@ -343,6 +343,11 @@ public class Database
             }
         }
 
+        // The title screen reads the base data again on each visit: it replaces what was loaded.
+        if (!isAddon)
+        {
+            m_tables.Clear();
+        }
         foreach (DatabaseEntry entry in entries)
         {
             DatabaseTable table;

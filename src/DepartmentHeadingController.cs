@@ -34,7 +34,7 @@ public class DepartmentHeadingController : MonoBehaviour
 
             // The icon pair marks the current shift's button as selected, and the hiring shift is
             // then set to the current shift.
-            if(DayTime.Instance.GetShift() == DayTime.Shift.DAY)
+            if(DayTime.Instance.GetShift() == Shift.DAY)
             {
                 m_hiringPanel.GetComponent<HiringPanelController>().m_buttonDayShift.GetComponent<IconButtonController>().SetIcon(298);
                 m_hiringPanel.GetComponent<HiringPanelController>().m_buttonNightShift.GetComponent<IconButtonController>().SetIcon(233);

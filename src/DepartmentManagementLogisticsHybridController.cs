@@ -133,7 +133,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             }
             hiringPanelGameObject.GetComponent<HiringPanelController>().SetButtons(242, 243, 245, 247);
             // The shift button icons are set to match the current shift before the panel is shown.
-            if (HiringManager.Instance.m_shift == HiringShift.DAY)
+            if (HiringManager.Instance.m_shift == Shift.DAY)
             {
                 hiringPanelGameObject.GetComponent<HiringPanelController>().m_buttonDayShift.GetComponent<IconButtonController>().SetIcon(298);
                 hiringPanelGameObject.GetComponent<HiringPanelController>().m_buttonNightShift.GetComponent<IconButtonController>().SetIcon(233);

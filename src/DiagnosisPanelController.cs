@@ -140,7 +140,7 @@ public class DiagnosisPanelController : MonoBehaviour
                             m_patient.GetEntity().GetComponent<BehaviorPatient>().GetDepartment();
                         m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().m_characterType =
                             m_patient.GetEntity().GetComponent<HospitalizationComponent>().IsHospitalized() ? 
-                            DisplayedCharacterType.DISPLAYED_CHARACTER_TYPE_INPATIENT : DisplayedCharacterType.DISPLAYED_CHARACTER_TYPE_OUTPATIENT;
+                            DisplayedCharacterType.DOCTOR_HOSPITALIZATION : DisplayedCharacterType.DOCTOR_CLINIC;
                         m_selectDoctorPanel.SetActive(true);
                         m_selectDoctorPanel.GetComponent<SelectCharacterFloatingController>().SetOnClickedDelegate(SelectDoctor);
                     }

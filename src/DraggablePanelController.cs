@@ -60,7 +60,7 @@ public class DraggablePanelController : MonoBehaviour, IPointerDownHandler, IPoi
 		if(!m_pinned) {
 		    // Delete only closes when the map editor is idle; Escape closes in any editor state.
 		    // Neither closes while a dialog is showing.
-		    if (((Input.GetKeyDown(KeyCode.Delete) && MapEditorController.sm_instance.m_mapEditorState == EditorState.IDLE) || Input.GetKeyDown(KeyCode.Escape))) {
+		    if (((Input.GetKeyDown(KeyCode.Delete) && MapEditorController.sm_instance.m_mapEditorState == MapEditorState.None) || Input.GetKeyDown(KeyCode.Escape))) {
 		        if (UIStateManager.GetInstance().GetState() != UIState.Dialog) {
 		            gameObject.SetActive(false);
 		        }

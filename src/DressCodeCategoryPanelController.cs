@@ -46,7 +46,7 @@ public class DressCodeCategoryPanelController : MonoBehaviour
                 // converts them back to RGB for display.
                 Color hsvColor = MathUtils.ConvertRGBToHSV(tempColor);
                 activeDepartment.m_departmentPersistentData.m_dressCodes.Put(m_dressCodeCategory, new GameDBColor() { R = hsvColor.r, G = hsvColor.g, B = hsvColor.b });
-                if (m_dressCodeCategory == DressCodeCategories.DRESS_CODE_DOCTORS)
+                if (m_dressCodeCategory == DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC)
                 {
                     //update doctors
                     foreach (EntityIDPointer < Entity> doctorPointer in activeDepartment.m_departmentPersistentData.m_doctors)

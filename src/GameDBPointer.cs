@@ -133,8 +133,12 @@ public struct GameDBPointer<T> : IXmlSerializable where T : DatabaseEntry
     {
         // WriteXml nests its own GameDBPointer element, so reading first moves down to it before
         // taking the ID attribute.
+        int depth = reader.Depth;
         reader.ReadToDescendant("GameDBPointer");
         m_id = ID.CreateID(reader.GetAttribute("ID"));
+        // XmlSerializer reads on after this element, so its end tag is consumed here.
+        while (reader.Depth > depth) reader.Read();
+        reader.Read();
     }
 
     public bool Equals(GameDBPointer<T> other)

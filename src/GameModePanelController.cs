@@ -345,7 +345,7 @@ public class GameModePanelController : MonoBehaviour
 				m_gameModeBorder.SetActive(true);
 				// In logistics the colour tracks the hiring manager's shift, so toggling day and
 				// night recolours the border on the next frame.
-				if(HiringManager.Instance.m_shift == TimeShift.DAY)
+				if(HiringManager.Instance.m_shift == Shift.DAY)
 				{
 					m_gameModeBorder.GetComponent<Image>().color = UISettings.Instance.GAME_MODE_MANAGEMENT_DAY;
 				}

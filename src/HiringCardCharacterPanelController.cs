@@ -123,7 +123,7 @@ public class HiringCardCharacterPanelController : MonoBehaviour
                     // With no target workspace, the map editor switches to single tile character
                     // placement and the player drops the hire on the map.
                     MapEditorController.sm_instance.m_mapEditorState = MapEditorState.PlacingCharacter;
-                    MapEditorController.sm_instance.m_currentEntityType = (UInt32)EntityType.Character;
+                    MapEditorController.sm_instance.m_currentEntityType = GLib.EntityIDHumanReadable.GetType(m_character.GetEntityID());
                     MapEditorUIController.Instance.m_mouseMode = MapEditorUIController.MouseSelectionMode.SingleTile;
                     Solrelix.HiringManager.Instance.HiredCharacter.GetComponent<Solrelix.AnimModelComponent>().PlayAnimation("hanging", true);
                     // Hides the card's grandparent rather than m_parent, so the whole hiring

@@ -50,9 +50,9 @@ public class HiringPanelController : MonoBehaviour, SelectDepartmentListener
 
 	private void Init()
 	{
-		// Values at or below CharacterWorkspace are not staff types, and the default zero value
+		// Values at or below CharacterPatient are not staff types, and the default zero value
 		// falls here, so the screen opens on doctors.
-		if (m_characterType <= LopitalTypes.CharacterWorkspace)
+		if (m_characterType <= LopitalTypes.CharacterPatient)
 			m_characterType = LopitalTypes.CharacterDoctor;
 		
 		m_personalInfoPanels = new List<GameObject>();

@@ -548,7 +548,7 @@ public class LogisticsUIController : MonoBehaviour
                     {
                         GameDBExamination examination = procedureComponent.m_state.m_examination.Entry.LabTestingExaminationRef.Entry;
                         int equipmentCount = examination.Procedure.RequiredEquipment.Length;
-                        if (procedureComponent.m_state.m_labProcedureState == Solrelix.LabProcedureState.Scheduled || (procedureComponent.m_state.m_labProcedureState == Solrelix.LabProcedureState.ResultsReady && procedureComponent.m_state.m_equipmentIndex >= equipmentCount))
+                        if (procedureComponent.m_state.m_labProcedureState == Solrelix.LabProcedureState.SamplingFinished || (procedureComponent.m_state.m_labProcedureState == Solrelix.LabProcedureState.ResultsReady && procedureComponent.m_state.m_equipmentIndex >= equipmentCount))
                         {
                             continue;
                         }

@@ -230,7 +230,7 @@ public class MainPanelController : MonoBehaviour
 
         m_transparentObjectsButton.GetComponent<IconButtonController>().SetInactive(
             ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS ||
-            ViewModeController.Instance.m_currentMode == ViewModes.NONE ||
+            ViewModeController.Instance.m_currentMode == ViewModes.USER_INTERFACE ||
             ViewModeController.Instance.m_currentMode == ViewModes.BUILDING, true);
 
         if (Input.GetKeyDown(KeyCode.PageUp))

@@ -73,12 +73,12 @@ public class PopupPanelController : MonoBehaviour
     }
 
     /// <summary>
-    /// Toggles this notification title between POPUP and MESSAGE and saves the profile at once.
+    /// Toggles this notification title between POPUP and LOG and saves the profile at once.
     /// </summary>
     void SwitchMessageLevel()
     {
         NotificationLevel ignore = PlayerProfile.Instance.GetNotificationLevel(m_message.m_textTitleLocID);
-        PlayerProfile.Instance.SetNotificationLevel(m_message.m_textTitleLocID, ignore == NotificationLevel.POPUP ? NotificationLevel.MESSAGE : NotificationLevel.POPUP);
+        PlayerProfile.Instance.SetNotificationLevel(m_message.m_textTitleLocID, ignore == NotificationLevel.POPUP ? NotificationLevel.LOG : NotificationLevel.POPUP);
         PlayerProfile.Instance.Save();
     }
 

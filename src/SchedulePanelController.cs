@@ -27,11 +27,10 @@ public class SchedulePanelController : MonoBehaviour {
 
 		m_activeSchedules.Clear();
 
-		// The panel shows only when the setting is on, no window at global-information level or
-		// above is open, the view is one of the two game modes and the tutorial does not hide
-		// schedules.
-		bool showSchedule = SettingsManager.Instance.m_viewSettings.m_showSchedule.m_value && GameModePanelController.Instance.m_UILevel < WindowUILevel.GLOBAL_INFORMATION && 
-			(ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_VISIBLE_WALLS) && 
+		// The panel shows only when the setting is on, the UI is not hidden, the view is one of
+		// the two game modes and the tutorial does not hide schedules.
+		bool showSchedule = SettingsManager.Instance.m_viewSettings.m_showSchedule.m_value && GameModePanelController.Instance.m_UILevel < GameModeUILevel.HIDDEN && 
+			(ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS) && 
 				!TutorialController.Instance.IsUIElementHidden( TutorialUIElements.Schedules );
 
 		if( showSchedule ){

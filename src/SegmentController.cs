@@ -28,7 +28,7 @@ public class SegmentController : MonoBehaviour
 
     private List<GameObject> m_items;
 	private GameObject m_specificContent = null;
-	public SegmentItemType m_segmentItemType = SegmentItemType.TEXT;
+	public SegmentItemType m_segmentItemType = SegmentItemType.AUTOMATICALLY_RESIZED;
 
     private int m_page = 0;
     public int m_displayedItemCount = 0;

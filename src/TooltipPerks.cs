@@ -14,7 +14,7 @@ public class TooltipPerks : TooltipBase
     /// Both strings are shown as given, not looked up in the string table, so callers pass already
     /// localized text despite the parameter names.
     /// </summary>
-    public void UpdateData(string headingLocalizationId, string textLocalizationID, int iconIndex, TextAnchor textAlignment)
+    public void UpdateData(string headingLocalizationId, string textLocalizationID, int iconIndex, TextAnchor textAlignment = TextAnchor.UpperLeft)
     {
         m_textHeading.GetComponent<Text>().text = headingLocalizationId;
         UIManager.UpdateFont(m_textHeading);

@@ -38,7 +38,7 @@ public class TooltipStaff : TooltipBase
         m_staffIcon.GetComponent<RawImage>().texture = PortraitManager.Instance.GetSlot(employee).GetTexture();
 
         // Any shift other than morning gets the second shift icon.
-        if(employeeComponent.m_state.m_shift == DayTime.Shift.Morning)
+        if(employeeComponent.m_state.m_shift == Shift.DAY)
         {
             m_shiftIcon.GetComponent<Image>().sprite = IconManager.Instance.GetIcon(85);
         }

@@ -496,7 +496,7 @@ public class TutorialController : MonoBehaviour
 			}
 		}
 
-		m_eventsPanel.SetActive(m_state.m_uiElementsVisible[TutorialUIElements.EventsAndObjectives] && GameModePanelController.Instance.m_UILevel < GameModePanelController.UILevel.DEVICE_REDUCED_UI && (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS));
+		m_eventsPanel.SetActive(m_state.m_uiElementsVisible[TutorialUIElements.EventsAndObjectives] && GameModePanelController.Instance.m_UILevel < GameModeUILevel.HIDDEN && (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS));
 		if (eventsList != null)
 		{
 			for (int i = 0; i < eventsList.Length; i ++)
@@ -545,7 +545,7 @@ public class TutorialController : MonoBehaviour
 
 		// Objectives
 
-		m_objectivesPanel.SetActive(m_state.m_uiElementsVisible[TutorialUIElements.EventsAndObjectives] && (totalObjectiveCount + insuranceObjectiveCount) > 0 && GameModePanelController.Instance.m_UILevel < GameModePanelController.UILevel.DEVICE_REDUCED_UI && (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS));
+		m_objectivesPanel.SetActive(m_state.m_uiElementsVisible[TutorialUIElements.EventsAndObjectives] && (totalObjectiveCount + insuranceObjectiveCount) > 0 && GameModePanelController.Instance.m_UILevel < GameModeUILevel.HIDDEN && (ViewModeController.Instance.m_currentMode == ViewModes.GAME_NO_WALLS || ViewModeController.Instance.m_currentMode == ViewModes.GAME_WALLS));
 		// Script objectives stack down in 48-unit rows: index 0 at 0, index 1 at -48. Their text
 		// shows the objective name and a progress percentage on the next line.
 		for (int i = 0; i < totalObjectiveCount; ++i)
@@ -631,10 +631,10 @@ public class TutorialController : MonoBehaviour
 			m_ingameTutorialTextBox.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(page.TextLocID);
 
 			// TutorialUIItemID must be the exact name of a TutorialUIElements value, or Enum.Parse
-			// throws. Pages meant to highlight nothing use Undefined.
+			// throws. Pages meant to highlight nothing use None.
 			TutorialUIElements item = (TutorialUIElements)System.Enum.Parse(typeof(TutorialUIElements), page.TutorialUIItemID);
 
-			if(item != TutorialUIElements.Undefined)
+			if(item != TutorialUIElements.None)
 			{
 				this.ShowUIElement((TutorialUIElements) item);
 				this.ChangeIElementColor((TutorialUIElements) item, UISettings.Instance.TUTORIAL_COLOR_INFO);
@@ -659,7 +659,7 @@ public class TutorialController : MonoBehaviour
 
 			TutorialUIElements item = (TutorialUIElements)System.Enum.Parse(typeof(TutorialUIElements), page.TutorialUIItemID);
 
-			if(item != TutorialUIElements.Undefined)
+			if(item != TutorialUIElements.None)
 			{
 				this.HideUIElement((TutorialUIElements) item);
 			}

@@ -205,6 +205,7 @@ namespace GLib
 
         public void ReadXml(System.Xml.XmlReader reader)
         {
+            int depth = reader.Depth;
             // Reads the nested EntityIDPointer element. If it or its ID attribute is absent, the
             // current ID is kept. A non-numeric ID makes uint.Parse throw.
             if (reader.ReadToDescendant("EntityIDPointer"))
@@ -215,6 +216,9 @@ namespace GLib
                     m_entityID = uint.Parse(id);
                 }
             }
+            // XmlSerializer reads on after this element, so its end tag is consumed here.
+            while (reader.Depth > depth) reader.Read();
+            reader.Read();
         }
 
         public override string ToString()

@@ -7,8 +7,8 @@ namespace GLib
 	/// </summary>
 	public struct Vector2f
 	{
-		public readonly float m_x;
-		public readonly float m_y;
+		public float m_x;
+		public float m_y;
 
 		static public readonly Vector2f ZERO_VECTOR = new Vector2f(0,0);
 		static public readonly Vector2f UNIT_VECTOR = new Vector2f(1,1);

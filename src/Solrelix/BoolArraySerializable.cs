@@ -84,6 +84,7 @@ namespace Solrelix
 		
 		public void ReadXml(XmlReader readerMap)
 		{
+			int depth = readerMap.Depth;
 			m_sizeX = int.Parse(readerMap.GetAttribute("Width"));
 			m_sizeY = int.Parse(readerMap.GetAttribute("Height"));
 
@@ -116,6 +117,9 @@ namespace Solrelix
 				ValuesReader.Close();
 				ValuesReader = null;
 			}
+			// XmlSerializer reads on after this element, so its end tag is consumed here.
+			while (readerMap.Depth > depth) readerMap.Read();
+			readerMap.Read();
 		}
 
 		public int GetValueCount()

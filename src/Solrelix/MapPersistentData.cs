@@ -266,6 +266,7 @@ namespace Solrelix
 
         public void ReadXml(System.Xml.XmlReader readerMap)
         {
+            int depth = readerMap.Depth;
             int width = int.Parse(readerMap.GetAttribute("Width"));
             int heigth = int.Parse(readerMap.GetAttribute("Height"));
             // Files without a Version attribute keep the value the constructor set, which is the
@@ -385,6 +386,10 @@ namespace Solrelix
             }
 
             Debug.Log("Reader at "+readerMap.Name);
+
+            // XmlSerializer reads on after this element, so its end tag is consumed here.
+            while (readerMap.Depth > depth) readerMap.Read();
+            readerMap.Read();
         }
     }
 }

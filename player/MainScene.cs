@@ -1,0 +1,496 @@
+// The game scene (main_scene_default): what the editor's scene file would hold. s_fields lists, per class, the
+// editor-set fields that the running code reads, each with the components the code looks up on it:
+//   field:A+B        a child object with components A and B (every object is a UI object with a RectTransform)
+//   field|x/y:A      ... and a child at x/y that the code finds by name, with A
+//   field*N          a list or array of N such objects
+//   field!           a prefab (an asset that the code instantiates), field-  an object that starts hidden
+//   field=Key        the scene object Key (flags go after the key), shared with other fields (made by the first mention, with its components)
+//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
+//   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
+// Field names drop "m_". Like the editor's serializer, public lists and strings start empty rather than null.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.UI;
+
+public static partial class Scenes
+{
+    static readonly Dictionary<string, string> s_fields = new Dictionary<string, string>
+    {
+        ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge:GaugeController " +
+            "buildingPanel=BuildingPanel logisticsPanel=LogisticsPanel gameModePanel=GameModePanel characterPanel=CharacterPanel " +
+            "departmentPanelController=DepartmentPanel hospitalManagementPanel=HospitalManagementPanel hiringPanel=HiringPanel departmentSelectionPanel=DepartmentSelectionPanel " +
+            "prefabSaveMapPanel=SaveMapPanel debugInspectorController-:DebugInspectorController panelConfirmAddFloor- " +
+            "tilePanel tileColorsPanel wallPanel wallColorsPanel doorPanel doorColorsPanel objectPanel objectColorsPanel objectBottomPanel prefabPanel " +
+            "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
+            "doorButtonPrefab!:Image+Button|Icon:Image|Text:Text objectButtonPrefab!:Image+Button|Icon:Image|Text:Text prefabButtonPrefab!:Image+Button|Text:Text " +
+            "buttonMarkFree:IconButtonController buttonMarkStaffOnly:IconButtonController buttonMarkClosed:IconButtonController " +
+            "buttonMarkFreeRight:IconButtonController buttonMarkStaffOnlyRight:IconButtonController buttonMarkClosedRight:IconButtonController " +
+            "buttonDeleteDoors:IconButtonController buttonDeleteObjects:IconButtonController buttonDeleteObjectsPrefabPanel:IconButtonController " +
+            "buttonDeleteRooms:IconButtonController buttonDeleteRoomsRight:IconButtonController buttonDeleteRoomsInPrefabs:IconButtonController " +
+            "buttonAddFoundationWalls:IconButtonController buttonCreateNewFloor:IconButtonController buttonCreateNewFloorBig:Button " +
+            "buttonPrefabSave:IconButtonController buttonPrefabDelete:IconButtonController DEBUG_buttonDevPrefabSave:IconButtonController " +
+            "buttonLeft:Button buttonRight:Button textPage:Text buttonObjectsAll:IconButtonController buttonLogisticsSelectDepartment:Image " +
+            "buttonLogisticsSelectDepartmentRight:Image textLogisticsDepartment:Text textBalance:Text+Blinker " +
+            "panelsBlockingInput=MainPanel,GameModePanel,BuildingPanel,LogisticsPanel,CharacterPanel,DepartmentPanel,HiringPanel,HospitalManagementPanel,PatientsTable,EmployeesTable,NotificationPanel",
+        ["InGameMenuController"] = "panel=Menu overlayCanvas=Canvas menuButton=MenuButton departmentSelectionPanel=DepartmentSelectionPanel " +
+            "prefabNewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField " +
+            "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|Files:ScrollRect|Files/List:FileList " +
+            "filePanel newMapButton:Button+Text saveButton:Button+Text loadButton:Button+Text saveScenarioButton:Button loadScenarioButton:Button+Text " +
+            "achievementsButton:Button achievementsPanel- exitToMenuButton:Button+Text exitToDesktopButton:Button keyboardLayoutButton:Button keyboardLayoutPanel- " +
+            "buttonBack:Button+Text buttonAllNotificationsLog:Button buttonRestoreNotificationsToDefaults:Button",
+        ["FileList"] = "fileLabelPrefab!:Image+Button|Name:Text|Date:Text inputFileName=FileName",
+        ["GameTimeController"] = "overlay",
+        ["CameraController"] = "characterPanel=CharacterPanel",
+        ["TutorialController"] = "standardUIGameTimePanel=TimePanel standardUIGameModePanel=GameModePanel schedules=SchedulePanel patientsTable=PatientsTable " +
+            "tutorialTextBox-:Text tutorialTextBoxNextButton:Button tutorialTextBoxIcon:IconController tutorialTextBoxPortrait:RawImage tutorialTextBoxName:Text " +
+            "ingameTutorialTextBox-:Text ingameTutorialTextBoxNextButton:Button+Text ingameTutorialTextBoxPreviousButton:Button " +
+            "ingameTutorialTextBoxIcon:IconController ingameTutorialTextBoxCloseButton:IconButtonController " +
+            "eventsPanel eventPanelPrefab!:Image|Button:IconButtonController|Text:Text objectivesPanel objectivePanelPrefab!:Image+Button|Icon:IconController|Text:Text " +
+            "buttonTutorial=TutorialButton ingameTutorialListPanel-:TutorialInGameListController *:Image",
+        ["TutorialInGameListController"] = "tutorialButtonPrefab!:Image+Button|Icon:IconController|Text:Text buttonTutorial=TutorialButton",
+        ["MainPanelController"] = "timeText:Text menu=Menu- menuButton=MenuButton:IconButtonController floorUpButton:IconButtonController floorDownButton:IconButtonController " +
+            "zoomInButton:IconButtonController zoomOutButton:IconButtonController transparentObjectsButton:IconButtonController " +
+            "transparentWindowsButton:IconButtonController buttonTime0x:IconButtonController buttonTime1x:IconButtonController " +
+            "buttonTime4x:IconButtonController buttonTime10x:IconButtonController stepOneHourButton:IconButtonController " +
+            "panelHospitalManagement=HospitalManagementPanel buttonHospitalManagementInsurance:IconButtonController " +
+            "buttonHospitalManagementDepartments:IconButtonController buttonHospitalManagementBudget:IconButtonController " +
+            "buttonHospitalManagementStatistics:IconButtonController buttonHospitalManagementAmbulances:IconButtonController " +
+            "buttonHospitalManagementBalanceBudget:Button buttonPatientsTable:Button buttonEmployeeTable:Button " +
+            "patientsTable=PatientsTable employeesTable=EmployeesTable panelStatistics:StatisticsPanelController",
+        ["StatisticsPanelController"] = "textValue:Text textTreatedPatients:Text",
+        ["GameModePanelController"] = "canvasDraggablePanels=GameUI panelBuilding=BuildingPanel panelLogistics=LogisticsPanel mainPanel=MainPanel " +
+            "notificationPanel=NotificationPanel buttonMenu=MenuButton buttonTutorial=TutorialButton buttonGame:IconButtonController " +
+            "buttonBuilding:IconButtonController buttonLogistics:IconButtonController buttonEvents:IconButtonController buttonDebugTools " +
+            "gameModeBorder:Image mainPanelTransparent",
+        ["NotificationPanelController"] = "popupPanel=PopupPanel-:PopupPanelController panel backgroundPanel clearAllButton:IconButtonController openLogButton:IconButtonController " +
+            "closeLogButton:IconButtonController prefabNotificationPanel!:NotificationMessagePanelController|MainButton:Image+Button|CloseButton:IconButtonController",
+        ["NotificationMessagePanelController"] = "title:Text characterName:Text icon:Image portrait:RawImage",
+        ["PopupPanelController"] = "characterPanelController=CharacterPanel buttonMessageLevel:IconButtonController textMessageLevel:Text " +
+            "messageLevelTooltipArea:Image+HoverTooltipDelay portraitBackground portrait:Button+RawImage icon:IconController iconDepartment:IconController " +
+            "buttonA:Button+Text buttonB:Button+Text buttonC:Button+Text textCharacterName:Text textMessageTitle:Text textMessage:Text",
+        ["SchedulePanelController"] = "prefabPanel!|Time:Text|Text:Text hideButton:IconButtonController",
+        ["TooltipManager"] = "tooltipText:TooltipText tooltipHeadingIconText:TooltipHeadingIconTextController " +
+            "tooltipHeadingIconSmallText:TooltipHeadingIconSmallTextController tooltiDiagnosis:TooltipDiagnosis tooltipSymptom:TooltipSymptom " +
+            "tooltipTreatment:TooltipTreatment tooltipExamination:TooltipExamination tooltipPatient:TooltipPatient tooltipStaff:TooltipStaff " +
+            "tooltipRooms:TooltipRoom tooltipObject:TooltipObject tooltipWall:TooltipWall tooltipDoor:TooltipDoor tooltipFloor:TooltipFloor " +
+            "tooltipPrefabObject:TooltipPrefabObject tooltipCompositeObject:TooltipCompositeObject tooltipPerks:TooltipPerks " +
+            "tooltipTextList:TooltipTextList tooltiAvailabilityCheck:TooltipAvailabilityCheck tooltipDepartmentStatus:TooltipDepartmentStatus " +
+            "tooltipPrestige:TooltipPrestige tooltipPrestigeDepartment:TooltipPrestigeDepartment tooltipExaminationLegend:TooltipExaminationLegend " +
+            "tooltipTreatmentLegend:TooltipTreatmentLegend tooltipSymptomLegend:TooltipSymptomLegend",
+        ["TooltipText"] = "+Text",
+        ["TooltipHeadingIconTextController"] = "textHeading:Text textMain:Text icon:Image",
+        ["TooltipHeadingIconSmallTextController"] = "textHeading:Text textMain:Text icon:Image",
+        ["TooltipDiagnosis"] = "textHeading:Text textMain:Text textDepartementName:Text textProbability:Text textCost:Text costSign:Text " +
+            "texTreatementName:Text diagnosisIcon:Image departementsIcon:Image insuranceIcon:Image treatementIcon:Image",
+        ["TooltipSymptom"] = "textHeading:Text textMain:Text textHazard:Text mobilityText:Text textExamination:Text textTreatement:Text " +
+            "symptomIcon:Image hazardIcon:Image examinationIcon:Image treatementIcon:Image",
+        ["TooltipTreatment"] = "textHeading:Text textMain:Text discomfortLabel:Text discomfortText:Text treatmentIcon:Image",
+        ["TooltipExamination"] = "textHeading:Text textMain:Text discomfortLabel:Text discomfortText:Text examinationIcon:Image",
+        ["TooltipPatient"] = "textPatientName:Text textDiagnosis:Text textHazard:Text textGender:Text textAge:Text textDepartementName:Text " +
+            "textInsurance:Text textCost:Text patientIcon:RawImage diagnosisIcon:Image hazardIcon:Image departementsIcon:Image gaugeSatisfaction:GaugeIconsController",
+        ["TooltipStaff"] = "textStaffName:Text textSpecialization1:Text textSpecialization2:Text textOccupation:Text textSalary:Text staffIcon:RawImage " +
+            "shiftIcon:Image specializationIcon1:Image specializationIcon2:Image departementsIcon:Image gaugeSatisfaction:GaugeIconsController " +
+            "gaugeLevelDoctor:GaugeIconsController gaugeLevelNurse:GaugeIconsController gaugeLevelLabSpecialist:GaugeIconsController gaugeLevelJanitor:GaugeIconsController",
+        ["TooltipRoom"] = "textRoomName:Text textMain:Text",
+        ["TooltipObject"] = "objectName:Text textMain:Text",
+        ["TooltipWall"] = "wallName:Text textMain:Text",
+        ["TooltipDoor"] = "doorName:Text textMain:Text",
+        ["TooltipFloor"] = "floorName:Text textMain:Text",
+        ["TooltipPrefabObject"] = "prefabObjectName:Text textMain:Text",
+        ["TooltipCompositeObject"] = "compositeObjectName:Text textMain:Text",
+        ["TooltipPerks"] = "textHeading:Text textMain:Text icon:Image",
+        ["TooltipTextList"] = "textHeading:Text textMain:Text textList:Text icon:Image",
+        ["TooltipAvailabilityCheck"] = "textHeading:Text textMain:Text icon:Image",
+        ["TooltipDepartmentStatus"] = "outpatientEquipmentCheckbox:IconController outpatientStaffCheckbox:IconController hospitalizationEquipmentCheckbox:IconController " +
+            "hospitalizationDayShiftCheckbox:IconController hospitalizationNightShiftCheckbox:IconController hospitalizationStretchersCheckbox:IconController",
+        ["TooltipPrestige"] = "textHeading:Text pretigeTodayText:Text pretigeTodayPercentText:Text pretigeYesterdayText:Text pretigeYesterdayPercentText:Text " +
+            "textMain:Text eventBonusText:Text eventBonusSignsText:Text moneyBonusText:Text moneyBonusSignsText:Text patientsIntakeText:Text " +
+            "patientsIntakePercentText:Text insurancePaymentText:Text insurancePaymentPercentText:Text icon:Image overallGaugeStars:GaugeIconsController " +
+            "prestigeNameGauge*5:PrestigeNameGaugeController",
+        ["PrestigeNameGaugeController"] = "iconNone prestigeGauge:GaugeIconsController textName:Text",
+        ["TooltipPrestigeDepartment"] = "textHeading:Text textMain:Text icon:Image textTemp:Text overallGaugeStars:GaugeIconsController",
+        ["TooltipExaminationLegend"] = "textHeading:Text availableIcon:Image notAvailableIcon:Image inProgress:Image finishedNothing:Image finishedFound:Image " +
+            "availableText:Text notAvailableText:Text inProgressText:Text finishedNothingText:Text finishedFoundText:Text",
+        ["TooltipTreatmentLegend"] = "textHeading:Text availableIcon:Image notAvailableIcon:Image inProgress:Image finished:Image " +
+            "availableText:Text notAvailableText:Text inProgressText:Text finishedText:Text",
+        ["TooltipSymptomLegend"] = "textHeading:Text collapseIcon:Image highIcon:Image mediumIcon:Image lowIcon:Image suppressedIcon:Image " +
+            "hiddenText:Text collapseText:Text highText:Text mediumText:Text lowIconText:Text suppressedText:Text",
+        ["PortraitManager"] = "cameraPrefab!:Camera",
+        ["UIManager"] = "canvases=Canvas",
+        ["LogisticsUIController"] = "canvas characterCard=CharacterPanel employeeTable=EmployeesTable selectCharactersPanel-:SelectCharacterFloatingController " +
+            "buttonDayShift:IconButtonController buttonNightShift:IconButtonController prefabLogisticsAnchor! " +
+            "prefabLogisticsWorkspacePanel!:LogisticsWorkspacePanelController prefabLogisticsBedPanel!:LogisticsWorkspacePanelController+Text " +
+            "prefabLogisticsTextPanel!:LogisticsWorkspacePanelController+Text",
+        ["LogisticsWorkspacePanelController"] = "+HoverTooltipDelay portrait:RawImage icon:IconController name:Text button:Button panelButtons " +
+            "buttonAssign:Image+Button+IconButtonController",
+        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel " +
+            "departmentManagementButton:Image+Button+HoverTooltipDelay",
+        ["IconController"] = "+Image",
+        ["IconButtonController"] = "+Image +Button",
+        ["GaugeController"] = "gaugePanel gaugeText:Text",
+        ["GaugeIconsController"] = "gaugeTopLayer:Image",
+        ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
+        ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
+        ["BuildingPanelController"] = "panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
+            "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
+            "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
+            "buttonFoundationsRemoveWalls:IconButtonController buttonFloorWalls:IconButtonController buttonWalls:IconButtonController " +
+            "buttonWallsBottom:IconButtonController buttonWallsRectangle:IconButtonController buttonDeleteWalls:IconButtonController " +
+            "buttonDeleteWallsRectangle:IconButtonController buttonFloors:IconButtonController buttonPillars:IconButtonController " +
+            "buttonElevators:IconButtonController buttonAmbulances:IconButtonController buttonDecals:IconButtonController buttonDoors:IconButtonController " +
+            "buttonObjects:IconButtonController buttonPrefabPlace:IconButtonController buttonPrefabsSavedUser:IconButtonController " +
+            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
+            "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
+        ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
+            "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
+            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel- " +
+            "openHiringPanelButton:IconButtonController techTreeButton:IconButtonController dressCodeButton:IconButtonController " +
+            "closeDepartmentButton:IconButtonController statisticsPanel:StatisticsPanelController patientsGaugeWaiting:GaugeController " +
+            "patientsGaugeNormal:GaugeController patientsGaugeHigh:GaugeController patientsGaugeDead:GaugeController buttonCertainty:IconButtonController " +
+            "textCertainty:Text chiefDoctorSegmentStatic:Button+SegmentController selectChiefDoctorPanel-:SelectCharacterFloatingController " +
+            "validityIconDepartment:HoverTooltipDelay+IconController validityIconClinicRooms:HoverTooltipDelay+IconController " +
+            "validityIconClinicStaff:HoverTooltipDelay+IconController validityIconHospitalization:HoverTooltipDelay+IconController " +
+            "validityIconHospitalizationRooms:HoverTooltipDelay+IconController validityIconHospitalizationStaff:HoverTooltipDelay+IconController " +
+            "validityIconHospitalizationStaffNight:HoverTooltipDelay+IconController buttonTablePatients:IconButtonController " +
+            "buttonTableStaffClinic:IconButtonController buttonTableStaffHospitalization:IconButtonController " +
+            "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController",
+        ["HospitalManagementPanelController"] = "panel panelStatistics:StatisticsPanelController textHospitalName:Text textCurrentSheet:Text " +
+            "closeButton:IconButtonController tabDepartments:HospitalManagementDepartmentsController tabInsurance:HospitalManagementInsuranceController " +
+            "tabStatistics:HospitalManagementStatisticsController tabBudget:HospitalManagementBudgetController tabAmbulances:HospitalManagementAmbulancesController " +
+            "tabButtonDepartments:IconButtonController tabButtonInsurance:IconButtonController tabButtonStatistics:IconButtonController " +
+            "tabButtonBudget:IconButtonController tabButtonAmbulances:IconButtonController nameHospitalButton:IconButtonController " +
+            "nameHospitalPanel-:EditTextPanelController",
+        ["HospitalManagementStatisticsController"] = "textStatistics:Text textStatisticsDay:Text",
+        ["HospitalManagementDepartmentsController"] = "separator tutorialCoverForDepartments prefabDepartmentPanel!:HospitalManagementDepartmentInfoController " +
+            "prefabDepartmentPanelAdd!:HospitalManagementNewDepartmentController",
+        ["HospitalManagementDepartmentInfoController"] = "icon:IconButtonController name:Text textProfit:Text textCured:Text textDoctors:Text " +
+            "textHospitalized:Text deleteButton:IconButtonController validationIcon:HoverTooltipDelay+IconController gaugeStars:GaugeIconsController+HoverTooltipDelay",
+        ["HospitalManagementNewDepartmentController"] = "icon:IconButtonController name:Text specialization1:Image specialization2:Image " +
+            "buttonAdd:IconButtonController diagnosis*3:Image+HoverTooltipDelay examinations*3:Image+HoverTooltipDelay treatments*3:Image+HoverTooltipDelay",
+        ["HospitalManagementInsuranceController"] = "tutorialCoverForInsurance prefabInsuranceCompanyPanel!:HospitalManagementInsuranceCompanyController",
+        ["HospitalManagementInsuranceCompanyController"] = "icon:IconButtonController textName:Text textTrauma:Text textDiseases:Text " +
+            "iconTrauma:IconButtonController iconDiseases:IconButtonController textIncoming:Text textIncomingLabel:Text textObjectiveLabel:Text " +
+            "textUnlockObjectiveLabel:Text textRewardLabel:Text textUnlockObjective:Text textObjective:Text textReward:Text textCoverCostPercent:Text " +
+            "buttonAddRemove:IconButtonController",
+        ["HospitalManagementBudgetController"] = "prefabPanel!:HospitalManagementDepartmentBudget textLoan:Text textInterest:Text " +
+            "buttonIncreaseLoan:IconButtonController buttonDecreaseLoan:IconButtonController textIncomePatientsClinic:Text " +
+            "textIncomePatientsHospitalization:Text textWagesClinic:Text textWagesHospitalization:Text textTotal:Text textBuilding:Text " +
+            "textEvents:Text textAmbulances:Text textOther:Text textTotalEverything:Text buttonPreviousDay:Button buttonNextDay:Button todayYesterdayText:Text",
+        ["HospitalManagementDepartmentBudget"] = "icon:IconController textIncomePatientsClinic:Text textIncomePatientsHospitalization:Text " +
+            "textIncomeOther:Text textWagesClinic:Text textWagesHospitalization:Text textTotal:Text",
+        ["HospitalManagementAmbulancesController"] = "tutorialCoverForAmbulances tutorialCoverForChallengeAmbulances " +
+            "prefabPanel!:HospitalManagementAmbulanceController",
+        ["HospitalManagementAmbulanceController"] = "textName:Text textMaintenance:Text textCalls:Text buttonAddRemove:IconButtonController",
+        ["EditTextPanelController"] = "+InputField buttonConfirm:Button buttonCancel:Button text:Text",
+        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField+Text textLastName:InputField+Text",
+        ["CharacterPanelController"] = "+PersonalInfoPanelController patientsTable=PatientsTable patientPanel:CharacterPanelPatientPanelController " +
+            "employeePanel:CharacterPanelPatientsPanelController+CharacterPanelRolesPanelController+CharacterPanelSkillPanelController+CharacterPanelWorkPanelController " +
+            "perkPanel:PerkPanelController buttonClose:IconButtonController name:Text status:Text portraitPanel:RawImage " +
+            "satisfactionGauge:GaugeIconsController buttonDismiss:IconButtonController buttonGoTo:Button+HoverTooltipDelay " +
+            "buttonAssignWorkspace:IconButtonController buttonSwtichShift:IconButtonController buttonFollow:IconButtonController iconReferral iconCritical " +
+            "buttonOpenPatientsTable:IconButtonController buttonAssignToDepartment:IconButtonController " +
+            "assignToDepartmentPanel-:SelectDepartmentFloatingController buttonSelectDepartmentSmall:IconButtonController panelDisabled selectDoctorPanel " +
+            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:IconButtonController|Portrait:RawImage|Text:Text",
+        ["PersonalInfoPanelController"] = "patientPersonalInfoPanel nameText:Text genderageText:Text occupationText:Text insuranceText:Text balanceText:Text " +
+            "employeePersonalInfoPanel employeeGenderageText:Text employeeOccupationText:Text employeeSalaryText:Text employeeEmployedText:Text " +
+            "needGaugeHunger:GaugeIconsController+HoverTooltipDelay needGaugeBladder:GaugeIconsController+HoverTooltipDelay " +
+            "needGaugeRest:GaugeIconsController+HoverTooltipDelay needGaugeDiscomfort:GaugeIconsController+HoverTooltipDelay " +
+            "needGaugeSatisfaction:GaugeIconsController+HoverTooltipDelay buttonFavoritePatient:IconButtonController textFavoritePatient:Text " +
+            "iconFavoritePatient:IconButtonController buttonFavoriteEmployee:IconButtonController iconFavoriteEmployee:IconButtonController",
+        ["CharacterPanelPatientPanelController"] = "symptomsPanel:SymptomsPanelController diagnosisDoctorStaticSegment:SegmentController " +
+            "diagnosisPossibleStaticSegment:DiagnosisPanelController availableExaminationsStaticSegment:ExaminationsPanelController " +
+            "activeExaminationsStaticSegment availableTreatmentsStaticSegment:TreatmentPanelController activeTreatmentsStaticSegment " +
+            "diagnosesListButton:IconButtonController symptomsListButton:IconButtonController diagnosesTable-:DiagnosesTable symptomsTable-:SymptomsTable " +
+            "buttonPriority:Image+Button+HoverTooltipDelay|Text:Text buttonSendToAnotherHospital:IconButtonController " +
+            "buttonAssignToDepartmentSmall:IconButtonController employeesTable=EmployeesTable buttonDoctorsTable:Button " +
+            "bookarkedPatientsTable-:PatientsTable buttonOpenBookmarkedPatientsTable:IconButtonController examinationLegend:HoverTooltipDelay " +
+            "treatmentLegend:HoverTooltipDelay symptomLegend:HoverTooltipDelay",
+        ["CharacterPanelSkillPanelController"] = "levelSegmentStatic:SegmentController qualificationsSegmentStatic:SegmentController " +
+            "specializationsSegmentStatic:SegmentController selectFirstSpecializationPanel-:SelectSpecializationFloatingController " +
+            "selectSecondSpecializationPanel-:SelectSpecializationFloatingController",
+        ["CharacterPanelWorkPanelController"] = "supervisorSegmentStatic:SegmentController",
+        ["CharacterPanelRolesPanelController"] = "rolesSegmentStatic:SegmentController",
+        ["CharacterPanelPatientsPanelController"] = "allPatientsSegmentStatic:SegmentController",
+        ["PerkPanelController"] = "hiddenPerkText:Text hiddenPerkIcon:Image",
+        ["SegmentController"] = "heading:Text leftArrowButton:Button rightArrowButton:Button",
+        ["SelectDepartmentFloatingController"] = "prefabButton!:Image+Button+HoverTooltipDelay departmentTable",
+        ["SelectCharacterFloatingController"] = "table=EmployeesTable prefabPortraitButton!:Button+PortraitPanelController|Portrait:RawImage prefabIconButton!:Image+Button",
+        ["PortraitPanelController"] = "extraInfoIcon:IconController",
+        ["DepartmentPanelController"] = "characterPanelController=CharacterPanel patientsTable=PatientsTable employeesTable=EmployeesTable mainPanel " +
+            "closeButton:IconButtonController departmentName:Text departmentStatusText:Text selectDepartmentButton:Image+Button+HoverTooltipDelay " +
+            "selectDepartmentPanel-:SelectDepartmentFloatingController selectDoctorPanel-:SelectCharacterFloatingController " +
+            "selectNursePanel-:SelectCharacterFloatingController employeesPanelSegmented:DepartmentEmployeePanelController " +
+            "employeesPanelEmployeeTableButtonAll:Button patientsPanelSegmented:DepartmentPatientPanelController patientsPanelPatientsTableButton:Button " +
+            "roomsPanel:DepartmentRoomPanelController validationPanel:DepartmentValidationPanel nameDepartmentButton:IconButtonController " +
+            "nameDepartmentPanel-:EditTextPanelController closeDepartmentButton:IconButtonController",
+        ["DepartmentEmployeePanelController"] = "certaintyPanelCertaintyGauge:GaugeCircularController needsPanelGaugeHunger:GaugeIconsController " +
+            "needsPanelGaugeBladder:GaugeIconsController needsPanelGaugeRest:GaugeIconsController needsPanelGaugeSatisfaction:GaugeIconsController " +
+            "chiefDoctorSegmentStatic:SegmentController chiefNurseSegmentStatic:SegmentController certaintySegmentStatic:HoverTooltipDelay " +
+            "selectChiefDoctorPanel selectChiefNursePanel",
+        ["DepartmentPatientPanelController"] = "needsPanelGaugeHunger:GaugeIconsController needsPanelGaugeBladder:GaugeIconsController " +
+            "needsPanelGaugeDiscomfort:GaugeIconsController needsPanelGaugeSatisfaction:GaugeIconsController " +
+            "mostCriticalPatientSegmentObjectStatic:SegmentController mostAngryPatientSegmentObjectStatic:SegmentController " +
+            "mostHappyPatientSegmentObjectStatic:SegmentController",
+        ["DepartmentRoomPanelController"] = "existingRoomsObjectStatic:SegmentController missingRoomsObjectStatic:SegmentController optionalRoomsObjectStatic:SegmentController",
+        ["DepartmentValidationPanel"] = "clinicSegmentStatic:SegmentController hospitalizationSegmentStatic:SegmentController surgerySegmentStatic:SegmentController",
+        ["ExaminationsPanelController"] = "availableExaminationsStaticSegment:SegmentController activeExaminationsStaticSegment:SegmentController",
+        ["TreatmentPanelController"] = "availableTreatmentsStaticSegment:SegmentController activeTreatmentsStaticSegment:SegmentController",
+        ["DiagnosisPanelController"] = "doctorSegmentStatic:SegmentController finalDiagnosisSegmentStatic:SegmentController " +
+            "possibleDiagnosesSegmentStatic:SegmentController buttonGoToDoctor:IconButtonController selectDoctorPanel-:SelectCharacterFloatingController",
+        ["PatientsTable"] = "+TableController characterPanelController=CharacterPanel buttonHospitalized:IconButtonController " +
+            "buttonClinicPatients:IconButtonController buttonBookedMarked:IconButtonController buttonUntreated:IconButtonController buttonAll:IconButtonController",
+        ["EmployeesTable"] = "+TableController",
+        ["DiagnosesTable"] = "+TableController",
+        ["SymptomsTable"] = "+TableController",
+        ["TableController"] = "/Heading:Text /Heading/ClosePanelButton:IconButtonController",
+        ["DraggablePanelController"] = "buttonPin:IconButtonController",
+        ["HiringPanelController"] = "+DraggablePanelController panel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
+            "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
+            "buttonNightShift:IconButtonController textRequiredSkillLabel textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
+            "buttonSelectDepartment:Image+Button panelSelectDepartment-:SelectDepartmentFloatingController textDepartmentName:Text " +
+            "buttonClose:IconButtonController buttonReroll:IconButtonController buttonUncoverPerks:IconButtonController textStatisticsDoctors:Text " +
+            "textStatisticsNurses:Text textStatisticsSpecialists:Text textStatisticsJanitors:Text tutorialCoverForHiring " +
+            "personalInfoPanelPrefab!:HiringCardCharacterPanelController",
+        ["HiringCardCharacterPanelController"] = "+Image employeePersonalInfoPanel employeeNameText:Text employeeGenderageText:Text " +
+            "employeeOccupationText:Text employeeSalaryText:Text portrait:RawImage skill01Icon:Image+HoverTooltipDelay skill01Text:Text+HoverTooltipDelay " +
+            "skill02Icon:Image+HoverTooltipDelay skill02Text:Text+HoverTooltipDelay specialization01Icon:Image+HoverTooltipDelay " +
+            "specialization01Text:Text+HoverTooltipDelay specialization02Icon:Image+HoverTooltipDelay specialization02Text:Text+HoverTooltipDelay " +
+            "levelGaugeDoctors:GaugeIconsController levelGaugeNurses:GaugeIconsController levelGaugeTechnologosts:GaugeIconsController " +
+            "levelGaugeJanitors:GaugeIconsController perkPanel:PerkPanelController buttonHire:Button",
+    };
+
+    static Dictionary<string, GameObject> s_shared;
+    static Dictionary<string, Type> s_types;
+
+    static void BuildMainScene()
+    {
+        s_shared = new Dictionary<string, GameObject>();
+        RegisterResources();
+        Object("Main Camera", null, typeof(Camera)).tag = "MainCamera";
+        Build(Object("MapEditor"), null, "+MapEditorController +GameTimeController +CameraController");
+        GameObject canvas = s_shared["Canvas"] = Object("Canvas", null, typeof(RectTransform), typeof(Canvas));
+        Build(canvas, null, "TimePanel=TimePanel MainPanel=MainPanel:MainPanelController GameModePanel=GameModePanel:GameModePanelController " +
+            "NotificationPanel=NotificationPanel:NotificationPanelController " +
+            "TutorialButton=TutorialButton:IconButtonController DepartmentSelectionPanel=DepartmentSelectionPanel:SelectDepartmentIconPanelController GameUI=GameUI-");
+        Build(s_shared["GameUI"], null, "SchedulePanel=SchedulePanel:SchedulePanelController BuildingPanel=BuildingPanel-:BuildingPanelController " +
+            "LogisticsPanel=LogisticsPanel-:DepartmentManagementLogisticsHybridController CharacterPanel=CharacterPanel-:DraggablePanelController+CharacterPanelController " +
+            "DepartmentPanel=DepartmentPanel-:DraggablePanelController+DepartmentPanelController HiringPanel=HiringPanel-:HiringPanelController " +
+            "HospitalManagementPanel=HospitalManagementPanel:HospitalManagementPanelController+HideOnAwakeController " +
+            "PatientsTable=PatientsTable-:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable-:DraggablePanelController+EmployeesTable");
+        Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager +LogisticsUIController");
+        s_shared["GameModePanel"].GetComponent<GameModePanelController>().m_UILevel = GameModeUILevel.DEBUG;
+        foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
+        {
+            size.options = new[] { "32", "48", "64", "96", "128" }.Select(s => new Dropdown.OptionData(s)).ToList();
+        }
+        s_shared = null;
+    }
+
+    // Builds the entries of a spec under host; with an owner, each entry's objects go into the owner's field of that name.
+    // A shared object is made empty where first named; an entry that gives it components, children or a flag defines it there.
+    static List<GameObject> Build(GameObject host, Component owner, string spec)
+    {
+        var made = new List<GameObject>();
+        foreach (string entry in spec.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+        {
+            if (entry[0] == '+')
+            {
+                Add(host, entry.Substring(1));
+                continue;
+            }
+            if (entry[0] == '/')
+            {
+                Child(host, entry.Substring(1));
+                continue;
+            }
+            if (entry.StartsWith("*:"))
+            {
+                foreach (FieldInfo field in owner.GetType().GetFields().Where(f => f.FieldType == typeof(GameObject) && f.GetValue(owner) == null))
+                {
+                    Set(owner, field, Build(host, null, field.Name.Substring(2) + entry.Substring(1)));
+                }
+                continue;
+            }
+            string[] parts = entry.Split('|');
+            Match m = Regex.Match(parts[0], @"^(\w+)(?:\*(\d+))?(?:=([\w,]+))?([!-]?)(?::([\w+]+))?$");
+            string name = m.Groups[1].Value, flag = m.Groups[4].Value;
+            var objects = new List<GameObject>();
+            foreach (string key in m.Groups[3].Success ? m.Groups[3].Value.Split(',') : new string[] { null })
+            {
+                for (int i = 0; i < (m.Groups[2].Success ? int.Parse(m.Groups[2].Value) : 1); i++)
+                {
+                    GameObject go = null;
+                    bool fresh = key == null || !s_shared.TryGetValue(key, out go);
+                    if (fresh)
+                    {
+                        go = Object(key ?? char.ToUpper(name[0]) + name.Substring(1) + (m.Groups[2].Success ? i.ToString() : ""), host, typeof(RectTransform));
+                        if (key != null)
+                        {
+                            s_shared[key] = go;
+                        }
+                    }
+                    else if (m.Groups[5].Success || parts.Length > 1 || flag != "")
+                    {
+                        go.transform.SetParent(host.transform, false);
+                    }
+                    else
+                    {
+                        objects.Add(go);
+                        continue;
+                    }
+                    foreach (string comp in m.Groups[5].Success ? m.Groups[5].Value.Split('+') : new string[0])
+                    {
+                        Add(go, comp);
+                    }
+                    foreach (string child in parts.Skip(1))
+                    {
+                        Child(go, child);
+                    }
+                    if (flag == "!")
+                    {
+                        go.transform.SetParent(null, false);
+                        Engine.MakePrefab(go);
+                    }
+                    go.SetActive(flag != "-");
+                    objects.Add(go);
+                }
+            }
+            made.AddRange(objects);
+            if (owner != null)
+            {
+                Set(owner, owner.GetType().GetField("m_" + name) ?? owner.GetType().GetField(name), objects);
+            }
+        }
+        return made;
+    }
+
+    // A child at a path such as "HeadingPanel/Text=Key:Text", made where missing.
+    static void Child(GameObject go, string spec)
+    {
+        Match m = Regex.Match(spec, @"^([\w/]+)(?:=(\w+))?(?::([\w+]+))?$");
+        foreach (string name in m.Groups[1].Value.Split('/'))
+        {
+            Transform child = go.transform.Find(name);
+            go = child != null ? child.gameObject : Object(name, go, typeof(RectTransform));
+        }
+        if (m.Groups[2].Success)
+        {
+            s_shared[m.Groups[2].Value] = go;
+        }
+        foreach (string comp in m.Groups[3].Success ? m.Groups[3].Value.Split('+') : new string[0])
+        {
+            Add(go, comp);
+        }
+    }
+
+    static void Set(Component owner, FieldInfo field, List<GameObject> objects)
+    {
+        Type type = field.FieldType;
+        Type element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
+        Func<GameObject, object> value = go => element.IsAssignableFrom(typeof(GameObject)) ? go : (object)go.GetComponent(element);
+        if (type.IsArray)
+        {
+            Array array = Array.CreateInstance(element, objects.Count);
+            for (int i = 0; i < objects.Count; i++)
+            {
+                array.SetValue(value(objects[i]), i);
+            }
+            field.SetValue(owner, array);
+        }
+        else if (type.IsGenericType)
+        {
+            var list = (IList)Activator.CreateInstance(type);
+            objects.ForEach(go => list.Add(value(go)));
+            field.SetValue(owner, list);
+        }
+        else
+        {
+            field.SetValue(owner, value(objects[0]));
+        }
+    }
+
+    // Adds a component (once), gives its public lists and strings the editor's empty defaults, then builds its fields.
+    static Component Add(GameObject go, string typeName)
+    {
+        if (s_types == null)
+        {
+            s_types = new Dictionary<string, Type>();
+            foreach (Type t in typeof(GameObject).Assembly.GetTypes().Concat(typeof(MapEditorController).Assembly.GetTypes()).Where(t => typeof(Component).IsAssignableFrom(t)))
+            {
+                s_types[t.Name] = t;
+            }
+        }
+        Type type = s_types[typeName];
+        Component component = go.GetComponent(type);
+        if (component != null)
+        {
+            return component;
+        }
+        component = go.AddComponent(type);
+        foreach (FieldInfo field in type.GetFields().Where(f => !f.IsInitOnly && f.GetValue(component) == null))
+        {
+            if (field.FieldType == typeof(string))
+            {
+                field.SetValue(component, "");
+            }
+            else if (field.FieldType.IsArray)
+            {
+                field.SetValue(component, Array.CreateInstance(field.FieldType.GetElementType(), 0));
+            }
+            else if (field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                field.SetValue(component, Activator.CreateInstance(field.FieldType));
+            }
+        }
+        for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+        {
+            if (s_fields.TryGetValue(t.Name, out string spec))
+            {
+                Build(go, component, spec);
+            }
+        }
+        return component;
+    }
+
+    // The assets the code loads through Resources.Load, made once: UI prefabs, materials and the audio mixer.
+    static void RegisterResources()
+    {
+        if (Resources.Load("Materials/objects") != null)
+        {
+            return;
+        }
+        if (Resources.Load("AudioMixer/MasterMixer") == null)
+        {
+            Resources.Register("AudioMixer/MasterMixer", new AudioMixer { name = "MasterMixer" });
+        }
+        foreach (string material in new[] { "character_animated", "character_portrait", "objects", "walls", "floor", "floor_rooms", "floor_selection", "color_only", "rain", "skewed_font", "bubbles", "ui_color_replacement" })
+        {
+            Resources.Register("Materials/" + material, new Material(Shader.Find(material)) { name = material });
+        }
+        foreach (string prefab in s_uiPrefabs.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+        {
+            GameObject go = Build(null, null, prefab)[0];
+            Resources.Register("Prefabs/UI/" + go.name, go);
+        }
+    }
+
+    // Prefabs/UI/*: the segment, table and small widget prefabs, each with what the code that instantiates it looks up.
+    const string s_uiPrefabs = "SegmentItemSmall!:Image+HoverTooltipDelay|Text:Text SegmentItemMedium!:Image+HoverTooltipDelay|Text:Text " +
+        "SegmentItemPercentMedium!:SegmentItemPercentageController+HoverTooltipDelay SegmentItemLarge!:Image+HoverTooltipDelay|Text:Text " +
+        "SegmentItemPercentLarge!:SegmentItemPercentageController+HoverTooltipDelay SegmentItemIconTextText!:SegmentItemIconTextTextIconController+HoverTooltipDelay " +
+        "CharacterSkillSegmentPanel!:SkillLevelSegmentController CharacterPortraitSegment!:Image+HoverTooltipDelay|Portrait:RawImage " +
+        "CharacterPortraitSegmentNurse!:Image+HoverTooltipDelay|Portrait:RawImage CharacterPortraitSegmentStarsLarge!:Image+HoverTooltipDelay|Portrait:RawImage " +
+        "CharacterPortraitSegmentStarsMedium!:Image+HoverTooltipDelay|Portrait:RawImage ObjectButtonNoText!:Image+Button|Icon:Image " +
+        "SegmentPanelHeading!:Text SegmentPanelWithSeparator! SegmentPanelNoSeparator! CharacterLevelSegmentPanelDoctor!:SkillLevelSegmentController " +
+        "CharacterLevelSegmentPanelNurse!:SkillLevelSegmentController CharacterLevelSegmentPanelLabSpecialist!:SkillLevelSegmentController " +
+        "CharacterLevelSegmentPanelJanitor!:SkillLevelSegmentController TableRowSeparator!:Image TableItemText!:Text TableItemIcon!:Image " +
+        "TableItemIconText!|Icon:Image|Text:Text TableItemIconTextMedium!|Icon:Image|Text:Text TableItemButtonText!:Image+Button|Text:Text " +
+        "TableItemButtonPortrait!:Image+Button|Portrait:RawImage TableItemStars!:GaugeIconsController TableItemLevelDoctor!:GaugeIconsController " +
+        "TableItemEmpty! IconSimpleSmall!:Image TextSmallWhite!:Text";
+}
