@@ -4,15 +4,9 @@ using UnityEngine.UI;
 
 public static partial class Scenes
 {
-    // The project's materials (Resources/Materials) that the floor, map and model renderers load.
-    static readonly string[] s_materials = { "character_animated", "character_portrait", "objects", "floor", "floor_rooms", "floor_selection", "color_only", "rain", "walls", "skewed_font", "bubbles" };
-
     static void BuildAnimTestScene()
     {
-        foreach (string material in s_materials)
-        {
-            Resources.Register("Materials/" + material, new Material(Shader.Find(material)));
-        }
+        RegisterResources();
 
         GameObject camera = Object("Main Camera", null, typeof(Camera));
         camera.tag = "MainCamera";

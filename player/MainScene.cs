@@ -203,9 +203,9 @@ public static partial class Scenes
             "needGaugeRest:GaugeIconsController+HoverTooltipDelay needGaugeDiscomfort:GaugeIconsController+HoverTooltipDelay " +
             "needGaugeSatisfaction:GaugeIconsController+HoverTooltipDelay buttonFavoritePatient:IconButtonController textFavoritePatient:Text " +
             "iconFavoritePatient:IconButtonController buttonFavoriteEmployee:IconButtonController iconFavoriteEmployee:IconButtonController",
-        ["CharacterPanelPatientPanelController"] = "symptomsPanel:SymptomsPanelController diagnosisDoctorStaticSegment:SegmentController " +
-            "diagnosisPossibleStaticSegment:DiagnosisPanelController availableExaminationsStaticSegment:ExaminationsPanelController " +
-            "activeExaminationsStaticSegment availableTreatmentsStaticSegment:TreatmentPanelController activeTreatmentsStaticSegment " +
+        ["CharacterPanelPatientPanelController"] = "symptomsPanel:SegmentController diagnosisDoctorStaticSegment:SegmentController " +
+            "diagnosisPossibleStaticSegment:DiagnosisPanelController availableExaminationsStaticSegment:SegmentController " +
+            "activeExaminationsStaticSegment:SegmentController availableTreatmentsStaticSegment:SegmentController activeTreatmentsStaticSegment:SegmentController " +
             "diagnosesListButton:IconButtonController symptomsListButton:IconButtonController diagnosesTable-:DiagnosesTable symptomsTable-:SymptomsTable " +
             "buttonPriority:Image+Button+HoverTooltipDelay|Text:Text buttonSendToAnotherHospital:IconButtonController " +
             "buttonAssignToDepartmentSmall:IconButtonController employeesTable=EmployeesTable buttonDoctorsTable:Button " +
@@ -239,8 +239,6 @@ public static partial class Scenes
             "mostHappyPatientSegmentObjectStatic:SegmentController",
         ["DepartmentRoomPanelController"] = "existingRoomsObjectStatic:SegmentController missingRoomsObjectStatic:SegmentController optionalRoomsObjectStatic:SegmentController",
         ["DepartmentValidationPanel"] = "clinicSegmentStatic:SegmentController hospitalizationSegmentStatic:SegmentController surgerySegmentStatic:SegmentController",
-        ["ExaminationsPanelController"] = "availableExaminationsStaticSegment:SegmentController activeExaminationsStaticSegment:SegmentController",
-        ["TreatmentPanelController"] = "availableTreatmentsStaticSegment:SegmentController activeTreatmentsStaticSegment:SegmentController",
         ["DiagnosisPanelController"] = "doctorSegmentStatic:SegmentController finalDiagnosisSegmentStatic:SegmentController " +
             "possibleDiagnosesSegmentStatic:SegmentController buttonGoToDoctor:IconButtonController selectDoctorPanel-:SelectCharacterFloatingController",
         ["PatientsTable"] = "+TableController characterPanelController=CharacterPanel buttonHospitalized:IconButtonController " +
@@ -248,7 +246,10 @@ public static partial class Scenes
         ["EmployeesTable"] = "+TableController",
         ["DiagnosesTable"] = "+TableController",
         ["SymptomsTable"] = "+TableController",
-        ["TableController"] = "/Heading:Text /Heading/ClosePanelButton:IconButtonController",
+        ["TableController"] = "/Heading:Image /Heading/ClosePanelButton:IconButtonController",
+        ["SegmentItemPercentageController"] = "+Image icon:Image textValue:Text textPercentage:Text",
+        ["SegmentItemIconTextTextIconController"] = "icon:Image textName:Text textValue:Text",
+        ["SkillLevelSegmentController"] = "icon:Image nameText:Text levelProgressGauge:GaugeController",
         ["DraggablePanelController"] = "buttonPin:IconButtonController",
         ["HiringPanelController"] = "+DraggablePanelController panel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
             "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
@@ -265,6 +266,14 @@ public static partial class Scenes
             "levelGaugeJanitors:GaugeIconsController perkPanel:PerkPanelController buttonHire:Button",
     };
 
+    // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
+    // one step before the level a build starts at.
+    static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
+    {
+        ["SegmentController"] = "staticSegmentSpan=3",
+        ["GameModePanelController"] = "UILevel=DEBUG",
+    };
+
     static Dictionary<string, GameObject> s_shared;
     static Dictionary<string, Type> s_types;
 
@@ -279,12 +288,11 @@ public static partial class Scenes
             "NotificationPanel=NotificationPanel:NotificationPanelController " +
             "TutorialButton=TutorialButton:IconButtonController DepartmentSelectionPanel=DepartmentSelectionPanel:SelectDepartmentIconPanelController GameUI=GameUI-");
         Build(s_shared["GameUI"], null, "SchedulePanel=SchedulePanel:SchedulePanelController BuildingPanel=BuildingPanel-:BuildingPanelController " +
-            "LogisticsPanel=LogisticsPanel-:DepartmentManagementLogisticsHybridController CharacterPanel=CharacterPanel-:DraggablePanelController+CharacterPanelController " +
-            "DepartmentPanel=DepartmentPanel-:DraggablePanelController+DepartmentPanelController HiringPanel=HiringPanel-:HiringPanelController " +
+            "LogisticsPanel=LogisticsPanel-:DepartmentManagementLogisticsHybridController CharacterPanel=CharacterPanel:DraggablePanelController+CharacterPanelController " +
+            "DepartmentPanel=DepartmentPanel:DraggablePanelController+DepartmentPanelController HiringPanel=HiringPanel-:HiringPanelController " +
             "HospitalManagementPanel=HospitalManagementPanel:HospitalManagementPanelController+HideOnAwakeController " +
-            "PatientsTable=PatientsTable-:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable-:DraggablePanelController+EmployeesTable");
+            "PatientsTable=PatientsTable:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable:DraggablePanelController+EmployeesTable");
         Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager +LogisticsUIController");
-        s_shared["GameModePanel"].GetComponent<GameModePanelController>().m_UILevel = GameModeUILevel.DEBUG;
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {
             size.options = new[] { "32", "48", "64", "96", "128" }.Select(s => new Dropdown.OptionData(s)).ToList();
@@ -448,6 +456,12 @@ public static partial class Scenes
                 field.SetValue(component, Activator.CreateInstance(field.FieldType));
             }
         }
+        foreach (string value in s_values.TryGetValue(typeName, out string values) ? values.Split(' ') : new string[0])
+        {
+            FieldInfo field = type.GetField("m_" + value.Split('=')[0]);
+            string text = value.Split('=')[1];
+            field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+        }
         for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
         {
             if (s_fields.TryGetValue(t.Name, out string spec))
@@ -481,16 +495,21 @@ public static partial class Scenes
     }
 
     // Prefabs/UI/*: the segment, table and small widget prefabs, each with what the code that instantiates it looks up.
-    const string s_uiPrefabs = "SegmentItemSmall!:Image+HoverTooltipDelay|Text:Text SegmentItemMedium!:Image+HoverTooltipDelay|Text:Text " +
-        "SegmentItemPercentMedium!:SegmentItemPercentageController+HoverTooltipDelay SegmentItemLarge!:Image+HoverTooltipDelay|Text:Text " +
-        "SegmentItemPercentLarge!:SegmentItemPercentageController+HoverTooltipDelay SegmentItemIconTextText!:SegmentItemIconTextTextIconController+HoverTooltipDelay " +
-        "CharacterSkillSegmentPanel!:SkillLevelSegmentController CharacterPortraitSegment!:Image+HoverTooltipDelay|Portrait:RawImage " +
-        "CharacterPortraitSegmentNurse!:Image+HoverTooltipDelay|Portrait:RawImage CharacterPortraitSegmentStarsLarge!:Image+HoverTooltipDelay|Portrait:RawImage " +
-        "CharacterPortraitSegmentStarsMedium!:Image+HoverTooltipDelay|Portrait:RawImage ObjectButtonNoText!:Image+Button|Icon:Image " +
-        "SegmentPanelHeading!:Text SegmentPanelWithSeparator! SegmentPanelNoSeparator! CharacterLevelSegmentPanelDoctor!:SkillLevelSegmentController " +
-        "CharacterLevelSegmentPanelNurse!:SkillLevelSegmentController CharacterLevelSegmentPanelLabSpecialist!:SkillLevelSegmentController " +
-        "CharacterLevelSegmentPanelJanitor!:SkillLevelSegmentController TableRowSeparator!:Image TableItemText!:Text TableItemIcon!:Image " +
-        "TableItemIconText!|Icon:Image|Text:Text TableItemIconTextMedium!|Icon:Image|Text:Text TableItemButtonText!:Image+Button|Text:Text " +
+    const string s_uiPrefabs = "SegmentItemSmall!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text SegmentItemMedium!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text " +
+        "SegmentItemLarge!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text SegmentItemPercentMedium!:Button+HoverTooltipDelay+SegmentItemPercentageController " +
+        "SegmentItemPercentLarge!:Button+HoverTooltipDelay+SegmentItemPercentageController SegmentItemIconTextText!:SegmentItemIconTextTextIconController " +
+        "CharacterSkillSegmentPanel!:Image+Button+HoverTooltipDelay+SkillLevelSegmentController " +
+        "CharacterPortraitSegment!:Image+Button+HoverTooltipDelay|Icon:Image|Portrait:RawImage|Text:Text|Stars:GaugeIconsController " +
+        "CharacterPortraitSegmentNurse!:Image+Button+HoverTooltipDelay|Icon:Image|Portrait:RawImage|Text:Text|Stars:GaugeIconsController " +
+        "CharacterPortraitSegmentStarsLarge!:Image+Button+HoverTooltipDelay|Icon:Image|Portrait:RawImage|Text:Text|Stars:GaugeIconsController " +
+        "CharacterPortraitSegmentStarsMedium!:Image+Button+HoverTooltipDelay|Icon:Image|Portrait:RawImage|Text:Text|Stars:GaugeIconsController " +
+        "CharacterLevelSegmentPanelDoctor!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text|Stars:GaugeIconsController|Progress:GaugeController " +
+        "CharacterLevelSegmentPanelNurse!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text|Stars:GaugeIconsController|Progress:GaugeController " +
+        "CharacterLevelSegmentPanelLabSpecialist!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text|Stars:GaugeIconsController|Progress:GaugeController " +
+        "CharacterLevelSegmentPanelJanitor!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text|Stars:GaugeIconsController|Progress:GaugeController " +
+        "SegmentPanelHeading!:Image|Text:Text SegmentPanelWithSeparator!:SegmentController|Separator:Image SegmentPanelNoSeparator!:SegmentController " +
+        "ObjectButtonNoText!:Image+Button|Icon:Image TableRowSeparator!:Image TableItemText!:Text TableItemIcon!:Image " +
+        "TableItemIconText!|Icon:Image|Text:Text TableItemIconTextMedium!|Icon:Image|Text:Text TableItemButtonText!:IconButtonController|Text:Text " +
         "TableItemButtonPortrait!:Image+Button|Portrait:RawImage TableItemStars!:GaugeIconsController TableItemLevelDoctor!:GaugeIconsController " +
-        "TableItemEmpty! IconSimpleSmall!:Image TextSmallWhite!:Text";
+        "TableItemEmpty! IconSimpleSmall!:IconController TextSmallWhite!:Text";
 }

@@ -44,8 +44,7 @@ public static partial class Scenes
             button.AddComponent<HoverTooltipDelay>();
             return button;
         });
-        languagePanel.m_tooltip = Object("LanguageTooltip", languages, typeof(RectTransform), typeof(TooltipText));
-        Object("Text", languagePanel.m_tooltip, typeof(Text));
+        languagePanel.m_tooltip = Object("LanguageTooltip", languages, typeof(TooltipText), typeof(Text));
         languagePanel.m_tooltip.SetActive(false);
 
         GameObject sandbox = menu.m_sandboxScreen = Object("SandboxScreen", canvas);

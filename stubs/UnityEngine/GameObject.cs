@@ -102,13 +102,14 @@ namespace UnityEngine
             return default;
         }
 
-        void Collect<T>(List<T> into, bool includeInactive, bool self, bool children, bool firstOnly = false)
+        // The object asked is always searched; its children only while active, unless includeInactive.
+        void Collect<T>(List<T> into, bool includeInactive, bool self, bool children, bool firstOnly = false, bool root = true)
         {
-            if (!includeInactive && !ActiveChain) return;
+            if (!includeInactive && !ActiveChain && !root) return;
             if (self) foreach (var c in m_components) if (c is T t && !c.m_destroyed) { into.Add(t); if (firstOnly) return; }
             if (children) foreach (var ch in m_transform.m_children)
                 {
-                    ch.m_go.Collect(into, includeInactive, true, true, firstOnly);
+                    ch.m_go.Collect(into, includeInactive, true, true, firstOnly, false);
                     if (firstOnly && into.Count > 0) return;
                 }
         }

@@ -94,11 +94,11 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool isVisible => enabled && gameObject.activeInHierarchy;
-        // As in the engine, reading material gives this renderer its own copy of a shared material.
+        // As in the engine, reading material gives this renderer its own copy of a material it was given.
         public Material material
         {
             get { if (m_material != null && !m_own) { m_material = new Material(m_material); m_own = true; } return m_material; }
-            set { m_material = value; m_own = true; }
+            set { m_material = value; m_own = false; }
         }
         public Material sharedMaterial { get => m_material; set { m_material = value; m_own = false; } }
         public virtual Bounds bounds

@@ -45,9 +45,9 @@ public class AnimTestSceneTests
     {
         OpenFromTitleScreen();
         GameDBAnimatedModel8DirController controller = Database.Instance.GetEntries<GameDBAnimatedModel8DirController>()[0];
-        Assert.Contains("stand_wait", AnimationUsageChecker.FindUnusedAnimations());
+        Assert.Contains("stand_stretch", AnimationUsageChecker.FindUnusedAnimations());
         Assert.DoesNotContain("stand_idle", AnimationUsageChecker.FindUnusedAnimations());
-        Assert.Equal(Color.red, Label(controller.GetAnimationSet("stand_wait").AnimNE).GetComponent<TextMesh>().color);
+        Assert.Equal(Color.red, Label(controller.GetAnimationSet("stand_stretch").AnimNE).GetComponent<TextMesh>().color);
         Assert.Equal(Color.black, Label(controller.GetAnimationSet("stand_idle").AnimNE).GetComponent<TextMesh>().color);
     }
 

@@ -63,6 +63,36 @@ public class TitleScreenTests : IDisposable
     }
 
     [Fact]
+    public void LanguageScreenListsTheLanguagesAndTheChoiceChangesTextsAndOutlivesARestart()
+    {
+        string addon = Path.Combine(Application.streamingAssetsPath, "Addons", "TestLanguage");
+        string prefs = Path.Combine(Application.dataPath, "PersistentData");
+        Directory.CreateDirectory(Path.Combine(addon, "Database"));
+        File.WriteAllText(Path.Combine(addon, "Database", "strings.xml"), "<Database><GameDBStringTable ID=\"STRINGS_XX\"><LanguageCode>xx</LanguageCode>"
+            + "<LanguageNameLocalized>Testish</LanguageNameLocalized><LocalizedStrings><GameDBLocalizedString><LocID>TEXTURES_HI_RES</LocID><Text>Testish hi-res</Text>"
+            + "</GameDBLocalizedString><GameDBLocalizedString><LocID>TEXTURES_LO_RES</LocID><Text>Testish lo-res</Text></GameDBLocalizedString></LocalizedStrings></GameDBStringTable></Database>");
+        string first, second;
+        try
+        {
+            Directory.CreateDirectory(prefs).Delete(true);
+            (first, _) = RunPlayer("frames 95\nscreen\nclick Canvas/Languages/ButtonLanguage(Clone)#2\nscreen\n");
+            (second, _) = RunPlayer("frames 95\nscreen\n");
+        }
+        finally
+        {
+            Directory.Delete(addon, true);
+            Directory.Delete(prefs, true);
+        }
+        Assert.Contains("Canvas/Languages/ButtonLanguage(Clone)/Text: English\n", first);
+        Assert.Contains("Canvas/Languages/ButtonLanguage(Clone)#2/Text: Testish\n", first);
+        string[] labels = (first + second).Split('\n').Where(line => line.StartsWith("Canvas/ButtonTextures/Text: ")).ToArray();
+        Assert.Equal(3, labels.Length);
+        Assert.EndsWith("resolution textures", labels[0]);
+        Assert.Contains(": Testish", labels[1]);
+        Assert.Equal(labels[1], labels[2]);
+    }
+
+    [Fact]
     public void TexturesButtonFlipsItsLabel()
     {
         string before = Shown("Canvas/ButtonTextures/Text");
@@ -79,9 +109,9 @@ public class TitleScreenTests : IDisposable
     {
         bool autosave = SettingsManager.Instance.m_gameSettings.m_autosaveEnabled.m_value;
         Click("Canvas/Menu/ButtonOptions");
-        Assert.Equal(Localized("OPTIONS_VOLUME_MUSIC"), Shown("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Name"));
+        Assert.Equal("Music volume", Shown("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Name"));
         Click("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Button");
-        Assert.Equal(Localized("AUTOSAVE_ENABLED"), Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Name"));
+        Assert.Equal("Autosave", Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Name"));
         Click("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Button");
         Assert.Equal(autosave ? "[  ]" : "[X]", Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Button/Text"));
         string prefs = File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"));
@@ -129,6 +159,15 @@ public class TitleScreenTests : IDisposable
         Click("Canvas/LoadScreen/ButtonOk");
         Assert.Equal("main_scene_default", Scene);
         Assert.Equal("my_hospital.zip", PlayerProfile.Instance.m_currentSave);
+    }
+
+    [Fact]
+    public void CreditsShowTheShippedCreditsScrollingFromTheTop()
+    {
+        Click("Canvas/Menu/ButtonCredits");
+        Assert.Equal(Localized("CREDITS"), Shown("Canvas/CreditsScreen/Credits/Text"));
+        Assert.DoesNotContain("!LOC!", Shown("Canvas/CreditsScreen/Credits/Text"));
+        Assert.InRange(Program.Find("Canvas/CreditsScreen/Credits").GetComponent<Scrollbar>().value, 0.99f, 1f);
     }
 
     [Fact]
