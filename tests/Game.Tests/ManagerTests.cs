@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using Solrelix;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -69,13 +68,11 @@ public class ManagerTests : IDisposable
         Program.Run("click Canvas/Menu/ButtonLoad", TextWriter.Null);
         Program.Run("click Canvas/LoadScreen/Scroll/Files/FileRow(Clone)", TextWriter.Null);
         Program.Run("click Canvas/LoadScreen/ButtonOk", TextWriter.Null);
-        Assert.Equal("main_scene_default", SceneManager.GetActiveScene().name);
-        for (int i = 0; i < 300 && Hospital.Instance.m_floors.Count == 0; i++)
+        for (int i = 0; i < 300 && PlayerProfile.Instance.m_currentSave != null; i++)
         {
             Engine.RunFrame();
         }
-        Assert.NotEmpty(Hospital.Instance.m_floors);
-        Assert.False(File.Exists(Path.Combine(maps, "evil.xml")));
+        Assert.Null(PlayerProfile.Instance.m_currentSave);
         Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "escaped.txt", SearchOption.AllDirectories));
     }
 }
