@@ -1,10 +1,12 @@
 // The game scene (main_scene_default): what the editor's scene file would hold. s_fields lists, per class, the
 // editor-set fields that the running code reads, each with the components the code looks up on it:
 //   field:A+B        a child object with components A and B (every object is a UI object with a RectTransform)
-//   field|x/y:A      ... and a child at x/y that the code finds by name, with A
+//   field|x/y:A      ... and a child at x/y that the code finds by name, with A (also |x=Key:A)
 //   field*N          a list or array of N such objects
-//   field!           a prefab (an asset that the code instantiates), field-  an object that starts hidden
-//   field=Key        the scene object Key (flags go after the key), shared with other fields (made by the first mention, with its components)
+//   field!           a prefab (an asset the code instantiates);  field-  an object that starts hidden
+//   field@Key        ... placed under the scene object Key
+//   field=Key        the scene object Key, shared by several fields; the mention that gives it components, children
+//                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
 //   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
 // Field names drop "m_". Like the editor's serializer, public lists and strings start empty rather than null.
@@ -22,35 +24,51 @@ public static partial class Scenes
 {
     static readonly Dictionary<string, string> s_fields = new Dictionary<string, string>
     {
-        ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge:GaugeController " +
+        ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge@LoadingText:GaugeController " +
             "buildingPanel=BuildingPanel logisticsPanel=LogisticsPanel gameModePanel=GameModePanel characterPanel=CharacterPanel " +
             "departmentPanelController=DepartmentPanel hospitalManagementPanel=HospitalManagementPanel hiringPanel=HiringPanel departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabSaveMapPanel=SaveMapPanel debugInspectorController-:DebugInspectorController panelConfirmAddFloor- " +
-            "tilePanel tileColorsPanel wallPanel wallColorsPanel doorPanel doorColorsPanel objectPanel objectColorsPanel objectBottomPanel prefabPanel " +
+            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor- textBalance@MainPanel:Text+Blinker " +
+            "tilePanel@BuildingPanel tileColorsPanel@BuildingPanel wallPanel@BuildingPanel wallColorsPanel@BuildingPanel doorPanel@BuildingPanel " +
+            "doorColorsPanel@BuildingPanel objectPanel@BuildingPanel objectColorsPanel@BuildingPanel objectBottomPanel@BuildingPanel prefabPanel@BuildingPanel " +
             "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
             "doorButtonPrefab!:Image+Button|Icon:Image|Text:Text objectButtonPrefab!:Image+Button|Icon:Image|Text:Text prefabButtonPrefab!:Image+Button|Text:Text " +
-            "buttonMarkFree:IconButtonController buttonMarkStaffOnly:IconButtonController buttonMarkClosed:IconButtonController " +
-            "buttonMarkFreeRight:IconButtonController buttonMarkStaffOnlyRight:IconButtonController buttonMarkClosedRight:IconButtonController " +
-            "buttonDeleteDoors:IconButtonController buttonDeleteObjects:IconButtonController buttonDeleteObjectsPrefabPanel:IconButtonController " +
-            "buttonDeleteRooms:IconButtonController buttonDeleteRoomsRight:IconButtonController buttonDeleteRoomsInPrefabs:IconButtonController " +
-            "buttonAddFoundationWalls:IconButtonController buttonCreateNewFloor:IconButtonController buttonCreateNewFloorBig:Button " +
-            "buttonPrefabSave:IconButtonController buttonPrefabDelete:IconButtonController DEBUG_buttonDevPrefabSave:IconButtonController " +
-            "buttonLeft:Button buttonRight:Button textPage:Text buttonObjectsAll:IconButtonController buttonLogisticsSelectDepartment:Image " +
-            "buttonLogisticsSelectDepartmentRight:Image textLogisticsDepartment:Text textBalance:Text+Blinker " +
+            "buttonMarkFree@BuildingPanel:IconButtonController buttonMarkStaffOnly@BuildingPanel:IconButtonController buttonMarkClosed@BuildingPanel:IconButtonController " +
+            "buttonDeleteDoors@BuildingPanel:IconButtonController buttonDeleteObjects@BuildingPanel:IconButtonController " +
+            "buttonDeleteObjectsPrefabPanel@BuildingPanel:IconButtonController buttonDeleteRooms@BuildingPanel:IconButtonController " +
+            "buttonDeleteRoomsInPrefabs@BuildingPanel:IconButtonController buttonAddFoundationWalls@BuildingPanel:IconButtonController " +
+            "buttonCreateNewFloor@BuildingPanel:IconButtonController buttonCreateNewFloorBig@BuildingPanel:Button buttonPrefabSave@BuildingPanel:IconButtonController " +
+            "buttonPrefabDelete@BuildingPanel:IconButtonController DEBUG_buttonDevPrefabSave@BuildingPanel:IconButtonController buttonLeft@BuildingPanel:Button " +
+            "buttonRight@BuildingPanel:Button textPage@BuildingPanel:Text buttonObjectsAll@BuildingPanel:IconButtonController " +
+            "buttonMarkFreeRight@LogisticsPanel:IconButtonController buttonMarkStaffOnlyRight@LogisticsPanel:IconButtonController " +
+            "buttonMarkClosedRight@LogisticsPanel:IconButtonController buttonDeleteRoomsRight@LogisticsPanel:IconButtonController " +
+            "buttonLogisticsSelectDepartment@LogisticsPanel:Image buttonLogisticsSelectDepartmentRight@LogisticsPanel:Image textLogisticsDepartment@LogisticsPanel:Text " +
             "panelsBlockingInput=MainPanel,GameModePanel,BuildingPanel,LogisticsPanel,CharacterPanel,DepartmentPanel,HiringPanel,HospitalManagementPanel,PatientsTable,EmployeesTable,NotificationPanel",
         ["InGameMenuController"] = "panel=Menu overlayCanvas=Canvas menuButton=MenuButton departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabNewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField " +
+            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField " +
             "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|Files:ScrollRect|Files/List:FileList " +
-            "filePanel newMapButton:Button+Text saveButton:Button+Text loadButton:Button+Text saveScenarioButton:Button loadScenarioButton:Button+Text " +
-            "achievementsButton:Button achievementsPanel- exitToMenuButton:Button+Text exitToDesktopButton:Button keyboardLayoutButton:Button keyboardLayoutPanel- " +
-            "buttonBack:Button+Text buttonAllNotificationsLog:Button buttonRestoreNotificationsToDefaults:Button",
+            "filePanel@Menu newMapButton@Menu:Button+Text saveButton@Menu:Button+Text loadButton@Menu:Button+Text saveScenarioButton@Menu:Button " +
+            "loadScenarioButton@Menu:Button+Text achievementsButton@Menu:Button+Text exitToMenuButton@Menu:Button+Text exitToDesktopButton@Menu:Button+Text " +
+            "keyboardLayoutButton@Menu:Button+Text buttonBack@Menu:Button+Text buttonAllNotificationsLog@Menu:Button buttonRestoreNotificationsToDefaults@Menu:Button " +
+            "achievementsPanel- keyboardLayoutPanel-",
         ["FileList"] = "fileLabelPrefab!:Image+Button|Name:Text|Date:Text inputFileName=FileName",
+        ["DebugControllerEngine"] = "buttonDebugTools=ButtonDebugTools debugPanel=DebugPanel- inspectorPanel=DebugInspector proceduresPanel- " +
+            "textFPS:Text buttonTransparentWalls0:IconButtonController buttonTransparentWalls1:IconButtonController buttonTransparentWalls2:IconButtonController " +
+            "buttonMemDump@DebugPanel:Button buttonMemStats@DebugPanel:Button buttonReset@DebugPanel:Button buttonResetMoney@DebugPanel:Button " +
+            "buttonTime20x@DebugPanel:Button buttonTimeStep@DebugPanel:Button buttonDebugAddPatients@DebugPanel:Button " +
+            "buttonDebugAddImmobilePatients@DebugPanel:Button buttonDebugAddPatient@DebugPanel:Button buttonDebugAddTestCharacter@DebugPanel:Button " +
+            "buttonDeleteCharacters@DebugPanel:Button buttonDeletePatients@DebugPanel:Button buttonCleanTiles@DebugPanel:Button " +
+            "button8DirMovement@DebugPanel:Button+Text buttonReloadTextures@DebugPanel:Button buttonAddFloor@DebugPanel:Button " +
+            "buttonTestEvent@DebugPanel:Button buttonCollapseLow@DebugPanel:Button buttonCollapseMedium@DebugPanel:Button " +
+            "buttonCollapseHigh@DebugPanel:Button buttonLockArea@DebugPanel:Button buttonUnlockArea@DebugPanel:Button buttonUnlockAll@DebugPanel:Button " +
+            "buttonResetUnlocks@DebugPanel:Button buttonResetSpawnedCharacters@DebugPanel:Button buttonResetAchievementsAndStats@DebugPanel:Button " +
+            "buttonShowMarkers@DebugPanel:Button",
         ["GameTimeController"] = "overlay",
         ["CameraController"] = "characterPanel=CharacterPanel",
         ["TutorialController"] = "standardUIGameTimePanel=TimePanel standardUIGameModePanel=GameModePanel schedules=SchedulePanel patientsTable=PatientsTable " +
-            "tutorialTextBox-:Text tutorialTextBoxNextButton:Button tutorialTextBoxIcon:IconController tutorialTextBoxPortrait:RawImage tutorialTextBoxName:Text " +
-            "ingameTutorialTextBox-:Text ingameTutorialTextBoxNextButton:Button+Text ingameTutorialTextBoxPreviousButton:Button " +
-            "ingameTutorialTextBoxIcon:IconController ingameTutorialTextBoxCloseButton:IconButtonController " +
+            "tutorialTextBox=TutorialTextBox-:Text tutorialTextBoxNextButton@TutorialTextBox:Button tutorialTextBoxIcon@TutorialTextBox:IconController " +
+            "tutorialTextBoxPortrait@TutorialTextBox:RawImage tutorialTextBoxName@TutorialTextBox:Text ingameTutorialTextBox=IngameTutorialTextBox-:Text " +
+            "ingameTutorialTextBoxNextButton@IngameTutorialTextBox:Button+Text ingameTutorialTextBoxPreviousButton@IngameTutorialTextBox:Button " +
+            "ingameTutorialTextBoxIcon@IngameTutorialTextBox:IconController ingameTutorialTextBoxCloseButton@IngameTutorialTextBox:IconButtonController " +
             "eventsPanel eventPanelPrefab!:Image|Button:IconButtonController|Text:Text objectivesPanel objectivePanelPrefab!:Image+Button|Icon:IconController|Text:Text " +
             "buttonTutorial=TutorialButton ingameTutorialListPanel-:TutorialInGameListController *:Image",
         ["TutorialInGameListController"] = "tutorialButtonPrefab!:Image+Button|Icon:IconController|Text:Text buttonTutorial=TutorialButton",
@@ -66,13 +84,13 @@ public static partial class Scenes
         ["StatisticsPanelController"] = "textValue:Text textTreatedPatients:Text",
         ["GameModePanelController"] = "canvasDraggablePanels=GameUI panelBuilding=BuildingPanel panelLogistics=LogisticsPanel mainPanel=MainPanel " +
             "notificationPanel=NotificationPanel buttonMenu=MenuButton buttonTutorial=TutorialButton buttonGame:IconButtonController " +
-            "buttonBuilding:IconButtonController buttonLogistics:IconButtonController buttonEvents:IconButtonController buttonDebugTools " +
+            "buttonBuilding:IconButtonController buttonLogistics:IconButtonController buttonEvents:IconButtonController buttonDebugTools=ButtonDebugTools:Button " +
             "gameModeBorder:Image mainPanelTransparent",
         ["NotificationPanelController"] = "popupPanel=PopupPanel-:PopupPanelController panel backgroundPanel clearAllButton:IconButtonController openLogButton:IconButtonController " +
             "closeLogButton:IconButtonController prefabNotificationPanel!:NotificationMessagePanelController|MainButton:Image+Button|CloseButton:IconButtonController",
         ["NotificationMessagePanelController"] = "title:Text characterName:Text icon:Image portrait:RawImage",
         ["PopupPanelController"] = "characterPanelController=CharacterPanel buttonMessageLevel:IconButtonController textMessageLevel:Text " +
-            "messageLevelTooltipArea:Image+HoverTooltipDelay portraitBackground portrait:Button+RawImage icon:IconController iconDepartment:IconController " +
+            "messageLevelTooltipArea:Image+Button+HoverTooltipDelay portraitBackground portrait:Button+RawImage icon:IconController iconDepartment:IconController " +
             "buttonA:Button+Text buttonB:Button+Text buttonC:Button+Text textCharacterName:Text textMessageTitle:Text textMessage:Text",
         ["SchedulePanelController"] = "prefabPanel!|Time:Text|Text:Text hideButton:IconButtonController",
         ["TooltipManager"] = "tooltipText:TooltipText tooltipHeadingIconText:TooltipHeadingIconTextController " +
@@ -123,13 +141,13 @@ public static partial class Scenes
             "hiddenText:Text collapseText:Text highText:Text mediumText:Text lowIconText:Text suppressedText:Text",
         ["PortraitManager"] = "cameraPrefab!:Camera",
         ["UIManager"] = "canvases=Canvas",
-        ["LogisticsUIController"] = "canvas characterCard=CharacterPanel employeeTable=EmployeesTable selectCharactersPanel-:SelectCharacterFloatingController " +
-            "buttonDayShift:IconButtonController buttonNightShift:IconButtonController prefabLogisticsAnchor! " +
+        ["LogisticsUIController"] = "canvas=WorkspacePanels characterCard=CharacterPanel employeeTable=EmployeesTable selectCharactersPanel-:SelectCharacterFloatingController " +
+            "buttonDayShift@LogisticsPanel:IconButtonController buttonNightShift@LogisticsPanel:IconButtonController prefabLogisticsAnchor! " +
             "prefabLogisticsWorkspacePanel!:LogisticsWorkspacePanelController prefabLogisticsBedPanel!:LogisticsWorkspacePanelController+Text " +
             "prefabLogisticsTextPanel!:LogisticsWorkspacePanelController+Text",
         ["LogisticsWorkspacePanelController"] = "+HoverTooltipDelay portrait:RawImage icon:IconController name:Text button:Button panelButtons " +
             "buttonAssign:Image+Button+IconButtonController",
-        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel " +
+        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel- " +
             "departmentManagementButton:Image+Button+HoverTooltipDelay",
         ["IconController"] = "+Image",
         ["IconButtonController"] = "+Image +Button",
@@ -137,7 +155,8 @@ public static partial class Scenes
         ["GaugeIconsController"] = "gaugeTopLayer:Image",
         ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
         ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
-        ["BuildingPanelController"] = "panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
+        ["ButtonGroupPanelController"] = "buttonBackgrounds*4",
+        ["BuildingPanelController"] = "+ButtonGroupPanelController panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
             "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
             "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
             "buttonFoundationsRemoveWalls:IconButtonController buttonFloorWalls:IconButtonController buttonWalls:IconButtonController " +
@@ -240,13 +259,13 @@ public static partial class Scenes
         ["DepartmentRoomPanelController"] = "existingRoomsObjectStatic:SegmentController missingRoomsObjectStatic:SegmentController optionalRoomsObjectStatic:SegmentController",
         ["DepartmentValidationPanel"] = "clinicSegmentStatic:SegmentController hospitalizationSegmentStatic:SegmentController surgerySegmentStatic:SegmentController",
         ["DiagnosisPanelController"] = "doctorSegmentStatic:SegmentController finalDiagnosisSegmentStatic:SegmentController " +
-            "possibleDiagnosesSegmentStatic:SegmentController buttonGoToDoctor:IconButtonController selectDoctorPanel-:SelectCharacterFloatingController",
-        ["PatientsTable"] = "+TableController characterPanelController=CharacterPanel buttonHospitalized:IconButtonController " +
+            "possibleDiagnosesSegmentStatic:SegmentController tableDoctors=EmployeesTable buttonGoToDoctor:IconButtonController selectDoctorPanel-:SelectCharacterFloatingController",
+        ["PatientsTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController characterPanelController=CharacterPanel buttonHospitalized:IconButtonController " +
             "buttonClinicPatients:IconButtonController buttonBookedMarked:IconButtonController buttonUntreated:IconButtonController buttonAll:IconButtonController",
-        ["EmployeesTable"] = "+TableController",
-        ["DiagnosesTable"] = "+TableController",
-        ["SymptomsTable"] = "+TableController",
-        ["TableController"] = "/Heading:Image /Heading/ClosePanelButton:IconButtonController",
+        ["EmployeesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController characterPanelController=CharacterPanel",
+        ["SelectSpecializationFloatingController"] = "prefabButton!:Image+Button",
+        ["DiagnosesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
+        ["SymptomsTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
         ["SegmentItemPercentageController"] = "+Image icon:Image textValue:Text textPercentage:Text",
         ["SegmentItemIconTextTextIconController"] = "icon:Image textName:Text textValue:Text",
         ["SkillLevelSegmentController"] = "icon:Image nameText:Text levelProgressGauge:GaugeController",
@@ -286,13 +305,15 @@ public static partial class Scenes
         GameObject canvas = s_shared["Canvas"] = Object("Canvas", null, typeof(RectTransform), typeof(Canvas));
         Build(canvas, null, "TimePanel=TimePanel MainPanel=MainPanel:MainPanelController GameModePanel=GameModePanel:GameModePanelController " +
             "NotificationPanel=NotificationPanel:NotificationPanelController " +
-            "TutorialButton=TutorialButton:IconButtonController DepartmentSelectionPanel=DepartmentSelectionPanel:SelectDepartmentIconPanelController GameUI=GameUI-");
-        Build(s_shared["GameUI"], null, "SchedulePanel=SchedulePanel:SchedulePanelController BuildingPanel=BuildingPanel-:BuildingPanelController " +
-            "LogisticsPanel=LogisticsPanel-:DepartmentManagementLogisticsHybridController CharacterPanel=CharacterPanel:DraggablePanelController+CharacterPanelController " +
+            "TutorialButton=TutorialButton:IconButtonController DepartmentSelectionPanel=DepartmentSelectionPanel:SelectDepartmentIconPanelController " +
+            "BuildingPanel=BuildingPanel:BuildingPanelController LogisticsPanel=LogisticsPanel:DepartmentManagementLogisticsHybridController GameUI=GameUI-");
+        Build(s_shared["GameUI"], null, "SchedulePanel=SchedulePanel:SchedulePanelController CharacterPanel=CharacterPanel:DraggablePanelController+CharacterPanelController " +
             "DepartmentPanel=DepartmentPanel:DraggablePanelController+DepartmentPanelController HiringPanel=HiringPanel-:HiringPanelController " +
             "HospitalManagementPanel=HospitalManagementPanel:HospitalManagementPanelController+HideOnAwakeController " +
             "PatientsTable=PatientsTable:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable:DraggablePanelController+EmployeesTable");
-        Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager +LogisticsUIController");
+        Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager " +
+            "+LogisticsUIController DebugTools:DebugControllerEngine");
+        // The new map dialog's size choices.
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {
             size.options = new[] { "32", "48", "64", "96", "128" }.Select(s => new Dropdown.OptionData(s)).ToList();
@@ -326,8 +347,9 @@ public static partial class Scenes
                 continue;
             }
             string[] parts = entry.Split('|');
-            Match m = Regex.Match(parts[0], @"^(\w+)(?:\*(\d+))?(?:=([\w,]+))?([!-]?)(?::([\w+]+))?$");
+            Match m = Regex.Match(parts[0], @"^(\w+)(?:\*(\d+))?(?:=([\w,]+))?([!-]?)(?:@(\w+))?(?::([\w+]+))?$");
             string name = m.Groups[1].Value, flag = m.Groups[4].Value;
+            GameObject parent = m.Groups[5].Success ? s_shared[m.Groups[5].Value] : host;
             var objects = new List<GameObject>();
             foreach (string key in m.Groups[3].Success ? m.Groups[3].Value.Split(',') : new string[] { null })
             {
@@ -337,22 +359,22 @@ public static partial class Scenes
                     bool fresh = key == null || !s_shared.TryGetValue(key, out go);
                     if (fresh)
                     {
-                        go = Object(key ?? char.ToUpper(name[0]) + name.Substring(1) + (m.Groups[2].Success ? i.ToString() : ""), host, typeof(RectTransform));
+                        go = Object(key ?? char.ToUpper(name[0]) + name.Substring(1) + (m.Groups[2].Success ? i.ToString() : ""), parent, typeof(RectTransform));
                         if (key != null)
                         {
                             s_shared[key] = go;
                         }
                     }
-                    else if (m.Groups[5].Success || parts.Length > 1 || flag != "")
+                    else if (m.Groups[6].Success || parts.Length > 1 || flag != "")
                     {
-                        go.transform.SetParent(host.transform, false);
+                        go.transform.SetParent(parent.transform, false);
                     }
                     else
                     {
                         objects.Add(go);
                         continue;
                     }
-                    foreach (string comp in m.Groups[5].Success ? m.Groups[5].Value.Split('+') : new string[0])
+                    foreach (string comp in m.Groups[6].Success ? m.Groups[6].Value.Split('+') : new string[0])
                     {
                         Add(go, comp);
                     }
@@ -497,7 +519,7 @@ public static partial class Scenes
     // Prefabs/UI/*: the segment, table and small widget prefabs, each with what the code that instantiates it looks up.
     const string s_uiPrefabs = "SegmentItemSmall!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text SegmentItemMedium!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text " +
         "SegmentItemLarge!:Image+Button+HoverTooltipDelay|Icon:Image|Text:Text SegmentItemPercentMedium!:Button+HoverTooltipDelay+SegmentItemPercentageController " +
-        "SegmentItemPercentLarge!:Button+HoverTooltipDelay+SegmentItemPercentageController SegmentItemIconTextText!:SegmentItemIconTextTextIconController " +
+        "SegmentItemPercentLarge!:Button+HoverTooltipDelay+SegmentItemPercentageController SegmentItemIconTextText!:Image+Button+SegmentItemIconTextTextIconController " +
         "CharacterSkillSegmentPanel!:Image+Button+HoverTooltipDelay+SkillLevelSegmentController " +
         "CharacterPortraitSegment!:Image+Button+HoverTooltipDelay|Icon:Image|Portrait:RawImage|Text:Text|Stars:GaugeIconsController " +
         "CharacterPortraitSegmentNurse!:Image+Button+HoverTooltipDelay|Icon:Image|Portrait:RawImage|Text:Text|Stars:GaugeIconsController " +

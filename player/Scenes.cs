@@ -8,8 +8,14 @@ using UnityEngine.UI;
 public static partial class Scenes
 {
     // Registers every scene's builder and loads the first scene, as the host does at start.
+    // A game still running from an earlier start in this process (tests restart the program) is first ended as exiting
+    // to the title screen ends it, so the game's process-wide managers start clean.
     public static void Start()
     {
+        if (MapEditorController.sm_instance != null && Solrelix.Hospital.Instance.m_floors.Count > 0)
+        {
+            InGameMenuController.Instance.Destroy();
+        }
         Engine.Reset();
         Engine.RegisterScene("splash", BuildSplash);
         Engine.RegisterScene("title_screen", BuildTitleScreen);

@@ -128,7 +128,8 @@ namespace GLib
 
 		public virtual void Abort()
 		{
-			if (m_thread != null)
+			// A finished thread needs no abort (this runtime throws on any Thread.Abort).
+			if (m_thread != null && m_thread.IsAlive)
 			{
 				m_thread.Abort();
 			}

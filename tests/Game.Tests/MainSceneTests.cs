@@ -1,0 +1,118 @@
+using System;
+using System.IO;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+public class MainSceneTests
+{
+    // Starts the program, plays the sandbox level from the title screen and runs until the game's loading text is gone.
+    static void StartSandbox()
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "MainSceneTests", Path.GetRandomFileName());
+        Scenes.Start();
+        Engine.RunFrames(95);
+        Run("click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/LEVEL_SANDBOX");
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+    }
+
+    static void Run(params string[] lines)
+    {
+        var output = new StringWriter();
+        foreach (string line in lines)
+        {
+            Program.Run(line, output);
+        }
+        Assert.Equal("", output.ToString());
+    }
+
+    static void RunUntil(Func<bool> done, int frames = 20000)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            Engine.RunFrame();
+        }
+        Assert.True(done());
+    }
+
+    static string Maps => Path.Combine(Application.persistentDataPath, "maps");
+
+    [Fact]
+    public void SandboxLoadsTheEmptyScenarioThenPaysWagesAutosavesAndRunsIntoTheNextDay()
+    {
+        StartSandbox();
+        Assert.Equal("main_scene_default", SceneManager.GetActiveScene().name);
+        Assert.Equal(new Vector2i(32, 32), Hospital.Instance.GetGroundFloor().Size);
+        Assert.Equal(Shift.DAY, DayTime.Instance.GetShift());
+        // What the building panel's foundations tool and the hiring card do: lay a foundation and hire a day doctor on it.
+        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
+        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
+        HiringManager.Instance.m_shift = Shift.DAY;
+        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(8, 8));
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        SettingsManager.Instance.m_gameSettings.m_autosaveEnabled.m_value = true;
+        Run("key Alpha3");
+        Assert.Equal(10, GameTimeController.Instance.TimeMultiplier);
+        RunUntil(() => DayTime.Instance.GetDayTimeHours() >= 20);
+        Assert.Equal(balance - doctor.GetComponent<EmployeeComponent>().m_state.m_salary, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.True(File.Exists(Path.Combine(Maps, "autosave_D00_H20.zip")));
+        Run("click Canvas/MainPanel/StepOneHourButton");
+        RunUntil(() => DayTime.Instance.GetDayTimeHours() > 7 && DayTime.Instance.GetDayTimeHours() < 8);
+        Assert.Equal(1, DayTime.Instance.GetDay());
+        Assert.Equal(6, Hospital.Instance.m_characters.Count);
+        Assert.Contains(StringTable.GetInstance().GetLocalizedText("STATISTICS_PERIOD_DAY") + " 1", Program.Find("Canvas/MainPanel/TimeText").GetComponent<Text>().text);
+        RunUntil(() => DayTime.Instance.GetDayTimeHours() >= 8);
+        Assert.True(File.Exists(Path.Combine(Maps, "autosave_D01_H08.zip")));
+    }
+
+    [Fact]
+    public void PauseStopsTheClockAndASingleStepAdvancesItOnce()
+    {
+        StartSandbox();
+        Run("key Space");
+        double hours = DayTime.Instance.GetDayTimeHours();
+        Run("frames 30");
+        Assert.Equal(hours, DayTime.Instance.GetDayTimeHours());
+        // What the debug panel's step button sets (the panel is hidden outside developer builds).
+        GameTimeController.Instance.TimeMultiplier = -1;
+        Run("frames 30");
+        Assert.True(DayTime.Instance.GetDayTimeHours() > hours);
+        Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
+        Run("click Canvas/MainPanel/ButtonTime4x");
+        Assert.Equal(4, GameTimeController.Instance.TimeMultiplier);
+        Run("key Alpha1");
+        Assert.Equal(1, GameTimeController.Instance.TimeMultiplier);
+        Run("click Canvas/MainPanel/ButtonTime0x", "frames 1");
+        Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
+    }
+
+    [Fact]
+    public void TheMenuSavesLoadsMakesANewMapAndExitsToTheTitleScreen()
+    {
+        StartSandbox();
+        Run("key Space", "click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/SaveButton");
+        Program.Find("Canvas/SaveMapPanel(Clone)/LimitedTextField").GetComponent<InputField>().text = "first";
+        Run("click Canvas/SaveMapPanel(Clone)/ButtonOk");
+        Assert.True(File.Exists(Path.Combine(Maps, "first.zip")));
+        double saved = DayTime.Instance.GetDayTimeHours();
+        Run("key Space", "frames 300");
+        Assert.NotEqual(saved, DayTime.Instance.GetDayTimeHours());
+        Run("click Canvas/MainPanel/Menu/LoadButton", "click Canvas/SaveMapPanel(Clone)/Files/List/FileLabelPrefab(Clone)",
+            "click Canvas/SaveMapPanel(Clone)/ButtonOk", "frames 3");
+        Assert.Equal(saved, DayTime.Instance.GetDayTimeHours());
+        Assert.Equal(6, Hospital.Instance.m_departments.Count);
+        Run("click Canvas/MainPanel/Menu/NewMapButton");
+        Program.Find("Canvas/NewMapPanel(Clone)/DropdownWidth").GetComponent<Dropdown>().value = 2;
+        Run("click Canvas/NewMapPanel(Clone)/ButtonOk");
+        Assert.Equal(new Vector2i(64, 32), Hospital.Instance.GetGroundFloor().Size);
+        Run("click Canvas/MainPanel/Menu/ExitToMenuButton", "frames 2");
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Run("click Canvas/Menu/ButtonLoad", "click Canvas/LoadScreen/Scroll/Files/FileRow(Clone)", "click Canvas/LoadScreen/ButtonOk");
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Assert.Equal(saved, DayTime.Instance.GetDayTimeHours());
+        Assert.Equal(new Vector2i(32, 32), Hospital.Instance.GetGroundFloor().Size);
+    }
+}
