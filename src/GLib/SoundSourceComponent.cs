@@ -337,8 +337,6 @@ namespace GLib
 
         public override void Destroy()
         {
-            base.Destroy();
-
             if (m_audioSourceForOneshotSounds != null) m_audioSourceForOneshotSounds.Stop();
             // A second Destroy finds the object already gone and only logs.
             if (m_gameObject != null)
@@ -357,6 +355,8 @@ namespace GLib
 
             // Unregisters last, after the object and the events are torn down.
             SoundEngine.Instance.RemoveSoundSource(this);
+            // Last, so the warning above still has the entity.
+            base.Destroy();
         }
 
         public override object GetPersistentData()

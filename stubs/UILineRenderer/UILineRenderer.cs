@@ -10,11 +10,9 @@ public class UILineRenderer : MaskableGraphic
     public Vector2[] Points = new Vector2[0];
     public bool[] m_negativeValue = new bool[0];
 
-    // Set in the scene: line width in rect units, loss colour, and whether Points are drawn as
-    // separate pairs (0-1, 2-3, ...) instead of one connected line.
+    // Line width in rect units, and the colour of a segment that ends in a loss.
     public float m_lineThickness = 2;
     public Color m_negativeColor = Color.red;
-    public bool m_lineList;
 
     // Four corners per segment.
     public readonly List<Vector2> m_vertices = new List<Vector2>();
@@ -33,7 +31,7 @@ public class UILineRenderer : MaskableGraphic
         m_colors.Clear();
 
         Rect rect = rectTransform != null ? rectTransform.rect : new Rect(0, 0, 1, 1);
-        for (int i = 0; i + 1 < Points.Length; i += m_lineList ? 2 : 1)
+        for (int i = 0; i + 1 < Points.Length; i++)
         {
             Vector2 start = new Vector2(rect.x + Points[i].x * rect.width, rect.y + Points[i].y * rect.height);
             Vector2 end = new Vector2(rect.x + Points[i + 1].x * rect.width, rect.y + Points[i + 1].y * rect.height);

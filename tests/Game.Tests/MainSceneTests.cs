@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using GLib;
 using Solrelix;
 using UnityEngine;
@@ -49,9 +50,7 @@ public class MainSceneTests
         Assert.Equal(Shift.DAY, DayTime.Instance.GetShift());
         // What the building panel's foundations tool and the hiring card do: lay a foundation and hire a day doctor on it.
         MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
-        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
-        HiringManager.Instance.m_shift = Shift.DAY;
-        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(8, 8));
+        Entity doctor = HireDayDoctor(8, 8);
         int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
         SettingsManager.Instance.m_gameSettings.m_autosaveEnabled.m_value = true;
         Run("key Alpha3");
@@ -66,6 +65,57 @@ public class MainSceneTests
         Assert.Contains(StringTable.GetInstance().GetLocalizedText("STATISTICS_PERIOD_DAY") + " 1", Program.Find("Canvas/MainPanel/TimeText").GetComponent<Text>().text);
         RunUntil(() => DayTime.Instance.GetDayTimeHours() >= 8);
         Assert.True(File.Exists(Path.Combine(Maps, "autosave_D01_H08.zip")));
+    }
+
+    // What the hiring card does: hire a day doctor of the first department's offer and drop them at a tile.
+    static Entity HireDayDoctor(int x, int y)
+    {
+        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
+        HiringManager.Instance.m_shift = Shift.DAY;
+        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(x, y));
+        return doctor;
+    }
+
+    // What the room tool (a dragged selection) and the object tool (a clicked tile) run on release.
+    static void Build(string id, int x, int y, int endX = 0, int endY = 0)
+    {
+        MapEditorController.sm_instance.m_currentObjectDatabaseID = id;
+        MapEditorUIController.Instance.m_selectionStart = MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
+        MapEditorUIController.Instance.m_selectionEnd = new Vector2i(endX, endY);
+        if (endX > 0)
+            MapEditorController.sm_instance.UpdateRoom();
+        else
+            MapEditorController.sm_instance.UpdateObject();
+    }
+
+    [Fact]
+    public void ASmallClinicGetsTheNextDaysInsurancePatientsWhoWalkIn()
+    {
+        StartSandbox();
+        // The emergency clinic's rooms on a foundation, their equipment (a pc on each desk, the office chair on its use tile)
+        // and a day doctor dropped into the doctor's office.
+        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
+        Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
+        Build("ROOM_TYPE_WAITING", 8, 5, 10, 7);
+        Build("ROOM_TYPE_DOCTORS_OFFICE", 5, 10, 7, 12);
+        foreach (int y in new[] { 5, 10 })
+        {
+            Build("OBJECT_DESK", 5, y);
+            Build("OBJECT_PC", 5, y);
+            Build("OBJECT_OFFICE_CHAIR", 5, y + 1);
+        }
+        Build("OBJECT_CHAIR", 7, 10);
+        Build("OBJECT_CHAIR", 8, 5);
+        Build("OBJECT_CHAIR", 10, 5);
+        HireDayDoctor(6, 12);
+        Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().AcceptsOutpatients());
+        Run("key Alpha3");
+        RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);
+        Run("click Canvas/MainPanel/StepOneHourButton");
+        RunUntil(() => DayTime.Instance.GetDay() == 1);
+        var patients = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Where(p => p?.m_state.m_patientState == PatientState.Spawned).ToList();
+        Assert.NotEmpty(patients);
+        RunUntil(() => patients.Any(p => p.m_state.m_patientState == PatientState.WaitingSitting));
     }
 
     [Fact]
