@@ -21,10 +21,12 @@ public class GameSave
     public EntityListSave m_entityListLabProcedures;
     public EntityListSave m_entityListEvents;
     public GameSavePlayerData m_playerData;
+    public List<uint> m_createdEntityCounts;
 
     public GameSave()
     {
         m_floors = new List<FloorPersistentData>();
+        m_createdEntityCounts = new List<uint>();
     }
 
     /// <summary>
@@ -52,6 +54,7 @@ public class GameSave
         m_entityListProcedures = ProcedureManager.GetInstance().CreateEntityListSave();
         m_entityListLabProcedures = LabProcedureManager.Instance.CreateEntityListSave();
         m_entityListEvents = GlobalScriptManager.GetInstance().CreateEntityListSave();
+        m_createdEntityCounts.AddRange(EntityManager.GetInstance().m_createdEntityCounts.Values);
 
         m_playerData = new GameSavePlayerData
         {
@@ -73,9 +76,18 @@ public class GameSave
         Write(typeof(GameSave), this, path);
     }
 
+    /// <summary>
+    /// Runs after the old game is torn down, so the ID counters go on from the saved game's and
+    /// entities created after the load do not take the IDs of loaded ones.
+    /// </summary>
     public static GameSave Load(string path)
     {
-        return (GameSave)Read(typeof(GameSave), path);
+        GameSave gameSave = (GameSave)Read(typeof(GameSave), path);
+        for (int i = 0; i < gameSave.m_createdEntityCounts.Count; ++i)
+        {
+            EntityManager.GetInstance().m_createdEntityCounts[(uint)i] = gameSave.m_createdEntityCounts[i];
+        }
+        return gameSave;
     }
 
     public static void SavePrefab(Prefab prefab, string path)

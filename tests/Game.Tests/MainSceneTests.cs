@@ -89,10 +89,10 @@ public class MainSceneTests
     }
 
     [Fact]
-    public void ASmallClinicGetsTheNextDaysInsurancePatientsWhoWalkIn()
+    public void ASmallClinicGetsTheNextDaysInsurancePatientsWhoAreExaminedTreatedPayAndLeave()
     {
         StartSandbox();
-        // The emergency clinic's rooms on a foundation, their equipment (a pc on each desk, the office chair on its use tile)
+        // The emergency clinic's rooms on a foundation, their equipment (a pc on each desk, the office chair on its use tile: x - 1, as it faces NW)
         // and a day doctor dropped into the doctor's office.
         MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
         Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
@@ -100,9 +100,9 @@ public class MainSceneTests
         Build("ROOM_TYPE_DOCTORS_OFFICE", 5, 10, 7, 12);
         foreach (int y in new[] { 5, 10 })
         {
-            Build("OBJECT_DESK", 5, y);
-            Build("OBJECT_PC", 5, y);
-            Build("OBJECT_OFFICE_CHAIR", 5, y + 1);
+            Build("OBJECT_DESK", 6, y);
+            Build("OBJECT_PC", 6, y);
+            Build("OBJECT_OFFICE_CHAIR", 5, y);
         }
         Build("OBJECT_CHAIR", 7, 10);
         Build("OBJECT_CHAIR", 8, 5);
@@ -116,6 +116,13 @@ public class MainSceneTests
         var patients = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Where(p => p?.m_state.m_patientState == PatientState.Spawned).ToList();
         Assert.NotEmpty(patients);
         RunUntil(() => patients.Any(p => p.m_state.m_patientState == PatientState.WaitingSitting));
+        // The doctor calls them in, examines, diagnoses and prescribes; the insurance pays the clinic and they go home.
+        BehaviorPatient patient = patients.First(p => p.m_state.m_patientState == PatientState.WaitingSitting);
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
+        Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
+        Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_incomeClinic > 0);
+        Assert.True(Hospital.Instance.m_state.m_budget.m_currentBalance > balance);
     }
 
     [Fact]
