@@ -28,7 +28,7 @@ public class CharacterPanelWorkPanelController : MonoBehaviour {
 
         bool hasSupervisor = employeeComponent.m_state.m_supervisor.GetEntity() != null;
         // A doctor's supervisor is shown with the doctor portrait and a 5-step rank gauge.
-        // Everyone else's supervisor uses the general staff portrait and a 3-step gauge.
+        // Everyone else's supervisor uses the nurse portrait and a 3-step gauge.
         SegmentItemType newSupervisorType = employeeComponent.m_entity.GetComponent<BehaviorDoctor>() != null ? SegmentItemType.PORTRAIT_DOCTOR : SegmentItemType.PORTRAIT_NURSE;
 
         // The item type and layout are rebuilt only when supervisor presence or portrait type

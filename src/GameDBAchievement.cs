@@ -2,7 +2,7 @@ using System.Xml.Serialization;
 using GLib;
 
 /// <summary>
-/// Loaded from XML; setters are private, so values come only from data.
+/// Loaded from XML, so values come only from data.
 /// </summary>
 [XmlRoot]
 public class GameDBAchievement : DatabaseEntry

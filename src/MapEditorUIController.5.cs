@@ -170,7 +170,7 @@ public partial class MapEditorUIController : MonoBehaviour
                 else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingObjectToWall)
                 {
                     m_mouseTilePosition = GetTilePosition();
-                    // Besides VALID, these three results are also allowed; the blocking-neighbour
+                    // Besides ALLOWED, these three results are also allowed; the blocking-neighbour
                     // case is allowed on purpose, as the inline note explains.
                     if (this.m_lastLocationValid == Solrelix.PlacementValidationResult.ALLOWED ||
                      this.m_lastLocationValid == Solrelix.PlacementValidationResult.CONNECTED ||

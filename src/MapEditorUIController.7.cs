@@ -505,8 +505,7 @@ public partial class MapEditorUIController : MonoBehaviour
 		else if (MapEditorController.sm_instance.m_mapEditorState == MapEditorState.PlacingRoom)
 		{
 			PlacementValidationResult allowed = CanPlaceRoom(min, max);
-			// Three results count as placeable. A size failure gets its own highlight so it reads
-			// differently from other rejections.
+			// Three results count as placeable.
 			SelectionValidationHighlighting selectionHighlighting = (allowed == PlacementValidationResult.ALLOWED || allowed == PlacementValidationResult.CONNECTED || allowed == PlacementValidationResult.ALLOWED_ROOM) ? SelectionValidationHighlighting.VALID : (allowed == PlacementValidationResult.SIZE_REQUIREMENT_NOT_MATCHED) ? SelectionValidationHighlighting.INVALID : SelectionValidationHighlighting.INVALID;
 
 			UpdateTileSelection(min, max, selectionHighlighting, false);

@@ -18,11 +18,6 @@ public class SelectSpecializationFloatingController : MonoBehaviour {
 	public DisplayedSpecializationLevel m_specializationLevel;
 	public EntityIDPointer<Entity> m_character;
 
-	public const int HEIGHT = 62;
-	public const int OFFSET_VERTICAL = 19;
-	public const int SPACING = 36;
-	public const int LEFT_BORDER = 10;
-
 	public int positionX = 40;
 	public int positionY = -80;
 
@@ -75,7 +70,7 @@ public class SelectSpecializationFloatingController : MonoBehaviour {
 		}
 
 		// One SPACING per button plus OFFSET_VERTICAL, as in SelectDepartmentFloatingController.
-		Vector2 size = new Vector2( m_specializations.Count * SPACING + OFFSET_VERTICAL, HEIGHT );
+		Vector2 size = new Vector2( m_specializations.Count * SelectDepartmentFloatingController.SPACING + SelectDepartmentFloatingController.OFFSET_VERTICAL, SelectDepartmentFloatingController.HEIGHT );
 		this.gameObject.GetComponent<RectTransform>().sizeDelta = size;
 		this.gameObject.GetComponent<RectTransform>().anchoredPosition = new Vector2( positionX + size.x / 2, positionY );
 
@@ -84,7 +79,7 @@ public class SelectSpecializationFloatingController : MonoBehaviour {
 			GameObject button = Instantiate(m_prefabButton, new Vector3(0,0,0), Quaternion.identity) as GameObject;
 			button.transform.SetParent(this.gameObject.transform, false);
 			button.GetComponent<RectTransform> ().pivot = new Vector2 (0f, 0f);
-			button.GetComponent<RectTransform>().anchoredPosition = new Vector2( LEFT_BORDER + SPACING * index, - OFFSET_VERTICAL );
+			button.GetComponent<RectTransform>().anchoredPosition = new Vector2( SelectDepartmentFloatingController.LEFT_BORDER + SelectDepartmentFloatingController.SPACING * index, - SelectDepartmentFloatingController.OFFSET_VERTICAL );
 			// Copied per iteration so each listener keeps its own index.
 			int buttonIndex = index;
 			button.GetComponent<Button>().onClick.AddListener(delegate() { OnSelectSpecialization(buttonIndex); });

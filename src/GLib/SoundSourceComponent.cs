@@ -353,7 +353,7 @@ namespace GLib
             m_audioLowPassFilter = null;
             m_soundEvents.Clear();
 
-            // Unregisters last, after the object and the events are torn down.
+            // Unregisters after the object and the events are torn down.
             SoundEngine.Instance.RemoveSoundSource(this);
             // Last, so the warning above still has the entity.
             base.Destroy();

@@ -3,7 +3,7 @@ using System;
 namespace GLib
 {
 	/// <summary>
-	/// Immutable, so every operation returns a new value.
+	/// Every operation returns a new value.
 	/// </summary>
 	public struct Vector2f
 	{

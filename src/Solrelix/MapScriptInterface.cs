@@ -1030,7 +1030,7 @@ namespace Solrelix
                         // A tile passes if its access right is at or below the caller's. For
                         // patients it also passes if the patient accessibility map does not mark
                         // it inaccessible.
-                        if (floor.m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, y] <= accessRights || (accessRights == AccessRights.PATIENT && floor.m_accessibilityPatients[x, y] != FoundationsLayer.FOUNDATIONS))
+                        if (floor.m_mapPersistentData.m_mapLogisticsLayer.m_accessRights[x, y] <= accessRights || (accessRights == AccessRights.PATIENT && floor.m_accessibilityPatients[x, y] != Hospital.FLOOR_FOUNDATIONS))
                         {
                             int squaredDistance = (x - position.m_x) * (x - position.m_x) + (y - position.m_y) * (y - position.m_y);
                             // Distance is checked once per tile, so every object on one tile is
@@ -2315,7 +2315,7 @@ namespace Solrelix
                                     floor.m_roomAccessRights[x + dx, y + dy] >= AccessRights.PATIENT_PROCEDURE ||
                                     floor.m_tileObjects[x + dx, y + dy].IsAnyObjectBlocking() ||
                                     floor.m_tileObjects[x + dx, y + dy].m_centerObject != null ||
-                                    floor.m_accessibility[x + dx, y + dy] == FoundationsLayer.FOUNDATIONS)
+                                    floor.m_accessibility[x + dx, y + dy] == Hospital.FLOOR_FOUNDATIONS)
                                 {
                                     suitable = false;
                                     break;
@@ -2385,7 +2385,7 @@ namespace Solrelix
                                     floor.m_mapPersistentData.m_foundationsLayer.m_foundations[x + dx, y + dy] != 2 ||
                                     floor.m_tileObjects[x + dx, y + dy].IsAnyObjectBlocking() ||
                                     floor.m_tileObjects[x + dx, y + dy].m_centerObject != null ||
-                                    floor.m_accessibility[x + dx, y + dy] == FoundationsLayer.FOUNDATIONS)
+                                    floor.m_accessibility[x + dx, y + dy] == Hospital.FLOOR_FOUNDATIONS)
                                 {
                                     suitable = false;
                                     break;
@@ -2694,8 +2694,8 @@ namespace Solrelix
                     TileObject potentialElevator = floor.m_tileObjects[x, y].m_centerObject;
                     if (potentialElevator != null && potentialElevator.HasTag("elevator"))
                     {
-                        if (floor.m_accessibilityPatients[x, y] != FoundationsLayer.FOUNDATIONS
-                            || (walkComponent.m_entity.GetComponent<EmployeeComponent>() != null && floor.m_accessibility[x,y] != FoundationsLayer.FOUNDATIONS ))
+                        if (floor.m_accessibilityPatients[x, y] != Hospital.FLOOR_FOUNDATIONS
+                            || (walkComponent.m_entity.GetComponent<EmployeeComponent>() != null && floor.m_accessibility[x,y] != Hospital.FLOOR_FOUNDATIONS ))
                         {
                             int squareDistance = (potentialElevator.m_state.m_position.m_x - pathfindingTile.m_x) * (potentialElevator.m_state.m_position.m_x - pathfindingTile.m_x) +
                                             (potentialElevator.m_state.m_position.m_y - pathfindingTile.m_y) * (potentialElevator.m_state.m_position.m_y - pathfindingTile.m_y);

@@ -1728,7 +1728,7 @@ namespace Solrelix
         }
 
         /// <summary>
-        /// Samples not yet taken are moved to being delivered. The stat lab is taken from the home
+        /// Finished samples are moved to being delivered. The stat lab is taken from the home
         /// room of the patient's lab specialist, who must be assigned.
         /// </summary>
         public void SwitchLabProceduresToBeingDelivered()

@@ -106,7 +106,7 @@ namespace Solrelix
                 }
                 else
                 {
-                    // BRIEF use ends after one pass through the sequence; any other mode loops
+                    // SINGLE_USE ends after one pass through the sequence; any other mode loops
                     // until interrupted.
                     if (m_state.m_mode == UseComponentMode.SINGLE_USE)
                     {

@@ -115,7 +115,7 @@ namespace Solrelix {
 			return m_state.m_walkState == WalkState.Walking;
 		}
 
-		public void SetDestination(Vector2i destinationTile, int floorIndex = 0, MovementType movementType = MovementType.WALKING) {
+		public void SetDestination(Vector2i destinationTile, int floorIndex, MovementType movementType = MovementType.WALKING) {
 			if (m_state.m_walkState == WalkState.ChangingFloor) {
 				// We have NOT moved to the new floor anymore, so HACK-fix it.
 				m_entity.GetComponent<AnimModelComponent>().FadeIn(FADE_TIME);

@@ -17,7 +17,6 @@ namespace UnityEngine
         }
         public static bool isEditor => false;
         public static void OpenURL(string url) => Console.Out.WriteLine("OpenURL: " + url);
-        public static void Quit() { Engine.Quit(); Console.Out.WriteLine("Application.Quit"); }
     }
 
     public static class PlayerPrefs
@@ -65,8 +64,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0) => float.TryParse(Get(key, 'f'), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var r) ? r : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Get(key, 's') ?? defaultValue;
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             var lines = new List<string>();
@@ -81,7 +78,6 @@ namespace UnityEngine
         public static void Register(string path, Object asset) => s_assets[path] = asset;
         public static Object Load(string path) => s_assets.TryGetValue(path, out var a) && a != null ? a : null;
         public static Object Load(string path, Type systemTypeInstance) { var a = Load(path); return systemTypeInstance.IsInstanceOfType(a) ? a : null; }
-        public static T Load<T>(string path) where T : Object => Load(path) as T;
     }
 }
 

@@ -8,12 +8,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; private set; }
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
-            => new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = frequency > 0 ? (float)lengthSamples / frequency : 0 };
 
         // Clip length from a WAV header; 0 for anything else.
         internal static AudioClip FromWav(string name, byte[] d)
@@ -29,8 +23,7 @@ namespace UnityEngine
                 else if (id == "data" && channels > 0 && bits > 0)
                 {
                     size = Math.Min(size, d.Length - i - 8);
-                    clip.channels = channels; clip.frequency = rate; clip.samples = size / (channels * bits / 8);
-                    clip.length = rate > 0 ? (float)clip.samples / rate : 0;
+                    clip.length = rate > 0 ? (float)(size / (channels * bits / 8)) / rate : 0;
                     break;
                 }
                 if (size < 0) break;
@@ -42,40 +35,19 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        float m_startTime, m_pausedAt;
-        bool m_playing, m_paused;
-
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1;
         public float pitch { get; set; } = 1;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public float panStereo { get; set; }
         public float spatialBlend { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        float Elapsed => (m_paused ? m_pausedAt : Time.time) - m_startTime;
-        public bool isPlaying
-        {
-            get
-            {
-                if (!m_playing || m_paused) return false;
-                if (loop) return true;
-                return Elapsed * Math.Abs(pitch) < (clip == null ? 0 : clip.length) || (m_playing = false);
-            }
-        }
-        public float time
-        {
-            get { if (!m_playing || clip == null || clip.length <= 0) return 0; float t = Elapsed * Math.Abs(pitch); return loop ? t % clip.length : Math.Min(t, clip.length); }
-            set { m_startTime = (m_paused ? m_pausedAt : Time.time) - value / Math.Max(1e-6f, Math.Abs(pitch)); }
-        }
-
-        public void Play() { m_playing = true; m_paused = false; m_startTime = Time.time; }
-        public void Stop() { m_playing = false; m_paused = false; }
-        public void Pause() { if (m_playing && !m_paused) { m_paused = true; m_pausedAt = Time.time; } }
-        public void UnPause() { if (m_paused) { m_paused = false; m_startTime += Time.time - m_pausedAt; } }
-        public void PlayOneShot(AudioClip clip) { }
+        public void Play() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void UnPause() { }
         public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
@@ -89,19 +61,17 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     public class AudioMixer : Object
     {
-        readonly Dictionary<string, float> m_params = new Dictionary<string, float>();
         readonly List<AudioMixerGroup> m_groups = new List<AudioMixerGroup>();
 
         // Group names are paths like "Master/Reverb/ReverbIndoor"; a group asked for that is not there yet is made.
         public AudioMixer() { AddGroup("Master"); }
         public AudioMixerGroup AddGroup(string path)
         {
-            var g = new AudioMixerGroup { name = path, audioMixer = this };
+            var g = new AudioMixerGroup { name = path };
             m_groups.Add(g);
             return g;
         }
@@ -113,8 +83,5 @@ namespace UnityEngine.Audio
             if (r.Count == 0) r.Add(AddGroup("Master/" + subPath));
             return r.ToArray();
         }
-        public bool SetFloat(string name, float value) { m_params[name] = value; return true; }
-        public bool GetFloat(string name, out float value) => m_params.TryGetValue(name, out value);
-        public bool ClearFloat(string name) => m_params.Remove(name);
     }
 }

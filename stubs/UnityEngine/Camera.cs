@@ -8,7 +8,6 @@ namespace UnityEngine
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
         public static bool fullScreen { get; set; } = true;
-        public static void SetResolution(int width, int height, bool fullscreen) { Screen.width = width; Screen.height = height; fullScreen = fullscreen; }
     }
 
     public class Camera : Behaviour
@@ -28,15 +27,10 @@ namespace UnityEngine
             }
         }
 
-        public bool orthographic { get; set; } = true;
         public float orthographicSize { get; set; } = 5;
-        public Color backgroundColor { get; set; }
-        public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
         public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
-        public float aspect => (float)pixelWidth / pixelHeight;
-        public void Render() { }
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
@@ -51,9 +45,7 @@ namespace UnityEngine
             return new Vector3(local.x * k + pixelWidth / 2f, local.y * k + half, local.z);
         }
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
         public Vector3 WorldToViewportPoint(Vector3 w) => ScreenToViewportPoint(WorldToScreenPoint(w));
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(ViewportToScreenPoint(p));
     }
 
     // A root canvas covers the screen: its rect is the screen size over scaleFactor and its space is screen pixels.
@@ -61,7 +53,6 @@ namespace UnityEngine
     {
         float m_scale = 1;
         public float scaleFactor { get => m_scale; set { m_scale = value; Layout(); } }
-        public int sortingOrder { get; set; }
         internal override void OnAttached() => Layout();
         void Layout()
         {

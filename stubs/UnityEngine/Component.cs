@@ -1,5 +1,4 @@
 // Part of the stand-in for the Unity engine: Component, Behaviour and MonoBehaviour.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
@@ -15,13 +14,8 @@ namespace UnityEngine
         internal virtual void OnAttached() { }
 
         public T GetComponent<T>() => m_go.GetComponent<T>();
-        public Component GetComponent(Type type) => m_go.GetComponent(type);
-        public T[] GetComponents<T>() => m_go.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_go.GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) => m_go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_go.GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => m_go.GetComponentInParent<T>();
     }
 
     public class Behaviour : Component
@@ -60,12 +54,6 @@ namespace UnityEngine
             c.Step();
             return c;
         }
-        public Coroutine StartCoroutine(string methodName)
-        {
-            var m = GetType().GetMethod(methodName, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-            return StartCoroutine((IEnumerator)m.Invoke(this, null));
-        }
-        public void StopCoroutine(Coroutine c) { if (c != null) c.m_done = true; }
         public void StopAllCoroutines()
         {
             if (m_routines == null) return;

@@ -15,7 +15,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> s_routines = new List<Coroutine>();
         internal static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
         internal static int s_defer, s_frame;
-        internal static bool s_inFrame, s_endOfFrame;
+        internal static bool s_inFrame;
         internal static string s_pendingScene, s_activeScene = "";
 
         public static void RegisterScene(string name, Action build) => s_scenes[name] = build;
@@ -59,12 +59,9 @@ namespace UnityEngine
                 foreach (var b in list) if (b.m_onEnabled && b.m_started && !b.m_destroyed) Send(b, "Update");
                 StepRoutines();
                 foreach (var b in list) if (b.m_onEnabled && b.m_started && !b.m_destroyed) Send(b, "LateUpdate");
-                s_endOfFrame = true;
-                StepRoutines();
-                s_endOfFrame = false;
                 EndOfFrame();
             }
-            finally { s_inFrame = false; s_endOfFrame = false; }
+            finally { s_inFrame = false; }
             s_frame++;
             Time.Advance();
             Input.EndFrame();
@@ -183,21 +180,12 @@ namespace UnityEngine
         }
     }
 
-    public class YieldInstruction { }
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_seconds;
-        public WaitForSeconds(float seconds) { m_seconds = seconds; }
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         readonly MonoBehaviour m_owner;
         readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         object m_wait;
         int m_yieldFrame;
-        float m_until;
         internal bool m_done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) { m_owner = owner; m_stack.Push(routine); }
@@ -207,11 +195,9 @@ namespace UnityEngine
             if (m_owner.m_destroyed || !m_owner.m_go.activeInHierarchy) { m_done = true; return false; }
             switch (m_wait)
             {
-                case WaitForEndOfFrame _: return Engine.s_endOfFrame;
-                case WaitForSeconds _: return !Engine.s_endOfFrame && Time.time >= m_until;
-                case Coroutine c: return !Engine.s_endOfFrame && c.m_done;
-                case WWW w: return !Engine.s_endOfFrame && w.isDone;
-                default: return !Engine.s_endOfFrame && Engine.s_frame > m_yieldFrame;
+                case Coroutine c: return c.m_done;
+                case WWW w: return w.isDone;
+                default: return Engine.s_frame > m_yieldFrame;
             }
         }
 
@@ -228,7 +214,6 @@ namespace UnityEngine
                 if (cur is IEnumerator nested) { m_stack.Push(nested); continue; }
                 m_wait = cur;
                 m_yieldFrame = Engine.s_frame;
-                if (cur is WaitForSeconds ws) m_until = Time.time + ws.m_seconds;
                 return;
             }
             m_done = true;

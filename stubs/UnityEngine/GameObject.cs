@@ -12,10 +12,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false) { }
-        public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0)
-        {
-            foreach (var t in components) if (!typeof(Transform).IsAssignableFrom(t)) AddComponent(t);
-        }
         internal GameObject(string name, bool rect)
         {
             this.name = name;
@@ -31,7 +27,6 @@ namespace UnityEngine
         public bool activeSelf => m_activeSelf;
         internal bool ActiveChain => m_activeSelf && (m_transform.m_parent == null || m_transform.m_parent.m_go.ActiveChain);
         public bool activeInHierarchy => !m_destroyed && !m_prefab && ActiveChain;
-        public GameObject gameObject => this;
 
         public void SetActive(bool value)
         {
@@ -74,24 +69,13 @@ namespace UnityEngine
             foreach (var c in m_components) if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;
             return null;
         }
-        public Component GetComponent(string type)
-        {
-            foreach (var c in m_components) if (c.GetType().Name == type && !c.m_destroyed) return c;
-            return null;
-        }
         public T[] GetComponents<T>() { var l = new List<T>(); Collect(l, false, true, false); return l.ToArray(); }
-        public Component[] GetComponents(Type type) => Array.FindAll(GetComponents<Component>(), c => type.IsInstanceOfType(c));
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             var l = new List<T>(); Collect(l, includeInactive, true, true, true);
             return l.Count > 0 ? l[0] : default;
-        }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            foreach (var c in GetComponentsInChildren<Component>(includeInactive)) if (type.IsInstanceOfType(c)) return c;
-            return null;
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(l, includeInactive, true, true); return l.ToArray(); }

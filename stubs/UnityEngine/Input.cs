@@ -10,8 +10,6 @@ namespace UnityEngine
         static float s_scroll, s_nextScroll;
 
         public static Vector3 mousePosition { get; private set; }
-        public static bool anyKey => s_held.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
 
         public static void SimulateKeyDown(KeyCode key) { s_nextDown.Add(key); s_held.Add(key); }
         public static void SimulateKeyUp(KeyCode key) { s_nextUp.Add(key); s_held.Remove(key); }

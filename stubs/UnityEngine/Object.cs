@@ -14,7 +14,6 @@ namespace UnityEngine
         string m_name = "";
         public virtual string name { get => m_name; set => m_name = value; }
         public HideFlags hideFlags { get; set; }
-        public int GetInstanceID() => m_id;
 
         public static bool operator ==(Object a, Object b)
         {
@@ -28,27 +27,18 @@ namespace UnityEngine
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object o) { if (!(o is null)) Engine.s_destroyQueue.Add(o); }
-        public static void Destroy(Object o, float t) => Destroy(o);
         public static void DestroyImmediate(Object o) => Engine.DestroyNow(o);
-        public static void DestroyImmediate(Object o, bool allowDestroyingAssets) => Engine.DestroyNow(o);
         public static void DontDestroyOnLoad(Object o)
         {
             var go = o as GameObject ?? (o as Component)?.gameObject;
             if (go != null) go.transform.root.gameObject.m_keep = true;
         }
 
-        public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, false, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, false, position, rotation);
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, false, position, rotation);
+        public static Object Instantiate(Object original) => Clone(original, null, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, null);
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, position, rotation);
 
-        static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+        static Object Clone(Object original, Vector3? pos, Quaternion? rot)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? (original as Component)?.gameObject;
@@ -67,7 +57,6 @@ namespace UnityEngine
                 root.name = srcGo.name + "(Clone)";
                 foreach (var (s, d) in pairs) CopyFields(s, d, map, 0);
                 var t = root.transform;
-                if (parent != null) t.SetParent(parent, worldStays);
                 if (pos.HasValue) { t.position = pos.Value; t.rotation = rot.Value; }
                 return (Object)map[original];
             }

@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         static System.Random s_rng = new System.Random();
         public static void InitState(int seed) => s_rng = new System.Random(seed);
-        public static float value => (float)s_rng.NextDouble();
         public static int Range(int min, int max) => min < max ? s_rng.Next(min, max) : max < min ? s_rng.Next(max + 1, min + 1) : min;
         public static float Range(float min, float max) => min + (max - min) * (float)(s_rng.Next(0, (1 << 24) + 1) / (double)(1 << 24));
     }
@@ -49,7 +48,6 @@ namespace UnityEngine
         internal static readonly List<Collider2D> s_all = new List<Collider2D>();
         internal override void OnAttached() => s_all.Add(this);
         internal virtual Bounds WorldBounds => new Bounds(transform.position, Vector3.zero);
-        public Bounds bounds => WorldBounds;
     }
 
     public class BoxCollider2D : Collider2D
@@ -69,10 +67,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -95,7 +90,7 @@ namespace UnityEngine
                     float a = (lo - o) / v, e = (hi - o) / v;
                     t0 = Math.Max(t0, Math.Min(a, e)); t1 = Math.Min(t1, Math.Max(a, e));
                 }
-                if (t0 <= t1 && t0 < best.distance) best = new RaycastHit2D { collider = c, distance = t0, point = origin + d * t0 };
+                if (t0 <= t1 && t0 < best.distance) best = new RaycastHit2D { collider = c, distance = t0 };
             }
             return best.collider == null ? default : best;
         }
@@ -104,11 +99,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Analytics
 {
-    public enum AnalyticsResult { Ok, NotInitialized, AnalyticsDisabled, TooManyItems, SizeLimitReached, TooManyRequests, InvalidData, UnsupportedPlatform }
+    public enum AnalyticsResult { Ok }
 
     public static class Analytics
     {
-        public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, null);
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             Console.Out.WriteLine("Analytics: " + customEventName);

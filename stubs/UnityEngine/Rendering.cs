@@ -3,9 +3,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
-    public enum TextAlignment { Left, Center, Right }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum FontStyle { Normal, Bold }
+    public enum TextAlignment { Left, Center }
+    public enum TextAnchor { UpperLeft, UpperCenter, MiddleCenter }
 
     public class Shader : Object
     {
@@ -26,15 +26,10 @@ namespace UnityEngine
         }
         public Shader shader { get; set; }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public int renderQueue { get; set; } = -1;
-        public bool HasProperty(string name) => m_props.ContainsKey(name);
         public void SetTexture(string name, Texture value) => m_props[name] = value;
         public Texture GetTexture(string name) => m_props.TryGetValue(name, out var v) ? v as Texture : null;
         public void SetColor(string name, Color value) => m_props[name] = value;
-        public Color GetColor(string name) => m_props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public void SetFloat(string name, float value) => m_props[name] = value;
-        public float GetFloat(string name) => m_props.TryGetValue(name, out var v) && v is float f ? f : 0;
     }
 
     public static class Graphics
@@ -51,14 +46,7 @@ namespace UnityEngine
         public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Vector2[] uv3 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public int vertexCount => vertices.Length;
         public Bounds bounds { get; set; }
-        public void Clear()
-        {
-            vertices = new Vector3[0]; triangles = new int[0]; uv = uv2 = uv3 = new Vector2[0]; colors = new Color[0]; normals = new Vector3[0];
-            bounds = default;
-        }
         public void RecalculateBounds()
         {
             if (vertices.Length == 0) { bounds = default; return; }
@@ -66,7 +54,6 @@ namespace UnityEngine
             foreach (var v in vertices) b.Encapsulate(v);
             bounds = b;
         }
-        public void MarkDynamic() { }
     }
 
     public class MeshFilter : Component
@@ -90,17 +77,12 @@ namespace UnityEngine
     {
         Material m_material;
         bool m_own;
-        public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         // As in the engine, reading material gives this renderer its own copy of a material it was given.
         public Material material
         {
             get { if (m_material != null && !m_own) { m_material = new Material(m_material); m_own = true; } return m_material; }
             set { m_material = value; m_own = false; }
         }
-        public Material sharedMaterial { get => m_material; set { m_material = value; m_own = false; } }
         public virtual Bounds bounds
         {
             get
@@ -118,9 +100,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public override Bounds bounds
         {
             get
@@ -140,13 +119,11 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public float startWidth { get; set; } = 1;
         public float endWidth { get; set; } = 1;
-        public bool useWorldSpace { get; set; } = true;
         public void SetPosition(int index, Vector3 position)
         {
             if (index >= m_positions.Length) positionCount = index + 1;
             m_positions[index] = position;
         }
-        public Vector3 GetPosition(int index) => m_positions[index];
     }
 
     public class TextMesh : Component

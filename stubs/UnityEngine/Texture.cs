@@ -3,10 +3,10 @@ using System;
 
 namespace UnityEngine
 {
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
-    public enum RenderTextureFormat { ARGB32, Depth, ARGBHalf, Default = 7 }
+    public enum FilterMode { Bilinear }
+    public enum TextureWrapMode { Clamp }
+    public enum TextureFormat { RGB24 = 3, ARGB32 = 5 }
+    public enum RenderTextureFormat { ARGB32 }
 
     public class Texture : Object
     {
@@ -19,12 +19,9 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         Color[] m_pixels;
-        public TextureFormat format { get; private set; }
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
-            this.format = format;
             Resize(width, height);
         }
 
@@ -34,11 +31,6 @@ namespace UnityEngine
             m_pixels = new Color[Math.Max(0, width * height)];
             return true;
         }
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Max(0, Math.Min(width - 1, x)); y = Math.Max(0, Math.Min(height - 1, y));
-            return m_pixels.Length == 0 ? default : m_pixels[y * width + x];
-        }
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) m_pixels[y * width + x] = c; }
         public Color[] GetPixels() => (Color[])m_pixels.Clone();
         public void SetPixels(Color[] colors)
@@ -47,7 +39,6 @@ namespace UnityEngine
             Array.Copy(colors, m_pixels, colors.Length);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
         public void Compress(bool highQuality) { }
         public void ReadPixels(Rect source, int destX, int destY)
         {
@@ -62,7 +53,6 @@ namespace UnityEngine
             if (data[0] == 0x89 && data[1] == 'P' && data[2] == 'N' && data[3] == 'G')
             {
                 Resize(BigEndian(data, 16), BigEndian(data, 20));
-                format = TextureFormat.ARGB32;
                 return true;
             }
             if (data[0] == 0xFF && data[1] == 0xD8)
@@ -73,7 +63,6 @@ namespace UnityEngine
                     if (marker >= 0xC0 && marker <= 0xCF && marker != 0xC4 && marker != 0xC8 && marker != 0xCC)
                     {
                         Resize((data[i + 7] << 8) | data[i + 8], (data[i + 5] << 8) | data[i + 6]);
-                        format = TextureFormat.RGB24;
                         return true;
                     }
                     i += 2 + ((data[i + 2] << 8) | data[i + 3]);
@@ -85,23 +74,17 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; this.depth = depth; this.format = format; }
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { this.width = width; this.height = height; }
         public static RenderTexture active { get; set; }
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; }
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100)
-            => new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
+            => new Sprite { rect = rect, pixelsPerUnit = pixelsPerUnit, name = texture?.name ?? "" };
     }
 }

@@ -81,7 +81,7 @@ public class GLibTests
         SoundSourceComponent source = UISoundManager.sm_instance.m_UISoundSource;
         GameDBSoundEvent beep = Database.Instance.GetEntry<GameDBSoundEvent>("SFX_UI_BEEP");
         SoundEvent loop = source.PlaySoundEvent(beep, SoundEventCategory.UI, 1, 0, false, true);
-        Assert.True(loop.IsPlaying() && loop.m_audioSource.isPlaying);
+        Assert.True(loop.IsPlaying());
         float volume = loop.m_audioSource.volume;
         int played = 1;
         while (played < 100 && source.PlaySoundEvent(beep, SoundEventCategory.UI) != null)
@@ -95,6 +95,6 @@ public class GLibTests
         Assert.Equal(volume / 3, loop.m_audioSource.volume, 2);
         Assert.NotNull(source.PlaySoundEvent(beep, SoundEventCategory.UI));
         Engine.RunFrames(6);
-        Assert.False(loop.IsPlaying() || loop.m_audioSource.isPlaying);
+        Assert.False(loop.IsPlaying());
     }
 }

@@ -150,16 +150,24 @@ public class MainSceneTests
     public void TheMenuSavesLoadsMakesANewMapAndExitsToTheTitleScreen()
     {
         StartSandbox();
+        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
+        HireDayDoctor(8, 8);
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
         Run("key Space", "click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/SaveButton");
         Program.Find("Canvas/SaveMapPanel(Clone)/LimitedTextField").GetComponent<InputField>().text = "first";
         Run("click Canvas/SaveMapPanel(Clone)/ButtonOk");
         Assert.True(File.Exists(Path.Combine(Maps, "first.zip")));
         double saved = DayTime.Instance.GetDayTimeHours();
+        int characters = Hospital.Instance.m_characters.Count, floors = Hospital.Instance.m_floors.Count;
         Run("key Space", "frames 300");
         Assert.NotEqual(saved, DayTime.Instance.GetDayTimeHours());
         Run("click Canvas/MainPanel/Menu/LoadButton", "click Canvas/SaveMapPanel(Clone)/Files/List/FileLabelPrefab(Clone)",
             "click Canvas/SaveMapPanel(Clone)/ButtonOk", "frames 3");
         Assert.Equal(saved, DayTime.Instance.GetDayTimeHours());
+        Assert.Equal(0, DayTime.Instance.GetDay());
+        Assert.Equal(balance, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        Assert.Equal(floors, Hospital.Instance.m_floors.Count);
+        Assert.Equal(characters, Hospital.Instance.m_characters.Count);
         Assert.Equal(6, Hospital.Instance.m_departments.Count);
         Run("click Canvas/MainPanel/Menu/NewMapButton");
         Program.Find("Canvas/NewMapPanel(Clone)/DropdownWidth").GetComponent<Dropdown>().value = 2;

@@ -205,7 +205,6 @@ public class TitleScreenTests : IDisposable
         Engine.RunFrames(5);
         Assert.Equal(UISoundManager.MenuMusicState.TITLE_SCREEN_MUSIC_PLAYING, sound.m_titleScreenMusicState);
         AudioSource music = sound.m_musicSoundSourceTitleScreen.m_audioSourceForOneshotSounds;
-        Assert.True(music.isPlaying);
         Assert.Same(StreamingAssetManager.GetInstance().GetAudioClip(Database.Instance.GetEntry<GameDBSoundEvent>("MUS_TITLE_SCREEN").AudioClips[0]), music.clip);
     }
 

@@ -20,11 +20,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton { Left, Right, Middle }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 position { get; set; }
         public InputButton button { get; set; }
-        public int pointerId { get; set; } = -1;
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerPress { get; set; }
     }
 
     // UI components live on RectTransforms; adding one turns the object's Transform into one.
@@ -38,8 +34,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get; } = new EventSystem();
         static GameObject s_over;
         static List<GameObject> s_hovered = new List<GameObject>();
-
-        public bool IsPointerOverGameObject() => s_over != null && s_over.activeInHierarchy;
 
         static List<T> Handlers<T>(GameObject go) where T : class
         {
@@ -64,7 +58,7 @@ namespace UnityEngine.EventSystems
             for (var t = target == null ? null : target.transform; t != null; t = t.parent) chain.Add(t.gameObject);
             var old = s_hovered;
             s_hovered = chain; s_over = target;
-            var d = new PointerEventData(current) { position = Input.mousePosition, pointerEnter = target };
+            var d = new PointerEventData(current);
             foreach (var go in old) if (!chain.Contains(go)) Execute<IPointerExitHandler>(go, h => h.OnPointerExit(d));
             foreach (var go in chain) if (!old.Contains(go)) Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(d));
         }
@@ -85,12 +79,11 @@ namespace UnityEngine.EventSystems
         {
             if (target == null || !target.activeInHierarchy) return false;
             SimulatePointerEnter(target);
-            var d = new PointerEventData(current) { position = Input.mousePosition, pointerEnter = target };
+            var d = new PointerEventData(current);
             var press = HandlerObject<IPointerDownHandler>(target);
             if (press != null) Execute<IPointerDownHandler>(press, h => h.OnPointerDown(d));
             else press = HandlerObject<IPointerClickHandler>(target);
             if (press == null) return false;
-            d.pointerPress = press;
             Execute<IPointerUpHandler>(press, h => h.OnPointerUp(d));
             if (press == HandlerObject<IPointerClickHandler>(target)) Execute<IPointerClickHandler>(press, h => h.OnPointerClick(d));
             return true;

@@ -16,7 +16,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => m_calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_calls.RemoveAll(c => c == call);
         public void Invoke() { foreach (var c in m_calls.ToArray()) c(); }
     }
 }
