@@ -151,7 +151,7 @@ public class MainSceneTests
     {
         StartSandbox();
         MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
-        HireDayDoctor(8, 8);
+        uint doctorID = HireDayDoctor(8, 8).GetEntityID();
         int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
         Run("key Space", "click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/SaveButton");
         Program.Find("Canvas/SaveMapPanel(Clone)/LimitedTextField").GetComponent<InputField>().text = "first";
@@ -169,6 +169,11 @@ public class MainSceneTests
         Assert.Equal(floors, Hospital.Instance.m_floors.Count);
         Assert.Equal(characters, Hospital.Instance.m_characters.Count);
         Assert.Equal(6, Hospital.Instance.m_departments.Count);
+        // The loaded doctor keeps its ID; one hired after the load gets another.
+        Entity loaded = EntityManager.GetInstance().GetEntity(doctorID);
+        Assert.Contains(loaded, Hospital.Instance.m_characters);
+        Assert.NotEqual(doctorID, HireDayDoctor(10, 8).GetEntityID());
+        Assert.Same(loaded, EntityManager.GetInstance().GetEntity(doctorID));
         Run("click Canvas/MainPanel/Menu/NewMapButton");
         Program.Find("Canvas/NewMapPanel(Clone)/DropdownWidth").GetComponent<Dropdown>().value = 2;
         Run("click Canvas/NewMapPanel(Clone)/ButtonOk");

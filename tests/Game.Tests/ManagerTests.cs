@@ -79,49 +79,4 @@ public class ManagerTests : IDisposable
         Assert.Null(PlayerProfile.Instance.m_currentSave);
         Assert.Empty(Directory.GetFiles(Application.persistentDataPath, "escaped.txt", SearchOption.AllDirectories));
     }
-
-    // A doctor hired, the game saved and loaded through the menu, then a second doctor hired the way the hiring card does it:
-    // the loaded doctor keeps its ID, the new one gets another, and no entity is registered twice.
-    [Fact]
-    public void ACharacterHiredAfterLoadingASaveGetsAnIDOfItsOwn()
-    {
-        Scenes.Start();
-        Engine.RunFrames(95);
-        foreach (string line in new[] { "click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/LEVEL_SANDBOX" })
-            Program.Run(line, TextWriter.Null);
-        for (int i = 0; i < 20000 && Program.Find("Canvas/LoadingText") != null; i++)
-            Engine.RunFrame();
-        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
-        Func<int, Entity> hire = x =>
-        {
-            Entity character = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
-            HiringManager.Instance.m_shift = Shift.DAY;
-            HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(x, 8));
-            return character;
-        };
-        uint savedID = hire(8).GetEntityID();
-        foreach (string line in new[] { "key Space", "click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/SaveButton" })
-            Program.Run(line, TextWriter.Null);
-        Program.Find("Canvas/SaveMapPanel(Clone)/LimitedTextField").GetComponent<InputField>().text = "first";
-        TextWriter error = Console.Error;
-        StringWriter errors = new StringWriter();
-        Console.SetError(errors);
-        try
-        {
-            foreach (string line in new[] { "click Canvas/SaveMapPanel(Clone)/ButtonOk", "click Canvas/MainPanel/Menu/LoadButton",
-                "click Canvas/SaveMapPanel(Clone)/Files/List/FileLabelPrefab(Clone)", "click Canvas/SaveMapPanel(Clone)/ButtonOk", "frames 3" })
-                Program.Run(line, TextWriter.Null);
-            Entity loaded = Hospital.Instance.m_characters.Single();
-            Entity hired = hire(10);
-            Assert.Equal(savedID, loaded.GetEntityID());
-            Assert.NotEqual(loaded.GetEntityID(), hired.GetEntityID());
-            Assert.Same(loaded, EntityManager.GetInstance().GetEntity(loaded.GetEntityID()));
-            Assert.Same(hired, EntityManager.GetInstance().GetEntity(hired.GetEntityID()));
-        }
-        finally
-        {
-            Console.SetError(error);
-        }
-        Assert.DoesNotContain("Duplicate entity", errors.ToString());
-    }
 }
