@@ -9,7 +9,7 @@
 //                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
 //   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
-// Field names drop "m_". Like the editor's serializer, public lists and strings start empty rather than null.
+// Field names drop "m_". Like the editor's serializer, public strings and lists of serializable elements start empty rather than null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -463,7 +463,7 @@ public static partial class Scenes
             return component;
         }
         component = go.AddComponent(type);
-        foreach (FieldInfo field in type.GetFields().Where(f => !f.IsInitOnly && f.GetValue(component) == null))
+        foreach (FieldInfo field in type.GetFields().Where(f => !f.IsInitOnly && f.GetValue(component) == null && Serialized(f.FieldType)))
         {
             if (field.FieldType == typeof(string))
             {
@@ -492,6 +492,14 @@ public static partial class Scenes
             }
         }
         return component;
+    }
+
+    // Whether the editor's serializer keeps a field of this type: not a generic element type, nor a class without [Serializable].
+    static bool Serialized(Type type)
+    {
+        Type element = type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : type;
+        return !element.IsGenericType && (element.IsPrimitive || element.IsEnum || element == typeof(string) ||
+            typeof(UnityEngine.Object).IsAssignableFrom(element) || element.IsSerializable);
     }
 
     // The assets the code loads through Resources.Load, made once: UI prefabs, materials and the audio mixer.
@@ -532,6 +540,6 @@ public static partial class Scenes
         "SegmentPanelHeading!:Image|Text:Text SegmentPanelWithSeparator!:SegmentController|Separator:Image SegmentPanelNoSeparator!:SegmentController " +
         "ObjectButtonNoText!:Image+Button|Icon:Image TableRowSeparator!:Image TableItemText!:Text TableItemIcon!:Image " +
         "TableItemIconText!|Icon:Image|Text:Text TableItemIconTextMedium!|Icon:Image|Text:Text TableItemButtonText!:IconButtonController|Text:Text " +
-        "TableItemButtonPortrait!:Image+Button|Portrait:RawImage TableItemStars!:GaugeIconsController TableItemLevelDoctor!:GaugeIconsController " +
+        "TableItemButtonPortrait!:Image+Button|Portrait:RawImage|Text:Text TableItemStars!:GaugeIconsController TableItemLevelDoctor!:GaugeIconsController " +
         "TableItemEmpty! IconSimpleSmall!:IconController TextSmallWhite!:Text";
 }

@@ -586,8 +586,8 @@ public class CharacterRenderer
     {
         switch (floorRenderData.m_floorRenderMode)
         {
-            case FloorRenderMode.NORMAL:
-                // In NORMAL mode only characters standing on outdoor tiles pass this check.
+            case FloorRenderMode.BELOW:
+                // In BELOW mode only characters standing on outdoor tiles pass this check.
                 // Above-hidden floors hide everyone, and other modes show everyone.
                 return floor.IsOutdoors(character.GetComponent<WalkComponent>().GetCurrentTile());
             case FloorRenderMode.ABOVE_HIDDEN:
