@@ -69,7 +69,7 @@ public static partial class Scenes
             "tutorialTextBoxPortrait@TutorialTextBox:RawImage tutorialTextBoxName@TutorialTextBox:Text ingameTutorialTextBox=IngameTutorialTextBox-:Text " +
             "ingameTutorialTextBoxNextButton@IngameTutorialTextBox:Button+Text ingameTutorialTextBoxPreviousButton@IngameTutorialTextBox:Button " +
             "ingameTutorialTextBoxIcon@IngameTutorialTextBox:IconController ingameTutorialTextBoxCloseButton@IngameTutorialTextBox:IconButtonController " +
-            "eventsPanel eventPanelPrefab!:Image|Button:IconButtonController|Text:Text objectivesPanel objectivePanelPrefab!:Image+Button|Icon:IconController|Text:Text " +
+            "eventsPanel eventPanelPrefab!:Image|Button:Image+Button+IconButtonController|Text:Text objectivesPanel objectivePanelPrefab!:Image+Button|Icon:IconController|Text:Text " +
             "buttonTutorial=TutorialButton ingameTutorialListPanel-:TutorialInGameListController *:Image",
         ["TutorialInGameListController"] = "tutorialButtonPrefab!:Image+Button|Icon:IconController|Text:Text buttonTutorial=TutorialButton",
         ["MainPanelController"] = "timeText:Text menu=Menu- menuButton=MenuButton:IconButtonController floorUpButton:IconButtonController floorDownButton:IconButtonController " +

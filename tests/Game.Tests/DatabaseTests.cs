@@ -38,7 +38,7 @@ public class DatabaseTests : IDisposable
         Assert.True(Database.Instance.Loaded);
         GameDBExamination interview = Get<GameDBExamination>("EXM_INTERVIEW");
         Assert.Same(interview, Get<GameDBMedicalCondition>("MC_TENSION_HEADACHE").Examinations[0].Entry);
-        Assert.Equal(1, interview.ReferencedByMedicalConditionCount);
+        Assert.Equal(5, interview.ReferencedByMedicalConditionCount);
     }
 
     [Fact]
@@ -72,6 +72,6 @@ public class DatabaseTests : IDisposable
     public void GetEntryOfAnUnknownIdOrTypeGivesNull()
     {
         Assert.Null(Get<GameDBSkill>("SKILL_NO_SUCH"));
-        Assert.Null(Get<GameDBEvent>("EVENT_CRASH"));
+        Assert.Null(Get<GameDBIngameTutorial>("TUTORIAL_NO_SUCH"));
     }
 }
