@@ -44,8 +44,8 @@ public static partial class Scenes
             "buttonLogisticsSelectDepartment@LogisticsPanel:Image buttonLogisticsSelectDepartmentRight@LogisticsPanel:Image textLogisticsDepartment@LogisticsPanel:Text " +
             "panelsBlockingInput=MainPanel,GameModePanel,BuildingPanel,LogisticsPanel,CharacterPanel,DepartmentPanel,HiringPanel,HospitalManagementPanel,PatientsTable,EmployeesTable,NotificationPanel",
         ["InGameMenuController"] = "panel=Menu overlayCanvas=Canvas menuButton=MenuButton departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField " +
-            "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|Files:ScrollRect|Files/List:FileList " +
+            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField|NameLimitedTextField/Text:Text " +
+            "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|LimitedTextField/Text:Text|Files:ScrollRect|Files/List:FileList " +
             "filePanel@Menu newMapButton@Menu:Button+Text saveButton@Menu:Button+Text loadButton@Menu:Button+Text saveScenarioButton@Menu:Button " +
             "loadScenarioButton@Menu:Button+Text achievementsButton@Menu:Button+Text exitToMenuButton@Menu:Button+Text exitToDesktopButton@Menu:Button+Text " +
             "keyboardLayoutButton@Menu:Button+Text buttonBack@Menu:Button+Text buttonAllNotificationsLog@Menu:Button buttonRestoreNotificationsToDefaults@Menu:Button " +
@@ -463,6 +463,11 @@ public static partial class Scenes
             return component;
         }
         component = go.AddComponent(type);
+        // An input field's text component is its child Text, as in the editor's input field.
+        if (component is Text shown && go.name == "Text" && go.transform.parent != null && go.transform.parent.GetComponent<InputField>() is InputField input)
+        {
+            input.textComponent = shown;
+        }
         foreach (FieldInfo field in type.GetFields().Where(f => !f.IsInitOnly && f.GetValue(component) == null && Serialized(f.FieldType)))
         {
             if (field.FieldType == typeof(string))

@@ -47,17 +47,35 @@ public static class Program
                 Engine.RunFrame();
                 return true;
             case "key":
-                KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
+                if (!Enum.TryParse(words[1], true, out KeyCode key) || !Enum.IsDefined(key))
+                {
+                    output.WriteLine("unknown key: " + words[1]);
+                    return true;
+                }
                 Input.SimulateKeyDown(key);
                 Engine.RunFrame();
                 Input.SimulateKeyUp(key);
                 Engine.RunFrame();
                 return true;
             case "mouse":
+                // The pointer moves onto the map: it leaves the UI object it was over.
+                EventSystem.SimulatePointerExit();
                 Input.SimulateMousePosition(new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0));
                 if (words.Length > 3)
                 {
-                    Input.SimulateMouseButton(0, words[3] == "down");
+                    Input.SimulateMouseButton(words.Length > 4 ? int.Parse(words[4]) : 0, words[3] == "down");
+                }
+                Engine.RunFrame();
+                return true;
+            case "scroll":
+                Input.SimulateScroll(float.Parse(words[1]));
+                Engine.RunFrame();
+                return true;
+            case "set":
+                GameObject control = Find(words[1]);
+                if (control == null || !Set(control, line.Substring(line.IndexOf(words[1]) + words[1].Length).Trim()))
+                {
+                    output.WriteLine("set: no input field, dropdown or slider to set at " + words[1]);
                 }
                 Engine.RunFrame();
                 return true;
@@ -66,6 +84,31 @@ public static class Program
                 return true;
         }
         output.WriteLine("unknown command: " + line);
+        return false;
+    }
+
+    // What typing, picking or dragging does on a control: an input field that takes typing gets the text, a dropdown the
+    // option index, and a slider (a button that takes the pointer's place across it, as the options' rows do) a click
+    // at that fraction (0 to 1) of its width.
+    static bool Set(GameObject control, string value)
+    {
+        InputField field = control.GetComponent<InputField>();
+        Dropdown dropdown = control.GetComponent<Dropdown>();
+        if (field != null && field.isActiveAndEnabled && field.interactable && !field.readOnly)
+        {
+            field.text = value;
+            return true;
+        }
+        if (dropdown != null && int.TryParse(value, out int index))
+        {
+            dropdown.value = index;
+            return true;
+        }
+        if (field == null && dropdown == null && control.GetComponent<Button>() != null && float.TryParse(value, out float fraction))
+        {
+            RectTransform rect = control.GetComponent<RectTransform>();
+            return EventSystem.SimulateClick(control, rect.TransformPoint(new Vector3((fraction - 0.5f) * rect.sizeDelta.x, 0, 0)));
+        }
         return false;
     }
 
@@ -91,7 +134,7 @@ public static class Program
         return null;
     }
 
-    // Prints the active scene, then each active object's path with its visible text.
+    // Prints the active scene, then each active object's path with its visible text and the sounds it plays.
     public static void Screen(TextWriter output)
     {
         output.WriteLine("scene: " + SceneManager.GetActiveScene().name);
@@ -108,7 +151,12 @@ public static class Program
             return;
         }
         Text text = transform.GetComponent<Text>();
-        output.WriteLine(text != null && text.enabled && !string.IsNullOrEmpty(text.text) ? path + ": " + text.text.Replace("\n", " ") : path);
+        string line = text != null && text.enabled && !string.IsNullOrEmpty(text.text) ? path + ": " + text.text.Replace("\n", " ") : path;
+        foreach (AudioSource source in transform.gameObject.GetComponents<AudioSource>().Where(s => s.enabled && s.isPlaying))
+        {
+            line += " [sound: " + source.PlayingClip.name + "]";
+        }
+        output.WriteLine(line);
         for (int i = 0; i < transform.childCount; i++)
         {
             Transform child = transform.GetChild(i);

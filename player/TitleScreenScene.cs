@@ -85,6 +85,7 @@ public static partial class Scenes
 
         GameObject load = menu.m_loadScreen = Object("LoadScreen", canvas);
         GameObject fileName = Object("LimitedTextField", load, typeof(InputField));
+        fileName.GetComponent<InputField>().textComponent = Object("Text", fileName, typeof(Text)).GetComponent<Text>();
         Button("ButtonCancel", load, true);
         Button("ButtonOk", load, true);
         Object("Text", Object("HeadingPanel", load), typeof(Text));

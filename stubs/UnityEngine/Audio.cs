@@ -44,11 +44,26 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
 
-        public void Play() { }
-        public void Stop() { }
-        public void Pause() { }
-        public void UnPause() { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        // What plays is kept against the real time: the clip until its length has passed (or until Stop when it loops),
+        // and the last one-shot until its own length has passed; a pause holds both.
+        AudioClip m_playing, m_oneShot;
+        float m_end, m_oneShotEnd, m_pausedAt = -1;
+
+        public bool isPlaying => PlayingClip != null;
+        // The clip heard now (a one-shot over the source's own clip), for the start's screen.
+        public AudioClip PlayingClip => m_pausedAt >= 0 ? null
+            : m_oneShot != null && Time.unscaledTime < m_oneShotEnd ? m_oneShot
+            : m_playing != null && (loop || Time.unscaledTime < m_end) ? m_playing : null;
+
+        public void Play() { m_playing = clip; m_end = Time.unscaledTime + (clip?.length ?? 0); m_pausedAt = -1; }
+        public void Stop() { m_playing = m_oneShot = null; m_pausedAt = -1; }
+        public void Pause() { if (m_pausedAt < 0) m_pausedAt = Time.unscaledTime; }
+        public void UnPause()
+        {
+            if (m_pausedAt < 0) return;
+            m_end += Time.unscaledTime - m_pausedAt; m_oneShotEnd += Time.unscaledTime - m_pausedAt; m_pausedAt = -1;
+        }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { m_oneShot = clip; m_oneShotEnd = Time.unscaledTime + (clip?.length ?? 0); }
     }
 
     public class AudioLowPassFilter : Behaviour

@@ -86,10 +86,11 @@ namespace UnityEngine
             return default;
         }
 
-        // The object asked is always searched; its children only while active, unless includeInactive.
+        // The object asked is always searched; its children only while they are themselves active, unless includeInactive
+        // (as in the engine, an inactive parent above the object asked hides none of them).
         void Collect<T>(List<T> into, bool includeInactive, bool self, bool children, bool firstOnly = false, bool root = true)
         {
-            if (!includeInactive && !ActiveChain && !root) return;
+            if (!includeInactive && !m_activeSelf && !root) return;
             if (self) foreach (var c in m_components) if (c is T t && !c.m_destroyed) { into.Add(t); if (firstOnly) return; }
             if (children) foreach (var ch in m_transform.m_children)
                 {

@@ -128,6 +128,11 @@ namespace UnityEngine
 
     public class TextMesh : Component
     {
+        // As in the engine, a text mesh comes with a MeshRenderer that holds its font's material.
+        internal override void OnAttached()
+        {
+            if (GetComponent<MeshRenderer>() == null) gameObject.AddComponent<MeshRenderer>().material = new Material(Shader.Find("GUI/Text Shader"));
+        }
         public string text { get; set; } = "";
         public TextAlignment alignment { get; set; }
         public TextAnchor anchor { get; set; }

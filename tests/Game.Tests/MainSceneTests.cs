@@ -11,7 +11,7 @@ using Xunit;
 public class MainSceneTests
 {
     // Starts the program, plays the sandbox level from the title screen and runs until the game's loading text is gone.
-    static void StartSandbox()
+    internal static void StartSandbox()
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "MainSceneTests", Path.GetRandomFileName());
         Scenes.Start();
@@ -20,7 +20,7 @@ public class MainSceneTests
         RunUntil(() => Program.Find("Canvas/LoadingText") == null);
     }
 
-    static void Run(params string[] lines)
+    internal static void Run(params string[] lines)
     {
         var output = new StringWriter();
         foreach (string line in lines)
@@ -30,7 +30,7 @@ public class MainSceneTests
         Assert.Equal("", output.ToString());
     }
 
-    static void RunUntil(Func<bool> done, int frames = 20000)
+    internal static void RunUntil(Func<bool> done, int frames = 20000)
     {
         for (int i = 0; i < frames && !done(); i++)
         {
@@ -39,7 +39,7 @@ public class MainSceneTests
         Assert.True(done());
     }
 
-    static string Maps => Path.Combine(Application.persistentDataPath, "maps");
+    internal static string Maps => Path.Combine(Application.persistentDataPath, "maps");
 
     [Fact]
     public void SandboxLoadsTheEmptyScenarioThenPaysWagesAutosavesAndRunsIntoTheNextDay()
@@ -68,7 +68,7 @@ public class MainSceneTests
     }
 
     // What the hiring card does: hire a day doctor of the first department's offer and drop them at a tile.
-    static Entity HireDayDoctor(int x, int y)
+    internal static Entity HireDayDoctor(int x, int y)
     {
         Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
         HiringManager.Instance.m_shift = Shift.DAY;
@@ -77,7 +77,7 @@ public class MainSceneTests
     }
 
     // What the room tool (a dragged selection) and the object tool (a clicked tile) run on release.
-    static void Build(string id, int x, int y, int endX = 0, int endY = 0)
+    internal static void Build(string id, int x, int y, int endX = 0, int endY = 0)
     {
         MapEditorController.sm_instance.m_currentObjectDatabaseID = id;
         MapEditorUIController.Instance.m_selectionStart = MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
@@ -153,10 +153,9 @@ public class MainSceneTests
         MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
         uint doctorID = HireDayDoctor(8, 8).GetEntityID();
         int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
-        Run("key Space", "click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/SaveButton");
-        Program.Find("Canvas/SaveMapPanel(Clone)/LimitedTextField").GetComponent<InputField>().text = "first";
-        Run("click Canvas/SaveMapPanel(Clone)/ButtonOk");
-        Assert.True(File.Exists(Path.Combine(Maps, "first.zip")));
+        Run("key Space", "click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/SaveButton",
+            "set Canvas/SaveMapPanel(Clone)/LimitedTextField first save", "click Canvas/SaveMapPanel(Clone)/ButtonOk");
+        Assert.True(File.Exists(Path.Combine(Maps, "first save.zip")));
         double saved = DayTime.Instance.GetDayTimeHours();
         int characters = Hospital.Instance.m_characters.Count, floors = Hospital.Instance.m_floors.Count;
         Run("key Space", "frames 300");
@@ -174,13 +173,14 @@ public class MainSceneTests
         Assert.Contains(loaded, Hospital.Instance.m_characters);
         Assert.NotEqual(doctorID, HireDayDoctor(10, 8).GetEntityID());
         Assert.Same(loaded, EntityManager.GetInstance().GetEntity(doctorID));
-        Run("click Canvas/MainPanel/Menu/NewMapButton");
-        Program.Find("Canvas/NewMapPanel(Clone)/DropdownWidth").GetComponent<Dropdown>().value = 2;
-        Run("click Canvas/NewMapPanel(Clone)/ButtonOk");
+        Run("click Canvas/MainPanel/Menu/NewMapButton", "set Canvas/NewMapPanel(Clone)/DropdownWidth 2", "click Canvas/NewMapPanel(Clone)/ButtonOk");
         Assert.Equal(new Vector2i(64, 32), Hospital.Instance.GetGroundFloor().Size);
         Run("click Canvas/MainPanel/Menu/ExitToMenuButton", "frames 2");
         Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
-        Run("click Canvas/Menu/ButtonLoad", "click Canvas/LoadScreen/Scroll/Files/FileRow(Clone)", "click Canvas/LoadScreen/ButtonOk");
+        // A double-click on the saved game's row loads it (the scene is built once the click's frame is done).
+        Run("click Canvas/Menu/ButtonLoad", "click Canvas/LoadScreen/Scroll/Files/FileRow(Clone)");
+        Assert.Equal("first save.zip", Program.Find("Canvas/LoadScreen/LimitedTextField/Text").GetComponent<Text>().text);
+        Run("click Canvas/LoadScreen/Scroll/Files/FileRow(Clone)");
         RunUntil(() => Program.Find("Canvas/LoadingText") == null);
         Assert.Equal(saved, DayTime.Instance.GetDayTimeHours());
         Assert.Equal(new Vector2i(32, 32), Hospital.Instance.GetGroundFloor().Size);

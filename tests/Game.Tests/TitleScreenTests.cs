@@ -110,12 +110,13 @@ public class TitleScreenTests : IDisposable
         bool autosave = SettingsManager.Instance.m_gameSettings.m_autosaveEnabled.m_value;
         Click("Canvas/Menu/ButtonOptions");
         Assert.Equal("Music volume", Shown("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Name"));
-        Click("Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Button");
+        // The slider takes the value at the pointer's place across it, in steps of 0.05.
+        MainSceneTests.Run("set Canvas/OptionsScreen/Options/SliderRow(Clone)#4/Button 0.3");
         Assert.Equal("Autosave", Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Name"));
         Click("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Button");
         Assert.Equal(autosave ? "[  ]" : "[X]", Shown("Canvas/OptionsScreen/Options/BoolFlagRow(Clone)#5/Button/Text"));
         string prefs = File.ReadAllText(Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"));
-        Assert.Contains("OPTIONS_VOLUME_MUSIC\tf0.5", prefs);
+        Assert.Contains("OPTIONS_VOLUME_MUSIC\tf0.3", prefs);
         Assert.Contains("AUTOSAVE_ENABLED\ti" + (autosave ? 0 : 1), prefs);
     }
 
@@ -133,6 +134,8 @@ public class TitleScreenTests : IDisposable
         Click("Canvas/SandboxScreen/LEVEL_SANDBOX");
         Assert.Equal("main_scene_default", Scene);
         Assert.Same(configuration, PlayerProfile.Instance.m_sandboxHospitalConfiguration);
+        // The configuration lives as long as the process: the later tests start with it as a new start of the program has it.
+        (configuration.m_deathEnabled, configuration.m_freeBuilding) = (death, freeBuilding);
     }
 
     [Fact]

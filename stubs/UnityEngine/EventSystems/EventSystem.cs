@@ -42,7 +42,17 @@ namespace UnityEngine.EventSystems
                 foreach (var c in go.GetComponents<Component>()) if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled)) l.Add(h);
             return l;
         }
-        static bool Execute<T>(GameObject go, Action<T> send) where T : class { var l = Handlers<T>(go); foreach (var h in l) send(h); return l.Count > 0; }
+        // As in the engine, an exception in a handler is logged and the event goes on to the next one.
+        static bool Execute<T>(GameObject go, Action<T> send) where T : class
+        {
+            var l = Handlers<T>(go);
+            foreach (var h in l)
+            {
+                try { send(h); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
+            return l.Count > 0;
+        }
         // The nearest object from go upwards that has a handler of T.
         static GameObject HandlerObject<T>(GameObject go) where T : class
         {
@@ -63,11 +73,11 @@ namespace UnityEngine.EventSystems
             foreach (var go in chain) if (!old.Contains(go)) Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(d));
         }
 
-        // Puts the pointer over target (moving Input.mousePosition there) and sends enter/exit only.
-        public static void SimulatePointerEnter(GameObject target)
+        // Puts the pointer over target (moving Input.mousePosition to its centre, or to a given point) and sends enter/exit only.
+        public static void SimulatePointerEnter(GameObject target, Vector3? position = null)
         {
             if (target == null || !target.activeInHierarchy) return;
-            Input.SimulateMousePosition(target.transform.position);
+            Input.SimulateMousePosition(position ?? target.transform.position);
             MoveTo(target);
         }
 
@@ -75,18 +85,25 @@ namespace UnityEngine.EventSystems
 
         // A left click on target: enter, down (bubbled to the nearest handler), up to the pressed object, then click
         // if the pressed object is also target's nearest click handler. The pointer stays over target afterwards.
-        public static bool SimulateClick(GameObject target)
+        // As in the engine, the click is handled within a frame, so a scene it loads is built once that frame's work is done.
+        public static bool SimulateClick(GameObject target, Vector3? position = null)
         {
             if (target == null || !target.activeInHierarchy) return false;
-            SimulatePointerEnter(target);
-            var d = new PointerEventData(current);
-            var press = HandlerObject<IPointerDownHandler>(target);
-            if (press != null) Execute<IPointerDownHandler>(press, h => h.OnPointerDown(d));
-            else press = HandlerObject<IPointerClickHandler>(target);
-            if (press == null) return false;
-            Execute<IPointerUpHandler>(press, h => h.OnPointerUp(d));
-            if (press == HandlerObject<IPointerClickHandler>(target)) Execute<IPointerClickHandler>(press, h => h.OnPointerClick(d));
-            return true;
+            bool inFrame = Engine.s_inFrame;
+            Engine.s_inFrame = true;
+            try
+            {
+                SimulatePointerEnter(target, position);
+                var d = new PointerEventData(current);
+                var press = HandlerObject<IPointerDownHandler>(target);
+                if (press != null) Execute<IPointerDownHandler>(press, h => h.OnPointerDown(d));
+                else press = HandlerObject<IPointerClickHandler>(target);
+                if (press == null) return false;
+                Execute<IPointerUpHandler>(press, h => h.OnPointerUp(d));
+                if (press == HandlerObject<IPointerClickHandler>(target)) Execute<IPointerClickHandler>(press, h => h.OnPointerClick(d));
+                return true;
+            }
+            finally { Engine.s_inFrame = inFrame; }
         }
     }
 }

@@ -35,7 +35,9 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         string m_text = "";
-        public string text { get => m_text; set => m_text = value ?? ""; }
+        // As in the engine, the field shows its text in its text component (an editor-set child Text).
+        public string text { get => m_text; set { m_text = value ?? ""; if (textComponent != null) textComponent.text = m_text; } }
+        public Text textComponent { get; set; }
         public bool readOnly { get; set; }
     }
 
