@@ -7,7 +7,8 @@
 //   field@Key        ... placed under the scene object Key
 //   field=Key        the scene object Key, shared by several fields; the mention that gives it components, children
 //                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
-//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
+//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name, or a part of
+//                    its panel that no field points at (a graph, a heading)
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
 // Field names drop "m_". Like the editor's serializer, public strings and lists of serializable elements start empty rather than null.
 using System;
@@ -31,7 +32,7 @@ public static partial class Scenes
             "tilePanel@BuildingPanel tileColorsPanel@BuildingPanel wallPanel@BuildingPanel wallColorsPanel@BuildingPanel doorPanel@BuildingPanel " +
             "doorColorsPanel@BuildingPanel objectPanel@BuildingPanel objectColorsPanel@BuildingPanel objectBottomPanel@BuildingPanel prefabPanel@BuildingPanel " +
             "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
-            "doorButtonPrefab!:Image+Button|Icon:Image|Text:Text objectButtonPrefab!:Image+Button|Icon:Image|Text:Text prefabButtonPrefab!:Image+Button|Text:Text " +
+            "doorButtonPrefab!:Image+Button|Icon:Image|Text:Text objectButtonPrefab!:Image+Button|Icon:Image|Text:Text prefabButtonPrefab!:Image+Button+PrefabRoomButtonController|Text:Text " +
             "buttonMarkFree@BuildingPanel:IconButtonController buttonMarkStaffOnly@BuildingPanel:IconButtonController buttonMarkClosed@BuildingPanel:IconButtonController " +
             "buttonDeleteDoors@BuildingPanel:IconButtonController buttonDeleteObjects@BuildingPanel:IconButtonController " +
             "buttonDeleteObjectsPrefabPanel@BuildingPanel:IconButtonController buttonDeleteRooms@BuildingPanel:IconButtonController " +
@@ -49,7 +50,10 @@ public static partial class Scenes
             "filePanel@Menu newMapButton@Menu:Button+Text saveButton@Menu:Button+Text loadButton@Menu:Button+Text saveScenarioButton@Menu:Button " +
             "loadScenarioButton@Menu:Button+Text achievementsButton@Menu:Button+Text exitToMenuButton@Menu:Button+Text exitToDesktopButton@Menu:Button+Text " +
             "keyboardLayoutButton@Menu:Button+Text buttonBack@Menu:Button+Text buttonAllNotificationsLog@Menu:Button buttonRestoreNotificationsToDefaults@Menu:Button " +
-            "achievementsPanel- keyboardLayoutPanel-",
+            "achievementsPanel=AchievementsPanel-|Scroll:ScrollRect|Scroll/List:AchievementsController keyboardLayoutPanel-:ClosablePanelController",
+        ["AchievementsController"] = "achievementPanelPrefab!:AchievementPanelController parentPanel=AchievementsPanel buttonBack@AchievementsPanel:Button",
+        ["AchievementPanelController"] = "icon:IconController heading:Text description:Text cover",
+        ["ClosablePanelController"] = "closeButton:IconButtonController",
         ["FileList"] = "fileLabelPrefab!:Image+Button|Name:Text|Date:Text inputFileName=FileName",
         ["DebugControllerEngine"] = "buttonDebugTools=ButtonDebugTools debugPanel=DebugPanel- inspectorPanel=DebugInspector proceduresPanel- " +
             "textFPS:Text buttonTransparentWalls0:IconButtonController buttonTransparentWalls1:IconButtonController buttonTransparentWalls2:IconButtonController " +
@@ -147,7 +151,7 @@ public static partial class Scenes
             "prefabLogisticsTextPanel!:LogisticsWorkspacePanelController+Text",
         ["LogisticsWorkspacePanelController"] = "+HoverTooltipDelay portrait:RawImage icon:IconController name:Text button:Button panelButtons " +
             "buttonAssign:Image+Button+IconButtonController",
-        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel- " +
+        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel-:CreateDepartmentPanelController " +
             "departmentManagementButton:Image+Button+HoverTooltipDelay",
         ["IconController"] = "+Image",
         ["IconButtonController"] = "+Image +Button",
@@ -168,7 +172,7 @@ public static partial class Scenes
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
-            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel- " +
+            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel-:ConfirmCloseDepartmentController techTreePanel-:DependencyTreePanelController dressCodePanel-:DressCodePanelController " +
             "openHiringPanelButton:IconButtonController techTreeButton:IconButtonController dressCodeButton:IconButtonController " +
             "closeDepartmentButton:IconButtonController statisticsPanel:StatisticsPanelController patientsGaugeWaiting:GaugeController " +
             "patientsGaugeNormal:GaugeController patientsGaugeHigh:GaugeController patientsGaugeDead:GaugeController buttonCertainty:IconButtonController " +
@@ -178,14 +182,25 @@ public static partial class Scenes
             "validityIconHospitalizationRooms:HoverTooltipDelay+IconController validityIconHospitalizationStaff:HoverTooltipDelay+IconController " +
             "validityIconHospitalizationStaffNight:HoverTooltipDelay+IconController buttonTablePatients:IconButtonController " +
             "buttonTableStaffClinic:IconButtonController buttonTableStaffHospitalization:IconButtonController " +
-            "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController",
+            "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController " +
+            "/DepartmentHeading:DepartmentHeadingController",
+        ["ConfirmCloseDepartmentController"] = "cancelButton:Button confirmButton:Button",
+        ["DependencyTreePanelController"] = "closeButton:IconButtonController",
+        ["RoomItemController"] = "icon:IconController text:Text",
+        ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text",
+        ["DressCodeCategoryPanelController"] = "colorButtons*4:IconButtonController text:Text image:Image",
+        ["DepartmentHeadingController"] = "buttonHire:IconButtonController hiringPanel=HiringPanel buttonBudget:IconButtonController " +
+            "panelHospitalManagement=HospitalManagementPanel panelStatistics:StatisticsPanelController",
         ["HospitalManagementPanelController"] = "panel panelStatistics:StatisticsPanelController textHospitalName:Text textCurrentSheet:Text " +
             "closeButton:IconButtonController tabDepartments:HospitalManagementDepartmentsController tabInsurance:HospitalManagementInsuranceController " +
             "tabStatistics:HospitalManagementStatisticsController tabBudget:HospitalManagementBudgetController tabAmbulances:HospitalManagementAmbulancesController " +
             "tabButtonDepartments:IconButtonController tabButtonInsurance:IconButtonController tabButtonStatistics:IconButtonController " +
             "tabButtonBudget:IconButtonController tabButtonAmbulances:IconButtonController nameHospitalButton:IconButtonController " +
             "nameHospitalPanel-:EditTextPanelController",
-        ["HospitalManagementStatisticsController"] = "textStatistics:Text textStatisticsDay:Text",
+        ["HospitalManagementStatisticsController"] = "textStatistics:Text textStatisticsDay:Text /ProfitGraph:UILineRenderer+ProfitGraphController " +
+            "/PatientGraph:UILineRenderer+PatientGraphController /StaffGraph:StaffGraphController /PatientCircularGraph:PatientCircularGraphController",
+        ["StaffGraphController"] = "graphCircularDoctors:Image graphCircularNurses:Image graphCircularLab:Image graphCircularJanitors:Image textTotalCount:Text",
+        ["PatientCircularGraphController"] = "graphCircularWaiting:Image graphCircularHospitalized:Image textTotalCount:Text",
         ["HospitalManagementDepartmentsController"] = "separator tutorialCoverForDepartments prefabDepartmentPanel!:HospitalManagementDepartmentInfoController " +
             "prefabDepartmentPanelAdd!:HospitalManagementNewDepartmentController",
         ["HospitalManagementDepartmentInfoController"] = "icon:IconButtonController name:Text textProfit:Text textCured:Text textDoctors:Text " +
@@ -238,7 +253,7 @@ public static partial class Scenes
         ["CharacterPanelPatientsPanelController"] = "allPatientsSegmentStatic:SegmentController",
         ["PerkPanelController"] = "hiddenPerkText:Text hiddenPerkIcon:Image",
         ["SegmentController"] = "heading:Text leftArrowButton:Button rightArrowButton:Button",
-        ["SelectDepartmentFloatingController"] = "prefabButton!:Image+Button+HoverTooltipDelay departmentTable",
+        ["SelectDepartmentFloatingController"] = "prefabButton!:Image+Button+HoverTooltipDelay departmentTable=DepartmentTable",
         ["SelectCharacterFloatingController"] = "table=EmployeesTable prefabPortraitButton!:Button+PortraitPanelController|Portrait:RawImage prefabIconButton!:Image+Button",
         ["PortraitPanelController"] = "extraInfoIcon:IconController",
         ["DepartmentPanelController"] = "characterPanelController=CharacterPanel patientsTable=PatientsTable employeesTable=EmployeesTable mainPanel " +
@@ -264,6 +279,12 @@ public static partial class Scenes
             "buttonClinicPatients:IconButtonController buttonBookedMarked:IconButtonController buttonUntreated:IconButtonController buttonAll:IconButtonController",
         ["EmployeesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController characterPanelController=CharacterPanel",
         ["SelectSpecializationFloatingController"] = "prefabButton!:Image+Button",
+        ["DepartmentTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
+        ["CreateDepartmentPanelController"] = "mainPanel closeButton:Button prefabButton!:Image+Button|Text:Text",
+        ["BookmarkedCharacterPanelController"] = "prefabPortraitButton!:Button+RawImage characterPanel=CharacterPanel",
+        ["PrefabRoomButtonController"] = "iconMainPreview:Image iconLock",
+        ["FilterButtonController"] = "+IconButtonController",
+        ["DepartmentSwitcher"] = "+Button",
         ["DiagnosesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
         ["SymptomsTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
         ["SegmentItemPercentageController"] = "+Image icon:Image textValue:Text textPercentage:Text",
@@ -285,12 +306,13 @@ public static partial class Scenes
             "levelGaugeJanitors:GaugeIconsController perkPanel:PerkPanelController buttonHire:Button",
     };
 
-    // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
-    // one step before the level a build starts at.
+    // Editor-set values of the scene's components, by class: the scene's segments are static ones, the UI level is set
+    // one step before the level a build starts at, and the department bar has its add button.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
+        ["SelectDepartmentIconPanelController"] = "createAddDepartmentButton=true",
     };
 
     static Dictionary<string, GameObject> s_shared;
@@ -310,9 +332,11 @@ public static partial class Scenes
         Build(s_shared["GameUI"], null, "SchedulePanel=SchedulePanel:SchedulePanelController CharacterPanel=CharacterPanel:DraggablePanelController+CharacterPanelController " +
             "DepartmentPanel=DepartmentPanel:DraggablePanelController+DepartmentPanelController HiringPanel=HiringPanel-:HiringPanelController " +
             "HospitalManagementPanel=HospitalManagementPanel:HospitalManagementPanelController+HideOnAwakeController " +
-            "PatientsTable=PatientsTable:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable:DraggablePanelController+EmployeesTable");
+            "PatientsTable=PatientsTable:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable:DraggablePanelController+EmployeesTable " +
+            "DepartmentTable=DepartmentTable-:DepartmentTable");
         Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager " +
-            "+LogisticsUIController DebugTools:DebugControllerEngine");
+            "+LogisticsUIController DebugTools:DebugControllerEngine Bookmarks:BookmarkedCharacterPanelController");
+        BuildPartsPerInstance();
         // The new map dialog's size choices.
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {
@@ -320,6 +344,50 @@ public static partial class Scenes
         }
         s_shared = null;
     }
+
+    // The room types and departments of the shipped data, as the editor lists them in the tech tree and the building panel.
+    static readonly string[] s_roomTypes = { "ROOM_TYPE_RECEPTION", "ROOM_TYPE_WAITING", "ROOM_TYPE_DOCTORS_OFFICE", "ROOM_TYPE_WC",
+        "ROOM_TYPE_CLEANING_CLOSET", "ROOM_TYPE_COMMON_ROOM", "ROOM_TYPE_NURSES_STATION", "ROOM_TYPE_ON_CALL_ROOM", "ROOM_TYPE_STAT_LAB",
+        "ROOM_TYPE_ER_OBSERVATION_ROOM", "ROOM_TYPE_INPATIENT_WARD", "ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", "ROOM_TYPE_INTENSIVE_CARE_UNIT",
+        "ROOM_TYPE_TRAUMA_CENTER", "ROOM_TYPE_GENERAL_SURGERY_OFFICE" };
+    static readonly string[] s_departments = { "DPT_EMERGENCY", "DPT_GENERAL_SURGERY_DEPARTMENT", "DPT_INTERNAL_MEDICINE_DEPARTMENT",
+        "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "DPT_ICU", "DPT_RADIOLOGY" };
+
+    // The parts whose editor-set values differ from one instance to the next: the dress code rows (a staff category each),
+    // the tech tree's rooms, the statistics tab's profit axis (with its min and max) and treated-patients line, and the
+    // building panel's first object filter and prefab tabs (whose backgrounds are their group's) and its department switchers.
+    static void BuildPartsPerInstance()
+    {
+        var logistics = s_shared["LogisticsPanel"].GetComponent<DepartmentManagementLogisticsHybridController>();
+        foreach (Solrelix.DressCodeCategories category in Enum.GetValues(typeof(Solrelix.DressCodeCategories)))
+        {
+            Part<DressCodeCategoryPanelController>(logistics.m_dressCodePanel, category + ":DressCodeCategoryPanelController").m_dressCodeCategory = category;
+        }
+        foreach (string room in s_roomTypes)
+        {
+            Part<RoomItemController>(logistics.m_techTreePanel, room + ":RoomItemController").m_roomDatabaseID = room;
+        }
+        GameObject statistics = s_shared["HospitalManagementPanel"].GetComponent<HospitalManagementPanelController>().m_tabStatistics;
+        ProfitGraphController axis = Part<ProfitGraphController>(statistics, "ProfitGraphAxis:UILineRenderer+ProfitGraphController");
+        axis.m_drawAxis = true;
+        Build(axis.gameObject, axis, "textMax:Text textMin:Text");
+        Part<PatientGraphController>(statistics, "PatientGraphTreated:UILineRenderer+PatientGraphController").m_showOnlyTreated = true;
+        var building = s_shared["BuildingPanel"].GetComponent<BuildingPanelController>();
+        foreach (var (panel, type, filter) in new[] { (building.m_panelObjectFilters, BuildingModeItemType.OBJECT, "ui_equipment"),
+            (building.m_panelPrefabs, BuildingModeItemType.PREFAB, "ui_prefab_rooms") })
+        {
+            FilterButtonController tab = Part<FilterButtonController>(panel, "FilterButton:FilterButtonController");
+            tab.m_filterType = type;
+            tab.m_filter = filter;
+            tab.m_background = panel.GetComponent<ButtonGroupPanelController>().m_buttonBackgrounds[0];
+        }
+        foreach (string department in s_departments)
+        {
+            Part<DepartmentSwitcher>(building.m_panelPrefabs, department + ":DepartmentSwitcher").m_departmentID = department;
+        }
+    }
+
+    static T Part<T>(GameObject host, string entry) where T : Component => Build(host, null, entry)[0].GetComponent<T>();
 
     // Builds the entries of a spec under host; with an owner, each entry's objects go into the owner's field of that name.
     // A shared object is made empty where first named; an entry that gives it components, children or a flag defines it there.

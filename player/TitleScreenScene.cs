@@ -57,7 +57,7 @@ public static partial class Scenes
 
         GameObject campaign = menu.m_campaignScreen = Object("CampaignScreen", canvas);
         campaign.AddComponent<TitleScreenCampaignController>().m_backButton = Button("ButtonBack", campaign);
-        LevelButtons(campaign, s_campaignLevels);
+        campaign.AddComponent<CampaignPanelController>().m_levelButtons = LevelButtons(campaign, s_campaignLevels);
 
         GameObject options = menu.m_optionsScreen = Object("OptionsScreen", canvas);
         TitleScreenOptionsController optionsScreen = options.AddComponent<TitleScreenOptionsController>();
@@ -134,8 +134,9 @@ public static partial class Scenes
     }
 
     // One button per level, named by its id: its label, description and finished star are filled from the data.
-    static void LevelButtons(GameObject screen, string[] levels)
+    static GameObject[] LevelButtons(GameObject screen, string[] levels)
     {
+        var buttons = new List<GameObject>();
         foreach (string level in levels)
         {
             GameObject button = Button(level, screen, true);
@@ -144,6 +145,8 @@ public static partial class Scenes
             controller.m_levelDatabaseID = level;
             controller.m_textDescription = Object("Description", button, typeof(Text));
             controller.m_starIcon = Object("Star", button);
+            buttons.Add(button);
         }
+        return buttons.ToArray();
     }
 }

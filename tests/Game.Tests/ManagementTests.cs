@@ -1,0 +1,196 @@
+using System;
+using System.IO;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ManagementTests
+{
+    // Starts the program, plays the sandbox level from the title screen and runs until the game's loading text is gone.
+    static void StartSandbox()
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ManagementTests", Path.GetRandomFileName());
+        Scenes.Start();
+        Engine.RunFrames(95);
+        Run("click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/LEVEL_SANDBOX");
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+    }
+
+    static void Run(params string[] lines)
+    {
+        var output = new StringWriter();
+        foreach (string line in lines)
+        {
+            Program.Run(line, output);
+        }
+        Assert.Equal("", output.ToString());
+    }
+
+    static void RunUntil(Func<bool> done, int frames = 20000)
+    {
+        for (int i = 0; i < frames && !done(); i++)
+        {
+            Engine.RunFrame();
+        }
+        Assert.True(done());
+    }
+
+    static string Text(string path) => Program.Find(path).GetComponent<Text>().text;
+
+    static string Localized(string id) => StringTable.GetInstance().GetLocalizedText(id);
+
+    [Fact]
+    public void ADepartmentIsClosedThroughItsConfirmPanelAndOpenedAgainAndItsDressCodeAndTechTreePanelsShowTheirContent()
+    {
+        StartSandbox();
+        Department department = Hospital.Instance.GetActiveDepartment();
+        const string panel = "Canvas/LogisticsPanel/";
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click " + panel + "CloseDepartmentButton", "click " + panel + "ConfirmCloseDepartmentPanel/CancelButton");
+        Assert.False(department.IsClosed());
+        Run("click " + panel + "CloseDepartmentButton", "click " + panel + "ConfirmCloseDepartmentPanel/ConfirmButton");
+        Assert.True(department.IsClosed());
+        Assert.Null(Program.Find(panel + "ConfirmCloseDepartmentPanel"));
+        Run("click " + panel + "CloseDepartmentButton");
+        Assert.False(department.IsClosed());
+        Assert.Null(Program.Find(panel + "ConfirmCloseDepartmentPanel"));
+
+        // The nurses get the colour set's second colour (0.6, 0.7, 0.8), kept as HSV and shown back as RGB.
+        Run("click " + panel + "DressCodeButton", "click " + panel + "DressCodePanel/DRESS_CODE_NURSES/ColorButtons1", "frames 1");
+        Assert.Equal(StringTable.GetInstance().GetLocalizedText(department.GetDepartmentType()), Text(panel + "DressCodePanel/TextDepartmentName"));
+        Color shown = Program.Find(panel + "DressCodePanel/DRESS_CODE_NURSES/Image").GetComponent<Image>().color;
+        Assert.Equal(new[] { 0.6, 0.7, 0.8 }, new[] { shown.r, shown.g, shown.b }.Select(c => Math.Round(c, 2)));
+        Assert.NotEqual(department.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC].R,
+            department.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_NURSES].R);
+        Run("click " + panel + "DressCodePanel/CloseButton");
+        Assert.Null(Program.Find(panel + "DressCodePanel"));
+
+        Run("click " + panel + "TechTreeButton", "frames 1");
+        Assert.Equal(Localized("ROOM_TYPE_DOCTORS_OFFICE"), Text(panel + "TechTreePanel/ROOM_TYPE_DOCTORS_OFFICE/Text"));
+        Run("click " + panel + "TechTreePanel/CloseButton");
+        Assert.Null(Program.Find(panel + "TechTreePanel"));
+    }
+
+    [Fact]
+    public void TheAchievementsPanelListsTheAchievementsWithTheOneASignedContractUnlocks()
+    {
+        StartSandbox();
+        const string insurance = "Canvas/GameUI/HospitalManagementPanel/TabInsurance/PrefabInsuranceCompanyPanel(Clone)/ButtonAddRemove";
+        Run("click Canvas/MainPanel/ButtonHospitalManagementInsurance", "click Canvas/GameUI/HospitalManagementPanel/TabButtonInsurance", "click " + insurance);
+        if (!AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_SIGN_INSURANCE")))
+        {
+            Run("click " + insurance);
+        }
+        Run("click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/AchievementsButton", "frames 1");
+        var rows = Program.Find("Canvas/AchievementsPanel/Scroll/List").GetComponentsInChildren<AchievementPanelController>();
+        Assert.Equal(Database.Instance.GetEntries<GameDBAchievement>().Length, rows.Length);
+        Assert.Equal(new[] { Localized("ACHIEVEMENT_SIGN_INSURANCE") }, rows.Where(r => !r.m_cover.activeSelf).Select(r => r.m_heading.GetComponent<Text>().text));
+        Run("click Canvas/AchievementsPanel/ButtonBack");
+        Assert.Null(Program.Find("Canvas/AchievementsPanel"));
+    }
+
+    // What the hiring card does: hire a day doctor of the first department's offer and drop them at a tile.
+    static Entity HireDayDoctor(int x, int y)
+    {
+        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
+        HiringManager.Instance.m_shift = Shift.DAY;
+        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(x, y));
+        return doctor;
+    }
+
+    // What the room tool (a dragged selection) and the object tool (a clicked tile) run on release.
+    static void Build(string id, int x, int y, int endX = 0, int endY = 0)
+    {
+        MapEditorController.sm_instance.m_currentObjectDatabaseID = id;
+        MapEditorUIController.Instance.m_selectionStart = MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
+        MapEditorUIController.Instance.m_selectionEnd = new Vector2i(endX, endY);
+        if (endX > 0)
+            MapEditorController.sm_instance.UpdateRoom();
+        else
+            MapEditorController.sm_instance.UpdateObject();
+    }
+
+    [Fact]
+    public void TheStatisticsGraphsFollowTwoDaysOfProfitAndPatients()
+    {
+        StartSandbox();
+        // The emergency clinic of the clinic test, with its day doctor.
+        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
+        Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
+        Build("ROOM_TYPE_WAITING", 8, 5, 10, 7);
+        Build("ROOM_TYPE_DOCTORS_OFFICE", 5, 10, 7, 12);
+        foreach (int y in new[] { 5, 10 })
+        {
+            Build("OBJECT_DESK", 6, y);
+            Build("OBJECT_PC", 6, y);
+            Build("OBJECT_OFFICE_CHAIR", 5, y);
+        }
+        Build("OBJECT_CHAIR", 7, 10);
+        Build("OBJECT_CHAIR", 8, 5);
+        Build("OBJECT_CHAIR", 10, 5);
+        HireDayDoctor(6, 12);
+        Run("key Alpha3");
+        for (int day = 1; day <= 2; day++)
+        {
+            RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);
+            Run("click Canvas/MainPanel/StepOneHourButton");
+            RunUntil(() => DayTime.Instance.GetDay() == day);
+        }
+        Run("click Canvas/MainPanel/ButtonHospitalManagementStatistics", "click Canvas/GameUI/HospitalManagementPanel/TabButtonStatistics", "frames 1");
+        var days = Hospital.Instance.m_state.m_statisticsHistory;
+        Assert.Equal(2, days.Count);
+        Assert.All(days, day => Assert.True(day.m_treatedPatients > 0));
+        const string tab = "Canvas/GameUI/HospitalManagementPanel/TabStatistics/";
+        Func<string, Vector2[]> line = name => Program.Find(tab + name).GetComponent<UILineRenderer>().Points;
+        // Profit: the day that earned more is drawn higher, both between the axis's bottom and top lines, which its labels name.
+        Vector2[] profit = line("ProfitGraph");
+        Assert.Equal(new[] { 0f, 1f }, profit.Select(p => p.x));
+        Assert.Equal(days[1].m_profit > days[0].m_profit, profit[1].y > profit[0].y);
+        Assert.All(profit, p => Assert.InRange(p.y, 0f, 1f));
+        Assert.Equal(6, line("ProfitGraphAxis").Length);
+        Assert.True(int.Parse(Text(tab + "ProfitGraphAxis/TextMin")) <= Math.Min(days[0].m_profit, days[1].m_profit));
+        Assert.True(int.Parse(Text(tab + "ProfitGraphAxis/TextMax")) >= Math.Max(days[0].m_profit, days[1].m_profit));
+        // Patients: each day's count, and its treated ones, over the busiest day's.
+        float most = days.Max(day => day.m_treatedPatients + day.m_untreatedPatients);
+        Assert.Equal(days.Select((day, i) => new Vector2(i, (day.m_treatedPatients + day.m_untreatedPatients) / most)), line("PatientGraph"));
+        Assert.Equal(days.Select((day, i) => new Vector2(i, day.m_treatedPatients / most)), line("PatientGraphTreated"));
+        // The staff ring counts the one doctor.
+        Assert.Equal("1", Text(tab + "StaffGraph/TextTotalCount"));
+    }
+
+    [Fact]
+    public void ADepartmentIsAddedFromTheDepartmentBarAndListedInTheDepartmentTable()
+    {
+        StartSandbox();
+        int count = Hospital.Instance.m_departments.Count;
+        // The bar's add button comes first, its department buttons after it; the add panel's first entry is greyed out.
+        Run("click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)", "click Canvas/DepartmentSelectionPanel/NewDepartmentPanel/MainPanel/PrefabButton(Clone)");
+        Assert.Equal(count, Hospital.Instance.m_departments.Count);
+        Run("click Canvas/DepartmentSelectionPanel/NewDepartmentPanel/MainPanel/PrefabButton(Clone)#7");
+        Assert.Equal(count + 1, Hospital.Instance.m_departments.Count);
+        Assert.Equal("DPT_RADIOLOGY", Hospital.Instance.GetActiveDepartment().GetDepartmentType().DatabaseID.ToString());
+        Assert.Null(Program.Find("Canvas/DepartmentSelectionPanel/NewDepartmentPanel"));
+
+        // The department view's hire button opens the hiring panel, whose department choice opens the table.
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/DepartmentHeading/ButtonHire",
+            "click Canvas/GameUI/HiringPanel/ButtonSelectDepartment", "frames 1", $"click Canvas/GameUI/HiringPanel/PanelSelectDepartment/PrefabButton(Clone)#{count + 2}", "frames 1");
+        Assert.Equal(Hospital.Instance.m_departments.Select(d => StringTable.GetInstance().GetLocalizedText(d.GetDepartmentType())),
+            Enumerable.Range(1, count + 1).Select(i => Text($"Canvas/GameUI/DepartmentTable/TableItemIconTextMedium(Clone){(i > 1 ? "#" + i : "")}/Text")));
+        Run("click Canvas/GameUI/DepartmentTable/Heading/ClosePanelButton");
+        Assert.Null(Program.Find("Canvas/GameUI/DepartmentTable"));
+    }
+
+    [Fact]
+    public void TheBuildingPanelsFilterTabChoosesTheObjectsAndItsDepartmentSwitcherTheDepartment()
+    {
+        StartSandbox();
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        Assert.Null(MapEditorUIController.Instance.m_objectFilters);
+        Run("click Canvas/BuildingPanel/PanelObjectFilters/FilterButton");
+        Assert.Equal(new[] { "ui_equipment" }, MapEditorUIController.Instance.m_objectFilters);
+        Run("click Canvas/BuildingPanel/ButtonPrefabPlace", "click Canvas/BuildingPanel/PanelPrefabs/DPT_ICU");
+        Assert.Equal("DPT_ICU", Hospital.Instance.GetActiveDepartment().GetDepartmentType().DatabaseID.ToString());
+    }
+}
