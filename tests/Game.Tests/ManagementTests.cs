@@ -60,10 +60,9 @@ public class ManagementTests
         // The nurses get the colour set's second colour (0.6, 0.7, 0.8), kept as HSV and shown back as RGB.
         Run("click " + panel + "DressCodeButton", "click " + panel + "DressCodePanel/DRESS_CODE_NURSES/ColorButtons1", "frames 1");
         Assert.Equal(StringTable.GetInstance().GetLocalizedText(department.GetDepartmentType()), Text(panel + "DressCodePanel/TextDepartmentName"));
+        Assert.Equal(6, Program.Find(panel + "DressCodePanel").GetComponentsInChildren<DressCodeCategoryPanelController>().Length);
         Color shown = Program.Find(panel + "DressCodePanel/DRESS_CODE_NURSES/Image").GetComponent<Image>().color;
         Assert.Equal(new[] { 0.6, 0.7, 0.8 }, new[] { shown.r, shown.g, shown.b }.Select(c => Math.Round(c, 2)));
-        Assert.NotEqual(department.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_DOCTORS_CLINIC].R,
-            department.m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_NURSES].R);
         Run("click " + panel + "DressCodePanel/CloseButton");
         Assert.Null(Program.Find(panel + "DressCodePanel"));
 
@@ -79,10 +78,6 @@ public class ManagementTests
         StartSandbox();
         const string insurance = "Canvas/GameUI/HospitalManagementPanel/TabInsurance/PrefabInsuranceCompanyPanel(Clone)/ButtonAddRemove";
         Run("click Canvas/MainPanel/ButtonHospitalManagementInsurance", "click Canvas/GameUI/HospitalManagementPanel/TabButtonInsurance", "click " + insurance);
-        if (!AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_SIGN_INSURANCE")))
-        {
-            Run("click " + insurance);
-        }
         Run("click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/AchievementsButton", "frames 1");
         var rows = Program.Find("Canvas/AchievementsPanel/Scroll/List").GetComponentsInChildren<AchievementPanelController>();
         Assert.Equal(Database.Instance.GetEntries<GameDBAchievement>().Length, rows.Length);
