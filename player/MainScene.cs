@@ -215,7 +215,7 @@ public static partial class Scenes
             "buttonAssignWorkspace:IconButtonController buttonSwtichShift:IconButtonController buttonFollow:IconButtonController iconReferral iconCritical " +
             "buttonOpenPatientsTable:IconButtonController buttonAssignToDepartment:IconButtonController " +
             "assignToDepartmentPanel-:SelectDepartmentFloatingController buttonSelectDepartmentSmall:IconButtonController panelDisabled selectDoctorPanel " +
-            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:IconButtonController|Portrait:RawImage|Text:Text",
+            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!|Selected:Image|Unselected:Image|Button:IconButtonController|Portrait:RawImage|Text:Text",
         ["PersonalInfoPanelController"] = "patientPersonalInfoPanel nameText:Text genderageText:Text occupationText:Text insuranceText:Text balanceText:Text " +
             "employeePersonalInfoPanel employeeGenderageText:Text employeeOccupationText:Text employeeSalaryText:Text employeeEmployedText:Text " +
             "needGaugeHunger:GaugeIconsController+HoverTooltipDelay needGaugeBladder:GaugeIconsController+HoverTooltipDelay " +
@@ -286,11 +286,18 @@ public static partial class Scenes
     };
 
     // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
-    // one step before the level a build starts at.
+    // one step before the level a build starts at. "Class.field" gives the values of the object in that field: the item
+    // type of a static segment whose items the code reads as skills or patient portraits.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
+        ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelPatientsPanelController.allPatientsSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT",
+        ["DepartmentPatientPanelController.mostCriticalPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DepartmentPatientPanelController.mostAngryPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DepartmentPatientPanelController.mostHappyPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
     };
 
     static Dictionary<string, GameObject> s_shared;
@@ -395,6 +402,15 @@ public static partial class Scenes
             if (owner != null)
             {
                 Set(owner, owner.GetType().GetField("m_" + name) ?? owner.GetType().GetField(name), objects);
+                if (s_values.TryGetValue(owner.GetType().Name + "." + name, out string values))
+                {
+                    objects.ForEach(go => go.GetComponents<Component>().ToList().ForEach(c => SetValues(c, values)));
+                }
+                // A static segment's heading text, named as the code names the segments it makes: SEGMENT_HEADING_ and the field's words.
+                foreach (SegmentController segment in objects.Select(go => go.GetComponent<SegmentController>()).Where(c => c != null && c.m_locTextDatabaseID == ""))
+                {
+                    segment.m_locTextDatabaseID = "SEGMENT_HEADING_" + Regex.Replace(Regex.Replace(name, "Segment|Static|Object|Panel", ""), "(?<=[a-z])(?=[A-Z])", "_").ToUpper();
+                }
             }
         }
         return made;
@@ -483,11 +499,9 @@ public static partial class Scenes
                 field.SetValue(component, Activator.CreateInstance(field.FieldType));
             }
         }
-        foreach (string value in s_values.TryGetValue(typeName, out string values) ? values.Split(' ') : new string[0])
+        if (s_values.TryGetValue(typeName, out string values))
         {
-            FieldInfo field = type.GetField("m_" + value.Split('=')[0]);
-            string text = value.Split('=')[1];
-            field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            SetValues(component, values);
         }
         for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
         {
@@ -497,6 +511,17 @@ public static partial class Scenes
             }
         }
         return component;
+    }
+
+    // Sets the fields of values ("field=value ...") that the component has.
+    static void SetValues(Component component, string values)
+    {
+        foreach (string value in values.Split(' '))
+        {
+            FieldInfo field = component.GetType().GetField("m_" + value.Split('=')[0]);
+            string text = value.Split('=')[1];
+            field?.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+        }
     }
 
     // Whether the editor's serializer keeps a field of this type: not a generic element type, nor a class without [Serializable].

@@ -6,6 +6,7 @@ using System.Text.RegularExpressions;
 using GLib;
 using Solrelix;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -52,7 +53,7 @@ public class InsuranceTests
     }
 
     // The emergency clinic of MainSceneTests: its rooms on a foundation, their equipment and a day doctor in the office.
-    static void BuildClinic()
+    static Entity BuildClinic()
     {
         MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
         Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
@@ -67,9 +68,10 @@ public class InsuranceTests
         Build("OBJECT_CHAIR", 7, 10);
         Build("OBJECT_CHAIR", 8, 5);
         Build("OBJECT_CHAIR", 10, 5);
-        HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
+        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
         HiringManager.Instance.m_shift = Shift.DAY;
         HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(6, 12));
+        return doctor;
     }
 
     const string Panel = "Canvas/GameUI/HospitalManagementPanel/TabInsurance/PrefabInsuranceCompanyPanel(Clone)#2/";
@@ -96,6 +98,46 @@ public class InsuranceTests
         Assert.Contains("Money grant: $5000", message.GetLocalizedMessage());
         Run("frames 1");
         Assert.Equal("Treated patients: 5", Shown(Panel + "TextObjective"));
+    }
+
+    // The pointer rests on a UI object for a second: past the tooltip delay.
+    static void Hover(string path) => Hover(Program.Find(path));
+
+    static void Hover(GameObject target)
+    {
+        EventSystem.SimulatePointerEnter(target);
+        Run("frames 30");
+    }
+
+    [Fact]
+    public void HoveringAStaffMemberAPatientAnObjectAndARoomShowsTheirTooltips()
+    {
+        StartSandbox();
+        Entity doctor = BuildClinic();
+        Run("key Alpha3");
+        RunUntil(() => Hospital.Instance.GetPatientsOfADoctor(doctor).m_releasedPatients.Count > 0);
+        Entity patient = Hospital.Instance.GetPatientsOfADoctor(doctor).m_releasedPatients[0];
+        // The doctor's workspace card over the map, then the doctor's card and its list of patients.
+        Run("click Canvas/MainPanel/ButtonTime0x", "click Canvas/GameModePanel/ButtonLogistics");
+        string name = doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName();
+        LogisticsWorkspacePanelController card = Program.Find("Canvas/WorkspacePanels").GetComponentsInChildren<LogisticsWorkspacePanelController>()
+            .Single(c => c.m_name.GetComponent<Text>().text == name);
+        Hover(card.gameObject);
+        Assert.Equal(name, Shown("Canvas/TooltipStaff/TextStaffName"));
+        Assert.Equal("Doctor level " + doctor.GetComponent<EmployeeComponent>().m_state.m_level, Shown("Canvas/TooltipStaff/TextOccupation"));
+        EventSystem.SimulateClick(card.m_button);
+        Hover("Canvas/GameUI/CharacterPanel/EmployeePanel/AllPatientsSegmentStatic/CharacterPortraitSegmentStarsLarge(Clone)0");
+        Assert.Equal(patient.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName(), Shown("Canvas/TooltipPatient/TextPatientName"));
+        Assert.Equal("Tension headache", Shown("Canvas/TooltipPatient/TextDiagnosis"));
+        var screen = new StringWriter();
+        Program.Screen(screen);
+        Assert.DoesNotContain("!LOC!", screen.ToString());
+        // A room of the logistics panel's list and an object of the building panel's.
+        Hover("Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#3");
+        Assert.Equal("Doctors office", Shown("Canvas/TooltipRooms/TextRoomName"));
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        Hover("Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#6");
+        Assert.Equal("Desk", Shown("Canvas/TooltipObject/ObjectName"));
     }
 
     // The ids the code passes to the string table as literals, or composes from a level table or an enum's names.
