@@ -95,7 +95,7 @@ public class InsuranceTests
         RunUntil(() => company.m_activeObjective == 1);
         Assert.Equal(5000, Hospital.Instance.m_state.m_dailyStatistics.m_incomeObjectives);
         NotificationMessage message = NotificationManager.GetInstance().m_messages.Last(m => m.m_textTitleLocID == "NOTIF_OBJECTIVE_PASSED");
-        Assert.Contains("Money grant: $5000", message.GetLocalizedMessage());
+        Assert.Contains("Money grant: $5000", message.m_textParameter);
         Run("frames 1");
         Assert.Equal("Treated patients: 5", Shown(Panel + "TextObjective"));
     }
