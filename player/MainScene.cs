@@ -27,7 +27,7 @@ public static partial class Scenes
         ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge@LoadingText:GaugeController " +
             "buildingPanel=BuildingPanel logisticsPanel=LogisticsPanel gameModePanel=GameModePanel characterPanel=CharacterPanel " +
             "departmentPanelController=DepartmentPanel hospitalManagementPanel=HospitalManagementPanel hiringPanel=HiringPanel departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor- textBalance@MainPanel:Text+Blinker " +
+            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor-:ConfirmNewFloorController textBalance@MainPanel:Text+Blinker " +
             "tilePanel@BuildingPanel tileColorsPanel@BuildingPanel wallPanel@BuildingPanel wallColorsPanel@BuildingPanel doorPanel@BuildingPanel " +
             "doorColorsPanel@BuildingPanel objectPanel@BuildingPanel objectColorsPanel@BuildingPanel objectBottomPanel@BuildingPanel prefabPanel@BuildingPanel " +
             "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
@@ -156,6 +156,7 @@ public static partial class Scenes
         ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
         ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
         ["ButtonGroupPanelController"] = "buttonBackgrounds*4",
+        ["ConfirmNewFloorController"] = "copyTilesCheckbox:IconButtonController copyWallsCheckbox:IconButtonController cancelButton:Button confirmButton:Button",
         ["BuildingPanelController"] = "+ButtonGroupPanelController panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
             "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
             "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
@@ -164,7 +165,8 @@ public static partial class Scenes
             "buttonDeleteWallsRectangle:IconButtonController buttonFloors:IconButtonController buttonPillars:IconButtonController " +
             "buttonElevators:IconButtonController buttonAmbulances:IconButtonController buttonDecals:IconButtonController buttonDoors:IconButtonController " +
             "buttonObjects:IconButtonController buttonPrefabPlace:IconButtonController buttonPrefabsSavedUser:IconButtonController " +
-            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
+            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonsBulldoze*2:IconButtonController " +
+            "buttonsBulldozeFoundations:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
