@@ -215,7 +215,7 @@ public static partial class Scenes
             "buttonAssignWorkspace:IconButtonController buttonSwtichShift:IconButtonController buttonFollow:IconButtonController iconReferral iconCritical " +
             "buttonOpenPatientsTable:IconButtonController buttonAssignToDepartment:IconButtonController " +
             "assignToDepartmentPanel-:SelectDepartmentFloatingController buttonSelectDepartmentSmall:IconButtonController panelDisabled selectDoctorPanel " +
-            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:IconButtonController|Portrait:RawImage|Text:Text",
+            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:Button|BackgroundSelected:Image|Background:Image|Portrait:RawImage|Text:Text|CloseButton:IconButtonController",
         ["PersonalInfoPanelController"] = "patientPersonalInfoPanel nameText:Text genderageText:Text occupationText:Text insuranceText:Text balanceText:Text " +
             "employeePersonalInfoPanel employeeGenderageText:Text employeeOccupationText:Text employeeSalaryText:Text employeeEmployedText:Text " +
             "needGaugeHunger:GaugeIconsController+HoverTooltipDelay needGaugeBladder:GaugeIconsController+HoverTooltipDelay " +
@@ -270,7 +270,7 @@ public static partial class Scenes
         ["SegmentItemIconTextTextIconController"] = "icon:Image textName:Text textValue:Text",
         ["SkillLevelSegmentController"] = "icon:Image nameText:Text levelProgressGauge:GaugeController",
         ["DraggablePanelController"] = "buttonPin:IconButtonController",
-        ["HiringPanelController"] = "+DraggablePanelController panel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
+        ["HiringPanelController"] = "+DraggablePanelController panel=HiringPanel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
             "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
             "buttonNightShift:IconButtonController textRequiredSkillLabel textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
             "buttonSelectDepartment:Image+Button panelSelectDepartment-:SelectDepartmentFloatingController textDepartmentName:Text " +
@@ -286,11 +286,14 @@ public static partial class Scenes
     };
 
     // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
-    // one step before the level a build starts at.
+    // one step before the level a build starts at. "Class.field" gives the values of one field's object, set on whichever
+    // of its components has each: the item type of a segment.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
+        ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
     };
 
     static Dictionary<string, GameObject> s_shared;
@@ -381,6 +384,10 @@ public static partial class Scenes
                     foreach (string child in parts.Skip(1))
                     {
                         Child(go, child);
+                    }
+                    if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + name, out string values))
+                    {
+                        SetValues(values, go.GetComponents<Component>());
                     }
                     if (flag == "!")
                     {
@@ -478,11 +485,9 @@ public static partial class Scenes
                 field.SetValue(component, Activator.CreateInstance(field.FieldType));
             }
         }
-        foreach (string value in s_values.TryGetValue(typeName, out string values) ? values.Split(' ') : new string[0])
+        if (s_values.TryGetValue(typeName, out string values))
         {
-            FieldInfo field = type.GetField("m_" + value.Split('=')[0]);
-            string text = value.Split('=')[1];
-            field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            SetValues(values, component);
         }
         for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
         {
@@ -492,6 +497,20 @@ public static partial class Scenes
             }
         }
         return component;
+    }
+
+    // Sets editor values ("field=value ...", field names without "m_") on whichever of the components has each field.
+    static void SetValues(string values, params Component[] components)
+    {
+        foreach (string value in values.Split(' '))
+        {
+            string text = value.Split('=')[1];
+            foreach (Component component in components)
+            {
+                FieldInfo field = component.GetType().GetField("m_" + value.Split('=')[0]);
+                field?.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            }
+        }
     }
 
     // Whether the editor's serializer keeps a field of this type: not a generic element type, nor a class without [Serializable].
