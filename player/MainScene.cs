@@ -207,7 +207,8 @@ public static partial class Scenes
             "prefabPanel!:HospitalManagementAmbulanceController",
         ["HospitalManagementAmbulanceController"] = "textName:Text textMaintenance:Text textCalls:Text buttonAddRemove:IconButtonController",
         ["EditTextPanelController"] = "+InputField buttonConfirm:Button buttonCancel:Button text:Text",
-        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField+Text textLastName:InputField+Text",
+        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField|Placeholder:Text|Text:Text " +
+            "textLastName:InputField|Placeholder:Text|Text:Text",
         ["CharacterPanelController"] = "+PersonalInfoPanelController patientsTable=PatientsTable patientPanel:CharacterPanelPatientPanelController " +
             "employeePanel:CharacterPanelPatientsPanelController+CharacterPanelRolesPanelController+CharacterPanelSkillPanelController+CharacterPanelWorkPanelController " +
             "perkPanel:PerkPanelController buttonClose:IconButtonController name:Text status:Text portraitPanel:RawImage " +
@@ -294,6 +295,7 @@ public static partial class Scenes
         ["GameModePanelController"] = "UILevel=DEBUG",
         ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
         ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelPatientsPanelController.allPatientsSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT",
     };
 
     static Dictionary<string, GameObject> s_shared;
@@ -320,6 +322,11 @@ public static partial class Scenes
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {
             size.options = new[] { "32", "48", "64", "96", "128" }.Select(s => new Dropdown.OptionData(s)).ToList();
+        }
+        // Each input field's text component is its child Text, as the editor's input field is made.
+        foreach (InputField field in canvas.GetComponentsInChildren<InputField>(true))
+        {
+            field.textComponent = field.transform.Find("Text")?.GetComponent<Text>();
         }
         s_shared = null;
     }

@@ -419,8 +419,8 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
     {
         Entity character = m_character.GetEntity();
         BehaviorPatient patientA = character.GetComponent<BehaviorPatient>();
-        if ((patientA != null && ((patientA.GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU")) || patientA.m_state.m_patientState == PatientState.Collapsing))
-            || (character.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Collapsing
+        if (patientA != null && ((patientA.GetDepartment().GetDepartmentType() == Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU")) || patientA.m_state.m_patientState == PatientState.Collapsing
+            || character.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.Collapsing
             || character.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.CollapsingInBed
             || character.GetComponent<HospitalizationComponent>().IsBeingTransported()
             || character.GetComponent<HospitalizationComponent>().IsBeingStabilized()))

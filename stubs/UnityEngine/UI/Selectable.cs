@@ -32,10 +32,16 @@ namespace UnityEngine.UI
         }
     }
 
+    // Its text is shown by its text component (the Text the editor links to it), which follows each change.
     public class InputField : Selectable
     {
         string m_text = "";
-        public string text { get => m_text; set => m_text = value ?? ""; }
+        public Text textComponent { get; set; }
+        public string text
+        {
+            get => m_text;
+            set { m_text = value ?? ""; if (textComponent != null) textComponent.text = m_text; }
+        }
         public bool readOnly { get; set; }
     }
 
