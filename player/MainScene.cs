@@ -7,7 +7,8 @@
 //   field@Key        ... placed under the scene object Key
 //   field=Key        the scene object Key, shared by several fields; the mention that gives it components, children
 //                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
-//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
+//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name (or that
+//                    runs its own component A, as the dress code's categories)
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
 // Field names drop "m_". Like the editor's serializer, public strings and lists of serializable elements start empty rather than null.
 using System;
@@ -168,7 +169,7 @@ public static partial class Scenes
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
-            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel- " +
+            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel-:DressCodePanelController " +
             "openHiringPanelButton:IconButtonController techTreeButton:IconButtonController dressCodeButton:IconButtonController " +
             "closeDepartmentButton:IconButtonController statisticsPanel:StatisticsPanelController patientsGaugeWaiting:GaugeController " +
             "patientsGaugeNormal:GaugeController patientsGaugeHigh:GaugeController patientsGaugeDead:GaugeController buttonCertainty:IconButtonController " +
@@ -179,6 +180,10 @@ public static partial class Scenes
             "validityIconHospitalizationStaffNight:HoverTooltipDelay+IconController buttonTablePatients:IconButtonController " +
             "buttonTableStaffClinic:IconButtonController buttonTableStaffHospitalization:IconButtonController " +
             "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController",
+        ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text " +
+            "/DoctorsClinic:DressCodeCategoryPanelController /DoctorsOnCall:DressCodeCategoryPanelController /Surgery:DressCodeCategoryPanelController " +
+            "/Nurses:DressCodeCategoryPanelController /Technologists:DressCodeCategoryPanelController /Janitors:DressCodeCategoryPanelController",
+        ["DressCodeCategoryPanelController"] = "colorButtons*4:IconButtonController text:Text image:Image",
         ["HospitalManagementPanelController"] = "panel panelStatistics:StatisticsPanelController textHospitalName:Text textCurrentSheet:Text " +
             "closeButton:IconButtonController tabDepartments:HospitalManagementDepartmentsController tabInsurance:HospitalManagementInsuranceController " +
             "tabStatistics:HospitalManagementStatisticsController tabBudget:HospitalManagementBudgetController tabAmbulances:HospitalManagementAmbulancesController " +
@@ -287,14 +292,21 @@ public static partial class Scenes
     };
 
     // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
-    // one step before the level a build starts at. "Class.field" gives the values of one field's object, set on whichever
-    // of its components has each: the item type of a segment.
+    // one step before the level a build starts at. "Class.field" (or "Class.Child" for a /Child entry) gives the values of
+    // that object, set on whichever of its components has each: the item type of a segment, the category of a dress code.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
+        ["DressCodePanelController.DoctorsClinic"] = "dressCodeCategory=DRESS_CODE_DOCTORS_CLINIC",
+        ["DressCodePanelController.DoctorsOnCall"] = "dressCodeCategory=DRESS_CODE_DOCTORS_ON_CALL",
+        ["DressCodePanelController.Surgery"] = "dressCodeCategory=DRESS_CODE_SURGERY",
+        ["DressCodePanelController.Nurses"] = "dressCodeCategory=DRESS_CODE_NURSES",
+        ["DressCodePanelController.Technologists"] = "dressCodeCategory=DRESS_CODE_TECHNOLOGISTS",
+        ["DressCodePanelController.Janitors"] = "dressCodeCategory=DRESS_CODE_JANITORS",
         ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
         ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.selectSecondSpecializationPanel"] = "specializationLevel=DOCTOR_SECOND",
         ["CharacterPanelPatientsPanelController.allPatientsSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT",
     };
 
@@ -345,7 +357,11 @@ public static partial class Scenes
             }
             if (entry[0] == '/')
             {
-                Child(host, entry.Substring(1));
+                GameObject child = Child(host, entry.Substring(1));
+                if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + Regex.Match(entry, @"^/([\w/]+)").Groups[1].Value, out string childValues))
+                {
+                    SetValues(childValues, child.GetComponents<Component>());
+                }
                 continue;
             }
             if (entry.StartsWith("*:"))
@@ -415,7 +431,7 @@ public static partial class Scenes
     }
 
     // A child at a path such as "HeadingPanel/Text=Key:Text", made where missing.
-    static void Child(GameObject go, string spec)
+    static GameObject Child(GameObject go, string spec)
     {
         Match m = Regex.Match(spec, @"^([\w/]+)(?:=(\w+))?(?::([\w+]+))?$");
         foreach (string name in m.Groups[1].Value.Split('/'))
@@ -431,6 +447,7 @@ public static partial class Scenes
         {
             Add(go, comp);
         }
+        return go;
     }
 
     static void Set(Component owner, FieldInfo field, List<GameObject> objects)
