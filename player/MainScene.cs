@@ -7,7 +7,8 @@
 //   field@Key        ... placed under the scene object Key
 //   field=Key        the scene object Key, shared by several fields; the mention that gives it components, children
 //                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
-//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
+//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name (or that
+//                    runs its own component A, as the dress code's categories)
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
 // Field names drop "m_". Like the editor's serializer, public strings and lists of serializable elements start empty rather than null.
 using System;
@@ -27,7 +28,7 @@ public static partial class Scenes
         ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge@LoadingText:GaugeController " +
             "buildingPanel=BuildingPanel logisticsPanel=LogisticsPanel gameModePanel=GameModePanel characterPanel=CharacterPanel " +
             "departmentPanelController=DepartmentPanel hospitalManagementPanel=HospitalManagementPanel hiringPanel=HiringPanel departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor- textBalance@MainPanel:Text+Blinker " +
+            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor-:ConfirmNewFloorController textBalance@MainPanel:Text+Blinker " +
             "tilePanel@BuildingPanel tileColorsPanel@BuildingPanel wallPanel@BuildingPanel wallColorsPanel@BuildingPanel doorPanel@BuildingPanel " +
             "doorColorsPanel@BuildingPanel objectPanel@BuildingPanel objectColorsPanel@BuildingPanel objectBottomPanel@BuildingPanel prefabPanel@BuildingPanel " +
             "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
@@ -156,6 +157,7 @@ public static partial class Scenes
         ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
         ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
         ["ButtonGroupPanelController"] = "buttonBackgrounds*4",
+        ["ConfirmNewFloorController"] = "copyTilesCheckbox:IconButtonController copyWallsCheckbox:IconButtonController cancelButton:Button confirmButton:Button",
         ["BuildingPanelController"] = "+ButtonGroupPanelController panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
             "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
             "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
@@ -164,11 +166,12 @@ public static partial class Scenes
             "buttonDeleteWallsRectangle:IconButtonController buttonFloors:IconButtonController buttonPillars:IconButtonController " +
             "buttonElevators:IconButtonController buttonAmbulances:IconButtonController buttonDecals:IconButtonController buttonDoors:IconButtonController " +
             "buttonObjects:IconButtonController buttonPrefabPlace:IconButtonController buttonPrefabsSavedUser:IconButtonController " +
-            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
+            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonsBulldoze*2:IconButtonController " +
+            "buttonsBulldozeFoundations:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
-            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel- " +
+            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel-:DressCodePanelController " +
             "openHiringPanelButton:IconButtonController techTreeButton:IconButtonController dressCodeButton:IconButtonController " +
             "closeDepartmentButton:IconButtonController statisticsPanel:StatisticsPanelController patientsGaugeWaiting:GaugeController " +
             "patientsGaugeNormal:GaugeController patientsGaugeHigh:GaugeController patientsGaugeDead:GaugeController buttonCertainty:IconButtonController " +
@@ -179,6 +182,10 @@ public static partial class Scenes
             "validityIconHospitalizationStaffNight:HoverTooltipDelay+IconController buttonTablePatients:IconButtonController " +
             "buttonTableStaffClinic:IconButtonController buttonTableStaffHospitalization:IconButtonController " +
             "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController",
+        ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text " +
+            "/DoctorsClinic:DressCodeCategoryPanelController /DoctorsOnCall:DressCodeCategoryPanelController /Surgery:DressCodeCategoryPanelController " +
+            "/Nurses:DressCodeCategoryPanelController /Technologists:DressCodeCategoryPanelController /Janitors:DressCodeCategoryPanelController",
+        ["DressCodeCategoryPanelController"] = "colorButtons*4:IconButtonController text:Text image:Image",
         ["HospitalManagementPanelController"] = "panel panelStatistics:StatisticsPanelController textHospitalName:Text textCurrentSheet:Text " +
             "closeButton:IconButtonController tabDepartments:HospitalManagementDepartmentsController tabInsurance:HospitalManagementInsuranceController " +
             "tabStatistics:HospitalManagementStatisticsController tabBudget:HospitalManagementBudgetController tabAmbulances:HospitalManagementAmbulancesController " +
@@ -207,7 +214,8 @@ public static partial class Scenes
             "prefabPanel!:HospitalManagementAmbulanceController",
         ["HospitalManagementAmbulanceController"] = "textName:Text textMaintenance:Text textCalls:Text buttonAddRemove:IconButtonController",
         ["EditTextPanelController"] = "+InputField buttonConfirm:Button buttonCancel:Button text:Text",
-        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField+Text textLastName:InputField+Text",
+        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField|Placeholder:Text|Text:Text " +
+            "textLastName:InputField|Placeholder:Text|Text:Text",
         ["CharacterPanelController"] = "+PersonalInfoPanelController patientsTable=PatientsTable patientPanel:CharacterPanelPatientPanelController " +
             "employeePanel:CharacterPanelPatientsPanelController+CharacterPanelRolesPanelController+CharacterPanelSkillPanelController+CharacterPanelWorkPanelController " +
             "perkPanel:PerkPanelController buttonClose:IconButtonController name:Text status:Text portraitPanel:RawImage " +
@@ -215,7 +223,7 @@ public static partial class Scenes
             "buttonAssignWorkspace:IconButtonController buttonSwtichShift:IconButtonController buttonFollow:IconButtonController iconReferral iconCritical " +
             "buttonOpenPatientsTable:IconButtonController buttonAssignToDepartment:IconButtonController " +
             "assignToDepartmentPanel-:SelectDepartmentFloatingController buttonSelectDepartmentSmall:IconButtonController panelDisabled selectDoctorPanel " +
-            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!|Selected:Image|Unselected:Image|Button:IconButtonController|Portrait:RawImage|Text:Text",
+            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:Button|BackgroundSelected:Image|Background:Image|Portrait:RawImage|Text:Text|CloseButton:IconButtonController",
         ["PersonalInfoPanelController"] = "patientPersonalInfoPanel nameText:Text genderageText:Text occupationText:Text insuranceText:Text balanceText:Text " +
             "employeePersonalInfoPanel employeeGenderageText:Text employeeOccupationText:Text employeeSalaryText:Text employeeEmployedText:Text " +
             "needGaugeHunger:GaugeIconsController+HoverTooltipDelay needGaugeBladder:GaugeIconsController+HoverTooltipDelay " +
@@ -270,7 +278,7 @@ public static partial class Scenes
         ["SegmentItemIconTextTextIconController"] = "icon:Image textName:Text textValue:Text",
         ["SkillLevelSegmentController"] = "icon:Image nameText:Text levelProgressGauge:GaugeController",
         ["DraggablePanelController"] = "buttonPin:IconButtonController",
-        ["HiringPanelController"] = "+DraggablePanelController panel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
+        ["HiringPanelController"] = "+DraggablePanelController panel=HiringPanel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
             "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
             "buttonNightShift:IconButtonController textRequiredSkillLabel textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
             "buttonSelectDepartment:Image+Button panelSelectDepartment-:SelectDepartmentFloatingController textDepartmentName:Text " +
@@ -286,14 +294,21 @@ public static partial class Scenes
     };
 
     // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
-    // one step before the level a build starts at. "Class.field" gives the values of the object in that field: the item
-    // type of a static segment whose items the code reads as skills or patient portraits.
+    // one step before the level a build starts at. "Class.field" (or "Class.Child" for a /Child entry) gives the values of
+    // that object, set on whichever of its components has each: the item type of a segment, the category of a dress code.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
+        ["DressCodePanelController.DoctorsClinic"] = "dressCodeCategory=DRESS_CODE_DOCTORS_CLINIC",
+        ["DressCodePanelController.DoctorsOnCall"] = "dressCodeCategory=DRESS_CODE_DOCTORS_ON_CALL",
+        ["DressCodePanelController.Surgery"] = "dressCodeCategory=DRESS_CODE_SURGERY",
+        ["DressCodePanelController.Nurses"] = "dressCodeCategory=DRESS_CODE_NURSES",
+        ["DressCodePanelController.Technologists"] = "dressCodeCategory=DRESS_CODE_TECHNOLOGISTS",
+        ["DressCodePanelController.Janitors"] = "dressCodeCategory=DRESS_CODE_JANITORS",
         ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
         ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.selectSecondSpecializationPanel"] = "specializationLevel=DOCTOR_SECOND",
         ["CharacterPanelPatientsPanelController.allPatientsSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT",
         ["DepartmentPatientPanelController.mostCriticalPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
         ["DepartmentPatientPanelController.mostAngryPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
@@ -342,7 +357,11 @@ public static partial class Scenes
             }
             if (entry[0] == '/')
             {
-                Child(host, entry.Substring(1));
+                GameObject child = Child(host, entry.Substring(1));
+                if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + Regex.Match(entry, @"^/([\w/]+)").Groups[1].Value, out string childValues))
+                {
+                    SetValues(childValues, child.GetComponents<Component>());
+                }
                 continue;
             }
             if (entry.StartsWith("*:"))
@@ -389,6 +408,10 @@ public static partial class Scenes
                     {
                         Child(go, child);
                     }
+                    if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + name, out string values))
+                    {
+                        SetValues(values, go.GetComponents<Component>());
+                    }
                     if (flag == "!")
                     {
                         go.transform.SetParent(null, false);
@@ -402,10 +425,6 @@ public static partial class Scenes
             if (owner != null)
             {
                 Set(owner, owner.GetType().GetField("m_" + name) ?? owner.GetType().GetField(name), objects);
-                if (s_values.TryGetValue(owner.GetType().Name + "." + name, out string values))
-                {
-                    objects.ForEach(go => go.GetComponents<Component>().ToList().ForEach(c => SetValues(c, values)));
-                }
                 // A static segment's heading text, named as the code names the segments it makes: SEGMENT_HEADING_ and the field's words.
                 foreach (SegmentController segment in objects.Select(go => go.GetComponent<SegmentController>()).Where(c => c != null && c.m_locTextDatabaseID == ""))
                 {
@@ -417,7 +436,7 @@ public static partial class Scenes
     }
 
     // A child at a path such as "HeadingPanel/Text=Key:Text", made where missing.
-    static void Child(GameObject go, string spec)
+    static GameObject Child(GameObject go, string spec)
     {
         Match m = Regex.Match(spec, @"^([\w/]+)(?:=(\w+))?(?::([\w+]+))?$");
         foreach (string name in m.Groups[1].Value.Split('/'))
@@ -433,6 +452,7 @@ public static partial class Scenes
         {
             Add(go, comp);
         }
+        return go;
     }
 
     static void Set(Component owner, FieldInfo field, List<GameObject> objects)
@@ -501,7 +521,7 @@ public static partial class Scenes
         }
         if (s_values.TryGetValue(typeName, out string values))
         {
-            SetValues(component, values);
+            SetValues(values, component);
         }
         for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
         {
@@ -513,14 +533,17 @@ public static partial class Scenes
         return component;
     }
 
-    // Sets the fields of values ("field=value ...") that the component has.
-    static void SetValues(Component component, string values)
+    // Sets editor values ("field=value ...", field names without "m_") on whichever of the components has each field.
+    static void SetValues(string values, params Component[] components)
     {
         foreach (string value in values.Split(' '))
         {
-            FieldInfo field = component.GetType().GetField("m_" + value.Split('=')[0]);
             string text = value.Split('=')[1];
-            field?.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            foreach (Component component in components)
+            {
+                FieldInfo field = component.GetType().GetField("m_" + value.Split('=')[0]);
+                field?.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            }
         }
     }
 
