@@ -7,8 +7,8 @@
 //   field@Key        ... placed under the scene object Key
 //   field=Key        the scene object Key, shared by several fields; the mention that gives it components, children
 //                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
-//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name, or a part of
-//                    its panel that no field points at (a graph, a heading)
+//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name (or that
+//                    runs its own component A, as the dress code's categories, a graph or a heading)
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
 // Field names drop "m_". Like the editor's serializer, public strings and lists of serializable elements start empty rather than null.
 using System;
@@ -28,7 +28,7 @@ public static partial class Scenes
         ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge@LoadingText:GaugeController " +
             "buildingPanel=BuildingPanel logisticsPanel=LogisticsPanel gameModePanel=GameModePanel characterPanel=CharacterPanel " +
             "departmentPanelController=DepartmentPanel hospitalManagementPanel=HospitalManagementPanel hiringPanel=HiringPanel departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor- textBalance@MainPanel:Text+Blinker " +
+            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor-:ConfirmNewFloorController textBalance@MainPanel:Text+Blinker " +
             "tilePanel@BuildingPanel tileColorsPanel@BuildingPanel wallPanel@BuildingPanel wallColorsPanel@BuildingPanel doorPanel@BuildingPanel " +
             "doorColorsPanel@BuildingPanel objectPanel@BuildingPanel objectColorsPanel@BuildingPanel objectBottomPanel@BuildingPanel prefabPanel@BuildingPanel " +
             "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
@@ -160,6 +160,7 @@ public static partial class Scenes
         ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
         ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
         ["ButtonGroupPanelController"] = "buttonBackgrounds*4",
+        ["ConfirmNewFloorController"] = "copyTilesCheckbox:IconButtonController copyWallsCheckbox:IconButtonController cancelButton:Button confirmButton:Button",
         ["BuildingPanelController"] = "+ButtonGroupPanelController panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
             "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
             "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
@@ -168,7 +169,8 @@ public static partial class Scenes
             "buttonDeleteWallsRectangle:IconButtonController buttonFloors:IconButtonController buttonPillars:IconButtonController " +
             "buttonElevators:IconButtonController buttonAmbulances:IconButtonController buttonDecals:IconButtonController buttonDoors:IconButtonController " +
             "buttonObjects:IconButtonController buttonPrefabPlace:IconButtonController buttonPrefabsSavedUser:IconButtonController " +
-            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
+            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonsBulldoze*2:IconButtonController " +
+            "buttonsBulldozeFoundations:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
@@ -187,7 +189,9 @@ public static partial class Scenes
         ["ConfirmCloseDepartmentController"] = "cancelButton:Button confirmButton:Button",
         ["DependencyTreePanelController"] = "closeButton:IconButtonController",
         ["RoomItemController"] = "icon:IconController text:Text",
-        ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text",
+        ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text " +
+            "/DoctorsClinic:DressCodeCategoryPanelController /DoctorsOnCall:DressCodeCategoryPanelController /Surgery:DressCodeCategoryPanelController " +
+            "/Nurses:DressCodeCategoryPanelController /Technologists:DressCodeCategoryPanelController /Janitors:DressCodeCategoryPanelController",
         ["DressCodeCategoryPanelController"] = "colorButtons*4:IconButtonController text:Text image:Image",
         ["DepartmentHeadingController"] = "buttonHire:IconButtonController hiringPanel=HiringPanel buttonBudget:IconButtonController " +
             "panelHospitalManagement=HospitalManagementPanel panelStatistics:StatisticsPanelController",
@@ -198,7 +202,8 @@ public static partial class Scenes
             "tabButtonBudget:IconButtonController tabButtonAmbulances:IconButtonController nameHospitalButton:IconButtonController " +
             "nameHospitalPanel-:EditTextPanelController",
         ["HospitalManagementStatisticsController"] = "textStatistics:Text textStatisticsDay:Text /ProfitGraph:UILineRenderer+ProfitGraphController " +
-            "/PatientGraph:UILineRenderer+PatientGraphController /StaffGraph:StaffGraphController /PatientCircularGraph:PatientCircularGraphController",
+            "/PatientGraph:UILineRenderer+PatientGraphController /PatientGraphTreated:UILineRenderer+PatientGraphController /StaffGraph:StaffGraphController " +
+            "/PatientCircularGraph:PatientCircularGraphController",
         ["StaffGraphController"] = "graphCircularDoctors:Image graphCircularNurses:Image graphCircularLab:Image graphCircularJanitors:Image textTotalCount:Text",
         ["PatientCircularGraphController"] = "graphCircularWaiting:Image graphCircularHospitalized:Image textTotalCount:Text",
         ["HospitalManagementDepartmentsController"] = "separator tutorialCoverForDepartments prefabDepartmentPanel!:HospitalManagementDepartmentInfoController " +
@@ -222,7 +227,8 @@ public static partial class Scenes
             "prefabPanel!:HospitalManagementAmbulanceController",
         ["HospitalManagementAmbulanceController"] = "textName:Text textMaintenance:Text textCalls:Text buttonAddRemove:IconButtonController",
         ["EditTextPanelController"] = "+InputField buttonConfirm:Button buttonCancel:Button text:Text",
-        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField+Text textLastName:InputField+Text",
+        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField|Placeholder:Text|Text:Text " +
+            "textLastName:InputField|Placeholder:Text|Text:Text",
         ["CharacterPanelController"] = "+PersonalInfoPanelController patientsTable=PatientsTable patientPanel:CharacterPanelPatientPanelController " +
             "employeePanel:CharacterPanelPatientsPanelController+CharacterPanelRolesPanelController+CharacterPanelSkillPanelController+CharacterPanelWorkPanelController " +
             "perkPanel:PerkPanelController buttonClose:IconButtonController name:Text status:Text portraitPanel:RawImage " +
@@ -230,7 +236,7 @@ public static partial class Scenes
             "buttonAssignWorkspace:IconButtonController buttonSwtichShift:IconButtonController buttonFollow:IconButtonController iconReferral iconCritical " +
             "buttonOpenPatientsTable:IconButtonController buttonAssignToDepartment:IconButtonController " +
             "assignToDepartmentPanel-:SelectDepartmentFloatingController buttonSelectDepartmentSmall:IconButtonController panelDisabled selectDoctorPanel " +
-            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:IconButtonController|Portrait:RawImage|Text:Text",
+            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:Button|BackgroundSelected:Image|Background:Image|Portrait:RawImage|Text:Text|CloseButton:IconButtonController",
         ["PersonalInfoPanelController"] = "patientPersonalInfoPanel nameText:Text genderageText:Text occupationText:Text insuranceText:Text balanceText:Text " +
             "employeePersonalInfoPanel employeeGenderageText:Text employeeOccupationText:Text employeeSalaryText:Text employeeEmployedText:Text " +
             "needGaugeHunger:GaugeIconsController+HoverTooltipDelay needGaugeBladder:GaugeIconsController+HoverTooltipDelay " +
@@ -291,7 +297,7 @@ public static partial class Scenes
         ["SegmentItemIconTextTextIconController"] = "icon:Image textName:Text textValue:Text",
         ["SkillLevelSegmentController"] = "icon:Image nameText:Text levelProgressGauge:GaugeController",
         ["DraggablePanelController"] = "buttonPin:IconButtonController",
-        ["HiringPanelController"] = "+DraggablePanelController panel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
+        ["HiringPanelController"] = "+DraggablePanelController panel=HiringPanel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
             "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
             "buttonNightShift:IconButtonController textRequiredSkillLabel textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
             "buttonSelectDepartment:Image+Button panelSelectDepartment-:SelectDepartmentFloatingController textDepartmentName:Text " +
@@ -307,12 +313,28 @@ public static partial class Scenes
     };
 
     // Editor-set values of the scene's components, by class: the scene's segments are static ones, the UI level is set
-    // one step before the level a build starts at, and the department bar has its add button.
+    // one step before the level a build starts at, and the department bar has its add button. "Class.field" (or "Class.Child"
+    // for a /Child entry) gives the values of that object, set on whichever of its components has each: the item type of a
+    // segment, the category of a dress code, the treated-only patient graph.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
         ["SelectDepartmentIconPanelController"] = "createAddDepartmentButton=true",
+        ["HospitalManagementStatisticsController.PatientGraphTreated"] = "showOnlyTreated=true",
+        ["DressCodePanelController.DoctorsClinic"] = "dressCodeCategory=DRESS_CODE_DOCTORS_CLINIC",
+        ["DressCodePanelController.DoctorsOnCall"] = "dressCodeCategory=DRESS_CODE_DOCTORS_ON_CALL",
+        ["DressCodePanelController.Surgery"] = "dressCodeCategory=DRESS_CODE_SURGERY",
+        ["DressCodePanelController.Nurses"] = "dressCodeCategory=DRESS_CODE_NURSES",
+        ["DressCodePanelController.Technologists"] = "dressCodeCategory=DRESS_CODE_TECHNOLOGISTS",
+        ["DressCodePanelController.Janitors"] = "dressCodeCategory=DRESS_CODE_JANITORS",
+        ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.selectSecondSpecializationPanel"] = "specializationLevel=DOCTOR_SECOND",
+        ["CharacterPanelPatientsPanelController.allPatientsSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT",
+        ["DepartmentPatientPanelController.mostCriticalPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DepartmentPatientPanelController.mostAngryPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DepartmentPatientPanelController.mostHappyPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
     };
 
     static Dictionary<string, GameObject> s_shared;
@@ -353,25 +375,20 @@ public static partial class Scenes
     static readonly string[] s_departments = { "DPT_EMERGENCY", "DPT_GENERAL_SURGERY_DEPARTMENT", "DPT_INTERNAL_MEDICINE_DEPARTMENT",
         "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "DPT_ICU", "DPT_RADIOLOGY" };
 
-    // The parts whose editor-set values differ from one instance to the next: the dress code rows (a staff category each),
-    // the tech tree's rooms, the statistics tab's profit axis (with its min and max) and treated-patients line, and the
-    // building panel's first object filter and prefab tabs (whose backgrounds are their group's) and its department switchers.
+    // The parts whose editor-set values the specs above can't give: the tech tree's rooms and the building panel's department
+    // switchers (one per id of a list), the statistics tab's profit axis (the one of its two profit graphs with the min and
+    // max texts) and the building panel's first object filter and prefab tabs (whose backgrounds are their group's).
     static void BuildPartsPerInstance()
     {
-        var logistics = s_shared["LogisticsPanel"].GetComponent<DepartmentManagementLogisticsHybridController>();
-        foreach (Solrelix.DressCodeCategories category in Enum.GetValues(typeof(Solrelix.DressCodeCategories)))
-        {
-            Part<DressCodeCategoryPanelController>(logistics.m_dressCodePanel, category + ":DressCodeCategoryPanelController").m_dressCodeCategory = category;
-        }
+        GameObject techTree = s_shared["LogisticsPanel"].GetComponent<DepartmentManagementLogisticsHybridController>().m_techTreePanel;
         foreach (string room in s_roomTypes)
         {
-            Part<RoomItemController>(logistics.m_techTreePanel, room + ":RoomItemController").m_roomDatabaseID = room;
+            Part<RoomItemController>(techTree, room + ":RoomItemController").m_roomDatabaseID = room;
         }
         GameObject statistics = s_shared["HospitalManagementPanel"].GetComponent<HospitalManagementPanelController>().m_tabStatistics;
         ProfitGraphController axis = Part<ProfitGraphController>(statistics, "ProfitGraphAxis:UILineRenderer+ProfitGraphController");
         axis.m_drawAxis = true;
         Build(axis.gameObject, axis, "textMax:Text textMin:Text");
-        Part<PatientGraphController>(statistics, "PatientGraphTreated:UILineRenderer+PatientGraphController").m_showOnlyTreated = true;
         var building = s_shared["BuildingPanel"].GetComponent<BuildingPanelController>();
         foreach (var (panel, type, filter) in new[] { (building.m_panelObjectFilters, BuildingModeItemType.OBJECT, "ui_equipment"),
             (building.m_panelPrefabs, BuildingModeItemType.PREFAB, "ui_prefab_rooms") })
@@ -403,7 +420,11 @@ public static partial class Scenes
             }
             if (entry[0] == '/')
             {
-                Child(host, entry.Substring(1));
+                GameObject child = Child(host, entry.Substring(1));
+                if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + Regex.Match(entry, @"^/([\w/]+)").Groups[1].Value, out string childValues))
+                {
+                    SetValues(childValues, child.GetComponents<Component>());
+                }
                 continue;
             }
             if (entry.StartsWith("*:"))
@@ -450,6 +471,10 @@ public static partial class Scenes
                     {
                         Child(go, child);
                     }
+                    if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + name, out string values))
+                    {
+                        SetValues(values, go.GetComponents<Component>());
+                    }
                     if (flag == "!")
                     {
                         go.transform.SetParent(null, false);
@@ -463,13 +488,18 @@ public static partial class Scenes
             if (owner != null)
             {
                 Set(owner, owner.GetType().GetField("m_" + name) ?? owner.GetType().GetField(name), objects);
+                // A static segment's heading text, named as the code names the segments it makes: SEGMENT_HEADING_ and the field's words.
+                foreach (SegmentController segment in objects.Select(go => go.GetComponent<SegmentController>()).Where(c => c != null && c.m_locTextDatabaseID == ""))
+                {
+                    segment.m_locTextDatabaseID = "SEGMENT_HEADING_" + Regex.Replace(Regex.Replace(name, "Segment|Static|Object|Panel", ""), "(?<=[a-z])(?=[A-Z])", "_").ToUpper();
+                }
             }
         }
         return made;
     }
 
     // A child at a path such as "HeadingPanel/Text=Key:Text", made where missing.
-    static void Child(GameObject go, string spec)
+    static GameObject Child(GameObject go, string spec)
     {
         Match m = Regex.Match(spec, @"^([\w/]+)(?:=(\w+))?(?::([\w+]+))?$");
         foreach (string name in m.Groups[1].Value.Split('/'))
@@ -485,6 +515,7 @@ public static partial class Scenes
         {
             Add(go, comp);
         }
+        return go;
     }
 
     static void Set(Component owner, FieldInfo field, List<GameObject> objects)
@@ -551,11 +582,9 @@ public static partial class Scenes
                 field.SetValue(component, Activator.CreateInstance(field.FieldType));
             }
         }
-        foreach (string value in s_values.TryGetValue(typeName, out string values) ? values.Split(' ') : new string[0])
+        if (s_values.TryGetValue(typeName, out string values))
         {
-            FieldInfo field = type.GetField("m_" + value.Split('=')[0]);
-            string text = value.Split('=')[1];
-            field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            SetValues(values, component);
         }
         for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
         {
@@ -565,6 +594,20 @@ public static partial class Scenes
             }
         }
         return component;
+    }
+
+    // Sets editor values ("field=value ...", field names without "m_") on whichever of the components has each field.
+    static void SetValues(string values, params Component[] components)
+    {
+        foreach (string value in values.Split(' '))
+        {
+            string text = value.Split('=')[1];
+            foreach (Component component in components)
+            {
+                FieldInfo field = component.GetType().GetField("m_" + value.Split('=')[0]);
+                field?.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            }
+        }
     }
 
     // Whether the editor's serializer keeps a field of this type: not a generic element type, nor a class without [Serializable].

@@ -58,10 +58,10 @@ public class ManagementTests
         Assert.Null(Program.Find(panel + "ConfirmCloseDepartmentPanel"));
 
         // The nurses get the colour set's second colour (0.6, 0.7, 0.8), kept as HSV and shown back as RGB.
-        Run("click " + panel + "DressCodeButton", "click " + panel + "DressCodePanel/DRESS_CODE_NURSES/ColorButtons1", "frames 1");
+        Run("click " + panel + "DressCodeButton", "click " + panel + "DressCodePanel/Nurses/ColorButtons1", "frames 1");
         Assert.Equal(StringTable.GetInstance().GetLocalizedText(department.GetDepartmentType()), Text(panel + "DressCodePanel/TextDepartmentName"));
         Assert.Equal(6, Program.Find(panel + "DressCodePanel").GetComponentsInChildren<DressCodeCategoryPanelController>().Length);
-        Color shown = Program.Find(panel + "DressCodePanel/DRESS_CODE_NURSES/Image").GetComponent<Image>().color;
+        Color shown = Program.Find(panel + "DressCodePanel/Nurses/Image").GetComponent<Image>().color;
         Assert.Equal(new[] { 0.6, 0.7, 0.8 }, new[] { shown.r, shown.g, shown.b }.Select(c => Math.Round(c, 2)));
         Run("click " + panel + "DressCodePanel/CloseButton");
         Assert.Null(Program.Find(panel + "DressCodePanel"));
@@ -175,6 +175,19 @@ public class ManagementTests
             Enumerable.Range(1, count + 1).Select(i => Text($"Canvas/GameUI/DepartmentTable/TableItemIconTextMedium(Clone){(i > 1 ? "#" + i : "")}/Text")));
         Run("click Canvas/GameUI/DepartmentTable/Heading/ClosePanelButton");
         Assert.Null(Program.Find("Canvas/GameUI/DepartmentTable"));
+    }
+
+    [Fact]
+    public void ABookmarkedDoctorsPortraitOpensTheirCharacterPanel()
+    {
+        StartSandbox();
+        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
+        Entity doctor = HireDayDoctor(8, 8);
+        Run("click Canvas/MainPanel/ButtonEmployeeTable", "frames 1", "click Canvas/GameUI/EmployeesTable/TableItemButtonPortrait(Clone)", "frames 1");
+        Run("click Canvas/GameUI/CharacterPanel/ButtonFavoriteEmployee", "click Canvas/GameUI/CharacterPanel/ButtonClose", "frames 1");
+        Assert.Null(Program.Find("Canvas/GameUI/CharacterPanel"));
+        Run("click Canvas/Bookmarks/PrefabPortraitButton(Clone)", "frames 1");
+        Assert.Same(doctor, Program.Find("Canvas/GameUI/CharacterPanel").GetComponent<CharacterPanelController>().Character);
     }
 
     [Fact]
