@@ -335,6 +335,8 @@ public static partial class Scenes
         ["DepartmentPatientPanelController.mostCriticalPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
         ["DepartmentPatientPanelController.mostAngryPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
         ["DepartmentPatientPanelController.mostHappyPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DiagnosisPanelController.doctorSegmentStatic"] = "segmentItemType=PORTRAIT_DOCTOR",
+        ["DiagnosisPanelController.possibleDiagnosesSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PERCENTAGE",
     };
 
     static Dictionary<string, GameObject> s_shared;

@@ -138,6 +138,7 @@ public class CharacterPanelPatientPanelController : MonoBehaviour {
 		m_diagnosisPossibleStaticSegment.GetComponent<DiagnosisPanelController>().SetDelegateOnPossibleClicked(
 			OnPossibleDiagnosisClicked
 		);
+		m_diagnosesTable.GetComponent<DiagnosesTable>().m_delegateOnRowSelected = OnPossibleDiagnosisClicked;
 		
 		// symptom panel
 		m_symptomsPanel.AddComponent<SymptomsPanelController>().Init();

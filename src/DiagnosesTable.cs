@@ -6,11 +6,13 @@ using UnityEngine.UI;
 
 /// <summary>
 /// Lists a patient's possible diagnoses in the order of m_possibleDiagnoses. Nothing is drawn while
-/// m_patient is null.
+/// m_patient is null. A row's first column is a button: a click hands its index to
+/// m_delegateOnRowSelected, which the patient panel points at its own possible-diagnosis click.
 /// </summary>
 public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 {
     public Entity m_patient = null;
+    public DiagnosisPanelController.DiagnosisPanelControllerDelegate m_delegateOnRowSelected;
 
     public void Start()
     {
@@ -18,7 +20,7 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
         gameObject.AddComponent<TableController>();
 
         // Parallel arrays matching columns 0 to 5 in FillData.
-        gameObject.GetComponent<TableController>().Init(0, new[] { "TABLE_DIAGNOSES_DIAGNOSIS", "TABLE_DIAGNOSES_PROBABILITY", "TABLE_DIAGNOSES_DEPARTMENT", "TABLE_DIAGNOSES_PAYMENT", "TABLE_DIAGNOSES_EXAMINATIONS", "TABLE_DIAGNOSES_TREATMENTS" }, new[] { 120, 80, 100, 70, 100, 100 }, new[] { TableItemType.ICON_TEXT_MEDIUM, TableItemType.TEXT, TableItemType.ICON_TEXT_SMALL, TableItemType.TEXT, TableItemType.ICON_LIST, TableItemType.ICON_LIST }, 15);
+        gameObject.GetComponent<TableController>().Init(0, new[] { "TABLE_DIAGNOSES_DIAGNOSIS", "TABLE_DIAGNOSES_PROBABILITY", "TABLE_DIAGNOSES_DEPARTMENT", "TABLE_DIAGNOSES_PAYMENT", "TABLE_DIAGNOSES_EXAMINATIONS", "TABLE_DIAGNOSES_TREATMENTS" }, new[] { 120, 80, 100, 70, 100, 100 }, new[] { TableItemType.BUTTON_TEXT, TableItemType.TEXT, TableItemType.ICON_TEXT_SMALL, TableItemType.TEXT, TableItemType.ICON_LIST, TableItemType.ICON_LIST }, 15);
         Update();
         gameObject.GetComponent<TableController>().SetTableSelectionListener(this);
     }
@@ -97,5 +99,9 @@ public class DiagnosesTable : MonoBehaviour, TableSelectionListener
 
     public void OnRowSelected(int index)
     {
+        if (m_delegateOnRowSelected != null)
+        {
+            m_delegateOnRowSelected(index);
+        }
     }
 }
