@@ -9,71 +9,10 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
+using static MainSceneTests;
 
 public class InsuranceTests
 {
-    static void StartSandbox()
-    {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "InsuranceTests", Path.GetRandomFileName());
-        Scenes.Start();
-        Engine.RunFrames(95);
-        Run("click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/LEVEL_SANDBOX");
-        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
-    }
-
-    static void Run(params string[] lines)
-    {
-        var output = new StringWriter();
-        foreach (string line in lines)
-        {
-            Program.Run(line, output);
-        }
-        Assert.Equal("", output.ToString());
-    }
-
-    static void RunUntil(Func<bool> done, int frames = 20000)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.RunFrame();
-        }
-        Assert.True(done());
-    }
-
-    // What the room tool (a dragged selection) and the object tool (a clicked tile) run on release.
-    static void Build(string id, int x, int y, int endX = 0, int endY = 0)
-    {
-        MapEditorController.sm_instance.m_currentObjectDatabaseID = id;
-        MapEditorUIController.Instance.m_selectionStart = MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
-        MapEditorUIController.Instance.m_selectionEnd = new Vector2i(endX, endY);
-        if (endX > 0)
-            MapEditorController.sm_instance.UpdateRoom();
-        else
-            MapEditorController.sm_instance.UpdateObject();
-    }
-
-    // The emergency clinic of MainSceneTests: its rooms on a foundation, their equipment and a day doctor in the office.
-    static Entity BuildClinic()
-    {
-        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
-        Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
-        Build("ROOM_TYPE_WAITING", 8, 5, 10, 7);
-        Build("ROOM_TYPE_DOCTORS_OFFICE", 5, 10, 7, 12);
-        foreach (int y in new[] { 5, 10 })
-        {
-            Build("OBJECT_DESK", 6, y);
-            Build("OBJECT_PC", 6, y);
-            Build("OBJECT_OFFICE_CHAIR", 5, y);
-        }
-        Build("OBJECT_CHAIR", 7, 10);
-        Build("OBJECT_CHAIR", 8, 5);
-        Build("OBJECT_CHAIR", 10, 5);
-        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
-        HiringManager.Instance.m_shift = Shift.DAY;
-        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(6, 12));
-        return doctor;
-    }
-
     const string Panel = "Canvas/GameUI/HospitalManagementPanel/TabInsurance/PrefabInsuranceCompanyPanel(Clone)#2/";
 
     static string Shown(string path) => Program.Find(path).GetComponent<Text>().text;

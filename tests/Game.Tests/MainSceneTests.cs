@@ -88,12 +88,10 @@ public class MainSceneTests
             MapEditorController.sm_instance.UpdateObject();
     }
 
-    [Fact]
-    public void ASmallClinicGetsTheNextDaysInsurancePatientsWhoAreExaminedTreatedPayAndLeave()
+    // The emergency clinic's rooms on a foundation, their equipment (a pc on each desk, the office chair on its use tile: x - 1, as it faces NW)
+    // and a day doctor dropped into the doctor's office.
+    internal static Entity BuildClinic()
     {
-        StartSandbox();
-        // The emergency clinic's rooms on a foundation, their equipment (a pc on each desk, the office chair on its use tile: x - 1, as it faces NW)
-        // and a day doctor dropped into the doctor's office.
         MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
         Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
         Build("ROOM_TYPE_WAITING", 8, 5, 10, 7);
@@ -107,7 +105,14 @@ public class MainSceneTests
         Build("OBJECT_CHAIR", 7, 10);
         Build("OBJECT_CHAIR", 8, 5);
         Build("OBJECT_CHAIR", 10, 5);
-        HireDayDoctor(6, 12);
+        return HireDayDoctor(6, 12);
+    }
+
+    [Fact]
+    public void ASmallClinicGetsTheNextDaysInsurancePatientsWhoAreExaminedTreatedPayAndLeave()
+    {
+        StartSandbox();
+        BuildClinic();
         Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().AcceptsOutpatients());
         Run("key Alpha3");
         RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);

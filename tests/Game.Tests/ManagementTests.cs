@@ -6,38 +6,10 @@ using Solrelix;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static MainSceneTests;
 
 public class ManagementTests
 {
-    // Starts the program, plays the sandbox level from the title screen and runs until the game's loading text is gone.
-    static void StartSandbox()
-    {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "ManagementTests", Path.GetRandomFileName());
-        Scenes.Start();
-        Engine.RunFrames(95);
-        Run("click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/LEVEL_SANDBOX");
-        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
-    }
-
-    static void Run(params string[] lines)
-    {
-        var output = new StringWriter();
-        foreach (string line in lines)
-        {
-            Program.Run(line, output);
-        }
-        Assert.Equal("", output.ToString());
-    }
-
-    static void RunUntil(Func<bool> done, int frames = 20000)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.RunFrame();
-        }
-        Assert.True(done());
-    }
-
     static string Text(string path) => Program.Find(path).GetComponent<Text>().text;
 
     static string Localized(string id) => StringTable.GetInstance().GetLocalizedText(id);
@@ -86,46 +58,11 @@ public class ManagementTests
         Assert.Null(Program.Find("Canvas/AchievementsPanel"));
     }
 
-    // What the hiring card does: hire a day doctor of the first department's offer and drop them at a tile.
-    static Entity HireDayDoctor(int x, int y)
-    {
-        Entity doctor = HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
-        HiringManager.Instance.m_shift = Shift.DAY;
-        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(x, y));
-        return doctor;
-    }
-
-    // What the room tool (a dragged selection) and the object tool (a clicked tile) run on release.
-    static void Build(string id, int x, int y, int endX = 0, int endY = 0)
-    {
-        MapEditorController.sm_instance.m_currentObjectDatabaseID = id;
-        MapEditorUIController.Instance.m_selectionStart = MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
-        MapEditorUIController.Instance.m_selectionEnd = new Vector2i(endX, endY);
-        if (endX > 0)
-            MapEditorController.sm_instance.UpdateRoom();
-        else
-            MapEditorController.sm_instance.UpdateObject();
-    }
-
     [Fact]
     public void TheStatisticsGraphsFollowTwoDaysOfProfitAndPatients()
     {
         StartSandbox();
-        // The emergency clinic of the clinic test, with its day doctor.
-        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
-        Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
-        Build("ROOM_TYPE_WAITING", 8, 5, 10, 7);
-        Build("ROOM_TYPE_DOCTORS_OFFICE", 5, 10, 7, 12);
-        foreach (int y in new[] { 5, 10 })
-        {
-            Build("OBJECT_DESK", 6, y);
-            Build("OBJECT_PC", 6, y);
-            Build("OBJECT_OFFICE_CHAIR", 5, y);
-        }
-        Build("OBJECT_CHAIR", 7, 10);
-        Build("OBJECT_CHAIR", 8, 5);
-        Build("OBJECT_CHAIR", 10, 5);
-        HireDayDoctor(6, 12);
+        BuildClinic();
         Run("key Alpha3");
         for (int day = 1; day <= 2; day++)
         {
