@@ -1,77 +1,27 @@
 using System;
-using System.IO;
 using System.Linq;
 using GLib;
 using Solrelix;
 using UnityEngine;
 using Xunit;
+using static MainSceneTests;
 
-// The patients table, the patient's panel and the player's orders, in a clinic of the emergency department
-// (reception, waiting room, doctor's office with a day doctor) on the day its insurance patients first arrive.
+// The patients table, the patient's panel and the player's orders, in MainSceneTests' clinic on the day its insurance
+// patients first arrive.
 public class PatientTests
 {
     const string Panel = "Canvas/GameUI/CharacterPanel/PatientPanel/";
-
-    static void Run(params string[] lines)
-    {
-        var output = new StringWriter();
-        foreach (string line in lines)
-        {
-            Program.Run(line, output);
-        }
-        Assert.Equal("", output.ToString());
-    }
-
-    static void RunUntil(Func<bool> done, int frames = 20000)
-    {
-        for (int i = 0; i < frames && !done(); i++)
-        {
-            Engine.RunFrame();
-        }
-        Assert.True(done());
-    }
 
     static string Text(string path)
     {
         return Program.Find(path).GetComponent<UnityEngine.UI.Text>().text;
     }
 
-    // What the room tool (a dragged selection) and the object tool (a clicked tile) run on release.
-    static void Build(string id, int x, int y, int endX = 0, int endY = 0)
-    {
-        MapEditorController.sm_instance.m_currentObjectDatabaseID = id;
-        MapEditorUIController.Instance.m_selectionStart = MapEditorUIController.Instance.m_objectPlacementPosition = new Vector2i(x, y);
-        MapEditorUIController.Instance.m_selectionEnd = new Vector2i(endX, endY);
-        if (endX > 0)
-            MapEditorController.sm_instance.UpdateRoom();
-        else
-            MapEditorController.sm_instance.UpdateObject();
-    }
-
-    // Starts a sandbox game, builds and staffs the clinic and runs at 10x speed until its first patient is listed.
+    // Starts a sandbox game with MainSceneTests' clinic and runs at 10x speed until its first patient is listed.
     static BehaviorPatient StartClinicDay()
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "PatientTests", Path.GetRandomFileName());
-        Scenes.Start();
-        Engine.RunFrames(95);
-        Run("click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/LEVEL_SANDBOX");
-        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
-        MapEditorController.sm_instance.FillFoundations(new Vector2i(4, 4), new Vector2i(14, 14));
-        Build("ROOM_TYPE_RECEPTION", 5, 5, 6, 7);
-        Build("ROOM_TYPE_WAITING", 8, 5, 10, 7);
-        Build("ROOM_TYPE_DOCTORS_OFFICE", 5, 10, 7, 12);
-        foreach (int y in new[] { 5, 10 })
-        {
-            Build("OBJECT_DESK", 6, y);
-            Build("OBJECT_PC", 6, y);
-            Build("OBJECT_OFFICE_CHAIR", 5, y);
-        }
-        Build("OBJECT_CHAIR", 7, 10);
-        Build("OBJECT_CHAIR", 8, 5);
-        Build("OBJECT_CHAIR", 10, 5);
-        HiringManager.Instance.HiredCharacter = HiringManager.Instance.m_availableCharacters.m_values[0].m_availableDoctors[0];
-        HiringManager.Instance.m_shift = Shift.DAY;
-        HiringManager.Instance.Hire(Hospital.Instance.m_activeDepartment.GetEntity(), Hospital.Instance.GetGroundFloor(), new Vector2i(6, 12));
+        StartSandbox();
+        BuildClinic();
         Run("key Alpha3");
         RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);
         Run("click Canvas/MainPanel/StepOneHourButton");
