@@ -7,7 +7,8 @@
 //   field@Key        ... placed under the scene object Key
 //   field=Key        the scene object Key, shared by several fields; the mention that gives it components, children
 //                    or a flag (written after the key: field=Key-:A) makes it, under that mention's object
-//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name
+//   +A               a component the class looks up on its own object;  /x:A  a child it finds by name (or that
+//                    runs its own component A, as the dress code's categories, a graph or a heading)
 //   *:A              every other public GameObject field: an object with A (the tutorial's covers and arrows)
 // Field names drop "m_". Like the editor's serializer, public strings and lists of serializable elements start empty rather than null.
 using System;
@@ -27,11 +28,11 @@ public static partial class Scenes
         ["MapEditorUIController"] = "overlayCanvas=Canvas gameUI=GameUI loadingText=LoadingText:Text loadingGauge@LoadingText:GaugeController " +
             "buildingPanel=BuildingPanel logisticsPanel=LogisticsPanel gameModePanel=GameModePanel characterPanel=CharacterPanel " +
             "departmentPanelController=DepartmentPanel hospitalManagementPanel=HospitalManagementPanel hiringPanel=HiringPanel departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor- textBalance@MainPanel:Text+Blinker " +
+            "prefabSaveMapPanel=SaveMapPanel debugInspectorController=DebugInspector-:DebugInspectorController panelConfirmAddFloor-:ConfirmNewFloorController textBalance@MainPanel:Text+Blinker " +
             "tilePanel@BuildingPanel tileColorsPanel@BuildingPanel wallPanel@BuildingPanel wallColorsPanel@BuildingPanel doorPanel@BuildingPanel " +
             "doorColorsPanel@BuildingPanel objectPanel@BuildingPanel objectColorsPanel@BuildingPanel objectBottomPanel@BuildingPanel prefabPanel@BuildingPanel " +
             "tileButtonPrefab!:Image+Button|Icon:Image+IconController|Background:Image|Text:Text wallButtonPrefab!:Image+Button|Icon:Image " +
-            "doorButtonPrefab!:Image+Button|Icon:Image|Text:Text objectButtonPrefab!:Image+Button|Icon:Image|Text:Text prefabButtonPrefab!:Image+Button|Text:Text " +
+            "doorButtonPrefab!:Image+Button|Icon:Image|Text:Text objectButtonPrefab!:Image+Button|Icon:Image|Text:Text prefabButtonPrefab!:Image+Button+PrefabRoomButtonController|Text:Text " +
             "buttonMarkFree@BuildingPanel:IconButtonController buttonMarkStaffOnly@BuildingPanel:IconButtonController buttonMarkClosed@BuildingPanel:IconButtonController " +
             "buttonDeleteDoors@BuildingPanel:IconButtonController buttonDeleteObjects@BuildingPanel:IconButtonController " +
             "buttonDeleteObjectsPrefabPanel@BuildingPanel:IconButtonController buttonDeleteRooms@BuildingPanel:IconButtonController " +
@@ -44,12 +45,15 @@ public static partial class Scenes
             "buttonLogisticsSelectDepartment@LogisticsPanel:Image buttonLogisticsSelectDepartmentRight@LogisticsPanel:Image textLogisticsDepartment@LogisticsPanel:Text " +
             "panelsBlockingInput=MainPanel,GameModePanel,BuildingPanel,LogisticsPanel,CharacterPanel,DepartmentPanel,HiringPanel,HospitalManagementPanel,PatientsTable,EmployeesTable,NotificationPanel",
         ["InGameMenuController"] = "panel=Menu overlayCanvas=Canvas menuButton=MenuButton departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField " +
-            "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|Files:ScrollRect|Files/List:FileList " +
+            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField|NameLimitedTextField/Text:Text " +
+            "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|LimitedTextField/Text:Text|Files:ScrollRect|Files/List:FileList " +
             "filePanel@Menu newMapButton@Menu:Button+Text saveButton@Menu:Button+Text loadButton@Menu:Button+Text saveScenarioButton@Menu:Button " +
             "loadScenarioButton@Menu:Button+Text achievementsButton@Menu:Button+Text exitToMenuButton@Menu:Button+Text exitToDesktopButton@Menu:Button+Text " +
             "keyboardLayoutButton@Menu:Button+Text buttonBack@Menu:Button+Text buttonAllNotificationsLog@Menu:Button buttonRestoreNotificationsToDefaults@Menu:Button " +
-            "achievementsPanel- keyboardLayoutPanel-",
+            "achievementsPanel=AchievementsPanel-|Scroll:ScrollRect|Scroll/List:AchievementsController keyboardLayoutPanel-:ClosablePanelController",
+        ["AchievementsController"] = "achievementPanelPrefab!:AchievementPanelController parentPanel=AchievementsPanel buttonBack@AchievementsPanel:Button",
+        ["AchievementPanelController"] = "icon:IconController heading:Text description:Text cover",
+        ["ClosablePanelController"] = "closeButton:IconButtonController",
         ["FileList"] = "fileLabelPrefab!:Image+Button|Name:Text|Date:Text inputFileName=FileName",
         ["DebugControllerEngine"] = "buttonDebugTools=ButtonDebugTools debugPanel=DebugPanel- inspectorPanel=DebugInspector proceduresPanel- " +
             "textFPS:Text buttonTransparentWalls0:IconButtonController buttonTransparentWalls1:IconButtonController buttonTransparentWalls2:IconButtonController " +
@@ -147,7 +151,7 @@ public static partial class Scenes
             "prefabLogisticsTextPanel!:LogisticsWorkspacePanelController+Text",
         ["LogisticsWorkspacePanelController"] = "+HoverTooltipDelay portrait:RawImage icon:IconController name:Text button:Button panelButtons " +
             "buttonAssign:Image+Button+IconButtonController",
-        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel- " +
+        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel-:CreateDepartmentPanelController " +
             "departmentManagementButton:Image+Button+HoverTooltipDelay",
         ["IconController"] = "+Image",
         ["IconButtonController"] = "+Image +Button",
@@ -156,6 +160,7 @@ public static partial class Scenes
         ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
         ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
         ["ButtonGroupPanelController"] = "buttonBackgrounds*4",
+        ["ConfirmNewFloorController"] = "copyTilesCheckbox:IconButtonController copyWallsCheckbox:IconButtonController cancelButton:Button confirmButton:Button",
         ["BuildingPanelController"] = "+ButtonGroupPanelController panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
             "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
             "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
@@ -164,11 +169,12 @@ public static partial class Scenes
             "buttonDeleteWallsRectangle:IconButtonController buttonFloors:IconButtonController buttonPillars:IconButtonController " +
             "buttonElevators:IconButtonController buttonAmbulances:IconButtonController buttonDecals:IconButtonController buttonDoors:IconButtonController " +
             "buttonObjects:IconButtonController buttonPrefabPlace:IconButtonController buttonPrefabsSavedUser:IconButtonController " +
-            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
+            "buttonPrefabsSavedDev:IconButtonController buttonPrefabCreate:IconButtonController buttonsBulldoze*2:IconButtonController " +
+            "buttonsBulldozeFoundations:IconButtonController buttonBackgrounds*5 wallButtonBackgrounds*5 " +
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
-            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel- techTreePanel- dressCodePanel- " +
+            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel-:ConfirmCloseDepartmentController techTreePanel-:DependencyTreePanelController dressCodePanel-:DressCodePanelController " +
             "openHiringPanelButton:IconButtonController techTreeButton:IconButtonController dressCodeButton:IconButtonController " +
             "closeDepartmentButton:IconButtonController statisticsPanel:StatisticsPanelController patientsGaugeWaiting:GaugeController " +
             "patientsGaugeNormal:GaugeController patientsGaugeHigh:GaugeController patientsGaugeDead:GaugeController buttonCertainty:IconButtonController " +
@@ -178,14 +184,28 @@ public static partial class Scenes
             "validityIconHospitalizationRooms:HoverTooltipDelay+IconController validityIconHospitalizationStaff:HoverTooltipDelay+IconController " +
             "validityIconHospitalizationStaffNight:HoverTooltipDelay+IconController buttonTablePatients:IconButtonController " +
             "buttonTableStaffClinic:IconButtonController buttonTableStaffHospitalization:IconButtonController " +
-            "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController",
+            "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController " +
+            "/DepartmentHeading:DepartmentHeadingController",
+        ["ConfirmCloseDepartmentController"] = "cancelButton:Button confirmButton:Button",
+        ["DependencyTreePanelController"] = "closeButton:IconButtonController",
+        ["RoomItemController"] = "icon:IconController text:Text",
+        ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text " +
+            "/DoctorsClinic:DressCodeCategoryPanelController /DoctorsOnCall:DressCodeCategoryPanelController /Surgery:DressCodeCategoryPanelController " +
+            "/Nurses:DressCodeCategoryPanelController /Technologists:DressCodeCategoryPanelController /Janitors:DressCodeCategoryPanelController",
+        ["DressCodeCategoryPanelController"] = "colorButtons*4:IconButtonController text:Text image:Image",
+        ["DepartmentHeadingController"] = "buttonHire:IconButtonController hiringPanel=HiringPanel buttonBudget:IconButtonController " +
+            "panelHospitalManagement=HospitalManagementPanel panelStatistics:StatisticsPanelController",
         ["HospitalManagementPanelController"] = "panel panelStatistics:StatisticsPanelController textHospitalName:Text textCurrentSheet:Text " +
             "closeButton:IconButtonController tabDepartments:HospitalManagementDepartmentsController tabInsurance:HospitalManagementInsuranceController " +
             "tabStatistics:HospitalManagementStatisticsController tabBudget:HospitalManagementBudgetController tabAmbulances:HospitalManagementAmbulancesController " +
             "tabButtonDepartments:IconButtonController tabButtonInsurance:IconButtonController tabButtonStatistics:IconButtonController " +
             "tabButtonBudget:IconButtonController tabButtonAmbulances:IconButtonController nameHospitalButton:IconButtonController " +
             "nameHospitalPanel-:EditTextPanelController",
-        ["HospitalManagementStatisticsController"] = "textStatistics:Text textStatisticsDay:Text",
+        ["HospitalManagementStatisticsController"] = "textStatistics:Text textStatisticsDay:Text /ProfitGraph:UILineRenderer+ProfitGraphController " +
+            "/PatientGraph:UILineRenderer+PatientGraphController /PatientGraphTreated:UILineRenderer+PatientGraphController /StaffGraph:StaffGraphController " +
+            "/PatientCircularGraph:PatientCircularGraphController",
+        ["StaffGraphController"] = "graphCircularDoctors:Image graphCircularNurses:Image graphCircularLab:Image graphCircularJanitors:Image textTotalCount:Text",
+        ["PatientCircularGraphController"] = "graphCircularWaiting:Image graphCircularHospitalized:Image textTotalCount:Text",
         ["HospitalManagementDepartmentsController"] = "separator tutorialCoverForDepartments prefabDepartmentPanel!:HospitalManagementDepartmentInfoController " +
             "prefabDepartmentPanelAdd!:HospitalManagementNewDepartmentController",
         ["HospitalManagementDepartmentInfoController"] = "icon:IconButtonController name:Text textProfit:Text textCured:Text textDoctors:Text " +
@@ -207,7 +227,8 @@ public static partial class Scenes
             "prefabPanel!:HospitalManagementAmbulanceController",
         ["HospitalManagementAmbulanceController"] = "textName:Text textMaintenance:Text textCalls:Text buttonAddRemove:IconButtonController",
         ["EditTextPanelController"] = "+InputField buttonConfirm:Button buttonCancel:Button text:Text",
-        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField+Text textLastName:InputField+Text",
+        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField|Placeholder:Text|Text:Text " +
+            "textLastName:InputField|Placeholder:Text|Text:Text",
         ["CharacterPanelController"] = "+PersonalInfoPanelController patientsTable=PatientsTable patientPanel:CharacterPanelPatientPanelController " +
             "employeePanel:CharacterPanelPatientsPanelController+CharacterPanelRolesPanelController+CharacterPanelSkillPanelController+CharacterPanelWorkPanelController " +
             "perkPanel:PerkPanelController buttonClose:IconButtonController name:Text status:Text portraitPanel:RawImage " +
@@ -215,7 +236,7 @@ public static partial class Scenes
             "buttonAssignWorkspace:IconButtonController buttonSwtichShift:IconButtonController buttonFollow:IconButtonController iconReferral iconCritical " +
             "buttonOpenPatientsTable:IconButtonController buttonAssignToDepartment:IconButtonController " +
             "assignToDepartmentPanel-:SelectDepartmentFloatingController buttonSelectDepartmentSmall:IconButtonController panelDisabled selectDoctorPanel " +
-            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:IconButtonController|Portrait:RawImage|Text:Text",
+            "nameCharacterPanel-:EditNamePanelController nameCharacterButton:IconButtonController prefabTabButton!:Button|BackgroundSelected:Image|Background:Image|Portrait:RawImage|Text:Text|CloseButton:IconButtonController",
         ["PersonalInfoPanelController"] = "patientPersonalInfoPanel nameText:Text genderageText:Text occupationText:Text insuranceText:Text balanceText:Text " +
             "employeePersonalInfoPanel employeeGenderageText:Text employeeOccupationText:Text employeeSalaryText:Text employeeEmployedText:Text " +
             "needGaugeHunger:GaugeIconsController+HoverTooltipDelay needGaugeBladder:GaugeIconsController+HoverTooltipDelay " +
@@ -238,7 +259,7 @@ public static partial class Scenes
         ["CharacterPanelPatientsPanelController"] = "allPatientsSegmentStatic:SegmentController",
         ["PerkPanelController"] = "hiddenPerkText:Text hiddenPerkIcon:Image",
         ["SegmentController"] = "heading:Text leftArrowButton:Button rightArrowButton:Button",
-        ["SelectDepartmentFloatingController"] = "prefabButton!:Image+Button+HoverTooltipDelay departmentTable",
+        ["SelectDepartmentFloatingController"] = "prefabButton!:Image+Button+HoverTooltipDelay departmentTable=DepartmentTable",
         ["SelectCharacterFloatingController"] = "table=EmployeesTable prefabPortraitButton!:Button+PortraitPanelController|Portrait:RawImage prefabIconButton!:Image+Button",
         ["PortraitPanelController"] = "extraInfoIcon:IconController",
         ["DepartmentPanelController"] = "characterPanelController=CharacterPanel patientsTable=PatientsTable employeesTable=EmployeesTable mainPanel " +
@@ -264,13 +285,19 @@ public static partial class Scenes
             "buttonClinicPatients:IconButtonController buttonBookedMarked:IconButtonController buttonUntreated:IconButtonController buttonAll:IconButtonController",
         ["EmployeesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController characterPanelController=CharacterPanel",
         ["SelectSpecializationFloatingController"] = "prefabButton!:Image+Button",
+        ["DepartmentTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
+        ["CreateDepartmentPanelController"] = "mainPanel closeButton:Button prefabButton!:Image+Button|Text:Text",
+        ["BookmarkedCharacterPanelController"] = "prefabPortraitButton!:Button+RawImage characterPanel=CharacterPanel",
+        ["PrefabRoomButtonController"] = "iconMainPreview:Image iconLock",
+        ["FilterButtonController"] = "+IconButtonController",
+        ["DepartmentSwitcher"] = "+Button",
         ["DiagnosesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
         ["SymptomsTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
         ["SegmentItemPercentageController"] = "+Image icon:Image textValue:Text textPercentage:Text",
         ["SegmentItemIconTextTextIconController"] = "icon:Image textName:Text textValue:Text",
         ["SkillLevelSegmentController"] = "icon:Image nameText:Text levelProgressGauge:GaugeController",
         ["DraggablePanelController"] = "buttonPin:IconButtonController",
-        ["HiringPanelController"] = "+DraggablePanelController panel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
+        ["HiringPanelController"] = "+DraggablePanelController panel=HiringPanel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
             "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
             "buttonNightShift:IconButtonController textRequiredSkillLabel textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
             "buttonSelectDepartment:Image+Button panelSelectDepartment-:SelectDepartmentFloatingController textDepartmentName:Text " +
@@ -285,12 +312,31 @@ public static partial class Scenes
             "levelGaugeJanitors:GaugeIconsController perkPanel:PerkPanelController buttonHire:Button",
     };
 
-    // Editor-set values of the scene's components, by class: the scene's segments are static ones, and the UI level is set
-    // one step before the level a build starts at.
+    // Editor-set values of the scene's components, by class: the scene's segments are static ones, the UI level is set
+    // one step before the level a build starts at, and the department bar has its add button. "Class.field" (or "Class.Child"
+    // for a /Child entry) gives the values of that object, set on whichever of its components has each: the item type of a
+    // segment, the category of a dress code, the treated-only patient graph.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
+        ["SelectDepartmentIconPanelController"] = "createAddDepartmentButton=true",
+        ["HospitalManagementStatisticsController.PatientGraphTreated"] = "showOnlyTreated=true",
+        ["DressCodePanelController.DoctorsClinic"] = "dressCodeCategory=DRESS_CODE_DOCTORS_CLINIC",
+        ["DressCodePanelController.DoctorsOnCall"] = "dressCodeCategory=DRESS_CODE_DOCTORS_ON_CALL",
+        ["DressCodePanelController.Surgery"] = "dressCodeCategory=DRESS_CODE_SURGERY",
+        ["DressCodePanelController.Nurses"] = "dressCodeCategory=DRESS_CODE_NURSES",
+        ["DressCodePanelController.Technologists"] = "dressCodeCategory=DRESS_CODE_TECHNOLOGISTS",
+        ["DressCodePanelController.Janitors"] = "dressCodeCategory=DRESS_CODE_JANITORS",
+        ["CharacterPanelSkillPanelController.qualificationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.specializationsSegmentStatic"] = "segmentItemType=SKILL",
+        ["CharacterPanelSkillPanelController.selectSecondSpecializationPanel"] = "specializationLevel=DOCTOR_SECOND",
+        ["CharacterPanelPatientsPanelController.allPatientsSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT",
+        ["DepartmentPatientPanelController.mostCriticalPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DepartmentPatientPanelController.mostAngryPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DepartmentPatientPanelController.mostHappyPatientSegmentObjectStatic"] = "segmentItemType=PORTRAIT_PATIENT",
+        ["DiagnosisPanelController.doctorSegmentStatic"] = "segmentItemType=PORTRAIT_DOCTOR",
+        ["DiagnosisPanelController.possibleDiagnosesSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PERCENTAGE",
     };
 
     static Dictionary<string, GameObject> s_shared;
@@ -310,9 +356,11 @@ public static partial class Scenes
         Build(s_shared["GameUI"], null, "SchedulePanel=SchedulePanel:SchedulePanelController CharacterPanel=CharacterPanel:DraggablePanelController+CharacterPanelController " +
             "DepartmentPanel=DepartmentPanel:DraggablePanelController+DepartmentPanelController HiringPanel=HiringPanel-:HiringPanelController " +
             "HospitalManagementPanel=HospitalManagementPanel:HospitalManagementPanelController+HideOnAwakeController " +
-            "PatientsTable=PatientsTable:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable:DraggablePanelController+EmployeesTable");
+            "PatientsTable=PatientsTable:DraggablePanelController+PatientsTable EmployeesTable=EmployeesTable:DraggablePanelController+EmployeesTable " +
+            "DepartmentTable=DepartmentTable-:DepartmentTable");
         Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager " +
-            "+LogisticsUIController DebugTools:DebugControllerEngine");
+            "+LogisticsUIController DebugTools:DebugControllerEngine Bookmarks:BookmarkedCharacterPanelController");
+        BuildPartsPerInstance();
         // The new map dialog's size choices.
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {
@@ -320,6 +368,45 @@ public static partial class Scenes
         }
         s_shared = null;
     }
+
+    // The room types and departments of the shipped data, as the editor lists them in the tech tree and the building panel.
+    static readonly string[] s_roomTypes = { "ROOM_TYPE_RECEPTION", "ROOM_TYPE_WAITING", "ROOM_TYPE_DOCTORS_OFFICE", "ROOM_TYPE_WC",
+        "ROOM_TYPE_CLEANING_CLOSET", "ROOM_TYPE_COMMON_ROOM", "ROOM_TYPE_NURSES_STATION", "ROOM_TYPE_ON_CALL_ROOM", "ROOM_TYPE_STAT_LAB",
+        "ROOM_TYPE_ER_OBSERVATION_ROOM", "ROOM_TYPE_INPATIENT_WARD", "ROOM_TYPE_HIGH_PRIORITY_INPATIENT_WARD", "ROOM_TYPE_INTENSIVE_CARE_UNIT",
+        "ROOM_TYPE_TRAUMA_CENTER", "ROOM_TYPE_GENERAL_SURGERY_OFFICE" };
+    static readonly string[] s_departments = { "DPT_EMERGENCY", "DPT_GENERAL_SURGERY_DEPARTMENT", "DPT_INTERNAL_MEDICINE_DEPARTMENT",
+        "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "DPT_ICU", "DPT_RADIOLOGY" };
+
+    // The parts whose editor-set values the specs above can't give: the tech tree's rooms and the building panel's department
+    // switchers (one per id of a list), the statistics tab's profit axis (the one of its two profit graphs with the min and
+    // max texts) and the building panel's first object filter and prefab tabs (whose backgrounds are their group's).
+    static void BuildPartsPerInstance()
+    {
+        GameObject techTree = s_shared["LogisticsPanel"].GetComponent<DepartmentManagementLogisticsHybridController>().m_techTreePanel;
+        foreach (string room in s_roomTypes)
+        {
+            Part<RoomItemController>(techTree, room + ":RoomItemController").m_roomDatabaseID = room;
+        }
+        GameObject statistics = s_shared["HospitalManagementPanel"].GetComponent<HospitalManagementPanelController>().m_tabStatistics;
+        ProfitGraphController axis = Part<ProfitGraphController>(statistics, "ProfitGraphAxis:UILineRenderer+ProfitGraphController");
+        axis.m_drawAxis = true;
+        Build(axis.gameObject, axis, "textMax:Text textMin:Text");
+        var building = s_shared["BuildingPanel"].GetComponent<BuildingPanelController>();
+        foreach (var (panel, type, filter) in new[] { (building.m_panelObjectFilters, BuildingModeItemType.OBJECT, "ui_equipment"),
+            (building.m_panelPrefabs, BuildingModeItemType.PREFAB, "ui_prefab_rooms") })
+        {
+            FilterButtonController tab = Part<FilterButtonController>(panel, "FilterButton:FilterButtonController");
+            tab.m_filterType = type;
+            tab.m_filter = filter;
+            tab.m_background = panel.GetComponent<ButtonGroupPanelController>().m_buttonBackgrounds[0];
+        }
+        foreach (string department in s_departments)
+        {
+            Part<DepartmentSwitcher>(building.m_panelPrefabs, department + ":DepartmentSwitcher").m_departmentID = department;
+        }
+    }
+
+    static T Part<T>(GameObject host, string entry) where T : Component => Build(host, null, entry)[0].GetComponent<T>();
 
     // Builds the entries of a spec under host; with an owner, each entry's objects go into the owner's field of that name.
     // A shared object is made empty where first named; an entry that gives it components, children or a flag defines it there.
@@ -335,7 +422,11 @@ public static partial class Scenes
             }
             if (entry[0] == '/')
             {
-                Child(host, entry.Substring(1));
+                GameObject child = Child(host, entry.Substring(1));
+                if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + Regex.Match(entry, @"^/([\w/]+)").Groups[1].Value, out string childValues))
+                {
+                    SetValues(childValues, child.GetComponents<Component>());
+                }
                 continue;
             }
             if (entry.StartsWith("*:"))
@@ -382,6 +473,10 @@ public static partial class Scenes
                     {
                         Child(go, child);
                     }
+                    if (owner != null && s_values.TryGetValue(owner.GetType().Name + "." + name, out string values))
+                    {
+                        SetValues(values, go.GetComponents<Component>());
+                    }
                     if (flag == "!")
                     {
                         go.transform.SetParent(null, false);
@@ -395,13 +490,18 @@ public static partial class Scenes
             if (owner != null)
             {
                 Set(owner, owner.GetType().GetField("m_" + name) ?? owner.GetType().GetField(name), objects);
+                // A static segment's heading text, named as the code names the segments it makes: SEGMENT_HEADING_ and the field's words.
+                foreach (SegmentController segment in objects.Select(go => go.GetComponent<SegmentController>()).Where(c => c != null && c.m_locTextDatabaseID == ""))
+                {
+                    segment.m_locTextDatabaseID = "SEGMENT_HEADING_" + Regex.Replace(Regex.Replace(name, "Segment|Static|Object|Panel", ""), "(?<=[a-z])(?=[A-Z])", "_").ToUpper();
+                }
             }
         }
         return made;
     }
 
     // A child at a path such as "HeadingPanel/Text=Key:Text", made where missing.
-    static void Child(GameObject go, string spec)
+    static GameObject Child(GameObject go, string spec)
     {
         Match m = Regex.Match(spec, @"^([\w/]+)(?:=(\w+))?(?::([\w+]+))?$");
         foreach (string name in m.Groups[1].Value.Split('/'))
@@ -417,6 +517,7 @@ public static partial class Scenes
         {
             Add(go, comp);
         }
+        return go;
     }
 
     static void Set(Component owner, FieldInfo field, List<GameObject> objects)
@@ -463,6 +564,11 @@ public static partial class Scenes
             return component;
         }
         component = go.AddComponent(type);
+        // An input field's text component is its child Text, as in the editor's input field.
+        if (component is Text shown && go.name == "Text" && go.transform.parent != null && go.transform.parent.GetComponent<InputField>() is InputField input)
+        {
+            input.textComponent = shown;
+        }
         foreach (FieldInfo field in type.GetFields().Where(f => !f.IsInitOnly && f.GetValue(component) == null && Serialized(f.FieldType)))
         {
             if (field.FieldType == typeof(string))
@@ -478,11 +584,9 @@ public static partial class Scenes
                 field.SetValue(component, Activator.CreateInstance(field.FieldType));
             }
         }
-        foreach (string value in s_values.TryGetValue(typeName, out string values) ? values.Split(' ') : new string[0])
+        if (s_values.TryGetValue(typeName, out string values))
         {
-            FieldInfo field = type.GetField("m_" + value.Split('=')[0]);
-            string text = value.Split('=')[1];
-            field.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            SetValues(values, component);
         }
         for (Type t = type; t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
         {
@@ -492,6 +596,20 @@ public static partial class Scenes
             }
         }
         return component;
+    }
+
+    // Sets editor values ("field=value ...", field names without "m_") on whichever of the components has each field.
+    static void SetValues(string values, params Component[] components)
+    {
+        foreach (string value in values.Split(' '))
+        {
+            string text = value.Split('=')[1];
+            foreach (Component component in components)
+            {
+                FieldInfo field = component.GetType().GetField("m_" + value.Split('=')[0]);
+                field?.SetValue(component, field.FieldType.IsEnum ? Enum.Parse(field.FieldType, text) : Convert.ChangeType(text, field.FieldType));
+            }
+        }
     }
 
     // Whether the editor's serializer keeps a field of this type: not a generic element type, nor a class without [Serializable].
