@@ -91,9 +91,9 @@ public class BuildingTests
         StartSandbox();
         LayFoundations();
         Run("click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
-        PlaceObject(6, 5, 13);
-        PlaceObject(4, 7, 14);
-        PlaceObject(9, 8, 13);
+        PlaceObject(9, 5, 13);
+        PlaceObject(6, 7, 14);
+        PlaceObject(12, 8, 13);
         Assert.Equal("OBJECT_JANITOR_CART", ObjectAt(8, 13).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
         // A second cart on the first one's tile is refused, and says why.
         int balance = Balance;
@@ -127,7 +127,7 @@ public class BuildingTests
         StartSandbox();
         LayFoundations();
         Run("click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
-        PlaceObject(6, 5, 13);
+        PlaceObject(9, 5, 13);
         int balance = Balance;
         Run("click Canvas/BuildingPanel/ButtonFoundations", "click Canvas/BuildingPanel/ButtonsBulldoze0");
         Drag(5, 13, 6, 14);

@@ -75,7 +75,7 @@ public class InsuranceTests
         Hover("Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#3");
         Assert.Equal("Doctors office", Shown("Canvas/TooltipRooms/TextRoomName"));
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
-        Hover("Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#6");
+        Hover("Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#9");
         Assert.Equal("Desk", Shown("Canvas/TooltipObject/ObjectName"));
     }
 
