@@ -209,7 +209,8 @@ public class MedicalTests : IDisposable
         Assert.Equal("ROOM_TYPE_TRAUMA_CENTER", RoomOf(patient));
         RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
         Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
-        Assert.Equal(AmbulanceState.PARKED, AmbulanceManager.Instance.m_ambulances.Single().m_state.m_state);
+        // Back in its place, once any other call of the day is done.
+        RunUntil(() => AmbulanceManager.Instance.m_ambulances.Single().m_state.m_state == AmbulanceState.PARKED);
         Assert.Equal("", m_errors.ToString());
     }
 
