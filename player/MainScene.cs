@@ -45,13 +45,13 @@ public static partial class Scenes
             "buttonLogisticsSelectDepartment@LogisticsPanel:Image buttonLogisticsSelectDepartmentRight@LogisticsPanel:Image textLogisticsDepartment@LogisticsPanel:Text " +
             "panelsBlockingInput=MainPanel,GameModePanel,BuildingPanel,LogisticsPanel,CharacterPanel,DepartmentPanel,HiringPanel,HospitalManagementPanel,PatientsTable,EmployeesTable,NotificationPanel",
         ["InGameMenuController"] = "panel=Menu overlayCanvas=Canvas menuButton=MenuButton departmentSelectionPanel=DepartmentSelectionPanel " +
-            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField|NameLimitedTextField/Text:Text " +
+            "prefabNewMapPanel=NewMapPanel!:Image|ButtonOk:Button+Text+LocalizedTextController|ButtonCancel:Button+Text+LocalizedTextController|DropdownWidth:Dropdown|DropdownHeight:Dropdown|NameLimitedTextField:InputField+LimitedTextField|NameLimitedTextField/Text:Text " +
             "prefabSaveMapPanel=SaveMapPanel!:Image|ButtonOk:Button+Text|ButtonCancel:Button+Text|HeadingPanel/Text:Text|LimitedTextField=FileName:InputField+LimitedTextField|LimitedTextField/Text:Text|Files:ScrollRect|Files/List:FileList " +
-            "filePanel@Menu newMapButton@Menu:Button+Text saveButton@Menu:Button+Text loadButton@Menu:Button+Text saveScenarioButton@Menu:Button " +
-            "loadScenarioButton@Menu:Button+Text achievementsButton@Menu:Button+Text exitToMenuButton@Menu:Button+Text exitToDesktopButton@Menu:Button+Text " +
-            "keyboardLayoutButton@Menu:Button+Text buttonBack@Menu:Button+Text buttonAllNotificationsLog@Menu:Button buttonRestoreNotificationsToDefaults@Menu:Button " +
+            "filePanel@Menu newMapButton@Menu:Button+Text+LocalizedTextController saveButton@Menu:Button+Text+LocalizedTextController loadButton@Menu:Button+Text+LocalizedTextController saveScenarioButton@Menu:Button " +
+            "loadScenarioButton@Menu:Button+Text+LocalizedTextController achievementsButton@Menu:Button+Text+LocalizedTextController exitToMenuButton@Menu:Button+Text+LocalizedTextController exitToDesktopButton@Menu:Button+Text+LocalizedTextController " +
+            "keyboardLayoutButton@Menu:Button+Text+LocalizedTextController buttonBack@Menu:Button+Text+LocalizedTextController buttonAllNotificationsLog@Menu:Button+Text+LocalizedTextController buttonRestoreNotificationsToDefaults@Menu:Button+Text+LocalizedTextController " +
             "achievementsPanel=AchievementsPanel-|Scroll:ScrollRect|Scroll/List:AchievementsController keyboardLayoutPanel-:ClosablePanelController",
-        ["AchievementsController"] = "achievementPanelPrefab!:AchievementPanelController parentPanel=AchievementsPanel buttonBack@AchievementsPanel:Button",
+        ["AchievementsController"] = "achievementPanelPrefab!:AchievementPanelController parentPanel=AchievementsPanel buttonBack@AchievementsPanel:Button+Text+LocalizedTextController",
         ["AchievementPanelController"] = "icon:IconController heading:Text description:Text cover",
         ["ClosablePanelController"] = "closeButton:IconButtonController",
         ["FileList"] = "fileLabelPrefab!:Image+Button|Name:Text|Date:Text inputFileName=FileName",
@@ -69,9 +69,9 @@ public static partial class Scenes
         ["GameTimeController"] = "overlay",
         ["CameraController"] = "characterPanel=CharacterPanel",
         ["TutorialController"] = "standardUIGameTimePanel=TimePanel standardUIGameModePanel=GameModePanel schedules=SchedulePanel patientsTable=PatientsTable " +
-            "tutorialTextBox=TutorialTextBox-:Text tutorialTextBoxNextButton@TutorialTextBox:Button tutorialTextBoxIcon@TutorialTextBox:IconController " +
+            "tutorialTextBox=TutorialTextBox-:Text tutorialTextBoxNextButton@TutorialTextBox:Button+Text+LocalizedTextController tutorialTextBoxIcon@TutorialTextBox:IconController " +
             "tutorialTextBoxPortrait@TutorialTextBox:RawImage tutorialTextBoxName@TutorialTextBox:Text ingameTutorialTextBox=IngameTutorialTextBox-:Text " +
-            "ingameTutorialTextBoxNextButton@IngameTutorialTextBox:Button+Text ingameTutorialTextBoxPreviousButton@IngameTutorialTextBox:Button " +
+            "ingameTutorialTextBoxNextButton@IngameTutorialTextBox:Button+Text ingameTutorialTextBoxPreviousButton@IngameTutorialTextBox:Button+Text+LocalizedTextController " +
             "ingameTutorialTextBoxIcon@IngameTutorialTextBox:IconController ingameTutorialTextBoxCloseButton@IngameTutorialTextBox:IconButtonController " +
             "eventsPanel eventPanelPrefab!:Image|Button:Image+Button+IconButtonController|Text:Text objectivesPanel objectivePanelPrefab!:Image+Button|Icon:IconController|Text:Text " +
             "buttonTutorial=TutorialButton ingameTutorialListPanel-:TutorialInGameListController *:Image",
@@ -83,7 +83,7 @@ public static partial class Scenes
             "panelHospitalManagement=HospitalManagementPanel buttonHospitalManagementInsurance:IconButtonController " +
             "buttonHospitalManagementDepartments:IconButtonController buttonHospitalManagementBudget:IconButtonController " +
             "buttonHospitalManagementStatistics:IconButtonController buttonHospitalManagementAmbulances:IconButtonController " +
-            "buttonHospitalManagementBalanceBudget:Button buttonPatientsTable:Button buttonEmployeeTable:Button " +
+            "buttonHospitalManagementBalanceBudget:Button buttonPatientsTable:Button+Text+LocalizedTextController buttonEmployeeTable:Button+Text+LocalizedTextController " +
             "patientsTable=PatientsTable employeesTable=EmployeesTable panelStatistics:StatisticsPanelController",
         ["StatisticsPanelController"] = "textValue:Text textTreatedPatients:Text",
         ["GameModePanelController"] = "canvasDraggablePanels=GameUI panelBuilding=BuildingPanel panelLogistics=LogisticsPanel mainPanel=MainPanel " +
@@ -160,7 +160,7 @@ public static partial class Scenes
         ["GaugeCircularController"] = "+Button gaugeIcon:Image gaugeText:Text",
         ["DebugInspectorController"] = "text:Text prefabButton!:Button+Text",
         ["ButtonGroupPanelController"] = "buttonBackgrounds*4",
-        ["ConfirmNewFloorController"] = "copyTilesCheckbox:IconButtonController copyWallsCheckbox:IconButtonController cancelButton:Button confirmButton:Button",
+        ["ConfirmNewFloorController"] = "copyTilesCheckbox:IconButtonController copyWallsCheckbox:IconButtonController cancelButton:Button+Text+LocalizedTextController confirmButton:Button+Text+LocalizedTextController",
         ["BuildingPanelController"] = "+ButtonGroupPanelController panelTime=TimePanel panelDayNight panelWallsFloors panelFoundations panelFloors panelWalls panelDoors panelObjects " +
             "panelPrefabs:ButtonGroupPanelController panelObjectFilters:ButtonGroupPanelController panelCategoryFilters textStatusBar:Text+Blinker+IconController " +
             "buttonFoundations:IconButtonController buttonFoundationsCreate:IconButtonController buttonFoundationsCreateBig:Button " +
@@ -174,7 +174,7 @@ public static partial class Scenes
             "foundationsButtonBackgrounds*4 floorButtonBackgrounds*2 doorButtonBackgrounds*2 objectButtonBackgrounds*2",
         ["DepartmentManagementLogisticsHybridController"] = "tablePatients=PatientsTable tableStaff=EmployeesTable panelRight panelStatistics panelBottom " +
             "panelClinic panelHospitalization staffClinicPanel staffHospitalizationPanel staffHospitalizationPanelNight roomPanelClinic roomPanelHospitalization " +
-            "roomsLockedClinicText roomsLockedHospitalizationText confirmCloseDepartmentPanel-:ConfirmCloseDepartmentController techTreePanel-:DependencyTreePanelController dressCodePanel-:DressCodePanelController " +
+            "roomsLockedClinicText:Text+LocalizedTextController roomsLockedHospitalizationText:Text+LocalizedTextController confirmCloseDepartmentPanel-:ConfirmCloseDepartmentController techTreePanel-:DependencyTreePanelController dressCodePanel-:DressCodePanelController " +
             "openHiringPanelButton:IconButtonController techTreeButton:IconButtonController dressCodeButton:IconButtonController " +
             "closeDepartmentButton:IconButtonController statisticsPanel:StatisticsPanelController patientsGaugeWaiting:GaugeController " +
             "patientsGaugeNormal:GaugeController patientsGaugeHigh:GaugeController patientsGaugeDead:GaugeController buttonCertainty:IconButtonController " +
@@ -186,7 +186,7 @@ public static partial class Scenes
             "buttonTableStaffClinic:IconButtonController buttonTableStaffHospitalization:IconButtonController " +
             "buttonTableStaffHospitalizationNight:IconButtonController buttonPrefabsLeft:IconButtonController buttonPrefabsRight:IconButtonController " +
             "/DepartmentHeading:DepartmentHeadingController",
-        ["ConfirmCloseDepartmentController"] = "cancelButton:Button confirmButton:Button",
+        ["ConfirmCloseDepartmentController"] = "cancelButton:Button+Text+LocalizedTextController confirmButton:Button+Text+LocalizedTextController",
         ["DependencyTreePanelController"] = "closeButton:IconButtonController",
         ["RoomItemController"] = "icon:IconController text:Text",
         ["DressCodePanelController"] = "closeButton:IconButtonController departmentIcon:IconController textDepartmentName:Text " +
@@ -226,8 +226,8 @@ public static partial class Scenes
         ["HospitalManagementAmbulancesController"] = "tutorialCoverForAmbulances tutorialCoverForChallengeAmbulances " +
             "prefabPanel!:HospitalManagementAmbulanceController",
         ["HospitalManagementAmbulanceController"] = "textName:Text textMaintenance:Text textCalls:Text buttonAddRemove:IconButtonController",
-        ["EditTextPanelController"] = "+InputField buttonConfirm:Button buttonCancel:Button text:Text",
-        ["EditNamePanelController"] = "buttonConfirm:Button buttonCancel:Button textName:InputField|Placeholder:Text|Text:Text " +
+        ["EditTextPanelController"] = "+InputField buttonConfirm:Button+Text+LocalizedTextController buttonCancel:Button+Text+LocalizedTextController text:Text",
+        ["EditNamePanelController"] = "buttonConfirm:Button+Text+LocalizedTextController buttonCancel:Button+Text+LocalizedTextController textName:InputField|Placeholder:Text|Text:Text " +
             "textLastName:InputField|Placeholder:Text|Text:Text",
         ["CharacterPanelController"] = "+PersonalInfoPanelController patientsTable=PatientsTable patientPanel:CharacterPanelPatientPanelController " +
             "employeePanel:CharacterPanelPatientsPanelController+CharacterPanelRolesPanelController+CharacterPanelSkillPanelController+CharacterPanelWorkPanelController " +
@@ -286,7 +286,7 @@ public static partial class Scenes
         ["EmployeesTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController characterPanelController=CharacterPanel",
         ["SelectSpecializationFloatingController"] = "prefabButton!:Image+Button",
         ["DepartmentTable"] = "/Heading:Image /Heading/Text:Text /Heading/ClosePanelButton:IconButtonController",
-        ["CreateDepartmentPanelController"] = "mainPanel closeButton:Button prefabButton!:Image+Button|Text:Text",
+        ["CreateDepartmentPanelController"] = "mainPanel closeButton:Button+Text+LocalizedTextController prefabButton!:Image+Button|Text:Text",
         ["BookmarkedCharacterPanelController"] = "prefabPortraitButton!:Button+RawImage characterPanel=CharacterPanel",
         ["PrefabRoomButtonController"] = "iconMainPreview:Image iconLock",
         ["FilterButtonController"] = "+IconButtonController",
@@ -299,7 +299,7 @@ public static partial class Scenes
         ["DraggablePanelController"] = "buttonPin:IconButtonController",
         ["HiringPanelController"] = "+DraggablePanelController panel=HiringPanel buttonDoctors:IconButtonController buttonNurses:IconButtonController " +
             "buttonLabSpecialists:IconButtonController buttonJanitors:IconButtonController buttonDayShift:IconButtonController " +
-            "buttonNightShift:IconButtonController textRequiredSkillLabel textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
+            "buttonNightShift:IconButtonController textRequiredSkillLabel:Text+LocalizedTextController textRequiredSkill:Text+Blinker iconRequiredSkill:IconController " +
             "buttonSelectDepartment:Image+Button panelSelectDepartment-:SelectDepartmentFloatingController textDepartmentName:Text " +
             "buttonClose:IconButtonController buttonReroll:IconButtonController buttonUncoverPerks:IconButtonController textStatisticsDoctors:Text " +
             "textStatisticsNurses:Text textStatisticsSpecialists:Text textStatisticsJanitors:Text tutorialCoverForHiring " +
@@ -309,18 +309,197 @@ public static partial class Scenes
             "skill02Icon:Image+HoverTooltipDelay skill02Text:Text+HoverTooltipDelay specialization01Icon:Image+HoverTooltipDelay " +
             "specialization01Text:Text+HoverTooltipDelay specialization02Icon:Image+HoverTooltipDelay specialization02Text:Text+HoverTooltipDelay " +
             "levelGaugeDoctors:GaugeIconsController levelGaugeNurses:GaugeIconsController levelGaugeTechnologosts:GaugeIconsController " +
-            "levelGaugeJanitors:GaugeIconsController perkPanel:PerkPanelController buttonHire:Button",
+            "levelGaugeJanitors:GaugeIconsController perkPanel:PerkPanelController buttonHire:Button+Text+LocalizedTextController",
     };
 
     // Editor-set values of the scene's components, by class: the scene's segments are static ones, the UI level is set
     // one step before the level a build starts at, and the department bar has its add button. "Class.field" (or "Class.Child"
     // for a /Child entry) gives the values of that object, set on whichever of its components has each: the item type of a
-    // segment, the category of a dress code, the treated-only patient graph.
+    // segment, the category of a dress code, the treated-only patient graph, a static label's text and an icon button's tooltip.
     static readonly Dictionary<string, string> s_values = new Dictionary<string, string>
     {
         ["SegmentController"] = "staticSegmentSpan=3",
         ["GameModePanelController"] = "UILevel=DEBUG",
         ["SelectDepartmentIconPanelController"] = "createAddDepartmentButton=true",
+        ["InGameMenuController.newMapButton"] = "textLocalizationID=MENU_NEW_MAP",
+        ["InGameMenuController.saveButton"] = "textLocalizationID=MENU_SAVE_GAME",
+        ["InGameMenuController.loadButton"] = "textLocalizationID=LOAD_MAIN_MENU",
+        ["InGameMenuController.loadScenarioButton"] = "textLocalizationID=MENU_LOAD_SCENARIO",
+        ["InGameMenuController.achievementsButton"] = "textLocalizationID=MENU_ACHIEVEMENTS",
+        ["InGameMenuController.exitToMenuButton"] = "textLocalizationID=MENU_EXIT_TO_MENU",
+        ["InGameMenuController.exitToDesktopButton"] = "textLocalizationID=MENU_EXIT_TO_DESKTOP",
+        ["InGameMenuController.keyboardLayoutButton"] = "textLocalizationID=MENU_KEYBOARD_LAYOUT",
+        ["InGameMenuController.buttonBack"] = "textLocalizationID=BACK",
+        ["InGameMenuController.buttonAllNotificationsLog"] = "textLocalizationID=MENU_ALL_NOTIFICATIONS_TO_LOG",
+        ["InGameMenuController.buttonRestoreNotificationsToDefaults"] = "textLocalizationID=MENU_RESTORE_NOTIFICATIONS",
+        ["AchievementsController.buttonBack"] = "textLocalizationID=BACK",
+        ["TutorialController.tutorialTextBoxNextButton"] = "textLocalizationID=BUTTON_NEXT",
+        ["TutorialController.ingameTutorialTextBoxPreviousButton"] = "textLocalizationID=BUTTON_PREVIOUS",
+        ["MainPanelController.buttonPatientsTable"] = "textLocalizationID=MAIN_PANEL_PATIENTS",
+        ["MainPanelController.buttonEmployeeTable"] = "textLocalizationID=MAIN_PANEL_STAFF",
+        ["ConfirmNewFloorController.cancelButton"] = "textLocalizationID=CANCEL",
+        ["ConfirmNewFloorController.confirmButton"] = "textLocalizationID=BUTTON_CONFIRM",
+        ["ConfirmCloseDepartmentController.cancelButton"] = "textLocalizationID=CANCEL",
+        ["ConfirmCloseDepartmentController.confirmButton"] = "textLocalizationID=BUTTON_CONFIRM",
+        ["EditTextPanelController.buttonConfirm"] = "textLocalizationID=BUTTON_CONFIRM",
+        ["EditTextPanelController.buttonCancel"] = "textLocalizationID=CANCEL",
+        ["EditNamePanelController.buttonConfirm"] = "textLocalizationID=BUTTON_CONFIRM",
+        ["EditNamePanelController.buttonCancel"] = "textLocalizationID=CANCEL",
+        ["CreateDepartmentPanelController.closeButton"] = "textLocalizationID=BUTTON_CLOSE",
+        ["HiringCardCharacterPanelController.buttonHire"] = "textLocalizationID=BUTTON_HIRE",
+        ["DepartmentManagementLogisticsHybridController.roomsLockedClinicText"] = "textLocalizationID=ROOMS_LOCKED_CLINIC",
+        ["DepartmentManagementLogisticsHybridController.roomsLockedHospitalizationText"] = "textLocalizationID=ROOMS_LOCKED_HOSPITALIZATION",
+        ["HiringPanelController.textRequiredSkillLabel"] = "textLocalizationID=HIRING_REQUIRED_SKILL",
+        ["MainPanelController.menuButton"] = "toolTipTextLocalizationID=TOOLTIP_MENU",
+        ["MainPanelController.floorUpButton"] = "toolTipTextLocalizationID=TOOLTIP_FLOOR_UP",
+        ["MainPanelController.floorDownButton"] = "toolTipTextLocalizationID=TOOLTIP_FLOOR_DOWN",
+        ["MainPanelController.zoomInButton"] = "toolTipTextLocalizationID=TOOLTIP_ZOOM_IN",
+        ["MainPanelController.zoomOutButton"] = "toolTipTextLocalizationID=TOOLTIP_ZOOM_OUT",
+        ["MainPanelController.transparentObjectsButton"] = "toolTipTextLocalizationID=TOOLTIP_TRANSPARENT_OBJECTS",
+        ["MainPanelController.transparentWindowsButton"] = "toolTipTextLocalizationID=TOOLTIP_TRANSPARENT_WINDOWS",
+        ["MainPanelController.buttonTime0x"] = "toolTipTextLocalizationID=TOOLTIP_TIME_PAUSE",
+        ["MainPanelController.buttonTime1x"] = "toolTipTextLocalizationID=TOOLTIP_TIME_NORMAL",
+        ["MainPanelController.buttonTime4x"] = "toolTipTextLocalizationID=TOOLTIP_TIME_FAST",
+        ["MainPanelController.buttonTime10x"] = "toolTipTextLocalizationID=TOOLTIP_TIME_FASTEST",
+        ["MainPanelController.stepOneHourButton"] = "toolTipTextLocalizationID=TOOLTIP_TIME_SKIP_NIGHT",
+        ["MainPanelController.buttonHospitalManagementInsurance"] = "toolTipTextLocalizationID=INSURANCE",
+        ["MainPanelController.buttonHospitalManagementDepartments"] = "toolTipTextLocalizationID=DEPARTMENTS",
+        ["MainPanelController.buttonHospitalManagementBudget"] = "toolTipTextLocalizationID=BUDGET",
+        ["MainPanelController.buttonHospitalManagementStatistics"] = "toolTipTextLocalizationID=STATISTICS",
+        ["MainPanelController.buttonHospitalManagementAmbulances"] = "toolTipTextLocalizationID=AMBULANCES",
+        ["GameModePanelController.buttonGame"] = "toolTipTextLocalizationID=TOOLTIP_MODE_GAME",
+        ["GameModePanelController.buttonBuilding"] = "toolTipTextLocalizationID=TOOLTIP_MODE_BUILDING",
+        ["GameModePanelController.buttonLogistics"] = "toolTipTextLocalizationID=TOOLTIP_MODE_LOGISTICS",
+        ["GameModePanelController.buttonEvents"] = "toolTipTextLocalizationID=TOOLTIP_MODE_EVENTS",
+        ["DebugControllerEngine.buttonTransparentWalls0"] = "toolTipTextLocalizationID=TOOLTIP_WALLS_CUT",
+        ["DebugControllerEngine.buttonTransparentWalls1"] = "toolTipTextLocalizationID=TOOLTIP_WALLS_AUTO",
+        ["DebugControllerEngine.buttonTransparentWalls2"] = "toolTipTextLocalizationID=TOOLTIP_WALLS_UP",
+        ["NotificationPanelController.clearAllButton"] = "toolTipTextLocalizationID=TOOLTIP_NOTIFICATIONS_CLEAR_ALL",
+        ["NotificationPanelController.openLogButton"] = "toolTipTextLocalizationID=TOOLTIP_NOTIFICATIONS_OPEN_LOG",
+        ["NotificationPanelController.closeLogButton"] = "toolTipTextLocalizationID=TOOLTIP_NOTIFICATIONS_CLOSE_LOG",
+        ["PopupPanelController.buttonMessageLevel"] = "toolTipTextLocalizationID=TOOLTIP_NOTIFICATION_LEVEL",
+        ["SchedulePanelController.hideButton"] = "toolTipTextLocalizationID=TOOLTIP_SCHEDULE_HIDE",
+        ["TutorialController.ingameTutorialTextBoxCloseButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["ClosablePanelController.closeButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["MapEditorUIController.buttonMarkFree"] = "toolTipTextLocalizationID=TOOLTIP_ROOM_ACCESS_FREE",
+        ["MapEditorUIController.buttonMarkStaffOnly"] = "toolTipTextLocalizationID=TOOLTIP_ROOM_ACCESS_STAFF_ONLY",
+        ["MapEditorUIController.buttonMarkClosed"] = "toolTipTextLocalizationID=TOOLTIP_ROOM_ACCESS_CLOSED",
+        ["MapEditorUIController.buttonDeleteDoors"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_DOORS",
+        ["MapEditorUIController.buttonDeleteObjects"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_OBJECTS",
+        ["MapEditorUIController.buttonDeleteObjectsPrefabPanel"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_OBJECTS",
+        ["MapEditorUIController.buttonDeleteRooms"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_ROOMS",
+        ["MapEditorUIController.buttonDeleteRoomsInPrefabs"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_ROOMS",
+        ["MapEditorUIController.buttonAddFoundationWalls"] = "toolTipTextLocalizationID=TOOLTIP_FOUNDATION_WALLS",
+        ["MapEditorUIController.buttonCreateNewFloor"] = "toolTipTextLocalizationID=TOOLTIP_NEW_FLOOR",
+        ["MapEditorUIController.buttonPrefabSave"] = "toolTipTextLocalizationID=TOOLTIP_PREFAB_SAVE",
+        ["MapEditorUIController.buttonPrefabDelete"] = "toolTipTextLocalizationID=TOOLTIP_PREFAB_DELETE",
+        ["MapEditorUIController.DEBUG_buttonDevPrefabSave"] = "toolTipTextLocalizationID=TOOLTIP_PREFAB_SAVE_DEV",
+        ["MapEditorUIController.buttonObjectsAll"] = "toolTipTextLocalizationID=TOOLTIP_OBJECTS_ALL",
+        ["MapEditorUIController.buttonMarkFreeRight"] = "toolTipTextLocalizationID=TOOLTIP_ROOM_ACCESS_FREE",
+        ["MapEditorUIController.buttonMarkStaffOnlyRight"] = "toolTipTextLocalizationID=TOOLTIP_ROOM_ACCESS_STAFF_ONLY",
+        ["MapEditorUIController.buttonMarkClosedRight"] = "toolTipTextLocalizationID=TOOLTIP_ROOM_ACCESS_CLOSED",
+        ["MapEditorUIController.buttonDeleteRoomsRight"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_ROOMS",
+        ["LogisticsUIController.buttonDayShift"] = "toolTipTextLocalizationID=TOOLTIP_SHIFT_DAY",
+        ["LogisticsUIController.buttonNightShift"] = "toolTipTextLocalizationID=TOOLTIP_SHIFT_NIGHT",
+        ["LogisticsWorkspacePanelController.buttonAssign"] = "toolTipTextLocalizationID=TOOLTIP_ASSIGN_STAFF",
+        ["ConfirmNewFloorController.copyTilesCheckbox"] = "toolTipTextLocalizationID=TOOLTIP_COPY_TILES",
+        ["ConfirmNewFloorController.copyWallsCheckbox"] = "toolTipTextLocalizationID=TOOLTIP_COPY_WALLS",
+        ["BuildingPanelController.buttonFoundations"] = "toolTipTextLocalizationID=TOOLTIP_FOUNDATIONS",
+        ["BuildingPanelController.buttonFoundationsCreate"] = "toolTipTextLocalizationID=TOOLTIP_FOUNDATIONS_CREATE",
+        ["BuildingPanelController.buttonFoundationsRemoveWalls"] = "toolTipTextLocalizationID=TOOLTIP_FOUNDATIONS_REMOVE_WALLS",
+        ["BuildingPanelController.buttonFloorWalls"] = "toolTipTextLocalizationID=TOOLTIP_FLOORS_AND_WALLS",
+        ["BuildingPanelController.buttonWalls"] = "toolTipTextLocalizationID=TOOLTIP_WALLS",
+        ["BuildingPanelController.buttonWallsBottom"] = "toolTipTextLocalizationID=TOOLTIP_WALLS",
+        ["BuildingPanelController.buttonWallsRectangle"] = "toolTipTextLocalizationID=TOOLTIP_WALLS_RECTANGLE",
+        ["BuildingPanelController.buttonDeleteWalls"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_WALLS",
+        ["BuildingPanelController.buttonDeleteWallsRectangle"] = "toolTipTextLocalizationID=TOOLTIP_DELETE_WALLS_RECTANGLE",
+        ["BuildingPanelController.buttonFloors"] = "toolTipTextLocalizationID=TOOLTIP_FLOORS",
+        ["BuildingPanelController.buttonPillars"] = "toolTipTextLocalizationID=TOOLTIP_PILLARS",
+        ["BuildingPanelController.buttonElevators"] = "toolTipTextLocalizationID=TOOLTIP_ELEVATORS",
+        ["BuildingPanelController.buttonAmbulances"] = "toolTipTextLocalizationID=AMBULANCES",
+        ["BuildingPanelController.buttonDecals"] = "toolTipTextLocalizationID=TOOLTIP_DECALS",
+        ["BuildingPanelController.buttonDoors"] = "toolTipTextLocalizationID=TOOLTIP_DOORS",
+        ["BuildingPanelController.buttonObjects"] = "toolTipTextLocalizationID=TOOLTIP_OBJECTS",
+        ["BuildingPanelController.buttonPrefabPlace"] = "toolTipTextLocalizationID=TOOLTIP_PREFABS",
+        ["BuildingPanelController.buttonPrefabsSavedUser"] = "toolTipTextLocalizationID=TOOLTIP_PREFABS_SAVED_USER",
+        ["BuildingPanelController.buttonPrefabsSavedDev"] = "toolTipTextLocalizationID=TOOLTIP_PREFABS_SAVED_DEV",
+        ["BuildingPanelController.buttonPrefabCreate"] = "toolTipTextLocalizationID=TOOLTIP_PREFAB_CREATE",
+        ["BuildingPanelController.buttonsBulldoze"] = "toolTipTextLocalizationID=TOOLTIP_BULLDOZE",
+        ["BuildingPanelController.buttonsBulldozeFoundations"] = "toolTipTextLocalizationID=TOOLTIP_BULLDOZE_FOUNDATIONS",
+        ["DepartmentManagementLogisticsHybridController.openHiringPanelButton"] = "toolTipTextLocalizationID=TOOLTIP_HIRE",
+        ["DepartmentManagementLogisticsHybridController.techTreeButton"] = "toolTipTextLocalizationID=TOOLTIP_TECH_TREE",
+        ["DepartmentManagementLogisticsHybridController.dressCodeButton"] = "toolTipTextLocalizationID=TOOLTIP_DRESS_CODE",
+        ["DepartmentManagementLogisticsHybridController.closeDepartmentButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE_DEPARTMENT",
+        ["DepartmentManagementLogisticsHybridController.buttonCertainty"] = "toolTipTextLocalizationID=TOOLTIP_DEPARTMENT_CERTAINTY_GAUGE",
+        ["DepartmentManagementLogisticsHybridController.buttonTablePatients"] = "toolTipTextLocalizationID=TOOLTIP_TABLE_PATIENTS",
+        ["DepartmentManagementLogisticsHybridController.buttonTableStaffClinic"] = "toolTipTextLocalizationID=TOOLTIP_TABLE_STAFF_CLINIC",
+        ["DepartmentManagementLogisticsHybridController.buttonTableStaffHospitalization"] = "toolTipTextLocalizationID=TOOLTIP_TABLE_STAFF_HOSPITALIZATION",
+        ["DepartmentManagementLogisticsHybridController.buttonTableStaffHospitalizationNight"] = "toolTipTextLocalizationID=TOOLTIP_TABLE_STAFF_HOSPITALIZATION_NIGHT",
+        ["DepartmentManagementLogisticsHybridController.buttonPrefabsLeft"] = "toolTipTextLocalizationID=TOOLTIP_PAGE_PREVIOUS",
+        ["DepartmentManagementLogisticsHybridController.buttonPrefabsRight"] = "toolTipTextLocalizationID=TOOLTIP_PAGE_NEXT",
+        ["DependencyTreePanelController.closeButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["DressCodePanelController.closeButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["DressCodeCategoryPanelController.colorButtons"] = "toolTipTextLocalizationID=TOOLTIP_DRESS_CODE_COLOR",
+        ["DepartmentHeadingController.buttonHire"] = "toolTipTextLocalizationID=TOOLTIP_HIRE",
+        ["DepartmentHeadingController.buttonBudget"] = "toolTipTextLocalizationID=BUDGET",
+        ["HospitalManagementPanelController.closeButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["HospitalManagementPanelController.tabButtonDepartments"] = "toolTipTextLocalizationID=DEPARTMENTS",
+        ["HospitalManagementPanelController.tabButtonInsurance"] = "toolTipTextLocalizationID=INSURANCE",
+        ["HospitalManagementPanelController.tabButtonStatistics"] = "toolTipTextLocalizationID=STATISTICS",
+        ["HospitalManagementPanelController.tabButtonBudget"] = "toolTipTextLocalizationID=BUDGET",
+        ["HospitalManagementPanelController.tabButtonAmbulances"] = "toolTipTextLocalizationID=AMBULANCES",
+        ["HospitalManagementPanelController.nameHospitalButton"] = "toolTipTextLocalizationID=TOOLTIP_RENAME_HOSPITAL",
+        ["HospitalManagementDepartmentInfoController.icon"] = "toolTipTextLocalizationID=TOOLTIP_DEPARTMENT_OPEN_OVERVIEW",
+        ["HospitalManagementDepartmentInfoController.deleteButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE_DEPARTMENT",
+        ["HospitalManagementNewDepartmentController.icon"] = "toolTipTextLocalizationID=TOOLTIP_OPEN_DEPARTMENT",
+        ["HospitalManagementNewDepartmentController.buttonAdd"] = "toolTipTextLocalizationID=TOOLTIP_OPEN_DEPARTMENT",
+        ["HospitalManagementInsuranceCompanyController.icon"] = "toolTipTextLocalizationID=INSURANCE",
+        ["HospitalManagementInsuranceCompanyController.iconTrauma"] = "toolTipTextLocalizationID=TOOLTIP_INSURANCE_TRAUMA",
+        ["HospitalManagementInsuranceCompanyController.iconDiseases"] = "toolTipTextLocalizationID=TOOLTIP_INSURANCE_DISEASES",
+        ["HospitalManagementInsuranceCompanyController.buttonAddRemove"] = "toolTipTextLocalizationID=TOOLTIP_INSURANCE_SIGN",
+        ["HospitalManagementBudgetController.buttonIncreaseLoan"] = "toolTipTextLocalizationID=TOOLTIP_LOAN_INCREASE",
+        ["HospitalManagementBudgetController.buttonDecreaseLoan"] = "toolTipTextLocalizationID=TOOLTIP_LOAN_DECREASE",
+        ["HospitalManagementAmbulanceController.buttonAddRemove"] = "toolTipTextLocalizationID=TOOLTIP_AMBULANCE_ADD_REMOVE",
+        ["CharacterPanelController.buttonClose"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["CharacterPanelController.buttonDismiss"] = "toolTipTextLocalizationID=TOOLTIP_DISMISS",
+        ["CharacterPanelController.buttonAssignWorkspace"] = "toolTipTextLocalizationID=TOOLTIP_ASSIGN_WORKSPACE",
+        ["CharacterPanelController.buttonSwtichShift"] = "toolTipTextLocalizationID=TOOLTIP_SWITCH_SHIFT",
+        ["CharacterPanelController.buttonFollow"] = "toolTipTextLocalizationID=TOOLTIP_CENTER_CHARACTER",
+        ["CharacterPanelController.buttonOpenPatientsTable"] = "toolTipTextLocalizationID=TOOLTIP_TABLE_PATIENTS",
+        ["CharacterPanelController.buttonSelectDepartmentSmall"] = "toolTipTextLocalizationID=TOOLTIP_SELECT_DEPARTMENT",
+        ["CharacterPanelController.nameCharacterButton"] = "toolTipTextLocalizationID=TOOLTIP_RENAME",
+        ["PersonalInfoPanelController.buttonFavoritePatient"] = "toolTipTextLocalizationID=TOOLTIP_BOOKMARK",
+        ["PersonalInfoPanelController.iconFavoritePatient"] = "toolTipTextLocalizationID=TOOLTIP_BOOKMARK",
+        ["PersonalInfoPanelController.buttonFavoriteEmployee"] = "toolTipTextLocalizationID=TOOLTIP_BOOKMARK",
+        ["PersonalInfoPanelController.iconFavoriteEmployee"] = "toolTipTextLocalizationID=TOOLTIP_BOOKMARK",
+        ["CharacterPanelPatientPanelController.diagnosesListButton"] = "toolTipTextLocalizationID=TOOLTIP_DIAGNOSES_LIST",
+        ["CharacterPanelPatientPanelController.symptomsListButton"] = "toolTipTextLocalizationID=TOOLTIP_SYMPTOMS_LIST",
+        ["CharacterPanelPatientPanelController.buttonAssignToDepartmentSmall"] = "toolTipTextLocalizationID=TOOLTIP_SELECT_DEPARTMENT",
+        ["CharacterPanelPatientPanelController.buttonOpenBookmarkedPatientsTable"] = "toolTipTextLocalizationID=TOOLTIP_PATIENTS_BOOKMARKED",
+        ["DepartmentPanelController.closeButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["DepartmentPanelController.nameDepartmentButton"] = "toolTipTextLocalizationID=TOOLTIP_RENAME",
+        ["DepartmentPanelController.closeDepartmentButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE_DEPARTMENT",
+        ["DiagnosisPanelController.buttonGoToDoctor"] = "toolTipTextLocalizationID=TOOLTIP_CENTER_CHARACTER",
+        ["PatientsTable.Heading/ClosePanelButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["PatientsTable.buttonHospitalized"] = "toolTipTextLocalizationID=TOOLTIP_PATIENTS_HOSPITALIZED",
+        ["PatientsTable.buttonClinicPatients"] = "toolTipTextLocalizationID=TOOLTIP_PATIENTS_CLINIC",
+        ["PatientsTable.buttonBookedMarked"] = "toolTipTextLocalizationID=TOOLTIP_PATIENTS_BOOKMARKED",
+        ["PatientsTable.buttonUntreated"] = "toolTipTextLocalizationID=TOOLTIP_PATIENTS_UNTREATED",
+        ["PatientsTable.buttonAll"] = "toolTipTextLocalizationID=TOOLTIP_PATIENTS_ALL",
+        ["EmployeesTable.Heading/ClosePanelButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["DepartmentTable.Heading/ClosePanelButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["DiagnosesTable.Heading/ClosePanelButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["SymptomsTable.Heading/ClosePanelButton"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["DraggablePanelController.buttonPin"] = "toolTipTextLocalizationID=TOOLTIP_PIN",
+        ["HiringPanelController.buttonDoctors"] = "toolTipTextLocalizationID=DOCTORS",
+        ["HiringPanelController.buttonNurses"] = "toolTipTextLocalizationID=NURSES",
+        ["HiringPanelController.buttonLabSpecialists"] = "toolTipTextLocalizationID=LAB_TECHNOLOGISTS",
+        ["HiringPanelController.buttonJanitors"] = "toolTipTextLocalizationID=JANITORS",
+        ["HiringPanelController.buttonDayShift"] = "toolTipTextLocalizationID=TOOLTIP_SHIFT_DAY",
+        ["HiringPanelController.buttonNightShift"] = "toolTipTextLocalizationID=TOOLTIP_SHIFT_NIGHT",
+        ["HiringPanelController.buttonClose"] = "toolTipTextLocalizationID=TOOLTIP_CLOSE",
+        ["HiringPanelController.buttonReroll"] = "toolTipTextLocalizationID=TOOLTIP_HIRING_REROLL",
+        ["HiringPanelController.buttonUncoverPerks"] = "toolTipTextLocalizationID=TOOLTIP_HIRING_UNCOVER_PERKS",
         ["HospitalManagementStatisticsController.PatientGraphTreated"] = "showOnlyTreated=true",
         ["DressCodePanelController.DoctorsClinic"] = "dressCodeCategory=DRESS_CODE_DOCTORS_CLINIC",
         ["DressCodePanelController.DoctorsOnCall"] = "dressCodeCategory=DRESS_CODE_DOCTORS_ON_CALL",
@@ -379,7 +558,8 @@ public static partial class Scenes
 
     // The parts whose editor-set values the specs above can't give: the tech tree's rooms and the building panel's department
     // switchers (one per id of a list), the statistics tab's profit axis (the one of its two profit graphs with the min and
-    // max texts) and the building panel's first object filter and prefab tabs (whose backgrounds are their group's).
+    // max texts), the building panel's first object filter and prefab tabs (whose backgrounds are their group's), and the
+    // words and tooltips of the buttons made as parts of a prefab or with no owner (the code words only the save and load dialogs' buttons).
     static void BuildPartsPerInstance()
     {
         GameObject techTree = s_shared["LogisticsPanel"].GetComponent<DepartmentManagementLogisticsHybridController>().m_techTreePanel;
@@ -392,17 +572,27 @@ public static partial class Scenes
         axis.m_drawAxis = true;
         Build(axis.gameObject, axis, "textMax:Text textMin:Text");
         var building = s_shared["BuildingPanel"].GetComponent<BuildingPanelController>();
-        foreach (var (panel, type, filter) in new[] { (building.m_panelObjectFilters, BuildingModeItemType.OBJECT, "ui_equipment"),
-            (building.m_panelPrefabs, BuildingModeItemType.PREFAB, "ui_prefab_rooms") })
+        foreach (var (panel, type, filter, tooltip) in new[] { (building.m_panelObjectFilters, BuildingModeItemType.OBJECT, "ui_equipment", "TOOLTIP_FILTER_EQUIPMENT"),
+            (building.m_panelPrefabs, BuildingModeItemType.PREFAB, "ui_prefab_rooms", "TOOLTIP_FILTER_PREFAB_ROOMS") })
         {
             FilterButtonController tab = Part<FilterButtonController>(panel, "FilterButton:FilterButtonController");
             tab.m_filterType = type;
             tab.m_filter = filter;
+            tab.GetComponent<IconButtonController>().m_toolTipTextLocalizationID = tooltip;
             tab.m_background = panel.GetComponent<ButtonGroupPanelController>().m_buttonBackgrounds[0];
         }
         foreach (string department in s_departments)
         {
             Part<DepartmentSwitcher>(building.m_panelPrefabs, department + ":DepartmentSwitcher").m_departmentID = department;
+        }
+        Transform newMap = s_shared["Canvas"].GetComponent<InGameMenuController>().m_prefabNewMapPanel.transform;
+        newMap.Find("ButtonOk").GetComponent<LocalizedTextController>().m_textLocalizationID = "MENU_NEW_MAP";
+        newMap.Find("ButtonCancel").GetComponent<LocalizedTextController>().m_textLocalizationID = "CANCEL";
+        s_shared["TutorialButton"].GetComponent<IconButtonController>().m_toolTipTextLocalizationID = "TOOLTIP_TUTORIAL";
+        foreach (GameObject prefab in new[] { s_shared["NotificationPanel"].GetComponent<NotificationPanelController>().m_prefabNotificationPanel,
+            s_shared["CharacterPanel"].GetComponent<CharacterPanelController>().m_prefabTabButton })
+        {
+            prefab.transform.Find("CloseButton").GetComponent<IconButtonController>().m_toolTipTextLocalizationID = "TOOLTIP_CLOSE";
         }
     }
 

@@ -23,18 +23,18 @@ public static partial class Scenes
         TitleScreenController title = canvas.AddComponent<TitleScreenController>();
         title.m_errorText = Object("ErrorText", canvas, typeof(Text));
         title.m_hiresTexturesButton = Button("ButtonTextures", canvas, true);
-        title.m_animTestButton = Button("ButtonAnimTest", canvas);
-        title.m_bugsButton = Button("ButtonBugs", canvas);
-        title.m_translationsButton = Button("ButtonTranslations", canvas);
+        title.m_animTestButton = Button("ButtonAnimTest", canvas, text: "TITLE_ANIM_TEST");
+        title.m_bugsButton = Button("ButtonBugs", canvas, text: "TITLE_REPORT_BUGS");
+        title.m_translationsButton = Button("ButtonTranslations", canvas, text: "TITLE_TRANSLATIONS");
 
         GameObject menuObject = Object("Menu", canvas);
         TitleScreenMenuController menu = menuObject.AddComponent<TitleScreenMenuController>();
-        menu.m_sandboxButton = Button("ButtonSandbox", menuObject);
-        menu.m_campaignButton = Button("ButtonCampaign", menuObject);
-        menu.m_loadButton = Button("ButtonLoad", menuObject);
-        menu.m_optionsButton = Button("ButtonOptions", menuObject);
-        menu.m_creditsButton = Button("ButtonCredits", menuObject);
-        menu.m_quitButton = Button("ButtonQuit", menuObject);
+        menu.m_sandboxButton = Button("ButtonSandbox", menuObject, text: "MENU_SANDBOX");
+        menu.m_campaignButton = Button("ButtonCampaign", menuObject, text: "MENU_CAMPAIGN");
+        menu.m_loadButton = Button("ButtonLoad", menuObject, text: "LOAD_MAIN_MENU");
+        menu.m_optionsButton = Button("ButtonOptions", menuObject, text: "MENU_OPTIONS");
+        menu.m_creditsButton = Button("ButtonCredits", menuObject, text: "MENU_CREDITS");
+        menu.m_quitButton = Button("ButtonQuit", menuObject, text: "MENU_QUIT");
 
         GameObject languages = Object("Languages", canvas, typeof(RectTransform));
         TitleScreenLanguagePanelController languagePanel = languages.AddComponent<TitleScreenLanguagePanelController>();
@@ -49,21 +49,21 @@ public static partial class Scenes
 
         GameObject sandbox = menu.m_sandboxScreen = Object("SandboxScreen", canvas);
         TitleScreenSandboxController sandboxController = sandbox.AddComponent<TitleScreenSandboxController>();
-        sandboxController.m_backButton = Button("ButtonBack", sandbox);
-        sandboxController.m_configurationDeathButton = Checkbox("ToggleDeath", sandbox);
-        sandboxController.m_configurationAllUnlockedButton = Checkbox("ToggleAllUnlocked", sandbox);
-        sandboxController.m_configurationFreeBuildingButton = Checkbox("ToggleFreeBuilding", sandbox);
+        sandboxController.m_backButton = Button("ButtonBack", sandbox, text: "BACK");
+        sandboxController.m_configurationDeathButton = Checkbox("ToggleDeath", sandbox, "SANDBOX_DEATH");
+        sandboxController.m_configurationAllUnlockedButton = Checkbox("ToggleAllUnlocked", sandbox, "SANDBOX_ALL_UNLOCKED");
+        sandboxController.m_configurationFreeBuildingButton = Checkbox("ToggleFreeBuilding", sandbox, "SANDBOX_FREE_BUILDING");
         LevelButtons(sandbox, s_sandboxLevels);
 
         GameObject campaign = menu.m_campaignScreen = Object("CampaignScreen", canvas);
-        campaign.AddComponent<TitleScreenCampaignController>().m_backButton = Button("ButtonBack", campaign);
+        campaign.AddComponent<TitleScreenCampaignController>().m_backButton = Button("ButtonBack", campaign, text: "BACK");
         campaign.AddComponent<CampaignPanelController>().m_levelButtons = LevelButtons(campaign, s_campaignLevels);
 
         GameObject options = menu.m_optionsScreen = Object("OptionsScreen", canvas);
         TitleScreenOptionsController optionsScreen = options.AddComponent<TitleScreenOptionsController>();
-        optionsScreen.m_backButton = Button("ButtonBack", options);
-        optionsScreen.m_buttonAllNotificationsLog = Button("ButtonAllNotificationsLog", options);
-        optionsScreen.m_buttonRestoreNotificationsToDefaults = Button("ButtonRestoreNotifications", options);
+        optionsScreen.m_backButton = Button("ButtonBack", options, text: "BACK");
+        optionsScreen.m_buttonAllNotificationsLog = Button("ButtonAllNotificationsLog", options, text: "MENU_ALL_NOTIFICATIONS_TO_LOG");
+        optionsScreen.m_buttonRestoreNotificationsToDefaults = Button("ButtonRestoreNotifications", options, text: "MENU_RESTORE_NOTIFICATIONS");
         OptionsController optionsList = Object("Options", options, typeof(RectTransform)).AddComponent<OptionsController>();
         optionsList.m_updateTextEveryFrame = true;
         optionsList.m_boolFlagPanel = Engine.MakePrefab(() =>
@@ -105,7 +105,7 @@ public static partial class Scenes
         LocalizedTextController creditsText = Object("Text", creditsController.m_credits, typeof(Text)).AddComponent<LocalizedTextController>();
         creditsText.m_textLocalizationID = "CREDITS";
         creditsText.m_automaticSwitch = true;
-        creditsController.m_buttonBack = Button("ButtonBack", credits);
+        creditsController.m_buttonBack = Button("ButtonBack", credits, text: "BACK");
 
         foreach (GameObject screen in new[] { sandbox, campaign, options, load, credits })
         {
@@ -113,20 +113,26 @@ public static partial class Scenes
         }
     }
 
-    // A button, with a child Text where the code reads the button's label.
-    static GameObject Button(string name, GameObject parent, bool label = false)
+    // A button, with a child Text where the code reads the button's label, or where a static label shows the string text.
+    static GameObject Button(string name, GameObject parent, bool label = false, string text = null)
     {
         GameObject button = Object(name, parent, typeof(Button));
-        if (label)
+        if (label || text != null)
         {
-            Object("Text", button, typeof(Text));
+            GameObject shown = Object("Text", button, typeof(Text));
+            if (text != null)
+            {
+                LocalizedTextController localized = shown.AddComponent<LocalizedTextController>();
+                localized.m_textLocalizationID = text;
+                localized.m_automaticSwitch = true;
+            }
         }
         return button;
     }
 
-    static GameObject Checkbox(string name, GameObject parent)
+    static GameObject Checkbox(string name, GameObject parent, string text)
     {
-        GameObject toggle = Button(name, parent);
+        GameObject toggle = Button(name, parent, text: text);
         TitleScreenCheckbox checkbox = toggle.AddComponent<TitleScreenCheckbox>();
         checkbox.m_iconChecked = Object("Checked", toggle);
         checkbox.m_iconUnchecked = Object("Unchecked", toggle);
