@@ -1,0 +1,149 @@
+using System;
+using System.IO;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using static MainSceneTests;
+
+// The first tutorial's three levels, each started from the title's campaign screen on its own scenario (a clinic with a patient
+// under the player's control; 1b's with a medical cabinet, a lab and its specialist) and played through the start's commands.
+// Each test ends with an output free of exceptions and of missing texts.
+public class TutorialTests : IDisposable
+{
+    const string Next = "click Canvas/TutorialTextBox/TutorialTextBoxNextButton";
+    const string Card = "Canvas/GameUI/CharacterPanel/PatientPanel/";
+    readonly TextWriter m_stdout = Console.Out;
+    readonly TextWriter m_stderr = Console.Error;
+    readonly StringWriter m_output = new StringWriter();
+
+    public TutorialTests()
+    {
+        Console.SetOut(m_output);
+        Console.SetError(m_output);
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(m_stdout);
+        Console.SetError(m_stderr);
+    }
+
+    // A fresh profile, the campaign screen's button of the level, and frames until its map is loaded.
+    static void StartLevel(string level)
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "TutorialTests", Path.GetRandomFileName());
+        Scenes.Start();
+        Engine.RunFrames(95);
+        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/" + level);
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+    }
+
+    // Runs until the tutorial's text box shows the text in full.
+    static void Shows(string text, int frames = 100)
+    {
+        string expected = StringTable.GetInstance().GetLocalizedText(text);
+        RunUntil(() => Program.Find("Canvas/TutorialTextBox")?.GetComponent<Text>().text == expected, frames);
+    }
+
+    // The Next button of each text in turn.
+    static void NextShows(params string[] texts)
+    {
+        foreach (string text in texts)
+        {
+            Run(Next);
+            Shows(text);
+        }
+    }
+
+    static BehaviorPatient PlayerControlled() => Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>())
+        .Single(p => p != null && p.m_state.m_controlMode == PatientControlMode.PlayerControl);
+
+    // A click on the patient's figure on the map opens their card.
+    static void ClickFigure(BehaviorPatient patient)
+    {
+        BoxCollider2D figure = Engine.RootObjects.SelectMany(r => r.GetComponentsInChildren<BoxCollider2D>())
+            .First(c => GameObjectManager.Instance.GetEntity(c.gameObject) == patient.m_entity);
+        Vector3 point = Camera.main.WorldToScreenPoint(figure.transform.TransformPoint(figure.offset));
+        Run($"mouse {point.x} {point.y}", $"mouse {point.x} {point.y} down", $"mouse {point.x} {point.y} up");
+    }
+
+    void AssertCleanOutput()
+    {
+        var screen = new StringWriter();
+        Program.Screen(screen);
+        Assert.DoesNotContain("!LOC!", screen.ToString() + m_output);
+        Assert.DoesNotContain("Exception", m_output.ToString());
+    }
+
+    [Fact]
+    public void Tutorial1TeachesThePatientCardTheExaminationDiagnosisAndTreatmentThenOpensTutorial1a()
+    {
+        StartLevel("LEVEL_TUTORIAL_01");
+        Shows("TUTORIAL_DIAGNOSING_INTRODUCTION");
+        NextShows("TUTORIAL_TEXT_WELCOME", "TUTORIAL_TEXT_ZOOM_IN");
+        Run("click Canvas/MainPanel/ZoomInButton");
+        Shows("TUTORIAL_TEXT_WALL_CONFIGURATION");
+        Run("click Canvas/DebugTools/ButtonTransparentWalls0");
+        Shows("TUTORIAL_TEXT_SELECT_PATIENT");
+        BehaviorPatient patient = PlayerControlled();
+        ClickFigure(patient);
+        Shows("TUTORIAL_TEXT_PATIENT_CARD");
+        NextShows("TUTORIAL_TEXT_LAST_SELECTED", "TUTORIAL_TEXT_PORTRAIT", "TUTORIAL_TEXT_PATIENTS_CONTROL", "TUTORIAL_TEXT_NEEDS_PANEL",
+            "TUTORIAL_TEXT_DIAGNOSES", "TUTORIAL_TEXT_SYMPTOMS", "TUTORIAL_TEXT_EXAMINATIONS");
+        // The game runs again: the doctor interviews the patient, which leaves one possible diagnosis.
+        Shows("TUTORIAL_TEXT_PATIENT_DIAGNOSED", 3000);
+        Run("click " + Card + "DiagnosisPossibleStaticSegment/PossibleDiagnosesSegmentStatic/SegmentItemPercentLarge(Clone)0");
+        Shows("TUTORIAL_TEXT_TREATMENTS");
+        Assert.Equal("MC_TENSION_HEADACHE", patient.m_state.m_medicalCondition.m_diagnosedMedicalCondition.Entry.DatabaseID.ToString());
+        Run("click " + Card + "AvailableTreatmentsStaticSegment/SegmentItemLarge(Clone)0");
+        Shows("TUTORIAL_TEXT_GOOD_JOB");
+        NextShows("TUTORIAL_TEXT_CONTINUE", "TUTORIAL_TEXT_OPEN_CARD");
+        Assert.Equal("LEVEL_TUTORIAL_01a", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+        AssertCleanOutput();
+    }
+
+    [Fact]
+    public void Tutorial1aShowsAComplicatedCaseTheClinicCannotExamineThenOpensTutorial1b()
+    {
+        StartLevel("LEVEL_TUTORIAL_01a");
+        Shows("TUTORIAL_TEXT_OPEN_CARD");
+        ClickFigure(PlayerControlled());
+        Shows("TUTORIAL_TEXT_COMPLICATED_CASE");
+        // The anemia patient's blood test needs equipment the clinic lacks: no examination is left to choose.
+        Assert.Null(Program.Find(Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)1"));
+        NextShows("TUTORIAL_TEXT_MISSING_STUFF", "TUTORIAL_TEXT_TOOLTIP", "TUTORIAL_TEXT_FIX_MISSING_STUFF", "TUTORIAL_TEXT_FIXED");
+        Assert.Equal("LEVEL_TUTORIAL_01b", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+        AssertCleanOutput();
+    }
+
+    [Fact]
+    public void Tutorial1bRunsTheBloodTestAndTheTreatedPatientsObjectiveThenFinishesTutorial1()
+    {
+        StartLevel("LEVEL_TUTORIAL_01b");
+        Shows("TUTORIAL_TEXT_FIXED");
+        ClickFigure(PlayerControlled());
+        Assert.Equal(StringTable.GetInstance().GetLocalizedText("EXM_BLOOD_TEST_SAMPLING"), Program.Find(Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0/Text").GetComponent<Text>().text);
+        Run("click " + Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0");
+        Shows("TUTORIAL_TEXT_BOOKMARK");
+        NextShows("TUTORIAL_TEXT_BOOKMARKED", "TUTORIAL_TEXT_CARD_OPTIONS", "TUTORIAL_TEXT_TIME_MANIPULATION");
+        Run("click Canvas/MainPanel/ButtonTime10x");
+        Shows("TUTORIAL_TEXT_WAITING_FOR_RESULTS");
+        Shows("TUTORIAL_TEXT_STAT_LAB_RESULTS", 3000);
+        NextShows("TUTORIAL_TEXT_POP_UP", "TUTORIAL_TEXT_POP_UP_CLOSE", "TUTORIAL_TEXT_LOG", "TUTORIAL_TEXT_FINAL_DIAGNOSE", "TUTORIAL_TEXT_PRIORITIES",
+            "TUTORIAL_TEXT_OBJECTIVES");
+        // The campaign insurance's objective: a treated patient today.
+        Assert.Equal("Treated patients per day: 1", Program.Find("Canvas/ObjectivesPanel/ObjectivePanelPrefab(Clone)/Text").GetComponent<Text>().text);
+        Run(Next);
+        Shows("TUTORIAL_TEXT_TUTORIAL_1_FINISHED", 20000);
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_1")));
+        Run(Next, "frames 2");
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Run("click Canvas/Menu/ButtonCampaign");
+        Assert.True(Program.Find("Canvas/CampaignScreen/LEVEL_TUTORIAL_01/Star").activeInHierarchy);
+        AssertCleanOutput();
+    }
+}
