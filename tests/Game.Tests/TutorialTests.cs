@@ -111,10 +111,12 @@ public class TutorialTests : IDisposable
     {
         StartLevel("LEVEL_TUTORIAL_01a");
         Shows("TUTORIAL_TEXT_OPEN_CARD");
-        ClickFigure(PlayerControlled());
+        BehaviorPatient patient = PlayerControlled();
+        ClickFigure(patient);
         Shows("TUTORIAL_TEXT_COMPLICATED_CASE");
-        // The anemia patient's blood test needs equipment the clinic lacks: no examination is left to choose.
-        Assert.Null(Program.Find(Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)1"));
+        // The anemia patient's blood test needs a medical cabinet the clinic lacks: choosing it plans nothing.
+        Run("click " + Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0");
+        Assert.Empty(patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminations);
         NextShows("TUTORIAL_TEXT_MISSING_STUFF", "TUTORIAL_TEXT_TOOLTIP", "TUTORIAL_TEXT_FIX_MISSING_STUFF", "TUTORIAL_TEXT_FIXED");
         Assert.Equal("LEVEL_TUTORIAL_01b", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
         AssertCleanOutput();
@@ -125,10 +127,12 @@ public class TutorialTests : IDisposable
     {
         StartLevel("LEVEL_TUTORIAL_01b");
         Shows("TUTORIAL_TEXT_FIXED");
-        ClickFigure(PlayerControlled());
+        BehaviorPatient patient = PlayerControlled();
+        ClickFigure(patient);
         Assert.Equal(StringTable.GetInstance().GetLocalizedText("EXM_BLOOD_TEST_SAMPLING"), Program.Find(Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0/Text").GetComponent<Text>().text);
         Run("click " + Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0");
         Shows("TUTORIAL_TEXT_BOOKMARK");
+        Assert.Equal("EXM_BLOOD_TEST_SAMPLING", patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminations.Single().Entry.DatabaseID.ToString());
         NextShows("TUTORIAL_TEXT_BOOKMARKED", "TUTORIAL_TEXT_CARD_OPTIONS", "TUTORIAL_TEXT_TIME_MANIPULATION");
         Run("click Canvas/MainPanel/ButtonTime10x");
         Shows("TUTORIAL_TEXT_WAITING_FOR_RESULTS");
