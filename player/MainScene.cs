@@ -339,6 +339,28 @@ public static partial class Scenes
         ["DiagnosisPanelController.possibleDiagnosesSegmentStatic"] = "segmentItemType=AUTOMATICALLY_RESIZED_PERCENTAGE",
     };
 
+    // The editor's rectangles of the panels the map's input test looks at (MapEditorUIController.m_panelsBlockingInput) and of
+    // the layer that holds the draggable ones: anchor min, anchor max, pivot, size and anchored position, on a 1920 x 1080
+    // screen. They keep to the screen's edges, so the map between them takes the mouse: the bar at the bottom (104 high, as the
+    // draggable panels' limit has it), the log at the bottom right and the logistics panel at the top right (each growing
+    // from its corner as the code sizes it), the building tools along the top, the character, department and hiring panels
+    // on the left and the tables at the top; the hospital management window is in the middle while it is open.
+    static readonly Dictionary<string, string> s_rects = new Dictionary<string, string>
+    {
+        ["GameUI"] = "0,0 1,1 0.5,0.5 0,0 0,0",
+        ["MainPanel"] = "0.5,0 0.5,0 0.5,0 880,104 0,0",
+        ["GameModePanel"] = "0,1 0,1 0,1 360,104 0,0",
+        ["NotificationPanel"] = "1,0 1,0 1,0 288,71 0,0",
+        ["BuildingPanel"] = "0.5,1 0.5,1 0.5,1 1100,150 0,0",
+        ["LogisticsPanel"] = "1,1 1,1 1,1 241,610 0,0",
+        ["CharacterPanel"] = "0,1 0,1 0.5,1 400,830 200,-110",
+        ["DepartmentPanel"] = "0,1 0,1 0.5,1 400,700 200,-110",
+        ["HiringPanel"] = "0,1 0,1 0.5,1 560,620 280,-110",
+        ["HospitalManagementPanel"] = "0.5,0.5 0.5,0.5 0.5,0.5 1200,720 0,0",
+        ["PatientsTable"] = "0.5,1 0.5,1 0.5,1 1080,400 0,-110",
+        ["EmployeesTable"] = "0.5,1 0.5,1 0.5,1 740,400 0,-110",
+    };
+
     static Dictionary<string, GameObject> s_shared;
     static Dictionary<string, Type> s_types;
 
@@ -361,6 +383,12 @@ public static partial class Scenes
         Build(canvas, null, "+MapEditorUIController +InGameMenuController +TutorialController +TooltipManager +PortraitManager +UISettings +UIManager " +
             "+LogisticsUIController DebugTools:DebugControllerEngine Bookmarks:BookmarkedCharacterPanelController");
         BuildPartsPerInstance();
+        foreach (var (key, rect) in s_rects)
+        {
+            Vector2[] v = rect.Split(' ').Select(xy => new Vector2(float.Parse(xy.Split(',')[0]), float.Parse(xy.Split(',')[1]))).ToArray();
+            var transform = (RectTransform)s_shared[key].transform;
+            (transform.anchorMin, transform.anchorMax, transform.pivot, transform.sizeDelta, transform.anchoredPosition) = (v[0], v[1], v[2], v[3], v[4]);
+        }
         // The new map dialog's size choices.
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {

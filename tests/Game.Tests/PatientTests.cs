@@ -55,7 +55,9 @@ public class PatientTests
         RunUntil(() => Listed().Length == 2 && Listed()[1].m_state.m_patientState == PatientState.WaitingSitting);
         Assert.Equal(Listed()[1].GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName(),
             Text("Canvas/GameUI/PatientsTable/TableItemButtonPortrait(Clone)#2/Text"));
-        // A click on the second patient's figure in the waiting room opens it.
+        // A click on the second patient's figure in the waiting room opens it, once the map is dragged up with the middle
+        // button (the waiting room is at the screen's bottom edge, under the bottom bar).
+        Run("mouse 960 300", "mouse 960 300 down 2", "mouse 960 500", "mouse 960 500 up 2");
         BehaviorPatient second = Listed()[1];
         BoxCollider2D figure = Engine.RootObjects.SelectMany(r => r.GetComponentsInChildren<BoxCollider2D>())
             .First(c => GameObjectManager.Instance.GetEntity(c.gameObject) == second.m_entity);
