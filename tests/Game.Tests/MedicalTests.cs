@@ -100,7 +100,7 @@ public class MedicalTests : IDisposable
     }
 
     // What the level and event scripts do to bring a patient in: one with the condition at a spawn point, due now.
-    static BehaviorPatient AddPatient(string condition, PatientMobility mobility = PatientMobility.MOBILE)
+    internal static BehaviorPatient AddPatient(string condition, PatientMobility mobility = PatientMobility.MOBILE)
     {
         Floor floor = Hospital.Instance.GetGroundFloor();
         Entity patient = LopitalEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>(condition), mobility, -1);
@@ -112,44 +112,6 @@ public class MedicalTests : IDisposable
     static HospitalizationState Hospitalization(BehaviorPatient patient) => patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState;
 
     static string RoomOf(BehaviorPatient patient) => MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>()).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString();
-
-    [Fact]
-    public void TheDoctorTakesABloodSampleTheLabSpecialistTestsItAndThePatientIsDiagnosedAndTreated()
-    {
-        StartUnlockedSandbox();
-        BuildEmergency();
-        Build("OBJECT_MEDICAL_CABINET", 11, 20);
-        Build("ROOM_TYPE_STAT_LAB", 13, 18, 14, 20);
-        Office(14, 18);
-        Build("OBJECT_MEDICAL_FRIDGE", 14, 20);
-        Build("OBJECT_LAB_ANALYZER", 13, 20);
-        BehaviorLabSpecialist specialist = Hire(a => a.m_availableLabSpecialists, e => true, Shift.DAY, 13, 19).GetComponent<BehaviorLabSpecialist>();
-        BehaviorPatient patient = AddPatient("MC_ANEMIA");
-        Run("key Alpha3");
-        // The sample goes to the lab, where the specialist runs it through the analyzer.
-        RunUntil(() => specialist.m_state.m_labSpecialistState == LabSpecialistState.UsingEquipment);
-        Assert.Same(patient.m_entity, specialist.m_state.m_currentLabProcedure.GetEntity().m_state.m_patient.GetEntity());
-        RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
-        var examinations = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_finishedExaminations.Select(e => e.m_examination.Entry.DatabaseID.ToString());
-        Assert.Equal(new[] { "EXM_INTERVIEW", "EXM_BLOOD_TEST_SAMPLING", "EXM_BLOOD_TEST_LAB" }, examinations);
-        Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
-        Assert.Equal("", m_errors.ToString());
-    }
-
-    [Fact]
-    public void APatientIsHospitalizedInAnObservationBedTreatedThereAndDischarged()
-    {
-        StartUnlockedSandbox();
-        BuildEmergency();
-        BehaviorPatient patient = AddPatient("MC_PNEUMONIA");
-        Run("key Alpha3");
-        RunUntil(() => Hospitalization(patient) == HospitalizationState.InBed);
-        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", RoomOf(patient));
-        RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
-        Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
-        Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization > 0);
-        Assert.Equal("", m_errors.ToString());
-    }
 
     [Fact]
     public void AHospitalizedHeartPatientCollapsesIsResuscitatedMovedToTheIcuAndDies()

@@ -75,11 +75,44 @@ public class WardTests : IDisposable
     public void WardStaffHiredThroughTheHiringPanelCountInTheOnCallRoomAndNursesStation()
     {
         BuildHospital();
-        Engine.RunFrame();
+        Run("click Canvas/GameModePanel/ButtonLogistics");
         string day = "Canvas/LogisticsPanel/StaffHospitalizationPanel/SegmentItemIconTextText(Clone)";
         Assert.Equal(("Doctors", "1/1"), (TextOf(day + "/TextName"), TextOf(day + "/TextValue")));
         Assert.Equal(("Nurses", "1/1"), (TextOf(day + "#2/TextName"), TextOf(day + "#2/TextValue")));
         Assert.True(Emergency.AcceptsInpatients());
+        Assert.Equal("", m_errors.ToString());
+    }
+
+    [Fact]
+    public void AnAnemiaPatientsBloodSampleIsTestedInTheLabAndThePatientIsTreated()
+    {
+        BuildHospital();
+        BehaviorLabSpecialist specialist = Emergency.m_departmentPersistentData.m_labSpecialists.Single().GetEntity().GetComponent<BehaviorLabSpecialist>();
+        BehaviorPatient patient = MedicalTests.AddPatient("MC_ANEMIA");
+        Run("key Alpha3");
+        // The doctor takes the sample in the office; the lab specialist runs it through the analyzer.
+        RunUntil(() => specialist.m_state.m_labSpecialistState == LabSpecialistState.UsingEquipment);
+        Assert.Same(patient.m_entity, specialist.m_state.m_currentLabProcedure.GetEntity().m_state.m_patient.GetEntity());
+        RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
+        var examinations = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_finishedExaminations.Select(e => e.m_examination.Entry.DatabaseID.ToString());
+        Assert.Equal(new[] { "EXM_INTERVIEW", "EXM_BLOOD_TEST_SAMPLING", "EXM_BLOOD_TEST_LAB" }, examinations);
+        Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
+        Assert.Equal("", m_errors.ToString());
+    }
+
+    [Fact]
+    public void APneumoniaPatientIsTreatedInAnObservationBedAndLeaves()
+    {
+        BuildHospital();
+        BehaviorPatient patient = MedicalTests.AddPatient("MC_PNEUMONIA");
+        HospitalizationComponent hospitalization = patient.GetComponent<HospitalizationComponent>();
+        Run("key Alpha3");
+        RunUntil(() => hospitalization.m_state.m_hospitalizationState == HospitalizationState.InBed);
+        Room room = MapScriptInterface.Instance.GetRoomAt(patient.GetComponent<WalkComponent>());
+        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", room.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString());
+        RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
+        Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
+        Assert.True(Emergency.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization > 0);
         Assert.Equal("", m_errors.ToString());
     }
 }
