@@ -115,4 +115,46 @@ public class WardTests : IDisposable
         Assert.True(Emergency.m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization > 0);
         Assert.Equal("", m_errors.ToString());
     }
+
+    // The screen point of the map's tile (x, y) with the camera of a new sandbox game.
+    static string At(int x, int y) => "mouse " + Math.Round(960 + 60.3 * (y - x)) + " " + Math.Round(178 + 30.2 * (x + y - 20));
+
+    static void Tap(int x, int y)
+    {
+        Run(At(x, y), At(x, y) + " down", At(x, y) + " up");
+    }
+
+    // A bed's stretcher is set down beside its foot, its carrier a tile further out: facing NW (as placed) a bed needs two rows of
+    // its room on one side, so in a three-wide room it stands on the far row, and turned with R on the near one.
+    [Fact]
+    public void InAThreeWideObservationRoomBedsStandOnBothLongSidesAndAreUsable()
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WardTests", Path.GetRandomFileName());
+        Scenes.Start();
+        Run("frames 95", "click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/ToggleAllUnlocked", "click Canvas/SandboxScreen/LEVEL_SANDBOX", "frames 300");
+        PlayerProfile.Instance.ResetScenarioConfiguration();
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonFoundations", "mouse 960 117", "mouse 960 117 down", "mouse 960 1023", "mouse 960 1023 up");
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/RoomPanelHospitalization/SegmentItemIconTextText(Clone)");
+        Run(At(17, 14), At(17, 14) + " down", At(21, 16), At(21, 16) + " up");
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#2");
+        Floor floor = Hospital.Instance.GetGroundFloor();
+        int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
+        // The room is (17,14)-(21,16). On its near row the carrier's tile would be outside: refused, nothing spent.
+        Tap(17, 14);
+        Assert.Null(floor.m_tileObjects[17, 14].m_centerObject);
+        Assert.Equal(balance, Hospital.Instance.m_state.m_budget.m_currentBalance);
+        // Turned twice (SE), two beds on the near row, their feet at x - 1; turned back (NW), one on the far row.
+        Run("key R", "key R");
+        Tap(18, 14);
+        Tap(20, 14);
+        Run("key R", "key R");
+        Tap(20, 16);
+        TileObject[] beds = { floor.m_tileObjects[18, 14].m_centerObject, floor.m_tileObjects[20, 14].m_centerObject, floor.m_tileObjects[20, 16].m_centerObject };
+        Assert.All(beds, bed => Assert.True(bed.HasTag("hospitalization")));
+        Assert.Equal(new[] { Direction.SE, Direction.SE, Direction.NW }, beds.Select(bed => bed.Orientation));
+        // No part of a placed bed is flagged unusable (the map draws such an object as not accessible).
+        Assert.All(beds, bed => Assert.False(bed.m_state.m_compositeParent.GetEntity().HasUnusablePart()));
+        Assert.Equal("", m_errors.ToString());
+    }
 }
