@@ -124,18 +124,62 @@ public class WardTests : IDisposable
         Run(At(x, y), At(x, y) + " down", At(x, y) + " up");
     }
 
-    // A bed's stretcher is set down beside its foot, its carrier a tile further out: facing NW (as placed) a bed needs two rows of
-    // its room on one side, so in a three-wide room it stands on the far row, and turned with R on the near one.
-    [Fact]
-    public void InAThreeWideObservationRoomBedsStandOnBothLongSidesAndAreUsable()
+    static void Drag(int x1, int y1, int x2, int y2)
+    {
+        Run(At(x1, y1), At(x1, y1) + " down", At(x2, y2), At(x2, y2) + " up");
+    }
+
+    // The first lines of hospital.cmds: a new sandbox game with "All unlocked" ticked and the foundation (9,9)-(24,24).
+    static void StartWithFoundation()
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WardTests", Path.GetRandomFileName());
         Scenes.Start();
         Run("frames 95", "click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/ToggleAllUnlocked", "click Canvas/SandboxScreen/LEVEL_SANDBOX", "frames 300");
         PlayerProfile.Instance.ResetScenarioConfiguration();
-        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonFoundations", "mouse 960 117", "mouse 960 117 down", "mouse 960 1023", "mouse 960 1023 up");
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonFoundations");
+        Drag(9, 9, 24, 24);
+    }
+
+    static Room RoomAt(int x, int y) => MapScriptInterface.Instance.GetRoomAt(new Vector2i(x, y), 0);
+
+    // The emergency clinic's optional rooms, from their room buttons: a toilet and a cleaning closet one tile wide (a room's
+    // longer side is held to its type's MinWidth, the shorter to its MinHeight), and a common room, each with its object.
+    [Fact]
+    public void TheToiletsCleaningClosetAndCommonRoomAreBuiltFromTheirRoomButtons()
+    {
+        StartWithFoundation();
+        string rooms = "Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)";
+        Run("click Canvas/GameModePanel/ButtonLogistics");
+        Assert.Equal(("Toilets", "Common room", "Cleaning closet"), (TextOf(rooms + "#5/TextName"), TextOf(rooms + "#6/TextName"), TextOf(rooms + "#7/TextName")));
+        Run("click " + rooms + "#5");
+        Drag(23, 10, 23, 11);
+        Run("click " + rooms + "#7");
+        Drag(23, 13, 23, 14);
+        Run("click " + rooms + "#6");
+        Drag(23, 19, 24, 20);
+        // A toilet, a janitor cart and a chair via Building > Objects > All.
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#23");
+        Tap(23, 10);
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#12");
+        Tap(23, 13);
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#6");
+        Tap(23, 19);
+        Engine.RunFrame();
+        Room[] built = { RoomAt(23, 11), RoomAt(23, 14), RoomAt(24, 20) };
+        Assert.Equal(new[] { "ROOM_TYPE_WC", "ROOM_TYPE_CLEANING_CLOSET", "ROOM_TYPE_COMMON_ROOM" }, built.Select(room => room?.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString()));
+        Assert.All(built, room => Assert.Equal(RoomValidity.OK, room.m_roomPersistentData.m_valid));
+        Assert.Equal("", m_errors.ToString());
+    }
+
+    // A bed's stretcher is set down beside its foot, its carrier a tile further out: facing NW (as placed) a bed needs two rows of
+    // its room on one side, so in a three-wide room it stands on the far row, and turned with R on the near one.
+    [Fact]
+    public void InAThreeWideObservationRoomBedsStandOnBothLongSidesAndAreUsable()
+    {
+        StartWithFoundation();
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/RoomPanelHospitalization/SegmentItemIconTextText(Clone)");
-        Run(At(17, 14), At(17, 14) + " down", At(21, 16), At(21, 16) + " up");
+        Drag(17, 14, 21, 16);
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
         Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#2");
         Floor floor = Hospital.Instance.GetGroundFloor();
