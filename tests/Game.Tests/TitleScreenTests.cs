@@ -142,11 +142,11 @@ public class TitleScreenTests : IDisposable
     public void LockedCampaignLevelDoesNotStartAnUnlockedOneDoes()
     {
         Click("Canvas/Menu/ButtonCampaign");
-        Click("Canvas/CampaignScreen/LEVEL_CAMPAIGN_02");
-        Assert.Equal("title_screen", Scene);
         Click("Canvas/CampaignScreen/LEVEL_CAMPAIGN_01");
+        Assert.Equal("title_screen", Scene);
+        Click("Canvas/CampaignScreen/LEVEL_CAMPAIGN_02");
         Assert.Equal("main_scene_default", Scene);
-        Assert.Equal("LEVEL_CAMPAIGN_01", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+        Assert.Equal("LEVEL_CAMPAIGN_02", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
     }
 
     [Fact]
