@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+// The campaign levels and the challenge, each started from the title's campaign screen with a fresh profile (a level
+// that an earlier one unlocks is unlocked in the profile, as finishing that level would) and played through its texts.
+public class CampaignTests : IDisposable
+{
+    readonly TextWriter m_console = Console.Error;
+    readonly StringWriter m_errors = new StringWriter();
+
+    public CampaignTests()
+    {
+        Console.SetError(m_errors);
+    }
+
+    public void Dispose()
+    {
+        Console.SetError(m_console);
+        Directory.Delete(Application.persistentDataPath, true);
+        Application.persistentDataPath = Path.Combine(Application.dataPath, "PersistentData");
+    }
+
+    static void StartLevel(string level, params string[] unlocked)
+    {
+        Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
+        foreach (string id in unlocked)
+        {
+            PlayerPrefs.SetInt(id + "_Unlocked", 1);
+        }
+        Scenes.Start();
+        Engine.RunFrames(95);
+        MainSceneTests.Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/" + level);
+        MainSceneTests.RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Assert.Equal("main_scene_default", SceneManager.GetActiveScene().name);
+    }
+
+    static string TextBox => Program.Find("Canvas/TutorialTextBox")?.GetComponent<Text>().text;
+
+    static string Localized(string id) => StringTable.GetInstance().GetLocalizedText(id);
+
+    // The text box types the text out; its next button moves the level on.
+    static void Next(string shown)
+    {
+        MainSceneTests.RunUntil(() => TextBox == Localized(shown), 300);
+        MainSceneTests.Run("click Canvas/TutorialTextBox/TutorialTextBoxNextButton");
+    }
+
+    // Plays at 10x speed until the text box shows the text, skipping each night with the main panel's button.
+    static void PlayUntil(string shown)
+    {
+        MainSceneTests.RunUntil(() =>
+        {
+            if (DayTime.Instance.GetShift() == Shift.NIGHT && Program.Find("Canvas/MainPanel/StepOneHourButton") != null)
+            {
+                MainSceneTests.Run("click Canvas/MainPanel/StepOneHourButton");
+            }
+            return TextBox == Localized(shown);
+        }, 40000);
+    }
+
+    void AssertNoErrors()
+    {
+        Assert.DoesNotContain("Exception", m_errors.ToString());
+        var screen = new StringWriter();
+        Program.Screen(screen);
+        Assert.DoesNotContain("!LOC!", screen.ToString());
+    }
+
+    [Fact]
+    public void CampaignTwoIsWonByRepayingTheLoansThenOpensCampaignOne()
+    {
+        StartLevel("LEVEL_CAMPAIGN_02");
+        Assert.Equal(40000, Hospital.Instance.m_state.m_budget.m_loan);
+        foreach (string text in new[] { "CAMPAIGN_01_WELCOME", "CAMPAIGN_01_HELP", "CAMPAIGN_02_WELCOME", "CAMPAIGN_02_ROGUE_MANAGER",
+                                        "CAMPAIGN_02_BANK_LOANS", "CAMPAIGN_02_BANK_LAST_LOAN", "CAMPAIGN_02_INSURANCE_BOOST", "CAMPAIGN_02_TASK" })
+        {
+            Next(text);
+        }
+        Assert.Null(TextBox);
+        AssertNoErrors();
+        MainSceneTests.Run("click Canvas/MainPanel/ButtonHospitalManagementBudget", "click Canvas/GameUI/HospitalManagementPanel/TabButtonBudget",
+            "click Canvas/GameUI/HospitalManagementPanel/TabBudget/ButtonDecreaseLoan", "click Canvas/GameUI/HospitalManagementPanel/TabBudget/ButtonDecreaseLoan",
+            "click Canvas/GameUI/HospitalManagementPanel/CloseButton");
+        Assert.Equal(0, Hospital.Instance.m_state.m_budget.m_loan);
+        Next("CAMPAIGN_02_TASK_DONE_IN_TIME");
+        Next("CAMPAIGN_01_NEW_HOSPITAL");
+        Engine.RunFrames(2);
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_4")));
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_GOOD_CREDIT")));
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_02")));
+        MainSceneTests.Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/LEVEL_CAMPAIGN_01");
+        Assert.Equal("main_scene_default", SceneManager.GetActiveScene().name);
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void CampaignOneTreatsPatientsAndMakesProfitDayAfterDayToItsLastText()
+    {
+        StartLevel("LEVEL_CAMPAIGN_01", "LEVEL_CAMPAIGN_01");
+        Next("CAMPAIGN_01_INTRODUCTION");
+        Next("CAMPAIGN_01_TASK");
+        AssertNoErrors();
+        MainSceneTests.Run("key Alpha3");
+        PlayUntil("CAMPAIGN_01_TREATED_FIRST_PATIENTS");
+        Next("CAMPAIGN_01_TREATED_FIRST_PATIENTS");
+        PlayUntil("CAMPAIGN_01_PROFIT_ONE_DONE");
+        Next("CAMPAIGN_01_PROFIT_ONE_DONE");
+        PlayUntil("CAMPAIGN_01_TREATED_SECOND_PATIENTS");
+        Next("CAMPAIGN_01_TREATED_SECOND_PATIENTS");
+        PlayUntil("CAMPAIGN_01_PROFIT_TWO_DONE");
+        Next("CAMPAIGN_01_PROFIT_TWO_DONE");
+        PlayUntil("CAMPAIGN_01_TREATED_PATIENTS_DONE");
+        Next("CAMPAIGN_01_TREATED_PATIENTS_DONE");
+        Next("CAMPAIGN_02_NEW_HOSPITAL");
+        Engine.RunFrames(2);
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_5")));
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_03")));
+        AssertNoErrors();
+    }
+}
