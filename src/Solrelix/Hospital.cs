@@ -641,7 +641,7 @@ namespace Solrelix
 			}
 
 			if (character.GetComponent<BehaviorPatient>() != null && 
-				character.GetComponent<BehaviorPatient>().m_state.m_department.CheckEntity())
+				character.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() != null)
 			{
 				character.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity().RemovePatient(character);
 			}

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Solrelix;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -44,9 +45,10 @@ public class CampaignTests : IDisposable
     static string Localized(string id) => StringTable.GetInstance().GetLocalizedText(id);
 
     // The text box types the text out; its next button moves the level on.
-    static void Next(string shown)
+    static void Next(string shown, string parameter = null)
     {
-        MainSceneTests.RunUntil(() => TextBox == Localized(shown), 300);
+        string text = parameter == null ? Localized(shown) : StringTable.GetInstance().GetLocalizedText(shown, parameter);
+        MainSceneTests.RunUntil(() => TextBox == text, 300);
         MainSceneTests.Run("click Canvas/TutorialTextBox/TutorialTextBoxNextButton");
     }
 
@@ -122,6 +124,41 @@ public class CampaignTests : IDisposable
         Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
         Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_5")));
         Assert.True(PlayerProfile.Instance.IsCampaignLevelUnlocked(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_03")));
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void CampaignThreeOpensEveryDepartmentAndSetsItsThreeObjectives()
+    {
+        StartLevel("LEVEL_CAMPAIGN_03", "LEVEL_CAMPAIGN_03");
+        foreach (string text in new[] { "CAMPAIGN_03_WELCOME", "CAMPAIGN_03_STATE_SUPPORT", "CAMPAIGN_03_MONEY_OBJECTIVE", "CAMPAIGN_03_PRESTIGE_OBJECTIVE",
+                                        "CAMPAIGN_03_HOSPITALIZATION_OBJECTIVE", "CAMPAIGN_02_EVENTS", "CAMPAIGN_03_TASK" })
+        {
+            Next(text);
+        }
+        Assert.Null(TextBox);
+        Assert.All(Hospital.Instance.m_departments, department => Assert.False(department.m_departmentPersistentData.m_locked));
+        Assert.Equal(3, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
+        MainSceneTests.Run("key Alpha3", "frames 100");
+        Assert.Equal(3, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
+        AssertNoErrors();
+    }
+
+    [Fact]
+    public void TheChallengeIsLostOnADayWhenTooFewPatientsAreTreated()
+    {
+        StartLevel("LEVEL_CHALLENGE");
+        Next("CHALLENGE_LEVEL_INTRO", "50");
+        Assert.Equal(1, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
+        // The clinic's doctor is dismissed from the employees table, so nobody is treated that day.
+        MainSceneTests.Run("click Canvas/MainPanel/ButtonEmployeeTable", "click Canvas/GameUI/EmployeesTable/TableItemButtonPortrait(Clone)");
+        Assert.Same(Hospital.Instance.GetActiveDepartment().m_departmentPersistentData.m_doctors.Single().GetEntity(), CharacterPanelController.DEBUG_Instance.Character);
+        MainSceneTests.Run("click Canvas/GameUI/CharacterPanel/ButtonDismiss", "key Alpha3");
+        PlayUntil("CHALLENGE_LEVEL_OUTRO_FAIL");
+        Assert.Empty(Hospital.Instance.GetActiveDepartment().m_departmentPersistentData.m_doctors);
+        Assert.True(Hospital.Instance.m_state.m_dailyStatistics.m_treatedPercentage < 50);
+        Next("CHALLENGE_LEVEL_OUTRO_FAIL");
+        Assert.Equal(0, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
         AssertNoErrors();
     }
 }
