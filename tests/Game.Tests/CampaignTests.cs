@@ -97,7 +97,8 @@ public class CampaignTests : IDisposable
         Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_GOOD_CREDIT")));
         Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_CAMPAIGN_02")));
         MainSceneTests.Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/LEVEL_CAMPAIGN_01");
-        Assert.Equal("main_scene_default", SceneManager.GetActiveScene().name);
+        MainSceneTests.RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Next("CAMPAIGN_01_INTRODUCTION");
         AssertNoErrors();
     }
 
