@@ -157,9 +157,11 @@ public class CampaignTests : IDisposable
         MainSceneTests.Run("click Canvas/GameUI/CharacterPanel/ButtonDismiss", "key Alpha3");
         PlayUntil("CHALLENGE_LEVEL_OUTRO_FAIL");
         Assert.Empty(Hospital.Instance.GetActiveDepartment().m_departmentPersistentData.m_doctors);
-        Assert.True(Hospital.Instance.m_state.m_dailyStatistics.m_treatedPercentage < 50);
         Next("CHALLENGE_LEVEL_OUTRO_FAIL");
         Assert.Equal(0, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
+        // A lost challenge neither finishes the level nor gives its achievement.
+        Assert.False(PlayerProfile.Instance.IsCampaignLevelFinished(PlayerProfile.Instance.m_currentLevel));
+        Assert.False(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_CHALLENGE")));
         AssertNoErrors();
     }
 }
