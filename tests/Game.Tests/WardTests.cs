@@ -129,7 +129,8 @@ public class WardTests : IDisposable
         Run(At(x1, y1), At(x1, y1) + " down", At(x2, y2), At(x2, y2) + " up");
     }
 
-    // The first lines of hospital.cmds: a new sandbox game with "All unlocked" ticked and the foundation (9,9)-(24,24).
+    // The first lines of hospital.cmds: a new sandbox game with "All unlocked" ticked and the foundation (9,9)-(24,24),
+    // dragged from its right corner to its left (its top corner is under the building panel).
     static void StartWithFoundation()
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WardTests", Path.GetRandomFileName());
@@ -137,7 +138,7 @@ public class WardTests : IDisposable
         Run("frames 95", "click Canvas/Menu/ButtonSandbox", "click Canvas/SandboxScreen/ToggleAllUnlocked", "click Canvas/SandboxScreen/LEVEL_SANDBOX", "frames 300");
         PlayerProfile.Instance.ResetScenarioConfiguration();
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonFoundations");
-        Drag(9, 9, 24, 24);
+        Drag(9, 24, 24, 9);
     }
 
     static Room RoomAt(int x, int y) => MapScriptInterface.Instance.GetRoomAt(new Vector2i(x, y), 0);
