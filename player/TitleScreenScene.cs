@@ -8,7 +8,7 @@ public static partial class Scenes
 {
     // The levels of the shipped data (GameDBCampaignLevel): the sandbox level is played from the sandbox screen.
     static readonly string[] s_sandboxLevels = { "LEVEL_SANDBOX" };
-    static readonly string[] s_campaignLevels = { "LEVEL_TUTORIAL_01", "LEVEL_TUTORIAL_01a", "LEVEL_TUTORIAL_01b", "LEVEL_TUTORIAL_02", "LEVEL_TUTORIAL_03", "LEVEL_CAMPAIGN_01", "LEVEL_CAMPAIGN_02", "LEVEL_CAMPAIGN_03" };
+    static readonly string[] s_campaignLevels = { "LEVEL_TUTORIAL_01", "LEVEL_TUTORIAL_01a", "LEVEL_TUTORIAL_01b", "LEVEL_TUTORIAL_02", "LEVEL_TUTORIAL_03", "LEVEL_TUTORIAL_04", "LEVEL_CAMPAIGN_01", "LEVEL_CAMPAIGN_02", "LEVEL_CAMPAIGN_03" };
 
     static void BuildTitleScreen()
     {
