@@ -18,14 +18,14 @@ public class BuildingTests
     static int Cost(string id) => Database.Instance.GetEntry<GameDBObject>(id).Cost;
 
     // The screen point of a map tile with the camera of a new sandbox game; a fraction reaches towards a tile's edge.
-    static string At(double x, double y) => "mouse " + Math.Round(960 + 60.3 * (y - x)) + " " + Math.Round(178 + 30.2 * (x + y - 20));
+    internal static string At(double x, double y) => "mouse " + Math.Round(960 + 60.3 * (y - x)) + " " + Math.Round(178 + 30.2 * (x + y - 20));
 
-    static void Drag(double x1, double y1, double x2, double y2)
+    internal static void Drag(double x1, double y1, double x2, double y2)
     {
         Run(At(x1, y1), At(x1, y1) + " down", At(x2, y2), At(x2, y2) + " up");
     }
 
-    static void Tap(double x, double y)
+    internal static void Tap(double x, double y)
     {
         Run(At(x, y), At(x, y) + " down", At(x, y) + " up");
     }
@@ -37,7 +37,7 @@ public class BuildingTests
         Drag(4, 12, 9, 19);
     }
 
-    static void PlaceObject(int button, int x, int y)
+    internal static void PlaceObject(int button, int x, int y)
     {
         Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#" + button);
         Tap(x, y);

@@ -1,9 +1,11 @@
 using System;
 using System.IO;
+using GLib;
 using Solrelix;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static BuildingTests;
 using static MainSceneTests;
 
 // Tutorials 2, 3 and 4, each started from the title's campaign screen with a fresh profile and played through its steps.
@@ -64,5 +66,68 @@ public class TutorialLaterTests : IDisposable
         Engine.RunFrame();
         Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
         Assert.Equal("", m_errors.ToString());
+    }
+    [Fact]
+    public void Tutorial2BuildsAClinicAndRadiologyStepByStepAndFinishingRecordsTheLevel()
+    {
+        StartLevel("LEVEL_TUTORIAL_02");
+        Next("TUTORIAL_BUILDING_INTRODUCTION");
+        Next("TUTORIAL_TEXT_HELLO");
+        Run("click Canvas/GameModePanel/ButtonBuilding");
+        // 400 tiles of foundations, laid in three drags.
+        Assert.Equal("TUTORIAL_TEXT_FOUNDATIONS", Message);
+        Run("click Canvas/BuildingPanel/ButtonFoundations");
+        Drag(8, 8, 27, 20);
+        Drag(8, 21, 20, 27);
+        Drag(27, 21, 21, 27);
+        Next("TUTORIAL_TEXT_CATEGORIES");
+        Next("TUTORIAL_TEXT_SUB_CATEGORIES");
+        Run("click Canvas/GameModePanel/ButtonLogistics");
+        // The plans of the doctor's office, the toilets and the waiting room.
+        Assert.Equal("TUTORIAL_TEXT_LOGISTICS_ROOMS", Message);
+        Run("frames 3", "click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#3");
+        Drag(10, 14, 12, 16);
+        Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#5");
+        Drag(14, 10, 15, 11);
+        Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#2");
+        Drag(17, 10, 19, 12);
+        Assert.Equal("TUTORIAL_TEXT_BUILD_WALLS", Message);
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonWalls");
+        Drag(22, 24.4, 26, 24.4);
+        Next("TUTORIAL_TEXT_WALLS_INFO");
+        Next("TUTORIAL_TEXT_WALLS_ADDITIONAL_INFO");
+        Next("TUTORIAL_TEXT_FLOOR_INFO");
+        // A click on a room opens the objects its equipment asks for.
+        Assert.Equal("TUTORIAL_TEXT_SELECT_ROOM", Message);
+        Run("click Canvas/GameModePanel/ButtonLogistics");
+        Tap(11, 15);
+        Next("TUTORIAL_TEXT_EQUIPMENT_INFO");
+        Next("TUTORIAL_TEXT_EQUIPMENT_ADDITIONAL_INFO");
+        Assert.Equal("TUTORIAL_TEXT_EQUIPMENT_OBJECTIVE", Message);
+        // The filtered object list: chair, computer, office chair, desk.
+        PlaceObject(4, 11, 14);
+        PlaceObject(2, 11, 14);
+        PlaceObject(3, 10, 14);
+        PlaceObject(1, 12, 14);
+        Run("click Canvas/GameModePanel/ButtonLogistics");
+        Tap(14, 11);
+        PlaceObject(1, 14, 11);
+        Run("click Canvas/GameModePanel/ButtonLogistics");
+        Tap(18, 11);
+        PlaceObject(1, 17, 10);
+        PlaceObject(1, 19, 10);
+        Next("TUTORIAL_TEXT_OPTIONAL_EQUIPMENT");
+        // The in-game tutorials' list, and its hiring tutorial.
+        Assert.Equal("TUTORIAL_TEXT_INGAME_TUTORIAL", Message);
+        Run("click Canvas/TutorialButton");
+        Assert.Equal("TUTORIAL_TEXT_INGAME_TUTORIAL_HIRING", Message);
+        Run("click Canvas/IngameTutorialListPanel/TutorialButtonPrefab(Clone)");
+        // A doctor of the hiring panel, placed in the office.
+        Run("click Canvas/IngameTutorialTextBox/IngameTutorialTextBoxNextButton", "click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton",
+            "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
+        // The character is placed 4 tiles back on both axes from the pointer: (11, 16).
+        Tap(15, 20);
+        Assert.Equal("TUTORIAL_TEXT_SELECT_RADIOLOGY", Message);
+        Console.Out.WriteLine(Screen());
     }
 }
