@@ -67,6 +67,7 @@ public class TutorialLaterTests : IDisposable
         Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
         Assert.Equal("", m_errors.ToString());
     }
+
     [Fact]
     public void Tutorial2BuildsAClinicAndRadiologyStepByStepAndFinishingRecordsTheLevel()
     {
@@ -127,7 +128,61 @@ public class TutorialLaterTests : IDisposable
             "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         // The character is placed 4 tiles back on both axes from the pointer: (11, 16).
         Tap(15, 20);
+        Run("click Canvas/GameUI/HiringPanel/ButtonClose");
         Assert.Equal("TUTORIAL_TEXT_SELECT_RADIOLOGY", Message);
-        Console.Out.WriteLine(Screen());
+        // The emergency clinic's patients check in at a reception: one with its desk, computer and office chair, and a nurse.
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)");
+        Drag(17, 14, 18, 16);
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        PlaceObject(9, 18, 14);
+        PlaceObject(7, 18, 14);
+        PlaceObject(20, 17, 14);
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonNurses",
+            "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
+        // (17, 15)
+        Tap(21, 19);
+        Run("click Canvas/GameUI/HiringPanel/ButtonClose", "click Canvas/GameModePanel/ButtonGame");
+        Run("click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)#7", "click Canvas/GameModePanel/ButtonLogistics");
+        Assert.Equal("DPT_RADIOLOGY", Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().DatabaseID.ToString());
+        Assert.Equal("TUTORIAL_TEXT_BUILD_RADIOLOGY", Message);
+        // Radiology's waiting room and lab, their chairs, desk, computer and office chair, and a lab specialist.
+        Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)");
+        Drag(21, 10, 23, 12);
+        Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#2");
+        Drag(21, 14, 22, 16);
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        PlaceObject(6, 21, 10);
+        PlaceObject(6, 23, 10);
+        PlaceObject(9, 22, 14);
+        PlaceObject(7, 22, 14);
+        PlaceObject(20, 21, 14);
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonLabSpecialists",
+            "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
+        // (21, 16)
+        Tap(25, 20);
+        Run("click Canvas/GameUI/HiringPanel/ButtonClose");
+        Assert.Equal("TUTORIAL_TEXT_TREAT_PATIENTS", Message);
+        Run("click Canvas/GameModePanel/ButtonGame", "key Alpha3");
+        RunUntil(() => Message != "TUTORIAL_TEXT_TREAT_PATIENTS", 3000);
+        Assert.Equal("TUTORIAL_TEXT_PREFABS_CATEGORY", Message);
+        // The room prefabs, and a small room placed from them.
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonPrefabPlace");
+        Assert.Equal("TUTORIAL_TEXT_PREFAB_CATEGORY_SELECTED", Message);
+        Run("click Canvas/BuildingPanel/PrefabPanel/PrefabButtonPrefab(Clone)");
+        Tap(10, 20);
+        Next("TUTORIAL_TEXT_PREFAB_PLACED");
+        // The last text records the level finished and its achievement; its next button returns to the title, where tutorial 3 opens.
+        Assert.Equal("TUTORIAL_TEXT_TUTORIAL_2_FINISHED", Message);
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_02")));
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_2")));
+        Next("TUTORIAL_TEXT_TUTORIAL_2_FINISHED");
+        Engine.RunFrame();
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Engine.RunFrames(10);
+        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/LEVEL_TUTORIAL_03");
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Assert.Equal("LEVEL_TUTORIAL_03", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
+        Assert.Equal("TUTORIAL_MANAGEMENT_INTRODUCTION", Message);
+        Assert.Equal("", m_errors.ToString());
     }
 }
