@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using GLib;
 using Solrelix;
 using UnityEngine;
@@ -51,6 +52,31 @@ public class TutorialLaterTests : IDisposable
         Assert.Equal(message, Message);
         Assert.DoesNotContain("!LOC!", Screen());
         Run("click Canvas/TutorialTextBox/TutorialTextBoxNextButton");
+    }
+
+    // The screen point of a map tile with the camera as it is now (zoomed or moved), on the floor shown.
+    static string Point(double x, double y)
+    {
+        Vector3 iso = IsometricUtils.WorldToIsometric(new Vector3((float)x, (float)y, 0));
+        iso.y += Hospital.Instance.m_currentFloorIndex * IsometricUtils.FLOOR_HEIGHT;
+        Vector3 point = Camera.main.WorldToScreenPoint(new Vector3(iso.x, iso.y, Camera.main.transform.position.z));
+        return "mouse " + Math.Round(point.x) + " " + Math.Round(point.y);
+    }
+
+    static void DragNow(double x1, double y1, double x2, double y2)
+    {
+        Run(Point(x1, y1), Point(x1, y1) + " down", Point(x2, y2), Point(x2, y2) + " up");
+    }
+
+    static void TapNow(double x, double y)
+    {
+        Run(Point(x, y), Point(x, y) + " down", Point(x, y) + " up");
+    }
+
+    static void PlaceObjectNow(int button, int x, int y)
+    {
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#" + button);
+        TapNow(x, y);
     }
 
     [Fact]
@@ -183,6 +209,83 @@ public class TutorialLaterTests : IDisposable
         RunUntil(() => Program.Find("Canvas/LoadingText") == null);
         Assert.Equal("LEVEL_TUTORIAL_03", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
         Assert.Equal("TUTORIAL_MANAGEMENT_INTRODUCTION", Message);
+        Assert.Equal("", m_errors.ToString());
+    }
+
+    // Not yet to its last step: the ambulance brings the level's patient, who then waits for a bed (see the report).
+    [Fact]
+    public void Tutorial3WalksThroughTheManagementPanelsAndItsSurgeryWardCallsTheAmbulancePatient()
+    {
+        StartLevel("LEVEL_TUTORIAL_03");
+        Next("TUTORIAL_MANAGEMENT_INTRODUCTION");
+        Next("TUTORIAL_TEXT_WELCOME_MANAGEMENT");
+        Assert.Equal("TUTORIAL_TEXT_DEPARTMENT_CARD_OPEN", Message);
+        Run("click Canvas/GameModePanel/ButtonLogistics");
+        Next("TUTORIAL_TEXT_DEPARTMENT_CARD_INFO");
+        Next("TUTORIAL_TEXT_CHIEF_INFO");
+        Next("TUTORIAL_TEXT_CERTAINTY");
+        Assert.Equal("TUTORIAL_TEXT_HIRING", Message);
+        Run("click Canvas/LogisticsPanel/DepartmentHeading/ButtonHire");
+        foreach (string message in new[] { "HIRING_SELECTED", "HIRING_OPTIONS", "HIRING_AGENCY", "HIRE_EMPLOYEE_INFO", "WORKSPACES" })
+        {
+            Next("TUTORIAL_TEXT_" + message);
+        }
+        // An employee's card, opened from the employees table.
+        Assert.Equal("TUTORIAL_TEXT_EMPLOYEE_CARD", Message);
+        Run("click Canvas/GameUI/HiringPanel/ButtonClose", "click Canvas/MainPanel/ButtonEmployeeTable", "frames 1", "click Canvas/GameUI/EmployeesTable/TableItemButtonPortrait(Clone)",
+            "frames 1", "click Canvas/GameUI/EmployeesTable/Heading/ClosePanelButton");
+        foreach (string message in new[] { "LEVELS", "SKILLS", "SPECIALIZATIONS", "SECOND_SPECIALIZATION", "ROLES" })
+        {
+            Next("TUTORIAL_TEXT_EMPLOYEE_CARD_" + message);
+        }
+        Assert.Equal("TUTORIAL_TEXT_NIGHT_SHIFT", Message);
+        Run("click Canvas/GameUI/CharacterPanel/ButtonClose", "click Canvas/LogisticsPanel/ButtonNightShift");
+        // The hospital management's tabs, each opened as its text asks.
+        Assert.Equal("TUTORIAL_TEXT_DEPARTMENTS", Message);
+        Run("click Canvas/MainPanel/ButtonHospitalManagementDepartments");
+        Next("TUTORIAL_TEXT_DEPARTMENTS_OPENED");
+        foreach (var (message, tab) in new[] { ("INSURANCE_COMPANY", "Insurance"), ("AMBULANCE", "Ambulances"), ("BUDGET", "Budget"), ("STATISTICS", "Statistics") })
+        {
+            Assert.Equal("TUTORIAL_TEXT_" + message, Message);
+            Run("click Canvas/GameUI/HospitalManagementPanel/TabButton" + tab);
+            Next("TUTORIAL_TEXT_" + message + "_OPENED");
+        }
+        Next("TUTORIAL_TEXT_DEPARTMENT_HOSPITALIZATION_INFO");
+        // General surgery's ward: an inpatient ward with a bed, an on-call room and a nurses' station with their desks, a doctor and a nurse.
+        Assert.Equal("TUTORIAL_TEXT_BUILD_DEPARTMENT_HOSPITALIZATION", Message);
+        Run("click Canvas/GameUI/HospitalManagementPanel/CloseButton", "click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)#3", "click Canvas/GameModePanel/ButtonLogistics");
+        Assert.Equal("DPT_GENERAL_SURGERY_DEPARTMENT", Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().DatabaseID.ToString());
+        // The view is put on floor 1; the map's rooms are on the ground floor.
+        Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+        Run("click Canvas/MainPanel/FloorDownButton", "click Canvas/MainPanel/ZoomOutButton", "click Canvas/MainPanel/ZoomOutButton", "frames 3",
+            "click Canvas/LogisticsPanel/RoomPanelHospitalization/SegmentItemIconTextText(Clone)", "frames 3");
+        DragNow(22, 15, 24, 17);
+        Run("click Canvas/LogisticsPanel/RoomPanelHospitalization/SegmentItemIconTextText(Clone)#2");
+        DragNow(26, 14, 27, 16);
+        Run("click Canvas/LogisticsPanel/RoomPanelHospitalization/SegmentItemIconTextText(Clone)#3");
+        DragNow(26, 18, 27, 20);
+        // Objects > All: hospital bed #2, desk #9, computer #7, office chair #20.
+        Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
+        PlaceObjectNow(2, 23, 17);
+        foreach (int y in new[] { 14, 18 })
+        {
+            PlaceObjectNow(9, 27, y);
+            PlaceObjectNow(7, 27, y);
+            PlaceObjectNow(20, 26, y);
+        }
+        // Hires are placed 4 tiles back on both axes from the pointer: (26, 16) and (26, 20).
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonDoctors",
+            "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
+        TapNow(30, 20);
+        Run("click Canvas/GameUI/HiringPanel/ButtonNurses", "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
+        TapNow(30, 24);
+        Run("click Canvas/GameUI/HiringPanel/ButtonClose");
+        Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().AcceptsInpatients());
+        // The working ward brings the level's patient, whom the map's ambulance fetches.
+        RunUntil(() => Message == "TUTORIAL_TEXT_AMBULANCE_PATIENT", 100);
+        Run("key Alpha3");
+        BehaviorPatient patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Single(p => p != null && p.m_state.m_fromLevel);
+        RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_deliveredByAmbulance, 3000);
         Assert.Equal("", m_errors.ToString());
     }
 }
