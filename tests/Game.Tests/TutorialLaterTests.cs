@@ -212,9 +212,8 @@ public class TutorialLaterTests : IDisposable
         Assert.Equal("", m_errors.ToString());
     }
 
-    // Not yet to its last step: the ambulance brings the level's patient, who then waits for a bed (see the report).
     [Fact]
-    public void Tutorial3WalksThroughTheManagementPanelsAndItsSurgeryWardCallsTheAmbulancePatient()
+    public void Tutorial3WalksThroughTheManagementPanelsBuildsASurgeryWardAndMovesItsAmbulancePatientToTheIcuToTheEnd()
     {
         StartLevel("LEVEL_TUTORIAL_03");
         Next("TUTORIAL_MANAGEMENT_INTRODUCTION");
@@ -273,19 +272,64 @@ public class TutorialLaterTests : IDisposable
             PlaceObjectNow(7, 27, y);
             PlaceObjectNow(20, 26, y);
         }
-        // Hires are placed 4 tiles back on both axes from the pointer: (26, 16) and (26, 20).
+        // A doctor whose card shows the department's specialization, and a nurse; hires are placed 4 tiles back on both axes from the pointer:
+        // (26, 16) and (26, 20).
+        GameDBDepartment surgery = Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType();
+        int card = HiringManager.Instance.m_availableCharacters[surgery].m_availableDoctors.FindIndex(d => d.GetComponent<EmployeeComponent>().HasSkill(surgery.FirstDoctorSpecialization.Entry)) + 1;
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonDoctors",
-            "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
+            "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)" + (card > 1 ? "#" + card : "") + "/ButtonHire");
         TapNow(30, 20);
         Run("click Canvas/GameUI/HiringPanel/ButtonNurses", "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         TapNow(30, 24);
         Run("click Canvas/GameUI/HiringPanel/ButtonClose");
         Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().AcceptsInpatients());
-        // The working ward brings the level's patient, whom the map's ambulance fetches.
+        // The working ward brings the level's patient, whom the map's ambulance fetches and carries to the trauma center.
         RunUntil(() => Message == "TUTORIAL_TEXT_AMBULANCE_PATIENT", 100);
         Run("key Alpha3");
         BehaviorPatient patient = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Single(p => p != null && p.m_state.m_fromLevel);
         RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_deliveredByAmbulance, 3000);
+        // Six seconds after the ambulance's stretcher sets off to the ward, the player clicks the patient's figure and takes control.
+        RunUntil(() => Message == "TUTORIAL_TEXT_AMBULANCE_PATIENT_SELECT", 4000);
+        BoxCollider2D figure = Engine.RootObjects.SelectMany(r => r.GetComponentsInChildren<BoxCollider2D>()).First(c => GameObjectManager.Instance.GetEntity(c.gameObject) == patient.m_entity);
+        Vector3 point = Camera.main.WorldToScreenPoint(figure.transform.TransformPoint(figure.offset));
+        Run($"mouse {point.x} {point.y}", $"mouse {point.x} {point.y} down", $"mouse {point.x} {point.y} up", "click Canvas/GameUI/CharacterPanel/ButtonFavoritePatient");
+        Assert.Equal(PatientControlMode.PlayerControl, patient.m_state.m_controlMode);
+        foreach (string message in new[] { "HOSPITAL_OVERVIEW", "HOSPITAL_OBSERVATION", "HOSPITAL_OBSERVATION_INFO", "HOSPITAL_TRAUMA_CENTER_OVERVIEW", "HOSPITAL_TRAUMA_CENTER_INFO" })
+        {
+            Next("TUTORIAL_TEXT_" + message);
+        }
+        Assert.Equal("TUTORIAL_TEXT_HOSPITAL_TRAUMA_CENTER_TASK", Message);
+        // Once in bed, the player picks the diagnosis on the patient's card.
+        RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState == HospitalizationState.InBed, 3000);
+        Run("click Canvas/GameUI/CharacterPanel/PatientPanel/DiagnosisPossibleStaticSegment/PossibleDiagnosesSegmentStatic/SegmentItemPercentLarge(Clone)0");
+        foreach (string message in new[] { "DEPARTMENT_HOSPITALIZATION", "NORMAL_HOSPITALIZATION", "HIGH_HOSPITALIZATION", "ICU_HOSPITALIZATION" })
+        {
+            Next("TUTORIAL_TEXT_" + message);
+        }
+        Assert.Equal("TUTORIAL_TEXT_CHANGE_DEPARTMENT", Message);
+        // The intensive care unit, the fifth department.
+        Run("click Canvas/GameUI/CharacterPanel/ButtonSelectDepartmentSmall", "click Canvas/GameUI/CharacterPanel/AssignToDepartmentPanel/PrefabButton(Clone)#5");
+        Assert.Equal("DPT_ICU", patient.GetDepartment().GetDepartmentType().DatabaseID.ToString());
+        Assert.Equal("TUTORIAL_TEXT_CHANGE_DEPARTMENT_WAIT", Message);
+        RunUntil(() => Message != "TUTORIAL_TEXT_CHANGE_DEPARTMENT_WAIT", 4000);
+        foreach (string message in new[] { "DOCTORS_ROUNDS", "NURSES_CHECKUPS", "NURSES_MEDICINE_LUNCH", "DEATH" })
+        {
+            Next("TUTORIAL_TEXT_" + message);
+        }
+        // The patient is stable: the tutorial brings more ambulance patients, and when they are stable too it records the level finished and
+        // its achievement; the last text's next button returns to the title, where tutorial 4 opens.
+        Assert.Equal("TUTORIAL_TEXT_TREAT_AMBULACE_PATIENTS", Message);
+        RunUntil(() => Message != "TUTORIAL_TEXT_TREAT_AMBULACE_PATIENTS", 6000);
+        Assert.Equal("TUTORIAL_TEXT_HOSPITALIZATION_END", Message);
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_03")));
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_3")));
+        Next("TUTORIAL_TEXT_HOSPITALIZATION_END");
+        Engine.RunFrame();
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Engine.RunFrames(10);
+        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/LEVEL_TUTORIAL_04");
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Assert.Equal("TUTORIAL_TEXT_WELCOME_HOSPITALIZATION", Message);
         Assert.Equal("", m_errors.ToString());
     }
 }
