@@ -100,49 +100,50 @@ public class TutorialLaterTests : IDisposable
         StartLevel("LEVEL_TUTORIAL_02");
         Next("TUTORIAL_BUILDING_INTRODUCTION");
         Next("TUTORIAL_TEXT_HELLO");
-        Run("click Canvas/GameModePanel/ButtonBuilding");
+        // Zoomed out twice, the map the tutorial builds on lies between the building panel at the top and the bar at the bottom.
+        Run("click Canvas/MainPanel/ZoomOutButton", "click Canvas/MainPanel/ZoomOutButton", "click Canvas/GameModePanel/ButtonBuilding");
         // 400 tiles of foundations, laid in three drags.
         Assert.Equal("TUTORIAL_TEXT_FOUNDATIONS", Message);
         Run("click Canvas/BuildingPanel/ButtonFoundations");
-        Drag(8, 8, 27, 20);
-        Drag(8, 21, 20, 27);
-        Drag(27, 21, 21, 27);
+        DragNow(8, 8, 27, 20);
+        DragNow(8, 21, 20, 27);
+        DragNow(27, 21, 21, 27);
         Next("TUTORIAL_TEXT_CATEGORIES");
         Next("TUTORIAL_TEXT_SUB_CATEGORIES");
         Run("click Canvas/GameModePanel/ButtonLogistics");
         // The plans of the doctor's office, the toilets and the waiting room.
         Assert.Equal("TUTORIAL_TEXT_LOGISTICS_ROOMS", Message);
         Run("frames 3", "click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#3");
-        Drag(10, 14, 12, 16);
+        DragNow(10, 14, 12, 16);
         Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#5");
-        Drag(14, 10, 15, 11);
+        DragNow(14, 10, 15, 11);
         Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#2");
-        Drag(17, 10, 19, 12);
+        DragNow(17, 10, 19, 12);
         Assert.Equal("TUTORIAL_TEXT_BUILD_WALLS", Message);
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonWalls");
-        Drag(22, 24.4, 26, 24.4);
+        DragNow(22, 24.4, 26, 24.4);
         Next("TUTORIAL_TEXT_WALLS_INFO");
         Next("TUTORIAL_TEXT_WALLS_ADDITIONAL_INFO");
         Next("TUTORIAL_TEXT_FLOOR_INFO");
         // A click on a room opens the objects its equipment asks for.
         Assert.Equal("TUTORIAL_TEXT_SELECT_ROOM", Message);
         Run("click Canvas/GameModePanel/ButtonLogistics");
-        Tap(11, 15);
+        TapNow(11, 15);
         Next("TUTORIAL_TEXT_EQUIPMENT_INFO");
         Next("TUTORIAL_TEXT_EQUIPMENT_ADDITIONAL_INFO");
         Assert.Equal("TUTORIAL_TEXT_EQUIPMENT_OBJECTIVE", Message);
         // The filtered object list: chair, computer, office chair, desk.
-        PlaceObject(4, 11, 14);
-        PlaceObject(2, 11, 14);
-        PlaceObject(3, 10, 14);
-        PlaceObject(1, 12, 14);
+        PlaceObjectNow(4, 11, 14);
+        PlaceObjectNow(2, 11, 14);
+        PlaceObjectNow(3, 10, 14);
+        PlaceObjectNow(1, 12, 14);
         Run("click Canvas/GameModePanel/ButtonLogistics");
-        Tap(14, 11);
-        PlaceObject(1, 14, 11);
+        TapNow(14, 11);
+        PlaceObjectNow(1, 14, 11);
         Run("click Canvas/GameModePanel/ButtonLogistics");
-        Tap(18, 11);
-        PlaceObject(1, 17, 10);
-        PlaceObject(1, 19, 10);
+        TapNow(18, 11);
+        PlaceObjectNow(1, 17, 10);
+        PlaceObjectNow(1, 19, 10);
         Next("TUTORIAL_TEXT_OPTIONAL_EQUIPMENT");
         // The in-game tutorials' list, and its hiring tutorial.
         Assert.Equal("TUTORIAL_TEXT_INGAME_TUTORIAL", Message);
@@ -153,39 +154,39 @@ public class TutorialLaterTests : IDisposable
         Run("click Canvas/IngameTutorialTextBox/IngameTutorialTextBoxNextButton", "click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton",
             "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         // The character is placed 4 tiles back on both axes from the pointer: (11, 16).
-        Tap(15, 20);
+        TapNow(15, 20);
         Run("click Canvas/GameUI/HiringPanel/ButtonClose");
         Assert.Equal("TUTORIAL_TEXT_SELECT_RADIOLOGY", Message);
         // The emergency clinic's patients check in at a reception: one with its desk, computer and office chair, and a nurse.
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)");
-        Drag(17, 14, 18, 16);
+        DragNow(17, 14, 18, 16);
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
-        PlaceObject(9, 18, 14);
-        PlaceObject(7, 18, 14);
-        PlaceObject(20, 17, 14);
+        PlaceObjectNow(9, 18, 14);
+        PlaceObjectNow(7, 18, 14);
+        PlaceObjectNow(20, 17, 14);
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonNurses",
             "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         // (17, 15)
-        Tap(21, 19);
+        TapNow(21, 19);
         Run("click Canvas/GameUI/HiringPanel/ButtonClose", "click Canvas/GameModePanel/ButtonGame");
         Run("click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)#7", "click Canvas/GameModePanel/ButtonLogistics");
         Assert.Equal("DPT_RADIOLOGY", Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().DatabaseID.ToString());
         Assert.Equal("TUTORIAL_TEXT_BUILD_RADIOLOGY", Message);
         // Radiology's waiting room and lab, their chairs, desk, computer and office chair, and a lab specialist.
         Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)");
-        Drag(21, 10, 23, 12);
+        DragNow(21, 10, 23, 12);
         Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#2");
-        Drag(21, 14, 22, 16);
+        DragNow(21, 14, 22, 16);
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
-        PlaceObject(6, 21, 10);
-        PlaceObject(6, 23, 10);
-        PlaceObject(9, 22, 14);
-        PlaceObject(7, 22, 14);
-        PlaceObject(20, 21, 14);
+        PlaceObjectNow(6, 21, 10);
+        PlaceObjectNow(6, 23, 10);
+        PlaceObjectNow(9, 22, 14);
+        PlaceObjectNow(7, 22, 14);
+        PlaceObjectNow(20, 21, 14);
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonLabSpecialists",
             "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         // (21, 16)
-        Tap(25, 20);
+        TapNow(25, 20);
         Run("click Canvas/GameUI/HiringPanel/ButtonClose");
         Assert.Equal("TUTORIAL_TEXT_TREAT_PATIENTS", Message);
         Run("click Canvas/GameModePanel/ButtonGame", "key Alpha3");
@@ -195,7 +196,7 @@ public class TutorialLaterTests : IDisposable
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonPrefabPlace");
         Assert.Equal("TUTORIAL_TEXT_PREFAB_CATEGORY_SELECTED", Message);
         Run("click Canvas/BuildingPanel/PrefabPanel/PrefabButtonPrefab(Clone)");
-        Tap(10, 20);
+        TapNow(10, 20);
         Next("TUTORIAL_TEXT_PREFAB_PLACED");
         // The last text records the level finished and its achievement; its next button returns to the title, where tutorial 3 opens.
         Assert.Equal("TUTORIAL_TEXT_TUTORIAL_2_FINISHED", Message);
