@@ -91,8 +91,9 @@ public class WardTests : IDisposable
         BehaviorPatient patient = MedicalTests.AddPatient("MC_ANEMIA");
         Run("key Alpha3");
         // The doctor takes the sample in the office; the lab specialist runs it through the analyzer.
-        RunUntil(() => specialist.m_state.m_labSpecialistState == LabSpecialistState.UsingEquipment);
-        Assert.Same(patient.m_entity, specialist.m_state.m_currentLabProcedure.GetEntity().m_state.m_patient.GetEntity());
+        // (Patients the insurers send may have their samples tested first.)
+        RunUntil(() => specialist.m_state.m_labSpecialistState == LabSpecialistState.UsingEquipment &&
+            specialist.m_state.m_currentLabProcedure.GetEntity().m_state.m_patient.GetEntity() == patient.m_entity);
         RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
         var examinations = patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_finishedExaminations.Select(e => e.m_examination.Entry.DatabaseID.ToString());
         Assert.Equal(new[] { "EXM_INTERVIEW", "EXM_BLOOD_TEST_SAMPLING", "EXM_BLOOD_TEST_LAB" }, examinations);
