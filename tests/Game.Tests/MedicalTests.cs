@@ -100,7 +100,7 @@ public class MedicalTests : IDisposable
     }
 
     // What the level and event scripts do to bring a patient in: one with the condition at a spawn point, due now.
-    static BehaviorPatient AddPatient(string condition, PatientMobility mobility = PatientMobility.MOBILE)
+    internal static BehaviorPatient AddPatient(string condition, PatientMobility mobility = PatientMobility.MOBILE)
     {
         Floor floor = Hospital.Instance.GetGroundFloor();
         Entity patient = LopitalEntityFactory.CreateCharacterPatient(floor, MapScriptInterface.Instance.GetRandomSpawnPosition(), Database.Instance.GetEntry<GameDBMedicalCondition>(condition), mobility, -1);
@@ -148,69 +148,6 @@ public class MedicalTests : IDisposable
         RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
         Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
         Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().m_departmentPersistentData.m_todaysStatistics.m_incomeHospitalization > 0);
-        Assert.Equal("", m_errors.ToString());
-    }
-
-    [Fact]
-    public void AHospitalizedHeartPatientCollapsesIsResuscitatedMovedToTheIcuAndDies()
-    {
-        StartUnlockedSandbox();
-        Assert.True(Hospital.Instance.m_state.m_hospitalConfiguration.m_deathEnabled);
-        BuildEmergency();
-        Build("OBJECT_DEFIBRILLATOR", 20, 15);
-        // The intensive care unit, its own department, with its beds, defibrillator, stretcher and staff.
-        Department emergency = Hospital.Instance.m_activeDepartment.GetEntity();
-        Hospital.Instance.SelectDepartment(Hospital.Instance.m_departments.Single(d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_ICU"));
-        Build("ROOM_TYPE_INTENSIVE_CARE_UNIT", 16, 19, 20, 23);
-        Build("COMPOSITE_OBJECT_HOSPITAL_BED", 17, 20);
-        Build("COMPOSITE_OBJECT_HOSPITAL_BED", 17, 22);
-        Build("OBJECT_DEFIBRILLATOR", 20, 21);
-        Build("COMPOSITE_OBJECT_STRETCHER", 19, 23);
-        Build("ROOM_TYPE_ON_CALL_ROOM", 22, 19, 23, 21);
-        Build("ROOM_TYPE_NURSES_STATION", 25, 19, 26, 21);
-        Office(23, 19);
-        Office(26, 19);
-        HireWardStaff(23, 26, 21);
-        Hospital.Instance.SelectDepartment(emergency);
-        BehaviorPatient patient = AddPatient("MC_ARRHYTHMIA");
-        Run("key Alpha3");
-        RunUntil(() => Hospitalization(patient) == HospitalizationState.CollapsingInBed);
-        Assert.Equal("ROOM_TYPE_ER_OBSERVATION_ROOM", RoomOf(patient));
-        // The first collapse is survived: staff resuscitate with the defibrillator and carry the patient to the ICU, where they collapse again until one is fatal.
-        RunUntil(() => Hospitalization(patient) == HospitalizationState.InBed && RoomOf(patient) == "ROOM_TYPE_INTENSIVE_CARE_UNIT");
-        RunUntil(() => Hospitalization(patient) == HospitalizationState.Dead);
-        Assert.True(patient.m_state.m_deathTriggered);
-        Assert.Equal("", m_errors.ToString());
-    }
-
-    [Fact]
-    public void TheAmbulanceListedInTheManagementTabBringsAnImmobilePatientCarriedInOnAStretcher()
-    {
-        StartUnlockedSandbox();
-        BuildEmergency();
-        Build("ROOM_TYPE_TRAUMA_CENTER", 9, 23, 12, 27);
-        Build("COMPOSITE_OBJECT_OPERATING_TABLE", 10, 25);
-        Build("OBJECT_MEDICAL_CABINET", 12, 23);
-        // The sandbox map's markers open the parking lot; the hospital management's ambulances tab lists the parked ambulance.
-        Build("COMPOSITE_OBJECT_AMBULANCE_01", 10, 9);
-        Run("click Canvas/MainPanel/ButtonHospitalManagementAmbulances", "click Canvas/GameUI/HospitalManagementPanel/TabButtonAmbulances");
-        Engine.RunFrame();
-        Assert.NotNull(Program.Find("Canvas/GameUI/HospitalManagementPanel/TabAmbulances/PrefabPanel(Clone)/TextName"));
-        Assert.Null(Program.Find("Canvas/GameUI/HospitalManagementPanel/TabAmbulances/PrefabPanel(Clone)#2"));
-        Run("click Canvas/GameUI/HospitalManagementPanel/CloseButton");
-        // An immobile patient of a level script (whose ambulance trips are short) calls it out.
-        BehaviorPatient patient = AddPatient("MC_BROKEN_LEG", PatientMobility.IMOBILE);
-        patient.m_state.m_fromLevel = true;
-        Run("key Alpha3");
-        // It comes back and unloads the patient on a stretcher, which its paramedic carries to a bed of the trauma center.
-        RunUntil(() => patient.GetComponent<HospitalizationComponent>().m_state.m_deliveredByAmbulance);
-        Assert.NotNull(patient.GetComponent<StretcherComponent>().m_state.m_movingCharacter.GetEntity().GetComponent<BehaviorParamedic>());
-        RunUntil(() => Hospitalization(patient) == HospitalizationState.InBed);
-        Assert.Equal("ROOM_TYPE_TRAUMA_CENTER", RoomOf(patient));
-        RunUntil(() => patient.m_state.m_patientState == PatientState.Left);
-        Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
-        // Back in its place, once any other call of the day is done.
-        RunUntil(() => AmbulanceManager.Instance.m_ambulances.Single().m_state.m_state == AmbulanceState.PARKED);
         Assert.Equal("", m_errors.ToString());
     }
 
