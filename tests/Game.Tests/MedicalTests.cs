@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 using static MainSceneTests;
 
-// The lab, hospitalization, collapse, ambulance and event paths of the shipped data, in a sandbox with "all unlocked".
+// The lab, hospitalization, collapse and ambulance paths of the shipped data, in a sandbox with "all unlocked".
 // Each test ends with an empty error log: the game logs its errors and caught exceptions there.
 public class MedicalTests : IDisposable
 {
@@ -211,86 +211,6 @@ public class MedicalTests : IDisposable
         Assert.True(patient.m_state.m_medicalCondition.HasBeenCorrectlyTreated());
         // Back in its place, once any other call of the day is done.
         RunUntil(() => AmbulanceManager.Instance.m_ambulances.Single().m_state.m_state == AmbulanceState.PARKED);
-        Assert.Equal("", m_errors.ToString());
-    }
-
-    static Department SelectDepartment(string id)
-    {
-        Department department = Hospital.Instance.m_departments.Single(d => d.GetDepartmentType().DatabaseID.ToString() == id);
-        Hospital.Instance.SelectDepartment(department);
-        return department;
-    }
-
-    // Every department accepting its patients, as the events ask: each clinic with its rooms and doctor, each ward with a bed and its day staff,
-    // radiology with its lab and lab specialist.
-    static void BuildCompleteHospital()
-    {
-        MapEditorController.sm_instance.FillFoundations(new Vector2i(0, 12), new Vector2i(31, 31));
-        string[] departments = { "DPT_EMERGENCY", "DPT_GENERAL_SURGERY_DEPARTMENT", "DPT_INTERNAL_MEDICINE_DEPARTMENT", "DPT_ORTHOPAEDICS_AND_TRAUMATOLOGY", "DPT_ICU" };
-        string[] wards = { "ROOM_TYPE_ER_OBSERVATION_ROOM", "ROOM_TYPE_INPATIENT_WARD", "ROOM_TYPE_INPATIENT_WARD", "ROOM_TYPE_TRAUMA_CENTER", "ROOM_TYPE_INTENSIVE_CARE_UNIT" };
-        for (int i = 0; i < departments.Length; i++)
-        {
-            int x = i < 4 ? 1 : 21, y = i < 4 ? 13 + 4 * i : 25;
-            Department department = SelectDepartment(departments[i]);
-            if (!department.GetDepartmentType().NoClinic)
-            {
-                Build("ROOM_TYPE_RECEPTION", x, y, x + 1, y + 2);
-                Build("ROOM_TYPE_WAITING", x + 3, y, x + 5, y + 2);
-                Build("ROOM_TYPE_DOCTORS_OFFICE", x + 7, y, x + 8, y + 2);
-                Office(x + 1, y);
-                Office(x + 8, y);
-                Build("OBJECT_CHAIR", x + 3, y);
-                Build("OBJECT_CHAIR", x + 5, y);
-                Build("OBJECT_CHAIR", x + 8, y + 2);
-                Hire(a => a.m_availableDoctors, e => true, Shift.DAY, x + 7, y + 2);
-                x += 10;
-            }
-            Build(wards[i], x, y, x + 2, y + 2);
-            Build(wards[i] == "ROOM_TYPE_TRAUMA_CENTER" ? "COMPOSITE_OBJECT_OPERATING_TABLE" : "COMPOSITE_OBJECT_HOSPITAL_BED", x + 1, y + 2);
-            Build("ROOM_TYPE_ON_CALL_ROOM", x + 4, y, x + 5, y + 2);
-            Build("ROOM_TYPE_NURSES_STATION", x + 7, y, x + 8, y + 2);
-            Office(x + 5, y);
-            Office(x + 8, y);
-            GameDBSkill specialization = department.GetDepartmentType().FirstDoctorSpecialization.Entry;
-            Hire(a => a.m_availableDoctors, e => e.HasSkill(specialization), Shift.DAY, x + 4, y + 2);
-            Hire(a => a.m_availableNurses, e => true, Shift.DAY, x + 7, y + 2);
-        }
-        SelectDepartment("DPT_RADIOLOGY");
-        Build("ROOM_TYPE_WAITING", 21, 13, 23, 15);
-        Build("OBJECT_CHAIR", 21, 13);
-        Build("OBJECT_CHAIR", 23, 13);
-        Build("ROOM_TYPE_STAT_LAB", 25, 13, 26, 15);
-        Office(26, 13);
-        Hire(a => a.m_availableLabSpecialists, e => true, Shift.DAY, 25, 15);
-        SelectDepartment("DPT_EMERGENCY");
-    }
-
-    [Fact]
-    public void EachEventStartedFromItsButtonAnnouncesItselfBringsItsPatientsAndEnds()
-    {
-        StartUnlockedSandbox();
-        GameDBEvent[] events = Database.Instance.GetEntries<GameDBEvent>();
-        Assert.Equal(new[] { "EventScriptCrash", "EventScriptNaturalDisaster", "EventScriptPandemic" }, events.Select(e => e.EventScriptName));
-        List<NotificationMessage> messages = NotificationManager.GetInstance().m_messages;
-        // The buttons stay locked until every department accepts its patients.
-        Run("click Canvas/EventsPanel/EventPanelPrefab(Clone)/Button");
-        Assert.Empty(GlobalScriptManager.GetInstance().m_scriptEntities);
-        BuildCompleteHospital();
-        Engine.RunFrame();
-        Assert.True(Hospital.Instance.CheckCompleteHospitalization());
-        Run("key Alpha3");
-        for (int i = 0; i < events.Length; i++)
-        {
-            GameDBEventVariation variation = events[i].Variations.Single();
-            Run("click Canvas/EventsPanel/EventPanelPrefab(Clone)#" + (i + 1) + "/Button");
-            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
-            Assert.Equal(events[i].EventScriptName, script.GetType().Name);
-            Assert.Equal(("NOTIF_EVENT_START", StringTable.GetInstance().GetLocalizedText(variation.DescriptionLocID)), (messages.Last().m_textTitleLocID, messages.Last().m_textParameter));
-            Assert.Equal(variation.PatientCount + variation.PatientCountDisaster, script.m_stateData.m_characters.Count);
-            int count = messages.Count;
-            RunUntil(() => GlobalScriptManager.GetInstance().m_scriptEntities.Count == 0);
-            Assert.Contains(messages.Skip(count), m => m.m_textTitleLocID == "NOTIF_EVENT_SUCCESSFUL" || m.m_textTitleLocID == "NOTIF_EVENT_FAILED");
-        }
         Assert.Equal("", m_errors.ToString());
     }
 }

@@ -1,0 +1,102 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using GLib;
+using Solrelix;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static MainSceneTests;
+
+// The three events, started from their buttons on a hospital built through the panels by the start's commands (the runs:
+// hospital.cmds, then events.cmds). The test ends with an empty error log: the game logs its errors and caught exceptions there.
+public class EventTests : IDisposable
+{
+    readonly TextWriter m_stderr = Console.Error;
+    readonly StringWriter m_errors = new StringWriter();
+
+    public EventTests()
+    {
+        Console.SetError(m_errors);
+    }
+
+    public void Dispose()
+    {
+        Console.SetError(m_stderr);
+    }
+
+    // Runs a file of the start's commands. Where a comment asks for a doctor card that shows a specialization (a card showing
+    // "..."), the next hire takes the first of the hiring panel's cards that shows it, as a player reads them.
+    static void RunCommands(string name)
+    {
+        string specialization = null;
+        foreach (string line in File.ReadLines(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", name)))
+        {
+            if (line.StartsWith("#"))
+            {
+                int quote = line.IndexOf(" card showing \"");
+                if (quote >= 0)
+                {
+                    specialization = line.Substring(quote + 15).Split('"')[0];
+                }
+            }
+            else if (specialization != null && line.EndsWith("/ButtonHire"))
+            {
+                string card = new[] { "", "#2", "#3", "#4" }.Select(n => "Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)" + n)
+                    .First(c => Program.Find(c + "/Specialization01Text").GetComponent<Text>().text.StartsWith(specialization));
+                Run("click " + card + "/ButtonHire");
+                specialization = null;
+            }
+            else if (line != "screen")
+            {
+                Run(line);
+            }
+        }
+    }
+
+    // The free beds of the emergency department's rooms of a type, which the events' patients take.
+    static int FreeBeds(string roomType) => Hospital.Instance.m_departments[0].m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
+        .Count(o => o != null && o.HasTag("hospitalization") && o.Owner == null && o.m_state.m_placementValidity == PlacementValidationResult.ALLOWED &&
+            MapScriptInterface.Instance.GetRoomAt(o.m_state.m_position, 0).m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() == roomType);
+
+    [Fact]
+    public void EachEventStartedFromItsButtonOnAHospitalBuiltThroughThePanelsHasItsPatientsTreatedAndSucceeds()
+    {
+        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "EventTests", Path.GetRandomFileName());
+        // The day's patients and the hiring panel's cards are drawn from the game's random generator: a fixed seed plays the same day.
+        UnityEngine.Random.InitState(1);
+        Scenes.Start();
+        try
+        {
+            RunCommands("hospital.cmds");
+            RunCommands("events.cmds");
+        }
+        finally
+        {
+            PlayerProfile.Instance.ResetScenarioConfiguration();
+        }
+        // Every department accepts its patients, so the event buttons are open.
+        Assert.True(Hospital.Instance.CheckCompleteHospitalization());
+        Assert.Single(AmbulanceManager.Instance.m_ambulances);
+        GameDBEvent[] events = Database.Instance.GetEntries<GameDBEvent>();
+        List<NotificationMessage> messages = NotificationManager.GetInstance().m_messages;
+        Run("key Alpha3");
+        // The pandemic, which takes the most observation beds, first; each when the beds its patients may take are free: the pandemic's
+        // three in the observation rooms, the crash's two in the trauma center, the disaster's two and one.
+        foreach (var (i, observation, trauma) in new[] { (2, 3, 0), (0, 0, 2), (1, 2, 1) })
+        {
+            RunUntil(() => FreeBeds("ROOM_TYPE_ER_OBSERVATION_ROOM") >= observation && FreeBeds("ROOM_TYPE_TRAUMA_CENTER") >= trauma);
+            int count = messages.Count, income = Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents;
+            Run("click Canvas/EventsPanel/EventPanelPrefab(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Button");
+            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+            Assert.Equal(events[i].EventScriptName, script.GetType().Name);
+            RunUntil(() => GlobalScriptManager.GetInstance().m_scriptEntities.Count == 0);
+            Assert.Equal(new[] { "NOTIF_EVENT_START", "NOTIF_EVENT_SUCCESSFUL" }, messages.Skip(count).Select(m => m.m_textTitleLocID).Where(id => id.StartsWith("NOTIF_EVENT_")));
+            int reward = Hospital.Instance.m_state.m_successfulEventsInARow * Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_SUCCESSFUL_EVENT_MONEY_REWARD").Value;
+            Assert.Equal(income + reward, Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents);
+        }
+        Assert.Equal(3, Hospital.Instance.m_state.m_successfulEventsInARow);
+        Assert.Equal("", m_errors.ToString());
+    }
+}
