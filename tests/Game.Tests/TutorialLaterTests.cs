@@ -6,7 +6,6 @@ using Solrelix;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
-using static BuildingTests;
 using static MainSceneTests;
 
 // Tutorials 2, 3 and 4, each started from the title's campaign screen with a fresh profile and played through its steps.
@@ -29,11 +28,7 @@ public class TutorialLaterTests : IDisposable
     // The title screen of a fresh profile, the level's button on the campaign screen, and the level loaded.
     static void StartLevel(string level)
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "TutorialLaterTests", Path.GetRandomFileName());
-        Scenes.Start();
-        Engine.RunFrames(95);
-        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/" + level);
-        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        TutorialTests.StartLevel(level);
         Assert.Equal("main_scene_default", SceneManager.GetActiveScene().name);
     }
 

@@ -33,7 +33,7 @@ public class TutorialTests : IDisposable
     }
 
     // A fresh profile, the campaign screen's button of the level, and frames until its map is loaded.
-    static void StartLevel(string level)
+    internal static void StartLevel(string level)
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "TutorialTests", Path.GetRandomFileName());
         Scenes.Start();
