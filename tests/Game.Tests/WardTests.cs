@@ -174,8 +174,9 @@ public class WardTests : IDisposable
         Assert.Equal("", m_errors.ToString());
     }
 
-    // A bed's stretcher is set down beside its foot, its carrier a tile further out: facing NW (as placed) a bed needs two rows of
-    // its room on one side, so in a three-wide room it stands on the far row, and turned with R on the near one.
+    // A bed runs along y, its foot at y - 1 of its head facing NW (as placed), and its stretcher spot is at (x + 1, y - 2) of its
+    // head, both turned with the bed: in a three-wide room a bed spans the room's width, its head on the far row facing NW and on
+    // the near row turned twice with R (SE); nothing may stand on another bed's stretcher spot.
     [Fact]
     public void InAThreeWideObservationRoomBedsStandOnBothLongSidesAndAreUsable()
     {
@@ -186,17 +187,20 @@ public class WardTests : IDisposable
         Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#2");
         Floor floor = Hospital.Instance.GetGroundFloor();
         int balance = Hospital.Instance.m_state.m_budget.m_currentBalance;
-        // The room is (17,14)-(21,16). On its near row the carrier's tile would be outside: refused, nothing spent.
+        // The room is (17,14)-(21,16). Facing NW on the near or the middle row the stretcher spot would be outside: refused, nothing spent.
         Tap(17, 14);
+        Tap(17, 15);
         Assert.Null(floor.m_tileObjects[17, 14].m_centerObject);
+        Assert.Null(floor.m_tileObjects[17, 15].m_centerObject);
         Assert.Equal(balance, Hospital.Instance.m_state.m_budget.m_currentBalance);
-        // Turned twice (SE), two beds on the near row, their feet at x - 1; turned back (NW), one on the far row.
+        // Turned twice (SE), two beds on the near row, their stretcher spots at (x - 1, 16); turned back (NW), one on the far row
+        // between them, its stretcher spot at (20,14).
         Run("key R", "key R");
         Tap(18, 14);
-        Tap(20, 14);
+        Tap(21, 14);
         Run("key R", "key R");
-        Tap(20, 16);
-        TileObject[] beds = { floor.m_tileObjects[18, 14].m_centerObject, floor.m_tileObjects[20, 14].m_centerObject, floor.m_tileObjects[20, 16].m_centerObject };
+        Tap(19, 16);
+        TileObject[] beds = { floor.m_tileObjects[18, 14].m_centerObject, floor.m_tileObjects[21, 14].m_centerObject, floor.m_tileObjects[19, 16].m_centerObject };
         Assert.All(beds, bed => Assert.True(bed.HasTag("hospitalization")));
         Assert.Equal(new[] { Direction.SE, Direction.SE, Direction.NW }, beds.Select(bed => bed.Orientation));
         // No part of a placed bed is flagged unusable (the map draws such an object as not accessible).
