@@ -65,7 +65,7 @@ public class CollapseTests : IDisposable
     }
 
     // The first card that shows the specialization; while none does, the panel's reroll button (paid) deals new cards.
-    static string Card(string specialization)
+    internal static string Card(string specialization)
     {
         for (int i = 0; ; i++)
         {
@@ -100,8 +100,9 @@ public class CollapseTests : IDisposable
         Assert.Equal(1, patient.m_state.m_criticalCollapseCount);
         Assert.Same(icu, patient.m_state.m_department.GetEntity());
         RunUntil(() => Hospitalization(patient) == HospitalizationState.Dead);
-        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_PATIENT_DIED");
-        Assert.Equal(1, icu.m_departmentPersistentData.m_todaysStatistics.m_deadPatients);
+        Assert.Contains(NotificationManager.GetInstance().m_messages, m => m.m_textTitleLocID == "NOTIF_PATIENT_DIED" && m.m_character.GetEntity() == patient.m_entity);
+        // The day's other patients (the insurers send some with arrhythmia) may die in the ICU's other beds too.
+        Assert.InRange(icu.m_departmentPersistentData.m_todaysStatistics.m_deadPatients, 1, 3);
         // Every helper found a way to the places beside the bed.
         Assert.DoesNotContain("NO PATH", m_log.ToString());
         Assert.Equal("", m_errors.ToString());

@@ -29,7 +29,8 @@ public class WardTests : IDisposable
 
     // Runs hospital.cmds from a new program: a sandbox game with "All unlocked" ticked, and the emergency department built and
     // staffed through the panels. Where the file asks for a doctor card that shows the department's first specialization,
-    // the card is the first of the hiring panel's cards that shows it, as a player reads them.
+    // the card is the first of the hiring panel's cards that shows it, as a player reads them (CollapseTests.Card: while none
+    // does, the panel's reroll button deals new cards).
     internal static void BuildHospital()
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WardTests", Path.GetRandomFileName());
@@ -45,7 +46,7 @@ public class WardTests : IDisposable
                 }
                 else if (specialist && line.EndsWith("/ButtonHire"))
                 {
-                    Run("click " + SpecialistCard() + "/ButtonHire");
+                    Run("click " + CollapseTests.Card(StringTable.GetInstance().GetLocalizedText(Emergency.GetDepartmentType().FirstDoctorSpecialization.Entry)) + "/ButtonHire");
                     specialist = false;
                 }
                 else if (line != "screen")
@@ -58,13 +59,6 @@ public class WardTests : IDisposable
         {
             PlayerProfile.Instance.ResetScenarioConfiguration();
         }
-    }
-
-    static string SpecialistCard()
-    {
-        string specialization = StringTable.GetInstance().GetLocalizedText(Emergency.GetDepartmentType().FirstDoctorSpecialization.Entry);
-        return new[] { "", "#2", "#3", "#4" }.Select(n => "Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)" + n)
-            .First(card => Program.Find(card + "/Specialization01Text").GetComponent<Text>().text.StartsWith(specialization));
     }
 
     static Department Emergency => Hospital.Instance.m_activeDepartment.GetEntity();
