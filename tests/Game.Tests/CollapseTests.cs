@@ -28,41 +28,8 @@ public class CollapseTests : IDisposable
         Console.SetError(m_stderr);
     }
 
-    static string Commands(string file) => Path.Combine(AppContext.BaseDirectory, "..", "..", "..", file);
-
-    // Runs hospital.cmds and icu.cmds from a new program: a sandbox game with "All unlocked" ticked, the emergency department, its
-    // trauma center, the intensive care unit and an ambulance built and staffed through the panels. Where a file asks for a
-    // doctor card that shows a specialization, the card is the first of the hiring panel's cards that shows it, as a player
-    // reads them.
-    static void BuildHospital()
-    {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "CollapseTests", Path.GetRandomFileName());
-        Scenes.Start();
-        string specialization = null;
-        try
-        {
-            foreach (string line in File.ReadLines(Commands("hospital.cmds")).Concat(File.ReadLines(Commands("icu.cmds"))))
-            {
-                if (line.StartsWith("#"))
-                {
-                    specialization = line.Contains("a card showing \"") ? line.Split('"')[1] : specialization;
-                }
-                else if (specialization != null && line.EndsWith("/ButtonHire"))
-                {
-                    Run("click " + Card(specialization) + "/ButtonHire");
-                    specialization = null;
-                }
-                else if (line != "screen")
-                {
-                    Run(line);
-                }
-            }
-        }
-        finally
-        {
-            PlayerProfile.Instance.ResetScenarioConfiguration();
-        }
-    }
+    // hospital.cmds, then icu.cmds: the emergency department, its trauma center, the intensive care unit and an ambulance.
+    static void BuildHospital() => WardTests.BuildHospital("icu.cmds");
 
     // The first card that shows the specialization; while none does, the panel's reroll button (paid) deals new cards.
     internal static string Card(string specialization)

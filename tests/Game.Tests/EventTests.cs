@@ -26,35 +26,6 @@ public class EventTests : IDisposable
         Console.SetError(m_stderr);
     }
 
-    // Runs a file of the start's commands. Where a comment asks for a doctor card that shows a specialization (a card showing
-    // "..."), the next hire takes the first of the hiring panel's cards that shows it, as a player reads them.
-    static void RunCommands(string name)
-    {
-        string specialization = null;
-        foreach (string line in File.ReadLines(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", name)))
-        {
-            if (line.StartsWith("#"))
-            {
-                int quote = line.IndexOf(" card showing \"");
-                if (quote >= 0)
-                {
-                    specialization = line.Substring(quote + 15).Split('"')[0];
-                }
-            }
-            else if (specialization != null && line.EndsWith("/ButtonHire"))
-            {
-                string card = new[] { "", "#2", "#3", "#4" }.Select(n => "Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)" + n)
-                    .First(c => Program.Find(c + "/Specialization01Text").GetComponent<Text>().text.StartsWith(specialization));
-                Run("click " + card + "/ButtonHire");
-                specialization = null;
-            }
-            else if (line != "screen")
-            {
-                Run(line);
-            }
-        }
-    }
-
     // The free beds of the emergency department's rooms of a type, which the events' patients take.
     static int FreeBeds(string roomType) => Hospital.Instance.m_departments[0].m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
         .Count(o => o != null && o.HasTag("hospitalization") && o.Owner == null && o.m_state.m_placementValidity == PlacementValidationResult.ALLOWED &&
@@ -63,19 +34,7 @@ public class EventTests : IDisposable
     [Fact]
     public void EachEventStartedFromItsButtonOnAHospitalBuiltThroughThePanelsHasItsPatientsTreatedAndSucceeds()
     {
-        Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "EventTests", Path.GetRandomFileName());
-        // The day's patients and the hiring panel's cards are drawn from the game's random generator: a fixed seed plays the same day.
-        UnityEngine.Random.InitState(1);
-        Scenes.Start();
-        try
-        {
-            RunCommands("hospital.cmds");
-            RunCommands("events.cmds");
-        }
-        finally
-        {
-            PlayerProfile.Instance.ResetScenarioConfiguration();
-        }
+        WardTests.BuildHospital("events.cmds");
         // Every department accepts its patients, so the event buttons are open.
         Assert.True(Hospital.Instance.CheckCompleteHospitalization());
         Assert.Single(AmbulanceManager.Instance.m_ambulances);

@@ -25,29 +25,29 @@ public class WardTests : IDisposable
         Console.SetError(m_stderr);
     }
 
-    internal static string HospitalCommands => Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "hospital.cmds");
-
-    // Runs hospital.cmds from a new program: a sandbox game with "All unlocked" ticked, and the emergency department built and
-    // staffed through the panels. Where the file asks for a doctor card that shows the department's first specialization,
-    // the card is the first of the hiring panel's cards that shows it, as a player reads them (CollapseTests.Card: while none
-    // does, the panel's reroll button deals new cards).
-    internal static void BuildHospital()
+    // Runs hospital.cmds, then the other files of the start's commands, from a new program: a sandbox game with "All unlocked"
+    // ticked, and the emergency department built and staffed through the panels. The day's patients and the hiring panel's
+    // cards are drawn from the game's random generator: a fixed seed plays the same day. Where a comment asks for a doctor card
+    // that shows a specialization (a card showing "..."), the next hire takes the first of the hiring panel's cards that shows
+    // it, as a player reads them (CollapseTests.Card: while none does, the panel's reroll button deals new cards).
+    internal static void BuildHospital(params string[] files)
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WardTests", Path.GetRandomFileName());
+        UnityEngine.Random.InitState(1);
         Scenes.Start();
-        bool specialist = false;
+        string specialization = null;
         try
         {
-            foreach (string line in File.ReadLines(HospitalCommands))
+            foreach (string line in new[] { "hospital.cmds" }.Concat(files).SelectMany(f => File.ReadLines(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", f))))
             {
                 if (line.StartsWith("#"))
                 {
-                    specialist |= line.Contains("\"Doc spec acute medicine\"");
+                    specialization = line.Contains(" card showing \"") ? line.Split('"')[1] : specialization;
                 }
-                else if (specialist && line.EndsWith("/ButtonHire"))
+                else if (specialization != null && line.EndsWith("/ButtonHire"))
                 {
-                    Run("click " + CollapseTests.Card(StringTable.GetInstance().GetLocalizedText(Emergency.GetDepartmentType().FirstDoctorSpecialization.Entry)) + "/ButtonHire");
-                    specialist = false;
+                    Run("click " + CollapseTests.Card(specialization) + "/ButtonHire");
+                    specialization = null;
                 }
                 else if (line != "screen")
                 {
