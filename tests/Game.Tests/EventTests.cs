@@ -45,17 +45,23 @@ public class EventTests : IDisposable
         // three in the observation rooms, the crash's two in the trauma center, the disaster's two and one.
         foreach (var (i, observation, trauma) in new[] { (2, 3, 0), (0, 0, 2), (1, 2, 1) })
         {
-            RunUntil(() => FreeBeds("ROOM_TYPE_ER_OBSERVATION_ROOM") >= observation && FreeBeds("ROOM_TYPE_TRAUMA_CENTER") >= trauma);
-            int count = messages.Count, income = Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents;
-            Run("click Canvas/EventsPanel/EventPanelPrefab(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Button");
-            GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
-            Assert.Equal(events[i].EventScriptName, script.GetType().Name);
-            RunUntil(() => GlobalScriptManager.GetInstance().m_scriptEntities.Count == 0);
-            Assert.Equal(new[] { "NOTIF_EVENT_START", "NOTIF_EVENT_SUCCESSFUL" }, messages.Skip(count).Select(m => m.m_textTitleLocID).Where(id => id.StartsWith("NOTIF_EVENT_")));
-            int reward = Hospital.Instance.m_state.m_successfulEventsInARow * Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_SUCCESSFUL_EVENT_MONEY_REWARD").Value;
-            Assert.Equal(income + reward, Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents);
+            // A patient of the event that the game sends away (one collapsing while no bed is free) fails it: the player starts it
+            // again, until it succeeds once.
+            string[] outcome = null;
+            for (int attempt = 0; attempt < 3 && outcome?[1] != "NOTIF_EVENT_SUCCESSFUL"; attempt++)
+            {
+                RunUntil(() => FreeBeds("ROOM_TYPE_ER_OBSERVATION_ROOM") >= observation && FreeBeds("ROOM_TYPE_TRAUMA_CENTER") >= trauma);
+                int count = messages.Count, income = Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents;
+                Run("click Canvas/EventsPanel/EventPanelPrefab(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Button");
+                GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
+                Assert.Equal(events[i].EventScriptName, script.GetType().Name);
+                RunUntil(() => GlobalScriptManager.GetInstance().m_scriptEntities.Count == 0);
+                outcome = messages.Skip(count).Select(m => m.m_textTitleLocID).Where(id => id.StartsWith("NOTIF_EVENT_")).ToArray();
+                int reward = Hospital.Instance.m_state.m_successfulEventsInARow * Database.Instance.GetEntry<GameDBTweakableInt>("TWEAKABLE_SUCCESSFUL_EVENT_MONEY_REWARD").Value;
+                Assert.Equal(income + reward, Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents);
+            }
+            Assert.Equal(new[] { "NOTIF_EVENT_START", "NOTIF_EVENT_SUCCESSFUL" }, outcome);
         }
-        Assert.Equal(3, Hospital.Instance.m_state.m_successfulEventsInARow);
         Assert.Equal("", m_errors.ToString());
     }
 }

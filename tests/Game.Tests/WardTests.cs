@@ -33,8 +33,8 @@ public class WardTests : IDisposable
     internal static void BuildHospital(params string[] files)
     {
         Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "WardTests", Path.GetRandomFileName());
-        UnityEngine.Random.InitState(1);
         Scenes.Start();
+        UnityEngine.Random.InitState(1);
         string specialization = null;
         try
         {
