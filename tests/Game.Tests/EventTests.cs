@@ -7,7 +7,18 @@ using Solrelix;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using Xunit.Abstractions;
 using static MainSceneTests;
+
+[assembly: TestCollectionOrderer("EventsFirstOrderer", "Game.Tests")]
+
+// The game's managers are process-wide, and the games that earlier tests played leave their traces in them: the events test,
+// whose events turn on the day's patients, runs first, in a process no game has run in yet. The other classes keep their order.
+public class EventsFirstOrderer : ITestCollectionOrderer
+{
+    public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections) =>
+        testCollections.OrderBy(collection => collection.DisplayName.EndsWith(" EventTests") ? 0 : 1);
+}
 
 // The three events, started from their buttons on a hospital built through the panels by the start's commands (the runs:
 // hospital.cmds, then events.cmds). The test ends with an empty error log: the game logs its errors and caught exceptions there.
