@@ -129,7 +129,7 @@ public class CampaignTests : IDisposable
     }
 
     [Fact]
-    public void CampaignThreeOpensEveryDepartmentAndSetsItsThreeObjectives()
+    public void CampaignThreeOpensEveryDepartmentAndEndsWhenPrestigeAndIncomeHoldThreeDays()
     {
         StartLevel("LEVEL_CAMPAIGN_03", "LEVEL_CAMPAIGN_03");
         foreach (string text in new[] { "CAMPAIGN_03_WELCOME", "CAMPAIGN_03_STATE_SUPPORT", "CAMPAIGN_03_MONEY_OBJECTIVE", "CAMPAIGN_03_PRESTIGE_OBJECTIVE",
@@ -140,8 +140,16 @@ public class CampaignTests : IDisposable
         Assert.Null(TextBox);
         Assert.All(Hospital.Instance.m_departments, department => Assert.False(department.m_departmentPersistentData.m_locked));
         Assert.Equal(3, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
-        MainSceneTests.Run("key Alpha3", "frames 100");
-        Assert.Equal(3, GlobalScriptManager.GetInstance().GetTotalObjectiveCount());
+        AssertNoErrors();
+        MainSceneTests.Run("key Alpha3");
+        // The state's insurer pays well enough for the clinic to make $15000 a day; 3.5 stars and that income, each kept
+        // three days, are two of the three objectives, and they end the level.
+        PlayUntil("CAMPAIGN_03_TWO_OBJECTIVES_DONE");
+        Assert.True(Hospital.Instance.GetIcomeDaysInARow(15000) >= 3 && Hospital.Instance.GetPrestigeDaysInARow(3.5f) >= 3);
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(PlayerProfile.Instance.m_currentLevel));
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_6")));
+        Next("CAMPAIGN_03_TWO_OBJECTIVES_DONE");
+        Assert.Null(TextBox);
         AssertNoErrors();
     }
 
