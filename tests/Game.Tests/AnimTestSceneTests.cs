@@ -1,9 +1,3 @@
-using System.IO;
-using System.Linq;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using Xunit;
-
 public class AnimTestSceneTests
 {
     // Opens the scene with the title screen's anim-test button and runs frames until the grid is laid out.

@@ -1,13 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 // Building through the building panel and the mouse, through the start's own commands (the run: building.cmds).
 public class BuildingTests
 {

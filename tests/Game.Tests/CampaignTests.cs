@@ -1,27 +1,10 @@
-using System;
-using System.IO;
-using System.Linq;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 // The campaign levels and the challenge, each started from the title's campaign screen with a fresh profile (a level
 // that an earlier one unlocks is unlocked in the profile, as finishing that level would) and played through its texts.
-public class CampaignTests : IDisposable
+public class CampaignTests : ErrorCapture
 {
-    readonly TextWriter m_console = Console.Error;
-    readonly StringWriter m_errors = new StringWriter();
-
-    public CampaignTests()
+    public override void Dispose()
     {
-        Console.SetError(m_errors);
-    }
-
-    public void Dispose()
-    {
-        Console.SetError(m_console);
+        base.Dispose();
         Directory.Delete(Application.persistentDataPath, true);
         Application.persistentDataPath = Path.Combine(Application.dataPath, "PersistentData");
     }

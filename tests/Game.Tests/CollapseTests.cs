@@ -1,31 +1,13 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 // Collapses, the intensive care unit and the ambulance, on a hospital built and staffed through the panels by the start's
 // commands (the runs: hospital.cmds, then icu.cmds). Each test ends with an empty error log: the game logs its errors and
 // caught exceptions there.
-public class CollapseTests : IDisposable
+public class CollapseTests : ErrorCapture
 {
-    readonly TextWriter m_stdout = Console.Out, m_stderr = Console.Error;
-    readonly StringWriter m_log = new StringWriter(), m_errors = new StringWriter();
+    readonly StringWriter m_log = new StringWriter();
 
     public CollapseTests()
     {
         Console.SetOut(m_log);
-        Console.SetError(m_errors);
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_stdout);
-        Console.SetError(m_stderr);
     }
 
     // hospital.cmds, then icu.cmds: the emergency department, its trauma center, the intensive care unit and an ambulance.

@@ -1,8 +1,3 @@
-using System;
-using System.IO;
-using UnityEngine;
-using Xunit;
-
 // Each test reads the base data itself (a base read replaces all that was loaded), so the order of tests does not matter.
 public class DatabaseTests : IDisposable
 {

@@ -1,14 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
 using Xunit.Abstractions;
-using static MainSceneTests;
 
 [assembly: TestCollectionOrderer("EventsFirstOrderer", "Game.Tests")]
 
@@ -22,21 +13,8 @@ public class EventsFirstOrderer : ITestCollectionOrderer
 
 // The three events, started from their buttons on a hospital built through the panels by the start's commands (the runs:
 // hospital.cmds, then events.cmds). The test ends with an empty error log: the game logs its errors and caught exceptions there.
-public class EventTests : IDisposable
+public class EventTests : ErrorCapture
 {
-    readonly TextWriter m_stderr = Console.Error;
-    readonly StringWriter m_errors = new StringWriter();
-
-    public EventTests()
-    {
-        Console.SetError(m_errors);
-    }
-
-    public void Dispose()
-    {
-        Console.SetError(m_stderr);
-    }
-
     // The free beds of the emergency department's rooms of a type, which the events' patients take.
     static int FreeBeds(string roomType) => Hospital.Instance.m_departments[0].m_departmentPersistentData.m_objects.Select(o => o.GetEntity())
         .Count(o => o != null && o.HasTag("hospitalization") && o.Owner == null && o.m_state.m_placementValidity == PlacementValidationResult.ALLOWED &&

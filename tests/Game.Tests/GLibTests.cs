@@ -1,10 +1,3 @@
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using Xunit;
-
 public class GLibTests
 {
     static void Data()

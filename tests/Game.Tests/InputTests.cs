@@ -1,12 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using Xunit;
-using static MainSceneTests;
-
 // What a player does with the mouse reaches the game: through the start's own commands, with the camera of a new sandbox game
 // (the map's tile (9, 9) is at the screen's (960, 117) and (20, 20) at (960, 781)).
 public class InputTests

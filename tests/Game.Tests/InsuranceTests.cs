@@ -1,15 +1,6 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using GLib;
-using Solrelix;
-using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
 
 public class InsuranceTests
 {

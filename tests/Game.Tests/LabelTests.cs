@@ -1,9 +1,4 @@
-using System;
-using System.IO;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
-using Xunit;
-using static MainSceneTests;
 
 public class LabelTests
 {

@@ -1,13 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 public class MainSceneTests
 {
     // Starts the program, plays the sandbox level from the title screen and runs until the game's loading text is gone.

@@ -1,13 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 public class ManagementTests
 {
     static string Text(string path) => Program.Find(path).GetComponent<Text>().text;

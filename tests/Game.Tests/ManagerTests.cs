@@ -1,13 +1,4 @@
-using System;
-using System.IO;
 using System.IO.Compression;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
 
 // Each test keeps its PlayerPrefs and saves in a fresh persistent data folder.
 public class ManagerTests : IDisposable

@@ -1,6 +1,3 @@
-using GLib;
-using Solrelix;
-
 // What the medical paths' tests share (WardTests, CollapseTests).
 public static class MedicalTests
 {

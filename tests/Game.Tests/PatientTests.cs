@@ -1,11 +1,3 @@
-using System;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using Xunit;
-using static MainSceneTests;
-
 // The patients table, the patient's panel and the player's orders, in MainSceneTests' clinic on the day its insurance
 // patients first arrive.
 public class PatientTests

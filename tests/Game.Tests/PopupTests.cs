@@ -1,13 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 public class PopupTests
 {
     // A notification opened from the log as a popup closes with its Ok button (button C), and again with Return.

@@ -1,11 +1,4 @@
-using System;
-using System.IO;
-using System.Linq;
 using System.Text.RegularExpressions;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using Xunit;
 
 public class SimulationTests
 {

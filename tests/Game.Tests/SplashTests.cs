@@ -1,8 +1,3 @@
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-
 public class SplashTests
 {
     [Fact]

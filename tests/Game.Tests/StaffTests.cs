@@ -1,13 +1,3 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 // Staff through the game's own UI, with the camera of a new sandbox game: a doctor dropped at the tile (11, 17) stands
 // at the screen's (1321, 419) and a nurse at (10, 12) at (1081, 238); their click boxes rise from there.
 public class StaffTests

@@ -1,11 +1,4 @@
-using System;
 using System.Diagnostics;
-using System.IO;
-using System.Linq;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
 
 // Each test starts the title screen with a fresh persistent data folder.
 public class TitleScreenTests : IDisposable

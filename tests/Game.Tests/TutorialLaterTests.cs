@@ -1,30 +1,7 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using Xunit;
-using static MainSceneTests;
-
 // Tutorials 2, 3 and 4, each started from the title's campaign screen with a fresh profile and played through its steps.
 // Each test ends with an empty error log and no text without its string.
-public class TutorialLaterTests : IDisposable
+public class TutorialLaterTests : ErrorCapture
 {
-    readonly TextWriter m_stderr = Console.Error;
-    readonly StringWriter m_errors = new StringWriter();
-
-    public TutorialLaterTests()
-    {
-        Console.SetError(m_errors);
-    }
-
-    public void Dispose()
-    {
-        Console.SetError(m_stderr);
-    }
-
     // The title screen of a fresh profile, the level's button on the campaign screen, and the level loaded.
     static void StartLevel(string level)
     {
@@ -72,6 +49,20 @@ public class TutorialLaterTests : IDisposable
     {
         Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#" + button);
         TapNow(x, y);
+    }
+
+    // The level's last text: the level finished and its achievement recorded, then its next button returns to the title,
+    // where the next level opens from the campaign screen.
+    static void Finish(string level, string achievement, string message, string next)
+    {
+        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>(level)));
+        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>(achievement)));
+        Next(message);
+        Engine.RunFrame();
+        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
+        Engine.RunFrames(10);
+        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/" + next);
+        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
     }
 
     [Fact]
@@ -195,14 +186,7 @@ public class TutorialLaterTests : IDisposable
         Next("TUTORIAL_TEXT_PREFAB_PLACED");
         // The last text records the level finished and its achievement; its next button returns to the title, where tutorial 3 opens.
         Assert.Equal("TUTORIAL_TEXT_TUTORIAL_2_FINISHED", Message);
-        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_02")));
-        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_2")));
-        Next("TUTORIAL_TEXT_TUTORIAL_2_FINISHED");
-        Engine.RunFrame();
-        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
-        Engine.RunFrames(10);
-        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/LEVEL_TUTORIAL_03");
-        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Finish("LEVEL_TUTORIAL_02", "ACHIEVEMENT_LEVEL_2", "TUTORIAL_TEXT_TUTORIAL_2_FINISHED", "LEVEL_TUTORIAL_03");
         Assert.Equal("LEVEL_TUTORIAL_03", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
         Assert.Equal("TUTORIAL_MANAGEMENT_INTRODUCTION", Message);
         Assert.Equal("", m_errors.ToString());
@@ -317,14 +301,7 @@ public class TutorialLaterTests : IDisposable
         Assert.Equal("TUTORIAL_TEXT_TREAT_AMBULACE_PATIENTS", Message);
         RunUntil(() => Message != "TUTORIAL_TEXT_TREAT_AMBULACE_PATIENTS", 6000);
         Assert.Equal("TUTORIAL_TEXT_HOSPITALIZATION_END", Message);
-        Assert.True(PlayerProfile.Instance.IsCampaignLevelFinished(Database.Instance.GetEntry<GameDBCampaignLevel>("LEVEL_TUTORIAL_03")));
-        Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_3")));
-        Next("TUTORIAL_TEXT_HOSPITALIZATION_END");
-        Engine.RunFrame();
-        Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
-        Engine.RunFrames(10);
-        Run("click Canvas/Menu/ButtonCampaign", "click Canvas/CampaignScreen/LEVEL_TUTORIAL_04");
-        RunUntil(() => Program.Find("Canvas/LoadingText") == null);
+        Finish("LEVEL_TUTORIAL_03", "ACHIEVEMENT_LEVEL_3", "TUTORIAL_TEXT_HOSPITALIZATION_END", "LEVEL_TUTORIAL_04");
         Assert.Equal("TUTORIAL_TEXT_WELCOME_HOSPITALIZATION", Message);
         Assert.Equal("", m_errors.ToString());
     }

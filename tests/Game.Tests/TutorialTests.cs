@@ -1,35 +1,14 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 // The first tutorial's three levels, each started from the title's campaign screen on its own scenario (a clinic with a patient
 // under the player's control; 1b's with a medical cabinet, a lab and its specialist) and played through the start's commands.
 // Each test ends with an output free of exceptions and of missing texts.
-public class TutorialTests : IDisposable
+public class TutorialTests : ErrorCapture
 {
     const string Next = "click Canvas/TutorialTextBox/TutorialTextBoxNextButton";
     const string Card = "Canvas/GameUI/CharacterPanel/PatientPanel/";
-    readonly TextWriter m_stdout = Console.Out;
-    readonly TextWriter m_stderr = Console.Error;
-    readonly StringWriter m_output = new StringWriter();
 
     public TutorialTests()
     {
-        Console.SetOut(m_output);
-        Console.SetError(m_output);
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_stdout);
-        Console.SetError(m_stderr);
+        Console.SetOut(m_errors);
     }
 
     // A fresh profile, the campaign screen's button of the level, and frames until its map is loaded.
@@ -75,8 +54,8 @@ public class TutorialTests : IDisposable
     {
         var screen = new StringWriter();
         Program.Screen(screen);
-        Assert.DoesNotContain("!LOC!", screen.ToString() + m_output);
-        Assert.DoesNotContain("Exception", m_output.ToString());
+        Assert.DoesNotContain("!LOC!", screen.ToString() + m_errors);
+        Assert.DoesNotContain("Exception", m_errors.ToString());
     }
 
     [Fact]

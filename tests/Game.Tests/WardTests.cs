@@ -1,30 +1,7 @@
-using System;
-using System.IO;
-using System.Linq;
-using GLib;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.UI;
-using Xunit;
-using static MainSceneTests;
-
 // The emergency department's ward and lab, built and staffed through the panels by the start's commands (the run:
 // hospital.cmds). Each test ends with an empty error log: the game logs its errors and caught exceptions there.
-public class WardTests : IDisposable
+public class WardTests : ErrorCapture
 {
-    readonly TextWriter m_stderr = Console.Error;
-    readonly StringWriter m_errors = new StringWriter();
-
-    public WardTests()
-    {
-        Console.SetError(m_errors);
-    }
-
-    public void Dispose()
-    {
-        Console.SetError(m_stderr);
-    }
-
     // Runs hospital.cmds, then the other files of the start's commands, from a new program: a sandbox game with "All unlocked"
     // ticked, and the emergency department built and staffed through the panels. The day's patients and the hiring panel's
     // cards are drawn from the game's random generator: a fixed seed plays the same day. Where a comment asks for a doctor card
