@@ -151,7 +151,7 @@ public static partial class Scenes
             "prefabLogisticsTextPanel!:LogisticsWorkspacePanelController+Text",
         ["LogisticsWorkspacePanelController"] = "+HoverTooltipDelay portrait:RawImage icon:IconController name:Text button:Button panelButtons " +
             "buttonAssign:Image+Button+IconButtonController",
-        ["SelectDepartmentIconPanelController"] = "mainPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel-:CreateDepartmentPanelController " +
+        ["SelectDepartmentIconPanelController"] = "mainPanel=DepartmentSelectionPanel prefabButton!:Image+Button prefabNewDepartmentPanel=NewDepartmentPanel-:CreateDepartmentPanelController " +
             "departmentManagementButton:Image+Button+HoverTooltipDelay",
         ["IconController"] = "+Image",
         ["IconButtonController"] = "+Image +Button",

@@ -98,7 +98,7 @@ public class ManagementTests
         StartSandbox();
         int count = Hospital.Instance.m_departments.Count;
         // The bar's add button comes first, its department buttons after it; the add panel's first entry is greyed out.
-        Run("click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)", "click Canvas/DepartmentSelectionPanel/NewDepartmentPanel/MainPanel/PrefabButton(Clone)");
+        Run("click Canvas/DepartmentSelectionPanel/PrefabButton(Clone)", "click Canvas/DepartmentSelectionPanel/NewDepartmentPanel/MainPanel/PrefabButton(Clone)");
         Assert.Equal(count, Hospital.Instance.m_departments.Count);
         Run("click Canvas/DepartmentSelectionPanel/NewDepartmentPanel/MainPanel/PrefabButton(Clone)#7");
         Assert.Equal(count + 1, Hospital.Instance.m_departments.Count);

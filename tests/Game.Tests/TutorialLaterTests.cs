@@ -164,7 +164,7 @@ public class TutorialLaterTests : IDisposable
         // (17, 15)
         TapNow(21, 19);
         Run("click Canvas/GameUI/HiringPanel/ButtonClose", "click Canvas/GameModePanel/ButtonGame");
-        Run("click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)#7", "click Canvas/GameModePanel/ButtonLogistics");
+        Run("click Canvas/DepartmentSelectionPanel/PrefabButton(Clone)#7", "click Canvas/GameModePanel/ButtonLogistics");
         Assert.Equal("DPT_RADIOLOGY", Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().DatabaseID.ToString());
         Assert.Equal("TUTORIAL_TEXT_BUILD_RADIOLOGY", Message);
         // Radiology's waiting room and lab, their chairs, desk, computer and office chair, and a lab specialist.
@@ -248,7 +248,7 @@ public class TutorialLaterTests : IDisposable
         Next("TUTORIAL_TEXT_DEPARTMENT_HOSPITALIZATION_INFO");
         // General surgery's ward: an inpatient ward with a bed, an on-call room and a nurses' station with their desks, a doctor and a nurse.
         Assert.Equal("TUTORIAL_TEXT_BUILD_DEPARTMENT_HOSPITALIZATION", Message);
-        Run("click Canvas/GameUI/HospitalManagementPanel/CloseButton", "click Canvas/DepartmentSelectionPanel/MainPanel/PrefabButton(Clone)#3", "click Canvas/GameModePanel/ButtonLogistics");
+        Run("click Canvas/GameUI/HospitalManagementPanel/CloseButton", "click Canvas/DepartmentSelectionPanel/PrefabButton(Clone)#3", "click Canvas/GameModePanel/ButtonLogistics");
         Assert.Equal("DPT_GENERAL_SURGERY_DEPARTMENT", Hospital.Instance.m_activeDepartment.GetEntity().GetDepartmentType().DatabaseID.ToString());
         // The view is put on floor 1; the map's rooms are on the ground floor.
         Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
