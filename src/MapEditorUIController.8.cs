@@ -399,6 +399,7 @@ public partial class MapEditorUIController : MonoBehaviour
         m_departmentPanelController.SetActive(false);
         m_characterPanel.SetActive(false);
         m_hospitalManagementPanel.SetActive(false);
+        m_hiringPanel.SetActive(false);
 
         m_departmentPanelController.GetComponent<DepartmentPanelController>().m_employeesTable.SetActive(false);
         m_departmentPanelController.GetComponent<DepartmentPanelController>().m_patientsTable.SetActive(false);
