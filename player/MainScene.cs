@@ -78,8 +78,8 @@ public static partial class Scenes
         ["TutorialInGameListController"] = "tutorialButtonPrefab!:Image+Button|Icon:IconController|Text:Text buttonTutorial=TutorialButton",
         ["MainPanelController"] = "timeText:Text menu=Menu- menuButton=MenuButton:IconButtonController floorUpButton:IconButtonController floorDownButton:IconButtonController " +
             "zoomInButton:IconButtonController zoomOutButton:IconButtonController transparentObjectsButton:IconButtonController " +
-            "transparentWindowsButton:IconButtonController buttonTime0x:IconButtonController buttonTime1x:IconButtonController " +
-            "buttonTime4x:IconButtonController buttonTime10x:IconButtonController stepOneHourButton:IconButtonController " +
+            "transparentWindowsButton:IconButtonController buttonTime0x@TimePanel:IconButtonController buttonTime1x@TimePanel:IconButtonController " +
+            "buttonTime4x@TimePanel:IconButtonController buttonTime10x@TimePanel:IconButtonController stepOneHourButton@TimePanel:IconButtonController " +
             "panelHospitalManagement=HospitalManagementPanel buttonHospitalManagementInsurance:IconButtonController " +
             "buttonHospitalManagementDepartments:IconButtonController buttonHospitalManagementBudget:IconButtonController " +
             "buttonHospitalManagementStatistics:IconButtonController buttonHospitalManagementAmbulances:IconButtonController " +

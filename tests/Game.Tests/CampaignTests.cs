@@ -57,9 +57,9 @@ public class CampaignTests : IDisposable
     {
         MainSceneTests.RunUntil(() =>
         {
-            if (DayTime.Instance.GetShift() == Shift.NIGHT && Program.Find("Canvas/MainPanel/StepOneHourButton") != null)
+            if (DayTime.Instance.GetShift() == Shift.NIGHT && Program.Find("Canvas/TimePanel/StepOneHourButton") != null)
             {
-                MainSceneTests.Run("click Canvas/MainPanel/StepOneHourButton");
+                MainSceneTests.Run("click Canvas/TimePanel/StepOneHourButton");
             }
             return TextBox == Localized(shown);
         }, 40000);

@@ -57,7 +57,7 @@ public class InsuranceTests
         RunUntil(() => Hospital.Instance.GetPatientsOfADoctor(doctor).m_releasedPatients.Count > 0);
         Entity patient = Hospital.Instance.GetPatientsOfADoctor(doctor).m_releasedPatients[0];
         // The doctor's workspace card over the map, then the doctor's card and its list of patients.
-        Run("click Canvas/MainPanel/ButtonTime0x", "click Canvas/GameModePanel/ButtonLogistics");
+        Run("click Canvas/TimePanel/ButtonTime0x", "click Canvas/GameModePanel/ButtonLogistics");
         string name = doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName();
         LogisticsWorkspacePanelController card = Program.Find("Canvas/WorkspacePanels").GetComponentsInChildren<LogisticsWorkspacePanelController>()
             .Single(c => c.m_name.GetComponent<Text>().text == name);

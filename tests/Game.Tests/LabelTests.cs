@@ -25,9 +25,9 @@ public class LabelTests
         Assert.Contains("Canvas/MainPanel/Menu/SaveButton: Save game", menu);
         Assert.Contains("Canvas/MainPanel/Menu/ExitToMenuButton: Exit to main menu", menu);
         Run("click Canvas/MainPanel/Menu/ButtonBack");
-        foreach (var (button, tooltip) in new[] { ("ButtonTime4x", "Fast speed"), ("ZoomInButton", "Zoom in") })
+        foreach (var (button, tooltip) in new[] { ("TimePanel/ButtonTime4x", "Fast speed"), ("MainPanel/ZoomInButton", "Zoom in") })
         {
-            EventSystem.SimulatePointerEnter(Program.Find("Canvas/MainPanel/" + button));
+            EventSystem.SimulatePointerEnter(Program.Find("Canvas/" + button));
             Run("frames 30");
             Assert.Contains("Canvas/TooltipText: " + tooltip, Screen());
         }

@@ -58,7 +58,7 @@ public class MainSceneTests
         RunUntil(() => DayTime.Instance.GetDayTimeHours() >= 20);
         Assert.Equal(balance - doctor.GetComponent<EmployeeComponent>().m_state.m_salary, Hospital.Instance.m_state.m_budget.m_currentBalance);
         Assert.True(File.Exists(Path.Combine(Maps, "autosave_D00_H20.zip")));
-        Run("click Canvas/MainPanel/StepOneHourButton");
+        Run("click Canvas/TimePanel/StepOneHourButton");
         RunUntil(() => DayTime.Instance.GetDayTimeHours() > 7 && DayTime.Instance.GetDayTimeHours() < 8);
         Assert.Equal(1, DayTime.Instance.GetDay());
         Assert.Equal(6, Hospital.Instance.m_characters.Count);
@@ -116,7 +116,7 @@ public class MainSceneTests
         Assert.True(Hospital.Instance.m_activeDepartment.GetEntity().AcceptsOutpatients());
         Run("key Alpha3");
         RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);
-        Run("click Canvas/MainPanel/StepOneHourButton");
+        Run("click Canvas/TimePanel/StepOneHourButton");
         RunUntil(() => DayTime.Instance.GetDay() == 1);
         var patients = Hospital.Instance.m_characters.Select(c => c.GetComponent<BehaviorPatient>()).Where(p => p?.m_state.m_patientState == PatientState.Spawned).ToList();
         Assert.NotEmpty(patients);
@@ -143,11 +143,11 @@ public class MainSceneTests
         Run("frames 30");
         Assert.True(DayTime.Instance.GetDayTimeHours() > hours);
         Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
-        Run("click Canvas/MainPanel/ButtonTime4x");
+        Run("click Canvas/TimePanel/ButtonTime4x");
         Assert.Equal(4, GameTimeController.Instance.TimeMultiplier);
         Run("key Alpha1");
         Assert.Equal(1, GameTimeController.Instance.TimeMultiplier);
-        Run("click Canvas/MainPanel/ButtonTime0x", "frames 1");
+        Run("click Canvas/TimePanel/ButtonTime0x", "frames 1");
         Assert.Equal(0, GameTimeController.Instance.TimeMultiplier);
     }
 

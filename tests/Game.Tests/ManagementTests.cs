@@ -67,7 +67,7 @@ public class ManagementTests
         for (int day = 1; day <= 2; day++)
         {
             RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);
-            Run("click Canvas/MainPanel/StepOneHourButton");
+            Run("click Canvas/TimePanel/StepOneHourButton");
             RunUntil(() => DayTime.Instance.GetDay() == day);
         }
         Run("click Canvas/MainPanel/ButtonHospitalManagementStatistics", "click Canvas/GameUI/HospitalManagementPanel/TabButtonStatistics", "frames 1");

@@ -24,7 +24,7 @@ public class PatientTests
         BuildClinic();
         Run("key Alpha3");
         RunUntil(() => DayTime.Instance.GetShift() == Shift.NIGHT);
-        Run("click Canvas/MainPanel/StepOneHourButton");
+        Run("click Canvas/TimePanel/StepOneHourButton");
         RunUntil(() => Listed().Any());
         return Listed()[0];
     }

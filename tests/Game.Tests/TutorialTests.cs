@@ -127,6 +127,8 @@ public class TutorialTests : IDisposable
     {
         StartLevel("LEVEL_TUTORIAL_01b");
         Shows("TUTORIAL_TEXT_FIXED");
+        // The time controls stay hidden until the tutorial teaches them.
+        Assert.False(Program.Find("Canvas/MainPanel").GetComponent<MainPanelController>().m_buttonTime10x.activeInHierarchy);
         BehaviorPatient patient = PlayerControlled();
         ClickFigure(patient);
         Assert.Equal(StringTable.GetInstance().GetLocalizedText("EXM_BLOOD_TEST_SAMPLING"), Program.Find(Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0/Text").GetComponent<Text>().text);
@@ -134,7 +136,7 @@ public class TutorialTests : IDisposable
         Shows("TUTORIAL_TEXT_BOOKMARK");
         Assert.Equal("EXM_BLOOD_TEST_SAMPLING", patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminations.Single().Entry.DatabaseID.ToString());
         NextShows("TUTORIAL_TEXT_BOOKMARKED", "TUTORIAL_TEXT_CARD_OPTIONS", "TUTORIAL_TEXT_TIME_MANIPULATION");
-        Run("click Canvas/MainPanel/ButtonTime10x");
+        Run("click Canvas/TimePanel/ButtonTime10x");
         Shows("TUTORIAL_TEXT_WAITING_FOR_RESULTS");
         Shows("TUTORIAL_TEXT_STAT_LAB_RESULTS", 3000);
         NextShows("TUTORIAL_TEXT_POP_UP", "TUTORIAL_TEXT_POP_UP_CLOSE", "TUTORIAL_TEXT_LOG", "TUTORIAL_TEXT_FINAL_DIAGNOSE", "TUTORIAL_TEXT_PRIORITIES",
