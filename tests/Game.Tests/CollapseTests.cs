@@ -36,6 +36,7 @@ public class CollapseTests : ErrorCapture
     public void AWardCollapseIsRescuedWithTheDefibrillatorThePatientMovesToTheIcuAndDiesThere()
     {
         BuildHospital();
+        TileObject stretcher = Hospital.Instance.GetGroundFloor().m_tileObjects[16, 8].m_centerObject;
         Assert.True(Hospital.Instance.m_state.m_hospitalConfiguration.m_deathEnabled);
         Department icu = Hospital.Instance.m_departments.Single(d => d.GetDepartmentType().DatabaseID.ToString() == "DPT_ICU");
         Assert.True(icu.AcceptsInpatients());
@@ -46,6 +47,9 @@ public class CollapseTests : ErrorCapture
         // The first collapse is survived: the ward's staff shock the patient with the defibrillator beside the bed, and the
         // patient is carried to the ICU; there the collapses come back until one is fatal.
         RunUntil(() => Hospitalization(patient) == HospitalizationState.InBed && RoomOf(patient) == "ROOM_TYPE_INTENSIVE_CARE_UNIT");
+        // The ICU's stretcher that carried the patient is set down again on its tile, turned as it stood.
+        RunUntil(() => !stretcher.IsAttachedToCharacter());
+        Assert.Equal((16, 8, Direction.SW), (stretcher.m_state.m_position.m_x, stretcher.m_state.m_position.m_y, stretcher.Orientation));
         Assert.Equal(1, patient.m_state.m_criticalCollapseCount);
         Assert.Same(icu, patient.m_state.m_department.GetEntity());
         RunUntil(() => Hospitalization(patient) == HospitalizationState.Dead);
