@@ -132,9 +132,9 @@ public class WardTests : ErrorCapture
         Drag(23, 19, 24, 20);
         // A toilet, a janitor cart and a chair via Building > Objects > All.
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
-        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#23");
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#24");
         Tap(23, 10);
-        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#12");
+        Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#13");
         Tap(23, 13);
         Run("click Canvas/BuildingPanel/ObjectPanel/ObjectButtonPrefab(Clone)#6");
         Tap(23, 19);
