@@ -83,7 +83,7 @@ public class BuildingTests
         Run("click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
         PlaceObject(9, 5, 13);
         PlaceObject(6, 7, 14);
-        PlaceObject(12, 8, 13);
+        PlaceObject(13, 8, 13);
         Assert.Equal("OBJECT_JANITOR_CART", ObjectAt(8, 13).m_state.m_gameDBObject.Entry.DatabaseID.ToString());
         // A second cart on the first one's tile is refused, and says why.
         int balance = Balance;

@@ -149,7 +149,7 @@ public class TutorialLaterTests : ErrorCapture
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
         PlaceObjectNow(9, 18, 14);
         PlaceObjectNow(7, 18, 14);
-        PlaceObjectNow(20, 17, 14);
+        PlaceObjectNow(21, 17, 14);
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonNurses",
             "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         // (17, 15)
@@ -168,7 +168,7 @@ public class TutorialLaterTests : ErrorCapture
         PlaceObjectNow(6, 23, 10);
         PlaceObjectNow(9, 22, 14);
         PlaceObjectNow(7, 22, 14);
-        PlaceObjectNow(20, 21, 14);
+        PlaceObjectNow(21, 21, 14);
         Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/OpenHiringPanelButton", "click Canvas/GameUI/HiringPanel/ButtonLabSpecialists",
             "click Canvas/GameUI/HiringPanel/PersonalInfoPanelPrefab(Clone)/ButtonHire");
         // (21, 16)
@@ -243,14 +243,14 @@ public class TutorialLaterTests : ErrorCapture
         DragNow(26, 14, 27, 16);
         Run("click Canvas/LogisticsPanel/RoomPanelHospitalization/SegmentItemIconTextText(Clone)#3");
         DragNow(26, 18, 27, 20);
-        // Objects > All: hospital bed #2, desk #9, computer #7, office chair #20.
+        // Objects > All: hospital bed #2, desk #9, computer #7, office chair #21.
         Run("click Canvas/GameModePanel/ButtonBuilding", "click Canvas/BuildingPanel/ButtonObjects", "click Canvas/BuildingPanel/ButtonObjectsAll");
         PlaceObjectNow(2, 23, 17);
         foreach (int y in new[] { 14, 18 })
         {
             PlaceObjectNow(9, 27, y);
             PlaceObjectNow(7, 27, y);
-            PlaceObjectNow(20, 26, y);
+            PlaceObjectNow(21, 26, y);
         }
         // A doctor whose card shows the department's specialization, and a nurse; hires are placed 4 tiles back on both axes from the pointer:
         // (26, 16) and (26, 20).
