@@ -2,6 +2,13 @@
 // the map is drawn 4 tiles higher: its tile (x, y) is under the pointer where floor 0's tile (x + 4, y + 4) is.
 public class ElevatorTests : ErrorCapture
 {
+    // "All unlocked" stays ticked in the player's profile for the next game unless reset.
+    public override void Dispose()
+    {
+        PlayerProfile.Instance.ResetScenarioConfiguration();
+        base.Dispose();
+    }
+
     [Fact]
     public void ADoctorRidesTheElevatorBuiltOnBothFloorsUpToTheCommonRoom()
     {
