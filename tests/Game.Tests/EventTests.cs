@@ -39,7 +39,7 @@ public class EventTests : ErrorCapture
             string[] outcome = null;
             for (int attempt = 0; attempt < 3 && outcome?[1] != "NOTIF_EVENT_SUCCESSFUL"; attempt++)
             {
-                RunUntil(() => FreeBeds("ROOM_TYPE_ER_OBSERVATION_ROOM") >= observation && FreeBeds("ROOM_TYPE_TRAUMA_CENTER") >= trauma);
+                RunUntil(() => FreeBeds("ROOM_TYPE_ER_OBSERVATION_ROOM") >= observation && FreeBeds("ROOM_TYPE_TRAUMA_CENTER") >= trauma, 60000);
                 int count = messages.Count, income = Hospital.Instance.m_state.m_dailyStatistics.m_incomeEvents;
                 Run("click Canvas/EventsPanel/EventPanelPrefab(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Button");
                 GlobalScript script = GlobalScriptManager.GetInstance().m_scriptEntities.Single();
