@@ -1,28 +1,7 @@
-using System;
-using System.IO;
-using Solrelix;
-using UnityEngine;
-using UnityEngine.SceneManagement;
-using Xunit;
-using static MainSceneTests;
-
 // A level that ends while a draggable panel is open: the level's end tears the game down and loads the title screen at the
 // end of the frame, so the panels still open would update that frame on a hospital that is gone.
-public class LevelEndTests : IDisposable
+public class LevelEndTests : ErrorCapture
 {
-    readonly TextWriter m_stderr = Console.Error;
-    readonly StringWriter m_errors = new StringWriter();
-
-    public LevelEndTests()
-    {
-        Console.SetError(m_errors);
-    }
-
-    public void Dispose()
-    {
-        Console.SetError(m_stderr);
-    }
-
     [Fact]
     public void TheHiringPanelOpenAtTheLastTextOfTutorial4ClosesWithTheLevelAndTheTitleComesBack()
     {
