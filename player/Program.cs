@@ -46,6 +46,16 @@ public static class Program
                 }
                 Engine.RunFrame();
                 return true;
+            case "hover":
+                // The pointer comes to rest on the active object at the path, as a mouse moved there does.
+                GameObject over = Find(words[1]);
+                if (over == null)
+                {
+                    output.WriteLine("hover: nothing active at " + words[1]);
+                }
+                EventSystem.SimulatePointerEnter(over);
+                Engine.RunFrame();
+                return true;
             case "key":
                 if (!Enum.TryParse(words[1], true, out KeyCode key) || !Enum.IsDefined(key))
                 {
