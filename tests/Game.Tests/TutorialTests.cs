@@ -96,7 +96,14 @@ public class TutorialTests : ErrorCapture
         // The anemia patient's blood test needs a medical cabinet the clinic lacks: choosing it plans nothing.
         Run("click " + Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0");
         Assert.Empty(patient.GetComponent<ProcedureComponent>().m_state.m_procedureQueue.m_plannedExaminations);
-        NextShows("TUTORIAL_TEXT_MISSING_STUFF", "TUTORIAL_TEXT_TOOLTIP", "TUTORIAL_TEXT_FIX_MISSING_STUFF", "TUTORIAL_TEXT_FIXED");
+        NextShows("TUTORIAL_TEXT_MISSING_STUFF", "TUTORIAL_TEXT_TOOLTIP");
+        // The pointer rests on the examination: its tooltip tells why it can't be chosen.
+        Run("hover " + Card + "AvailableExaminationsStaticSegment/SegmentItemLarge(Clone)0", "frames 30");
+        var screen = new StringWriter();
+        Program.Run("screen", screen);
+        Assert.Contains("Canvas/TooltipExamination/TextHeading: Blood test sampling" + Environment.NewLine, screen.ToString());
+        Assert.Contains("Canvas/TooltipExamination/TextMain: Blood test sampling  Not available - Equipment unavailable", screen.ToString());
+        NextShows("TUTORIAL_TEXT_FIX_MISSING_STUFF", "TUTORIAL_TEXT_FIXED");
         Assert.Equal("LEVEL_TUTORIAL_01b", PlayerProfile.Instance.m_currentLevel.DatabaseID.ToString());
         AssertCleanOutput();
     }
