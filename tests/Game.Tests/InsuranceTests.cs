@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
-using UnityEngine.EventSystems;
 
 public class InsuranceTests
 {
@@ -30,13 +29,17 @@ public class InsuranceTests
         Assert.Equal("Treated patients: 5", Shown(Panel + "TextObjective"));
     }
 
-    // The pointer rests on a UI object for a second: past the tooltip delay.
-    static void Hover(string path) => Hover(Program.Find(path));
+    // The pointer rests on a UI object for a second, through the start's hover command: past the tooltip delay.
+    static void Hover(string path) => Run("hover " + path, "frames 30");
 
-    static void Hover(GameObject target)
+    // The path of a staff member's workspace card over the map, found by the name on it as `screen` prints it (a hovered card
+    // moves to the last of the cards, drawn above them, so its path changes).
+    static string Card(string name)
     {
-        EventSystem.SimulatePointerEnter(target);
-        Run("frames 30");
+        var screen = new StringWriter();
+        Program.Screen(screen);
+        string line = screen.ToString().Split(Environment.NewLine).Single(l => l.StartsWith("Canvas/WorkspacePanels/") && l.EndsWith("/Name: " + name));
+        return line.Substring(0, line.LastIndexOf("/Name: "));
     }
 
     [Fact]
@@ -50,12 +53,10 @@ public class InsuranceTests
         // The doctor's workspace card over the map, then the doctor's card and its list of patients.
         Run("click Canvas/TimePanel/ButtonTime0x", "click Canvas/GameModePanel/ButtonLogistics");
         string name = doctor.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName();
-        LogisticsWorkspacePanelController card = Program.Find("Canvas/WorkspacePanels").GetComponentsInChildren<LogisticsWorkspacePanelController>()
-            .Single(c => c.m_name.GetComponent<Text>().text == name);
-        Hover(card.gameObject);
+        Hover(Card(name));
         Assert.Equal(name, Shown("Canvas/TooltipStaff/TextStaffName"));
         Assert.Equal("Doctor level " + doctor.GetComponent<EmployeeComponent>().m_state.m_level, Shown("Canvas/TooltipStaff/TextOccupation"));
-        EventSystem.SimulateClick(card.m_button);
+        Run("click " + Card(name) + "/Button");
         Hover("Canvas/GameUI/CharacterPanel/EmployeePanel/AllPatientsSegmentStatic/CharacterPortraitSegmentStarsLarge(Clone)0");
         Assert.Equal(patient.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName(), Shown("Canvas/TooltipPatient/TextPatientName"));
         Assert.Equal("Tension headache", Shown("Canvas/TooltipPatient/TextDiagnosis"));

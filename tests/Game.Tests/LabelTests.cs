@@ -1,5 +1,3 @@
-using UnityEngine.EventSystems;
-
 public class LabelTests
 {
     static string[] Screen()
@@ -22,8 +20,7 @@ public class LabelTests
         Run("click Canvas/MainPanel/Menu/ButtonBack");
         foreach (var (button, tooltip) in new[] { ("TimePanel/ButtonTime4x", "Fast speed"), ("MainPanel/ZoomInButton", "Zoom in") })
         {
-            EventSystem.SimulatePointerEnter(Program.Find("Canvas/" + button));
-            Run("frames 30");
+            Run("hover Canvas/" + button, "frames 30");
             Assert.Contains("Canvas/TooltipText: " + tooltip, Screen());
         }
         Assert.DoesNotContain(Screen(), line => line.Contains("!LOC!"));
