@@ -53,7 +53,10 @@ public static class Program
                 {
                     output.WriteLine("hover: nothing active at " + words[1]);
                 }
-                EventSystem.SimulatePointerEnter(over);
+                else
+                {
+                    EventSystem.SimulatePointerEnter(over);
+                }
                 Engine.RunFrame();
                 return true;
             case "key":
