@@ -568,10 +568,10 @@ public static partial class Scenes
             var transform = (RectTransform)s_shared[key].transform;
             (transform.anchorMin, transform.anchorMax, transform.pivot, transform.sizeDelta, transform.anchoredPosition) = (v[0], v[1], v[2], v[3], v[4]);
         }
-        // The new map dialog's size choices.
+        // The new map dialog's size choices, up to the 96 x 96 tiles a floor holds.
         foreach (Dropdown size in canvas.GetComponent<InGameMenuController>().m_prefabNewMapPanel.GetComponentsInChildren<Dropdown>(true))
         {
-            size.options = new[] { "32", "48", "64", "96", "128" }.Select(s => new Dropdown.OptionData(s)).ToList();
+            size.options = new[] { "32", "48", "64", "96" }.Select(s => new Dropdown.OptionData(s)).ToList();
         }
         s_shared = null;
     }

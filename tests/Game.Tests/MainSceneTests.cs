@@ -1,4 +1,4 @@
-public class MainSceneTests
+public class MainSceneTests : ErrorCapture
 {
     // Starts the program, plays the sandbox level from the title screen and runs until the game's loading text is gone.
     internal static void StartSandbox()
@@ -168,8 +168,15 @@ public class MainSceneTests
         Assert.Contains(loaded, Hospital.Instance.m_characters);
         Assert.NotEqual(doctorID, HireDayDoctor(10, 8).GetEntityID());
         Assert.Same(loaded, EntityManager.GetInstance().GetEntity(doctorID));
-        Run("click Canvas/MainPanel/Menu/NewMapButton", "set Canvas/NewMapPanel(Clone)/DropdownWidth 2", "click Canvas/NewMapPanel(Clone)/ButtonOk");
-        Assert.Equal(new Vector2i(64, 32), Hospital.Instance.GetGroundFloor().Size);
+        // A floor holds at most 96 x 96 tiles: the new map dialog offers no more, and a map of that size starts with no error.
+        Run("click Canvas/MainPanel/Menu/NewMapButton");
+        foreach (Dropdown size in Program.Find("Canvas/NewMapPanel(Clone)").GetComponentsInChildren<Dropdown>())
+        {
+            Assert.Equal(96, size.options.Max(option => int.Parse(option.text)));
+        }
+        Run("set Canvas/NewMapPanel(Clone)/DropdownWidth 3", "set Canvas/NewMapPanel(Clone)/DropdownHeight 3", "click Canvas/NewMapPanel(Clone)/ButtonOk", "frames 30");
+        Assert.Equal(new Vector2i(96, 96), Hospital.Instance.GetGroundFloor().Size);
+        Assert.Equal("", m_errors.ToString());
         Run("click Canvas/MainPanel/Menu/ExitToMenuButton", "frames 2");
         Assert.Equal("title_screen", SceneManager.GetActiveScene().name);
         // A double-click on the saved game's row loads it (the scene is built once the click's frame is done).
