@@ -3838,8 +3838,12 @@ namespace Solrelix
                     NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_FAVORITE_PATIENT_LAB_UNCOVERED", StringTable.GetInstance().GetLocalizedText(symptomName));
                 }
 
-                GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent
-                { m_eventType = GlobalEventType.PATIENT_RESULTS_READY});
+                // A sample's results come from the lab, with UncoverSymptomsFromLabExamination.
+                if (examination.LabTestingExaminationRef == null)
+                {
+                    GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent
+                    { m_eventType = GlobalEventType.PATIENT_RESULTS_READY});
+                }
                 GetComponent<MoodComponent>().UpdateSymptomDiscomfortModifiers();
             }
             // Symptoms with a treatment already in the queue stop being active.
@@ -3878,6 +3882,8 @@ namespace Solrelix
             {
                 NotificationManager.GetInstance().AddMessage(m_entity, "NOTIF_FAVORITE_PATIENT_LAB_UNCOVERED", StringTable.GetInstance().GetLocalizedText(symptomName));
             }
+            GlobalEventManager.Instance.OnGlobalEvent(new GlobalEvent
+            { m_eventType = GlobalEventType.PATIENT_RESULTS_READY});
             m_state.m_medicalCondition.UpdatePossibleDiagnoses(m_entity);
             GetComponent<MoodComponent>().UpdateSymptomDiscomfortModifiers();
             return symptomsUncovered;

@@ -118,11 +118,23 @@ public class TutorialTests : ErrorCapture
         Run("click Canvas/TimePanel/ButtonTime10x");
         Shows("TUTORIAL_TEXT_WAITING_FOR_RESULTS");
         Shows("TUTORIAL_TEXT_STAT_LAB_RESULTS", 3000);
-        NextShows("TUTORIAL_TEXT_POP_UP", "TUTORIAL_TEXT_POP_UP_CLOSE", "TUTORIAL_TEXT_LOG", "TUTORIAL_TEXT_FINAL_DIAGNOSE", "TUTORIAL_TEXT_PRIORITIES",
-            "TUTORIAL_TEXT_OBJECTIVES");
+        // The bookmarked patient's lab result comes as a popup, which the player closes with its Ok.
+        const string popup = "Canvas/NotificationPanel/PopupPanel";
+        NextShows("TUTORIAL_TEXT_POP_UP");
+        Assert.Equal("Favorite patient lab uncovered", Program.Find(popup + "/TextMessageTitle").GetComponent<Text>().text);
+        NextShows("TUTORIAL_TEXT_POP_UP_CLOSE");
+        Run("click " + popup + "/ButtonC");
+        Assert.Null(Program.Find(popup));
+        NextShows("TUTORIAL_TEXT_LOG", "TUTORIAL_TEXT_FINAL_DIAGNOSE", "TUTORIAL_TEXT_PRIORITIES", "TUTORIAL_TEXT_OBJECTIVES");
         // The campaign insurance's objective: a treated patient today.
         Assert.Equal("Treated patients per day: 1", Program.Find("Canvas/ObjectivesPanel/ObjectivePanelPrefab(Clone)/Text").GetComponent<Text>().text);
+        // Back at the doctor's, the player diagnoses their patient, prescribes and, once treated, sends them home: the day's treated patient.
         Run(Next);
+        RunUntil(() => patient.m_state.m_waitingForPlayer);
+        Run("click " + Card + "DiagnosisPossibleStaticSegment/PossibleDiagnosesSegmentStatic/SegmentItemPercentLarge(Clone)0",
+            "click " + Card + "AvailableTreatmentsStaticSegment/SegmentItemLarge(Clone)0");
+        RunUntil(() => patient.HasBeenTreated() && patient.m_state.m_waitingForPlayer);
+        Run("click " + Card + "ButtonSendToAnotherHospital");
         Shows("TUTORIAL_TEXT_TUTORIAL_1_FINISHED", 20000);
         Assert.True(AchievementManager.Instance.IsAchievementUnlocked(Database.Instance.GetEntry<GameDBAchievement>("ACHIEVEMENT_LEVEL_1")));
         Run(Next, "frames 2");
