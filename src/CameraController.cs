@@ -38,10 +38,10 @@ public class CameraController : MonoBehaviour
         else if (sm_instance != this)
         {
             Destroy(gameObject);
+            return;
         }
 
-        // This runs even after Destroy above, so the newest instance always wins sm_instance;
-        // Destroy only takes effect at the end of the frame.
+        // Only the kept instance reaches this point and holds sm_instance.
         sm_instance = this;
     }
 
@@ -74,7 +74,8 @@ public class CameraController : MonoBehaviour
         Vector3 screenpoint = Camera.main.transform.position;
         if (Hospital.Instance.GetCurrentFloor() != null)
         {
-            Vector3 worldPosition = IsometricUtils.IsometricToWorld(new Vector3(screenpoint.x, screenpoint.y, 0));
+            float floorOffset = Hospital.Instance.m_currentFloorIndex * IsometricUtils.FLOOR_HEIGHT;
+            Vector3 worldPosition = IsometricUtils.IsometricToWorld(new Vector3(screenpoint.x, screenpoint.y - floorOffset, 0));
 
             //Fix camera bounds
             if (worldPosition.x < 0)
@@ -98,6 +99,7 @@ public class CameraController : MonoBehaviour
             }
 
             Vector3 isoCameraPos = IsometricUtils.WorldToIsometric(worldPosition);
+            isoCameraPos.y += floorOffset;
 
             // Drift velocity is added after clamping, so during one frame the camera can sit just
             // outside the floor; the next frame clamps it again.

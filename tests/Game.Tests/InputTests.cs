@@ -29,6 +29,19 @@ public class InputTests
     }
 
     [Fact]
+    public void OnANewUpperFloorTheArrowKeysPanTheViewToThatFloorsFarCorner()
+    {
+        StartSandbox();
+        LayFoundations();
+        Run("click Canvas/BuildingPanel/ButtonCreateNewFloor", "click Canvas/PanelConfirmAddFloor/ConfirmButton");
+        Assert.Equal(1, Hospital.Instance.m_currentFloorIndex);
+        for (int i = 0; i < 20; i++)
+            Run("key UpArrow");
+        Vector2f view = CameraController.sm_instance.GetWorldPosition(true);
+        Assert.Equal((31f, 31f), ((float)Math.Round(view.m_x), (float)Math.Round(view.m_y)));
+    }
+
+    [Fact]
     public void AnObjectButtonOfTheBuildingPanelPlacesItsObjectWithAClick()
     {
         StartSandbox();
