@@ -81,6 +81,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                 // to the previous character.
                 m_follow = false;
                 UpdateFollowButton();
+                m_character = value;
 
                 // BEWARE! THIS IS THE CLICK ENTRY POINT! On every new click, m_character changes and the logic in this conditional block runs!
                 if (value.GetComponent<BehaviorPatient>() != null)
@@ -116,7 +117,7 @@ public class CharacterPanelController : MonoBehaviour, SelectDepartmentListener
                     GlobalEventManager.Instance.OnGlobalEvent(e);
                 }
             }
-            // The pointer is stored only after the selection events above have been raised.
+            // The pointer is stored here for every set, including null and a repeat of the same character.
             m_character = value;
             // Any open department picker belonged to the previous selection, so it is closed on
             // every set.
