@@ -303,7 +303,7 @@ public class CharacterPanelPatientPanelController : MonoBehaviour {
 			if (hasBeenTreated) {
 				m_buttonSendToAnotherHospital.GetComponent<IconButtonController>().SetIcon((int) Default_Ionicon.Thumbs_Up);
 			} else {
-				m_buttonSendToAnotherHospital.GetComponent<IconButtonController>().SetIcon((int) Default_Ionicon.Error_Sent_Away);
+				m_buttonSendToAnotherHospital.GetComponent<IconButtonController>().SetIcon((int) Default_Ionicon.Error_Sent_Home);
 			}
 		} else {
 			// With no leave flag set, the icon shows what a click would mean: a normal send home
