@@ -23,6 +23,13 @@ public class FileList : MonoBehaviour
 
     public void FillFileList(string mapPath)
     {
+        if (m_buttons != null)
+        {
+            foreach (GameObject button in m_buttons)
+            {
+                Destroy(button);
+            }
+        }
         m_buttons = new List<GameObject>();
         int i = 0;
         try

@@ -158,6 +158,17 @@ public class TitleScreenTests : IDisposable
     }
 
     [Fact]
+    public void TheLoadScreenOpenedAgainListsEachSaveOnce()
+    {
+        File.WriteAllText(Path.Combine(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "maps")).FullName, "my_hospital.zip"), "");
+        Click("Canvas/Menu/ButtonLoad");
+        Click("Canvas/LoadScreen/ButtonCancel");
+        Click("Canvas/Menu/ButtonLoad");
+        Assert.Equal("my_hospital.zip", Shown("Canvas/LoadScreen/Scroll/Files/FileRow(Clone)/Name"));
+        Assert.Null(Program.Find("Canvas/LoadScreen/Scroll/Files/FileRow(Clone)#2"));
+    }
+
+    [Fact]
     public void CreditsShowTheShippedCreditsScrollingFromTheTop()
     {
         Click("Canvas/Menu/ButtonCredits");
