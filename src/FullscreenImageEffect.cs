@@ -34,6 +34,10 @@ public class FullscreenImageEffect : MonoBehaviour
     // Postprocess the image
     public void OnRenderImage(RenderTexture src, RenderTexture dst)
     {
+        if (m_shader && !m_material)
+        {
+            Start();
+        }
         if (m_shader && m_material)
         {
             // The shader's _ColorMode values do not follow enum order: grayscale is 3 and the
