@@ -156,8 +156,8 @@ namespace GLib
             {
                 // The transform comes from the parent of the named bone, not the named bone
                 // itself.
-                int boneIndex = m_animModelSkeletonInstance.getBoneState(attachment.m_parentBoneID).m_parentBone.m_index;
-                AnimModelBoneTransform transform = m_animModelSkeletonInstance.getBoneState(boneIndex);
+                AnimModelBoneTransform boneState = m_animModelSkeletonInstance.getBoneState(attachment.m_parentBoneID);
+                AnimModelBoneTransform transform = (boneState != null && boneState.m_parentBone != null) ? m_animModelSkeletonInstance.getBoneState(boneState.m_parentBone.m_index) : null;
                 if (transform != null)
                 {
                     attachment.update(transform);
