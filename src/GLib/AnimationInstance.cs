@@ -38,7 +38,7 @@ namespace GLib
 
             // A non-looping clip clamps to its length and stays there. A looping clip subtracts
             // the length until it is back in range: length 2 and time 5.5 gives 1.5. Each wrap
-            // clears all event flags.
+            // clears all event flags, then marks the events passed before the end.
             while (m_currentTime > m_animation.m_length)
             {
                 if (!m_looping)
@@ -52,20 +52,25 @@ namespace GLib
                     if (m_eventsTriggered != null)
                     {
                         clearEvents();
+                        checkEvents(previousTime, m_animation.m_length);
                     }
+                    previousTime = 0;
                 }
             }
-            checkEvents(previousTime);
+            if (m_eventsTriggered != null)
+            {
+                checkEvents(previousTime, m_currentTime);
+            }
         }
 
-        public void checkEvents(float previousTime)
+        public void checkEvents(float previousTime, float currentTime)
         {
             for (int i = 0; i < m_eventsTriggered.Length; ++i)
             {
                 AnimationEvent animationEvent = m_animation.m_events[i];
                 // Both bounds are strict, so an event exactly at the previous or new time is not
                 // marked.
-                if (animationEvent.m_time > previousTime && animationEvent.m_time < m_currentTime)
+                if (animationEvent.m_time > previousTime && animationEvent.m_time < currentTime)
                 {
                     m_eventsTriggered[i] = true;
                 }
@@ -179,9 +184,15 @@ namespace GLib
                 float duration = nextKeyFrame.m_fTime - previousKeyframe.m_fTime;
                 if (duration == 0)
                 {
-                    // Coincident keyframes: the pose refers to the keyframe object itself, not a
-                    // copy.
-                    m_animModelPose = previousKeyframe;
+                    // Coincident keyframes: the pose takes the keyframe's values.
+                    if (m_animModelPose == null)
+                    {
+                        m_animModelPose = AnimModelPose.interpolate(previousKeyframe, previousKeyframe, 0, previousKeyframe.getInterpolation(), m_skeletonInstance);
+                    }
+                    else
+                    {
+                        m_animModelPose.setToInterpolated(previousKeyframe, previousKeyframe, 0, previousKeyframe.getInterpolation());
+                    }
                     m_animModelPose.m_lastKeyframe = lastKeyframe;
                 }
                 else
