@@ -36,7 +36,7 @@ namespace GLib
         public static PathfinderResult FindRoute(Vector2i start, Vector2i end, NavigationInfoProvider navigationInfoProvider, int stepLimit, int accessRightsLevel, int preferredAccessRightsLevel, int lookAheadDistance, PathfinderFlags flags)
         {
             //here we'll store our to-be-processed nodes
-            FastPriorityQueue<PathfinderNode> queueNodes = new FastPriorityQueue<PathfinderNode>(stepLimit);
+            FastPriorityQueue<PathfinderNode> queueNodes = new FastPriorityQueue<PathfinderNode>(stepLimit * 4 + 1);
 
             //store our found min costs to position+state node here
             float[,] minCosts = new float[navigationInfoProvider.GetSize().m_x, navigationInfoProvider.GetSize().m_y];
@@ -98,6 +98,7 @@ namespace GLib
                 {
                     Debug.LogError("Pathfinder main A* loop error!");
                     pathResult.m_state = PathfinderResult.PathfinderState.ERROR;
+                    return pathResult;
                 }
             }
 
