@@ -148,6 +148,7 @@ namespace GLib
 
         public void SetPitchMultiplier(float pitchMultiplier)
         {
+            m_requestedPitchMultiplier = pitchMultiplier;
             m_pitchMultiplier = pitchMultiplier;
         }
 
@@ -351,6 +352,10 @@ namespace GLib
 
             m_audioSourceForOneshotSounds = null;
             m_audioLowPassFilter = null;
+            foreach (SoundEvent soundEvent in m_soundEvents)
+            {
+                soundEvent.m_soundBus.RemoveEvent(soundEvent);
+            }
             m_soundEvents.Clear();
 
             // Unregisters after the object and the events are torn down.
