@@ -173,16 +173,19 @@ namespace GLib
 			{
 				Debug.LogError(e.Message);
 			}
-			lock (m_lock)
+			finally
 			{
-				lock (sm_countLock)
+				lock (m_lock)
 				{
-					sm_threadCount[m_category]--;
+					lock (sm_countLock)
+					{
+						sm_threadCount[m_category]--;
+					}
+					m_isRunning = false;
+					// IsDone takes m_lock again inside this lock; this works because C# monitors are
+					// reentrant.
+					IsDone = true;
 				}
-				m_isRunning = false;
-				// IsDone takes m_lock again inside this lock; this works because C# monitors are
-				// reentrant.
-				IsDone = true;
 			}
 		}
 	}
