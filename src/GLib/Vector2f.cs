@@ -127,12 +127,12 @@ namespace GLib
 
         public Vector2i ToVector2i(bool floor = false) {
             if ( floor ) {
-                // A cast truncates toward zero, so -1.5 gives -1, not -2.
-                return new Vector2i((int)(m_x), (int)(m_y));
+                // Math.Floor rounds toward negative infinity, so -1.5 gives -2.
+                return new Vector2i((int)Math.Floor(m_x), (int)Math.Floor(m_y));
             } else {
-                // Rounding adds 0.5 and then truncates. This rounds 2.5 to 3 but -2.5 to -2 and
-                // -0.7 to 0, so negative values round toward zero.
-                return new Vector2i((int)(m_x + 0.5f), (int)(m_y + 0.5f));
+                // Rounding adds 0.5 and then floors. This rounds 2.5 to 3, -2.5 to -2 and
+                // -0.7 to -1, so values round to the nearest integer with halves going up.
+                return new Vector2i((int)Math.Floor(m_x + 0.5f), (int)Math.Floor(m_y + 0.5f));
             }
         }
 
