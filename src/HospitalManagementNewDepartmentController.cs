@@ -59,10 +59,9 @@ public class HospitalManagementNewDepartmentController : MonoBehaviour {
         {
             configDepartmentSecond = Database.Instance.GetEntry<GameDBSkill>(m_gameDBDepartment.SurgerySpecialization.Entry.DatabaseID.ToString());
         }
-        else if (m_gameDBDepartment.SecondDoctorSpecializations != null && m_gameDBDepartment.SecondDoctorSpecializations.Length > 0)
+        else if (m_gameDBDepartment.SecondDoctorSpecializations != null && m_gameDBDepartment.SecondDoctorSpecializations.Length > 1)
         {
-            // Index 1 is read although the check only requires a length above 0, so a
-            // single-element array throws here.
+            // Index 1 is read, so the check requires a length above 1.
             configDepartmentSecond = Database.Instance.GetEntry<GameDBSkill>(m_gameDBDepartment.SecondDoctorSpecializations[1].Entry.DatabaseID.ToString());
         }
         else
