@@ -30,9 +30,9 @@ public class IconController : MonoBehaviour
             m_initialized = true;
         }
 
-        // Unlike IconButtonController this does not wait for the atlas, so SetIcon before it is
-        // loaded fetches from the atlas early.
-        if (m_dirty)
+        // Like IconButtonController this waits for the atlas, so SetIcon before it is
+        // loaded is applied once initialization completes.
+        if (m_dirty && m_initialized)
         {
             GetComponentInChildren<Image>().sprite = IconManager.Instance.GetIcon(m_inactive ? m_iconIndexInactive : m_iconIndex);
             m_dirty = false;
