@@ -523,6 +523,12 @@ public class InGameMenuController : MonoBehaviour
 
 		Destroy(loadMapPanel);
 
+		if (string.IsNullOrEmpty(loadFileName))
+		{
+			UIStateManager.GetInstance().SetState(UIState.Normal);
+			m_activeDialogType = DialogType.None;
+		}
+
 		UISoundManager.sm_instance.StopTitleMusic();
 	}
 

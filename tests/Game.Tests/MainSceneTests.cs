@@ -142,6 +142,17 @@ public class MainSceneTests : ErrorCapture
     }
 
     [Fact]
+    public void OkInTheLoadDialogWithNoSavePickedClosesItAndGivesTheInputBack()
+    {
+        StartSandbox();
+        Run("click Canvas/MainPanel/MenuButton", "click Canvas/MainPanel/Menu/LoadButton", "click Canvas/SaveMapPanel(Clone)/ButtonOk", "frames 3");
+        Assert.Null(Program.Find("Canvas/SaveMapPanel(Clone)"));
+        Assert.Equal(UIState.Normal, UIStateManager.GetInstance().GetState());
+        Run("key Return", "frames 1");
+        Assert.Equal("", m_errors.ToString());
+    }
+
+    [Fact]
     public void TheMenuSavesLoadsMakesANewMapAndExitsToTheTitleScreen()
     {
         StartSandbox();
