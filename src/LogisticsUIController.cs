@@ -367,9 +367,10 @@ public class LogisticsUIController : MonoBehaviour
                         }
                             
 
-                        // currentOwner is the value captured when this panel was built. The old
+                        // currentOwner is read again when the character is picked. The old
                         // owner's workspace is reset before the new assignment so the tile is free
                         // to take.
+                        currentOwner = tileObject.GetWorkspaceOwner(Solrelix.HiringManager.Instance.m_shift);
                         if (currentOwner != null)
                         { 
                             currentOwner.GetComponent<Solrelix.EmployeeComponent>().ResetWorkspace(true);
