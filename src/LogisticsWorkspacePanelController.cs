@@ -208,9 +208,9 @@ public class LogisticsWorkspacePanelController : MonoBehaviour, IPointerEnterHan
                         var room = MapScriptInterface.Instance.GetRoomAt(m_workspace.GetEntity().m_state.m_position,
                             m_workspace.GetEntity().GetFloorIndex());
                         // Prevent hiring two or more employees to a patient room that should be cleared for visitor/no-ambulant patients
-                        if (room.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients ||
+                        if (room != null && (room.m_roomPersistentData.m_roomType.Entry.AcceptsOutpatients ||
                             room.m_roomPersistentData.m_department.GetEntity().GetDepartmentType() ==
-                            Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY"))
+                            Database.Instance.GetEntry<GameDBDepartment>("DPT_RADIOLOGY")))
                         {
                             // Rooms of these kinds take at most one employee per shift, so a
                             // second hire is refused while the count is above zero.
