@@ -489,9 +489,9 @@ public partial class MapEditorUIController : MonoBehaviour
         int numRows = (buttonNum + UISettings.Instance.BULIDING_MODE_OBJECTS_PER_ROW - 1) / UISettings.Instance.BULIDING_MODE_OBJECTS_PER_ROW;
         SetPageButtonsActive(m_pageCount > 1);
 
-        // The check is on the pointer, not on the entity it points to, so a non-null pointer with
-        // no entity would fail here.
-        string roomName = m_roomToValidateObjects != null ? StringTable.GetInstance().GetLocalizedText(m_roomToValidateObjects.GetEntity().m_roomPersistentData.m_roomType.Entry) : string.Empty;
+        // The check covers both the pointer and the entity it points to, so a pointer with no
+        // entity gives an empty name.
+        string roomName = m_roomToValidateObjects != null && m_roomToValidateObjects.GetEntity() != null ? StringTable.GetInstance().GetLocalizedText(m_roomToValidateObjects.GetEntity().m_roomPersistentData.m_roomType.Entry) : string.Empty;
         if (m_pageCount > 1)
         {
             m_textPage.GetComponent<Text>().text = roomName + " " + (m_page + 1) + "/" + m_pageCount;
@@ -624,7 +624,8 @@ public partial class MapEditorUIController : MonoBehaviour
                             {
                                 // The lookup uses the dev prefab dictionary, keyed by the NW
                                 // variant name.
-                                Prefab prefab = PrefabManager.sm_instance.m_devPrefabs[prefabType.PrefabNW];
+                                Prefab prefab;
+                                PrefabManager.sm_instance.m_devPrefabs.TryGetValue(prefabType.PrefabNW, out prefab);
                                 if (prefab != null && prefab.m_persistentData.m_rooms.Count > 0)
                                 {
                                     if (InsuranceManager.Instance.IsRoomLocked(prefab.m_persistentData.m_rooms[0].m_roomType.Entry))

@@ -15,9 +15,9 @@ public class TooltipPrefabObject : TooltipBase
     /// </summary>
     public void UpdateData(GameDBPrefabObject prefabObjectType)
     {
-        // The indexer throws if PrefabNW is not a key of the dev prefabs, so the null check below
-        // only covers a stored null.
-        var prefab = PrefabManager.sm_instance.m_devPrefabs[prefabObjectType.PrefabNW];
+        // A PrefabNW that is not a key of the dev prefabs gives null, like a stored null.
+        Prefab prefab;
+        PrefabManager.sm_instance.m_devPrefabs.TryGetValue(prefabObjectType.PrefabNW, out prefab);
         if (prefab != null && prefab.m_persistentData.m_rooms.Count > 0)
         {
             m_prefabObjectName.GetComponent<Text>().text = StringTable.GetInstance().GetLocalizedText(prefabObjectType.AbbreviationLocID);
