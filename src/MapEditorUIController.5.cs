@@ -423,6 +423,7 @@ public partial class MapEditorUIController : MonoBehaviour
             else
             {
                 bool canPlace = true;
+                m_lastLocationValid = Solrelix.PlacementValidationResult.ALLOWED;
                 // Every non-roof floor has to accept the prefab. One refusal blocks the whole
                 // placement, but the loop keeps going so each floor's highlight and preview are
                 // still refreshed.
@@ -570,6 +571,7 @@ public partial class MapEditorUIController : MonoBehaviour
         else
         {
             bool canPlace = true;
+            m_lastLocationValid = Solrelix.PlacementValidationResult.ALLOWED;
             foreach (Solrelix.Floor floor in Hospital.Instance.m_floors)
             {
                 if (floor.IsRoof() == true)
