@@ -177,6 +177,12 @@ public class ObjectRenderer
             }
             m_lensFlares.Clear();
 
+            foreach (RendererObject obj in m_animatedRendererObjects.Values)
+            {
+                obj.Destroy();
+            }
+            m_animatedRendererObjects.Clear();
+
             foreach (GameObject obj in m_previewObjects)
             {
                 GameObjectManager.DestroyGameObject(obj);
@@ -445,12 +451,12 @@ public class ObjectRenderer
         public void RenderObjects(bool force, float zoomScale, Floor floor, LightMap2DUnity lightMap, FloorRenderData floorRenderData)
         {
             m_sceneObjectsFolder.transform.localPosition = IsometricUtils.GetFloorOffset(floorRenderData.m_floorIndex);
-            // && binds tighter than ||. Objects show when they are neither hidden nor transparent,
-            // or whenever transparent objects are not set to hidden, whatever the hide flag says.
+            // Objects show only when they are not hidden, and then unless they are transparent
+            // while transparent objects are set to hidden.
             m_sceneObjectsFolder.SetActive(
                 !SettingsManager.Instance.m_viewSettings.m_hideObjects.m_value
-                && !SettingsManager.Instance.m_viewSettings.m_transparentObjects.m_value
-                || !SettingsManager.Instance.m_viewSettings.m_transparentObjectsHidden.m_value
+                && (!SettingsManager.Instance.m_viewSettings.m_transparentObjects.m_value
+                || !SettingsManager.Instance.m_viewSettings.m_transparentObjectsHidden.m_value)
             );
             // Animated objects whose tile side emptied since the last frame are removed before the
             // tile loop. That loop only visits dirty tiles, so it would never reach them.
