@@ -129,9 +129,9 @@ public class OptionsController : MonoBehaviour
         m_boolPanels = new List< BoolFlagPanel >();
         m_sliderPanels = new List< SliderPanel >();
 
-        // Game-settings bool flags are added below but not counted here, so the panel height
-        // covers only view and sound rows.
-        int count = SettingsManager.Instance.m_viewSettings.m_allBoolFlags.Length + SettingsManager.Instance.m_viewSettings.m_allFloatFlags.Length + SettingsManager.Instance.m_soundSettings.m_allFloatFlags.Length;
+        // Game-settings bool flags are counted here too, so the panel height covers view, sound
+        // and game rows.
+        int count = SettingsManager.Instance.m_viewSettings.m_allBoolFlags.Length + SettingsManager.Instance.m_viewSettings.m_allFloatFlags.Length + SettingsManager.Instance.m_soundSettings.m_allFloatFlags.Length + SettingsManager.Instance.m_gameSettings.m_allBoolFlags.Length;
 
         // One spare row is added; e.g. 10 rows at height 22 give a panel 242 high.
         GetComponent< RectTransform >().sizeDelta = new Vector2( 360.0f, (count+1) * ROW_HEIGHT );
