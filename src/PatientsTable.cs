@@ -505,7 +505,7 @@ public class PatientsTable : MonoBehaviour, TableSelectionListener
         {
 
             Entity character = null;
-            if (m_category == PatientsTableCategory.DEPARTMENT)
+            if (m_characters != null || m_category == PatientsTableCategory.DEPARTMENT)
             {
                 var patients = m_characters ?? Hospital.Instance.m_activeDepartment.GetEntity().m_departmentPersistentData.m_patients;
                 var counter = 0;

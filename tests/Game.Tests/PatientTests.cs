@@ -58,6 +58,29 @@ public class PatientTests
         Assert.Same(second.m_entity, CharacterPanelController.DEBUG_Instance.Character);
     }
 
+    // The patient panel's table of bookmarked patients keeps its list whatever category is picked, and its row opens that patient.
+    [Fact]
+    public void TheBookmarkedTablesRowOpensItsPatientWhateverTheCategory()
+    {
+        BehaviorPatient patient = StartClinicDay();
+        OpenFromTable(patient);
+        Run("click Canvas/GameUI/CharacterPanel/ButtonFavoritePatient", "click " + Panel + "ButtonOpenBookmarkedPatientsTable",
+            "click " + Panel + "BookarkedPatientsTable/ButtonHospitalized");
+        TextWriter console = Console.Error;
+        StringWriter errors = new StringWriter();
+        Console.SetError(errors);
+        try
+        {
+            Run("click " + Panel + "BookarkedPatientsTable/TableItemButtonPortrait(Clone)");
+        }
+        finally
+        {
+            Console.SetError(console);
+        }
+        Assert.Equal("", errors.ToString());
+        Assert.Same(patient.m_entity, CharacterPanelController.DEBUG_Instance.Character);
+    }
+
     [Fact]
     public void ThePlayerTakesControlReordersTheExaminationForcesTheDiagnosisTreatsAndSendsThePatientHome()
     {
