@@ -69,6 +69,11 @@ public class PortraitManager : MonoBehaviour
 	/// </summary>
 	public void CreatePortraitSlot(Entity character)
 	{
+		PortraitSlot oldSlot = GetSlot(character);
+		if(oldSlot != null)
+		{
+			oldSlot.Destroy();
+		}
 		m_portraitSlots[character] = new PortraitSlot(m_cameraPrefab, gameObject, new Vector2i(128, 160), character);
 	}
 
