@@ -46,7 +46,7 @@ public class ProfitGraphController : MonoBehaviour {
 				for (int i = 0; i < Solrelix.Hospital.Instance.m_state.m_statisticsHistory.Count; i++)
 				{
 					var value = (Solrelix.Hospital.Instance.m_state.m_statisticsHistory[i].m_profit - minProfit) / (spanProfit);
-					var day = (float)i / (Solrelix.Hospital.Instance.m_state.m_statisticsHistory.Count - 1);
+					var day = (float)i / System.Math.Max(1, Solrelix.Hospital.Instance.m_state.m_statisticsHistory.Count - 1);
 					
 					GetComponent<UILineRenderer>().Points[i] = new Vector2(day, value);
 					// Flags each point with a loss so the renderer can draw it differently.
