@@ -312,17 +312,17 @@ public class SegmentController : MonoBehaviour
         int vspacing = 0;
         int maxVisibleItems = 0;
         
-        // The column count is chosen again, without the earlier caps. This is the value that
-        // positions and pages the items.
+        // The column count is chosen again, floored at 1 but without the two-column cap. This is
+        // the value that positions and pages the items.
         if(m_itemCount <= maxConstraintOnepane)
         {
-            itemColumns = onePaneRow;
+            itemColumns = Math.Max(1, onePaneRow);
             vspacing = UISettings.Instance.SEGMENT_ITEM_VERTICAL_SPACING_LARGE;
         }
         else if(m_itemCount <= maxConstraintTwopane || m_segmentItemType == SegmentItemType.AUTOMATICALLY_RESIZED_PERCENTAGE
 			|| m_segmentItemType == SegmentItemType.AUTOMATICALLY_RESIZED_PATIENT_PORTRAIT)
         {
-            itemColumns = twoPaneRow;
+            itemColumns = Math.Max(1, twoPaneRow);
             vspacing = UISettings.Instance.SEGMENT_ITEM_VERTICAL_SPACING_MEDIUM;
         }
         else
