@@ -70,7 +70,7 @@ public class SegmentedPanelController : MonoBehaviour
                     // Edge case: if it is zero we still need to display something, so let's force it to one Segment
                     segmentController.m_isForcedToOne = segmentController.m_segmentSpan == 0 ||
                                                         segmentController.m_itemCount <= 1;
-                    if (segmentController.m_segmentSpan == 0)
+                    if (segmentController.m_isForcedToOne)
                     {
                         segmentController.m_segmentSpan = 1;
                     }
