@@ -151,9 +151,10 @@ public class SelectDepartmentIconPanelController : MonoBehaviour {
             m_selectDepartmentButtons[i].SetActive(true);
         }
 
-        // Each call adds another listener to the same button, so calling CreateButtons repeatedly
-        // stacks up clicks.
-        m_departmentManagementButton.GetComponent<Button>().onClick.AddListener(delegate { OnButtonDepartmentManagementClicked(); });
+        // The previous listener is removed first, so calling CreateButtons repeatedly keeps a
+        // single click handler.
+        m_departmentManagementButton.GetComponent<Button>().onClick.RemoveListener(OnButtonDepartmentManagementClicked);
+        m_departmentManagementButton.GetComponent<Button>().onClick.AddListener(OnButtonDepartmentManagementClicked);
 
         // Create add department button
         if (m_newDepartmentButton == null && m_createAddDepartmentButton) {

@@ -15,4 +15,23 @@ public class DepartmentBarTests
         Run("click Canvas/DepartmentSelectionPanel/PrefabButton(Clone)#4");
         Assert.True(Hospital.Instance.IsDepartmentSelected(2));
     }
+
+    // The bar is built again for each new game; one click on its management button still opens the department card once.
+    [Fact]
+    public void OneClickOnTheManagementButtonOpensTheDepartmentCardOnce()
+    {
+        StartSandbox();
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            Run("click Canvas/DepartmentSelectionPanel/DepartmentManagementButton");
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Single(log.ToString().Split('\n'), line => line.Contains("GAME_MODE_DEPARTMENT_CARD_OPENED"));
+    }
 }

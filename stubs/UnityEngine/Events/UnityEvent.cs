@@ -16,6 +16,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => m_calls.Add(call);
+        public void RemoveListener(UnityAction call) => m_calls.Remove(call);
         public void Invoke() { foreach (var c in m_calls.ToArray()) c(); }
     }
 }
