@@ -436,7 +436,7 @@ namespace Solrelix {
 
         /// <summary>
         /// Puts the arriving patient on a new stretcher in front of the ambulance and attaches the
-        /// paramedic to it. Expects m_patient to be set. Clears m_patient before it returns.
+        /// paramedic to it. Expects m_patient to be set. Clears m_patient once the stretcher is set up.
         /// </summary>
         public void SetupPatient() {
             Entity patientEnt = m_state.m_patient.GetEntity();
@@ -454,9 +454,10 @@ namespace Solrelix {
             TileObject stretcher = MapScriptInterface.Instance.FindClosestObjectWithTag(targetPosition, 0, MapScriptInterface.Instance.GetActiveDepartment(), "stretcher_patient", AccessRights.PATIENT, null, false, true, false);
             if (stretcher == null) {
                 Debug.LogWarning("No stretcher, occupied!");
+                return;
             }
-            // If no stretcher is found, only a warning is logged. The later calls on stretcher
-            // would then fail on null.
+            // If no stretcher is found, a warning is logged and the patient stays assigned to the
+            // ambulance.
             patientEnt.GetComponent<WalkComponent>().m_state.m_objectSittingOn = stretcher;
 
             patientEnt.GetComponent<AnimModelComponent>().SetDirection(Pathfinder.GetLyingDirection(stretcher.Orientation));
@@ -520,6 +521,10 @@ namespace Solrelix {
             Hospital.Instance.GetGroundFloor().AddCompositeObject(Database.Instance.GetEntry<GameDBCompositeObject>("COMPOSITE_OBJECT_STRETCHER"), targetPosition, Direction.NE, Color.black, null, false);
 
             TileObject stretcher = MapScriptInterface.Instance.FindClosestObjectWithTag(targetPosition, 0, MapScriptInterface.Instance.GetActiveDepartment(), "stretcher_patient", AccessRights.PATIENT, null, false, true, false);
+            if (stretcher == null) {
+                Debug.LogWarning("No stretcher, occupied!");
+                return false;
+            }
 
             TileObject stretcherPatient = stretcher.m_state.m_compositeParent.GetEntity().m_compositeObjectPersistentData.m_parts[0].GetEntity();
 
