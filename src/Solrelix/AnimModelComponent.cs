@@ -213,7 +213,7 @@ namespace Solrelix
                 {
                     allowedFeatures.Add(facialFeature.Entry);
                 }
-                foreach (GameDBFacialFeature facialFeature in facialFeatures)
+                foreach (GameDBFacialFeature facialFeature in allowedFeatures.ToArray())
                 {
                     if (facialFeature.IncompatibleAgeCategories != null)
                     {
@@ -431,7 +431,7 @@ namespace Solrelix
         {
             // The bone position is multiplied by the controller's scale so it matches the scaled
             // drawing.
-            return m_animatedModel8DirController.GetBonePosition(boneID, m_state.m_direction).multiplyBy(m_state.m_gameDBAnimatedModelController.Entry.Scale);
+            return m_animatedModel8DirController.GetBonePosition(boneID, m_state.m_direction).multiplyBy(m_animatedModel8DirController.GetScale());
         }
 
         public void FadeIn(float fadeTime)
@@ -452,6 +452,12 @@ namespace Solrelix
 
         public void FadeOut(float fadeTime)
         {
+            if (fadeTime <= 0)
+            {
+                m_state.m_fadeState = FadeState.FADED_OUT;
+                m_state.m_fadeOpacity = 0.0f;
+                return;
+            }
             m_state.m_fadeState = FadeState.FADING_OUT;
             m_state.m_currentFadeTime = 0.0f;
             m_state.m_fadeTime = fadeTime;
