@@ -112,7 +112,7 @@ namespace Solrelix
 					if (m_state.m_animationTime > m_state.m_duration)
 					{
 						// Animation done - start again
-						m_state.m_animationTime -= m_state.m_duration;
+						m_state.m_animationTime %= m_state.m_duration;
 					}
 
 					m_entity.SetDirty(true);
