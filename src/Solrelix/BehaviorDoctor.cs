@@ -43,7 +43,7 @@ namespace Solrelix
             {
                 TileObject workspace = MapScriptInterface.Instance.FindClosestWorkspace(this.GetComponent<WalkComponent>().GetDestinationTile(), Hospital.Instance.GetCurrentFloor().m_floorIndex, Hospital.Instance.m_activeDepartment.GetEntity(), this.GetWorkspaceRoomTag(), component.m_state.m_shift, component);
                 if (workspace != null)
-                    component.SetWorkplace(workspace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, DayTime.Instance.GetShift(), (TileObject)null);
+                    component.SetWorkplace(workspace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, component.m_state.m_shift, (TileObject)null);
                 else
                     component.GoToCommonRoom();
             }

@@ -53,7 +53,7 @@ namespace Solrelix
 
 				if (workplace != null)
 				{
-					employeeComponent.SetWorkplace(workplace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, DayTime.Instance.GetShift(), null);
+					employeeComponent.SetWorkplace(workplace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, employeeComponent.m_state.m_shift, null);
 					SwitchState(BehaviorJanitorState.GoingToWorkplace);
 				}
 				else

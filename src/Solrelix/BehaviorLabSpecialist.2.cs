@@ -39,7 +39,7 @@ namespace Solrelix
 				TileObject workspace = MapScriptInterface.Instance.FindClosestWorkspace(GetComponent<WalkComponent>().GetDestinationTile(), Hospital.Instance.GetCurrentFloor().m_floorIndex, Hospital.Instance.m_activeDepartment.GetEntity(), GetWorkspaceRoomTag(), component.m_state.m_shift, component);
 				if (workspace != null)
 				{
-					component.SetWorkplace(workspace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, DayTime.Instance.GetShift());
+					component.SetWorkplace(workspace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, component.m_state.m_shift);
 				}
 				else
 				{
@@ -878,7 +878,7 @@ namespace Solrelix
 			EmployeeComponent component = GetComponent<EmployeeComponent>();
 			// An equipment check failing in the home room drops the workspace and sends the
 			// specialist to a common room instead.
-			if (component.m_state.m_homeRoom != null && !component.m_state.m_homeRoom.GetEntity().GetEquipmentOk())
+			if (component.m_state.m_homeRoom != null && component.m_state.m_homeRoom.GetEntity() != null && !component.m_state.m_homeRoom.GetEntity().GetEquipmentOk())
 			{
 				component.ResetWorkspace();
 				component.GoToCommonRoom();

@@ -194,6 +194,8 @@ namespace Solrelix
         {
             m_hiredCharacter.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
             m_hiredCharacter.GetComponent<WalkComponent>().AddToHospital(position, floor);
+            // The shift is set before AddCharacter, whose AddToHospital claims a workspace for it.
+            m_hiredCharacter.GetComponent<EmployeeComponent>().m_state.m_shift = m_shift;
             floor.AddCharacter(m_hiredCharacter);
             PlayerStatistics.Instance.IncrementStatistic("STAT_HIRE", 1);
 
@@ -205,7 +207,6 @@ namespace Solrelix
             // from is the hiring department, not necessarily the one passed in.
             GameDBDepartment gameDBDepartment = m_hiredCharacter.GetComponent<EmployeeComponent>().m_state.m_hiredForDepartment.Entry;
 
-            m_hiredCharacter.GetComponent<EmployeeComponent>().m_state.m_shift = m_shift;
             m_hiredCharacter.GetComponent<EmployeeComponent>().m_state.m_workPlaceFloorIndex = floor.m_floorIndex;
             // Floor index and shift must be set before FindWorkplace runs.
             m_hiredCharacter.GetComponent<EmployeeComponent>().FindWorkplace();
