@@ -38,7 +38,7 @@ public class BehaviorNurse : Behavior
 
 				if ( workplace != null )
 				{
-					employeeComponent.SetWorkplace( workplace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, DayTime.Instance.GetShift(), null );
+					employeeComponent.SetWorkplace( workplace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, (Shift) employeeComponent.m_state.m_shift, null );
 				}
 				else // No workplace. 
 				{
