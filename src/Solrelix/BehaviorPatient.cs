@@ -422,6 +422,7 @@ namespace Solrelix
                     {
                         m_entity.LogWarning("No working emergency...");
                         Leave(false);
+                        return;
                     }
                 }
 
@@ -437,6 +438,7 @@ namespace Solrelix
                     {
                         m_entity.LogWarning("No working emergency...");
                         Leave(false);
+                        return;
                     }
                 }
 
@@ -2362,8 +2364,9 @@ namespace Solrelix
                 m_entity.LogError("NOT MY DOCTOR? " + m_state.m_doctor.GetEntity()
                                   .Name + " " + m_state.m_doctor.GetEntity().GetComponent<BehaviorDoctor>().m_state.m_doctorState);
                 m_state.m_doctor = null;
+                haveFreeDoctor = false;
             }
-            // haveFreeDoctor was computed before m_doctor could be cleared just above.
+            // haveFreeDoctor is cleared with m_doctor just above.
             if (!isLabTest && haveFreeDoctor && procedureComponent.GetProcedureAvailabilty(examination.Procedure, m_entity, m_state.m_doctor.GetEntity(), null, null, AccessRights.PATIENT_PROCEDURE, null, EquipmentListRules.ONLY_FREE)
                 == ProcedureSceneAvailability.AVAILABLE)
             {
@@ -3789,7 +3792,7 @@ namespace Solrelix
                         procedureComponent.m_state.m_procedureQueue.m_plannedExaminations[0].Entry.Procedure, m_entity,
                         tmpDepartment, null, AccessRights.PATIENT_PROCEDURE,
                         EquipmentListRules.ONLY_FREE, StaffSelectionRules.IGNORE);
-                    if ((scene.m_availability & ProcedureSceneAvailability.STAFF_NOT_QUALIFIED) == 0)
+                    if ((scene2.m_availability & ProcedureSceneAvailability.STAFF_NOT_QUALIFIED) == 0)
                     {
                         ChangeDepartment(tmpDepartment, false);
                         m_state.m_doctor = scene2.Doctor.GetEntity();
