@@ -106,6 +106,10 @@ namespace Solrelix
         {
             // Searches only the character's current floor, starting from its current tile.
             TileObject closestObject = MapScriptInterface.Instance.DEBUG_FindClosestObject(this.GetComponent<WalkComponent>().GetCurrentTile(), this.GetComponent<WalkComponent>().GetFloorIndex());
+            if (closestObject == null)
+            {
+                return;
+            }
 
             // The walk target comes from the object, so its use tile and floor have to match the
             // object.
