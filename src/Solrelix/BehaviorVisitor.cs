@@ -250,6 +250,18 @@ namespace Solrelix
         {
             m_state.m_visited = true;
             m_state.m_patient = null;
+
+            // Without a patient to reach or wait for, the visitor heads back to spawn.
+            if (m_state.m_state == BehaviorVisitorState.Walking
+                || m_state.m_state == BehaviorVisitorState.WaitingForPatient)
+            {
+                this.GetComponent<WalkComponent>().SetDestination(
+                    MapScriptInterface.Instance.GetRandomSpawnPosition(),
+                    0,
+                    MovementType.WALKING);
+
+                SwitchState(BehaviorVisitorState.WalkingBack);
+            }
         }
     }
 }
