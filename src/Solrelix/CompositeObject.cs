@@ -230,9 +230,9 @@ namespace Solrelix
 			foreach(GameDBCompositeObjectPart part in m_compositeObjectPersistentData.m_compositeObject.Entry.CompositeObjectParts)
 			{
 				TileObject tileObject = m_compositeObjectPersistentData.m_parts[index].GetEntity();
-				// Moves each part to its stored position, then clears the pending move so the part
+				// Moves each part to its previewed move position, then clears the pending move so the part
 				// no longer counts as moving.
-				MapScriptInterface.Instance.MoveObject(tileObject, tileObject.m_state.m_position);
+				MapScriptInterface.Instance.MoveObject(tileObject, tileObject.m_state.m_movePosition.ToVector2i());
 				tileObject.m_state.m_moveOrientation = Direction.None;
 				tileObject.m_state.m_movePosition = Vector2f.ZERO_VECTOR;
 				tileObject.m_state.m_moving = false;
