@@ -229,8 +229,9 @@ public class HospitalManagementBudgetController : MonoBehaviour
         m_textEvents.GetComponent<Text>().text = currency + (totalStatistics.m_incomeEvents - totalStatistics.m_expensesEvents);
         m_textEvents.GetComponent<Text>().color = totalStatistics.m_incomeEvents >= totalStatistics.m_expensesEvents ? UISettings.Instance.COLOR_BUDGET_GREEN : UISettings.Instance.COLOR_BUDGET_RED;
 
-        // The "Other" line combines food and objective income, minus interest and penalties.
-        int total = totalStatistics.m_incomeFood + totalStatistics.m_incomeObjectives - totalStatistics.m_expensesInterest - totalStatistics.m_expensesPenalties;
+        // The "Other" line combines objective income, minus interest and penalties. Food income is
+        // already part of the total above.
+        int total = totalStatistics.m_incomeObjectives - totalStatistics.m_expensesInterest - totalStatistics.m_expensesPenalties;
         m_textOther.GetComponent<Text>().text = currency + total;
         m_textOther.GetComponent<Text>().color = total >= 0 ? UISettings.Instance.COLOR_BUDGET_GREEN : UISettings.Instance.COLOR_BUDGET_RED;
 

@@ -26,10 +26,10 @@ namespace Solrelix
 			// Running profit counts only clinic, hospitalization and food income minus wages.
 			m_runningProfit = m_incomeClinic + m_incomeHospitalization + m_incomeFood - m_wagesClinic - m_wagesHospitalization;
 			// Hospital-wide profit is worked out only when there is no department. Food income is
-			// added again on top of the running profit, so it counts twice.
+			// already part of the running profit.
 			if(departmentType == null)
 			{
-				m_profit = m_runningProfit - m_expensesBuilding - m_expensesAmbulance + m_incomeEvents - m_expensesEvents + m_incomeFood + m_incomeObjectives - m_expensesInterest - m_expensesPenalties;
+				m_profit = m_runningProfit - m_expensesBuilding - m_expensesAmbulance + m_incomeEvents - m_expensesEvents + m_incomeObjectives - m_expensesInterest - m_expensesPenalties;
 			}
 			// The percentage is only set when there were patients; with none it keeps its old
 			// value. Integer division rounds down: 7 treated of 9 gives 77.
@@ -207,7 +207,7 @@ namespace Solrelix
 		/// <summary>
 		/// Adds another day's totals into this one and recomputes profit with no department.
 		/// Treated percentage is summed as well, so after merging it is a sum of percentages, not a
-		/// rate. Satisfaction and expense fields are not merged.
+		/// rate. Satisfaction fields are not merged.
 		/// </summary>
 		public void MergeFrom(DailyStatistics dailyStatistics)
 		{
@@ -221,6 +221,14 @@ namespace Solrelix
 			m_incomeClinic += dailyStatistics.m_incomeClinic;
 			m_incomeHospitalization += dailyStatistics.m_incomeHospitalization;
 			m_incomeFood += dailyStatistics.m_incomeFood;
+			m_incomeEvents += dailyStatistics.m_incomeEvents;
+			m_incomeObjectives += dailyStatistics.m_incomeObjectives;
+
+			m_expensesBuilding += dailyStatistics.m_expensesBuilding;
+			m_expensesAmbulance += dailyStatistics.m_expensesAmbulance;
+			m_expensesInterest += dailyStatistics.m_expensesInterest;
+			m_expensesPenalties += dailyStatistics.m_expensesPenalties;
+			m_expensesEvents += dailyStatistics.m_expensesEvents;
 
 			m_wagesClinic += dailyStatistics.m_wagesClinic;
 			m_wagesHospitalization += dailyStatistics.m_wagesHospitalization;
