@@ -294,6 +294,16 @@ namespace Solrelix
 					employeeRef.GetEntity ().GetComponent<EmployeeComponent> ().m_state.m_supervisor = null;
 				}
 			}
+			foreach (EntityIDPointer<Entity> employeeRef in m_departmentPersistentData.m_labSpecialists) {
+				if (employeeRef.GetEntity ().GetComponent<EmployeeComponent> ().m_state.m_supervisor == character) {
+					employeeRef.GetEntity ().GetComponent<EmployeeComponent> ().m_state.m_supervisor = null;
+				}
+			}
+			foreach (EntityIDPointer<Entity> employeeRef in m_departmentPersistentData.m_civilianEmployees) {
+				if (employeeRef.GetEntity ().GetComponent<EmployeeComponent> ().m_state.m_supervisor == character) {
+					employeeRef.GetEntity ().GetComponent<EmployeeComponent> ().m_state.m_supervisor = null;
+				}
+			}
 		}
 
 		/// <summary>
@@ -1281,8 +1291,8 @@ namespace Solrelix
         }
 
         /// <summary>
-        /// Every object is tested against each floor in turn, at the object's coordinates. An
-        /// object is counted once for each floor where the tile at that position belongs to a room
+        /// Every object is tested on its own floor only, at the object's coordinates. An
+        /// object is counted when the tile at that position belongs to a room
         /// of the given type.
         /// </summary>
         public int GetObjectCount(string tag, string roomTypeDatabaseID)
@@ -1296,7 +1306,8 @@ namespace Solrelix
                     TileObject tileObject = tileObjectRef.GetEntity();
                     if (tileObject.HasTag(tag) && 
                         floor.m_roomTiles[tileObject.m_state.m_position.m_x,tileObject.m_state.m_position.m_y] != null &&
-                        floor.m_roomTiles[tileObject.m_state.m_position.m_x,tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType == roomType)
+                        floor.m_roomTiles[tileObject.m_state.m_position.m_x,tileObject.m_state.m_position.m_y].m_roomPersistentData.m_roomType == roomType &&
+                        Hospital.Instance.m_floors[tileObject.GetFloorIndex()] == floor)
                     {
                         count++;
                     }
