@@ -150,8 +150,8 @@ namespace Solrelix
 				m_state.m_workDesk.GetEntity().m_state.m_workspaceOwnerNight = null;
 			}
 
-			m_state.m_workDesk = null;
 			ResetWorkChair();
+			m_state.m_workDesk = null;
 			// ZERO_VECTOR is used throughout as "no workplace position"; FindWorkplace searches
 			// again only when both desk and position are empty.
 			m_state.m_workPlacePosition = Vector2i.ZERO_VECTOR;
@@ -826,7 +826,7 @@ namespace Solrelix
 				}
 			}
 
-			if (perkComponent.m_perkSet.HasPerk("PERK_>EARLY_BIRD"))
+			if (perkComponent.m_perkSet.HasPerk("PERK_EARLY_BIRD"))
 			{
 				if (m_state.m_shift == Shift.DAY)
 				{
