@@ -84,7 +84,10 @@ namespace Solrelix
 				foreach( EntityIDPointer<Entity> patientPointer in m_stateData.m_characters )
 				{
 					// Patients are released from the event whatever the outcome.
-					patientPointer.GetEntity().GetComponent<BehaviorPatient>().m_state.m_eventState = PatientEventState.EVENT_FINISHED;
+					if( patientPointer.GetEntity() != null )
+					{
+						patientPointer.GetEntity().GetComponent<BehaviorPatient>().m_state.m_eventState = PatientEventState.EVENT_FINISHED;
+					}
 				}
 				
 				// Objectives are cleared so they no longer appear in the manager's flattened
