@@ -98,7 +98,10 @@ namespace Solrelix
 				foreach( EntityIDPointer<Entity> patientPointer in m_stateData.m_characters )
 				{
 					// All patients in both groups are switched to EVENT_FINISHED.
-					patientPointer.GetEntity().GetComponent<BehaviorPatient>().m_state.m_eventState = PatientEventState.EVENT_FINISHED;
+					if( patientPointer.GetEntity() != null )
+					{
+						patientPointer.GetEntity().GetComponent<BehaviorPatient>().m_state.m_eventState = PatientEventState.EVENT_FINISHED;
+					}
 				}
 				
 				// Clearing the objectives removes them from the manager's objective counts and
