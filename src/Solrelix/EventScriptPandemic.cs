@@ -82,7 +82,10 @@ namespace Solrelix
 				foreach( EntityIDPointer<Entity> patientPointer in m_stateData.m_characters )
 				{
 					// Patients leave event control regardless of the outcome.
-					patientPointer.GetEntity().GetComponent<BehaviorPatient>().m_state.m_eventState = PatientEventState.EVENT_FINISHED;
+					if( patientPointer.GetEntity() != null )
+					{
+						patientPointer.GetEntity().GetComponent<BehaviorPatient>().m_state.m_eventState = PatientEventState.EVENT_FINISHED;
+					}
 				}
 				
 				m_stateData.m_objectives.Clear();
