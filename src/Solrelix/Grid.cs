@@ -71,9 +71,13 @@ namespace Solrelix
 
 		public void RemoveGridObject(GridObject gridObject)
 		{
-			// Uses the object's current position, so if it moved since its last UpdateGridObject
-			// it stays listed in its old cell.
-			Vector2i currentPosition = gridObject.GetGridPosition();
+			// Uses the cell the object was last filed under, which may differ from its current
+			// position if it moved since its last UpdateGridObject.
+			Vector2i currentPosition;
+			if (!m_objectPositions.TryGetValue(gridObject, out currentPosition))
+			{
+				currentPosition = gridObject.GetGridPosition();
+			}
 			m_objectPositions.Remove(gridObject);
 			m_objects[currentPosition.m_x, currentPosition.m_y].Remove(gridObject);
 		}
