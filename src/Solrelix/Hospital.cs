@@ -827,9 +827,9 @@ namespace Solrelix
 		{
 			foreach (Department d in m_departments)
 			{
-				// Despite the name, this checks the outpatient flag together with the immobile
+				// This checks the inpatient flag together with the immobile
 				// diagnosis list.
-				if (d.GetDepartmentType().DiagnosisRandomizerImmobile.Count > 0 && d.AcceptsOutpatients())
+				if (d.GetDepartmentType().DiagnosisRandomizerImmobile.Count > 0 && d.AcceptsInpatients())
 				{
 					return true;
 				}
