@@ -937,11 +937,10 @@ namespace Solrelix
                 }
             }
 
-            // Picks the slot list from the final mobility, so an immobile request downgraded to
-            // mobile takes outpatient slot [index]. That slot exists only if the outpatient list
-            // is at least index+1 long, which holds when immobile counts do not exceed the
-            // outpatient slot count built earlier.
-            PatientSpawnSlot patientSpawnSlot = finalMobility == PatientMobility.MOBILE ? m_patientsSpawnedOutpatients[index] : m_patientsSpawnedImmobile[index];
+            // Picks the slot list from the requested mobility, so an immobile request downgraded
+            // to mobile still takes immobile slot [index], which the caller built beforehand and
+            // which leaves the outpatient slots untouched.
+            PatientSpawnSlot patientSpawnSlot = mobility == PatientMobility.MOBILE ? m_patientsSpawnedOutpatients[index] : m_patientsSpawnedImmobile[index];
 
             character = LopitalEntityFactory.CreateCharacterPatient( groundFloor, spawnPosition, finalMobility );
             BehaviorPatient behaviorPatient = character.GetComponent<BehaviorPatient>();
