@@ -65,7 +65,9 @@ namespace Solrelix
         {
             foreach (LabProcedure labProcedure in m_labProcedures)
             {
-                // Unlike GetIdleLabProcedures, this assumes the patient still exists.
+                // As in GetIdleLabProcedures, procedures whose patient is gone are skipped.
+                if (labProcedure.m_state.m_patient == null || labProcedure.m_state.m_patient.GetEntity() == null)
+                    continue;
                 if (labProcedure.IsIdle() && labProcedure.m_state.m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_department == department)
                     return labProcedure;
             }
