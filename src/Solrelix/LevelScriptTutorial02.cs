@@ -115,7 +115,7 @@ namespace Solrelix
                 BuildingMode();
             }
 
-            else if (m_stateData.m_state == STATE_WAITING_FOUNDATIONS) 
+            else if (m_stateData.m_state == STATE_WAITING_FOUNDATIONS && MapScriptInterface.Instance.CountFoundations() >= 400)
             {
                 Categories();
             }
