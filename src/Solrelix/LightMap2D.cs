@@ -200,8 +200,8 @@ namespace Solrelix
                                 m_lightLevelsThreaded[x, y, i] = Math.Max(m_lightLevelsThreaded[x, y, i],
                                     (int) (light.m_color[i]*(light.m_range - distance)/light.m_range));
 
-                                if (m_lightLevelsThreaded[x, y, 0] > 255)
-                                    m_lightLevelsThreaded[x, y, 0] = 0;
+                                if (m_lightLevelsThreaded[x, y, i] > 255)
+                                    m_lightLevelsThreaded[x, y, i] = 255;
                             }
                         }
                     }
