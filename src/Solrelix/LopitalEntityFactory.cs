@@ -159,16 +159,12 @@ public class LopitalEntityFactory
 
     public static Entity CreateCharacterJanitor( Floor floor, Vector2i position )
     {
-        // Type code 2 is the doctor code too, so CreateCharacterByEntityType with 2 builds a
-        // doctor and never a janitor.
-        Entity entity = new Entity( string.Empty, 2U );
+        // Type code 4 is the janitor code that CreateCharacterByEntityType checks.
+        Entity entity = new Entity( string.Empty, 4U );
 
         entity.AddComponent( new EmployeeComponent( entity ) );
         entity.AddComponent( new CharacterPersonalInfoComponent( entity, "OCCUPATION_JANITOR", null ) );
-        // The role count is cached right after the employee and personal info components are
-        // added, before the level and skills are set and before the default components exist. The
-        // other staff methods do this at the end.
-        entity.GetComponent< EmployeeComponent >().CacheRoleCount();
+        // The role count is cached at the end, as in the other staff methods.
         EmployeeComponent employeeComponent = entity.GetComponent< EmployeeComponent >();
         employeeComponent.m_state.m_level = UnityEngine.Random.Range( 1, 4 );
         employeeComponent.m_state.m_skillSet = SkillSet.DEBUG_CreateJanitorSkillSet( employeeComponent.m_state.m_level );
@@ -186,6 +182,8 @@ public class LopitalEntityFactory
         AddDefaultCharacterComponents( entity, floor, position );
         entity.AddComponent( new BehaviorJanitor( entity ) );
         entity.AddComponent( new PerkComponent( entity ) );
+
+        employeeComponent.CacheRoleCount();
 
         entity.GetComponent<CharacterPersonalInfoComponent>().ChooseVoice(false);
         entity.Name = "Janitor " + entity.GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName();
