@@ -298,9 +298,8 @@ namespace Solrelix
                         int y = int.Parse(tileSubTree.GetAttribute("Y"));
                         m_tiles[x, y] = new Tile(new Vector2i(x, y));
                         m_tiles[x, y].ReadXml(tileSubTree);
-                        // Loaded tiles are marked dirty so that they are refreshed; walls are only
-                        // marked dirty by CreateEmpty, and the TileWalls objects read from the
-                        // file replace those objects.
+                        // Loaded tiles are marked dirty so that they are refreshed; the TileWalls
+                        // objects read from the file are marked dirty in the same way.
                         m_tiles[x, y].SetDirty(true);
 
                         // Closing the tile subtree leaves the parent reader on that tile's end, so
@@ -327,6 +326,7 @@ namespace Solrelix
                         int y = int.Parse(tileWallSubTree.GetAttribute("Y"));
                         m_tileWalls[x, y] = new TileWalls(new Vector2i(x, y));
                         m_tileWalls[x, y].ReadXml(tileWallSubTree);
+                        m_tileWalls[x, y].SetDirty(true);
 
                         tileWallSubTree.Close();
                     } while (wallsSubTree.ReadToNextSibling("TileWalls"));
