@@ -766,7 +766,7 @@ namespace Solrelix
                 RoomPersistentData data = room.GetEntity().m_roomPersistentData;
                 float fullness = (float)data.m_characterQueue.Count / (float)data.m_chairCount;
                 // The strict less-than keeps the first room found among equally full ones.
-                if (data.m_roomType.Entry == type && fullness < minimumFullness && data.m_nearbyRoomTypeCount[neighborType] > 0)
+                if (data.m_roomType.Entry == type && fullness < minimumFullness && data.m_nearbyRoomTypeCount.ContainsKey(neighborType) && data.m_nearbyRoomTypeCount[neighborType] > 0)
                 {
                     leastFullRoom = room.GetEntity();
                     minimumFullness = fullness;
