@@ -1095,7 +1095,7 @@ namespace Solrelix
 			{
 				return null;
 			}
-			return (GameDBTreatment) m_gameDBMedicalCondition.Entry.GetMainSymptom().Treatments[0];
+			return (GameDBTreatment) m_diagnosedMedicalCondition.Entry.GetMainSymptom().Treatments[0];
 		}
 
         public void ResetCollapseTimes(BehaviorPatient behaviorPatient)
