@@ -65,9 +65,9 @@ namespace Solrelix
                 return;
             }
 
-            // Each processed call covers two frames, e.g. two frames of 0.5 game seconds give 1.0
-            // here.
-            float deltaTimeGameTemp = deltaTimeGame * 2;
+            // With scattered updates, each processed call covers two frames, e.g. two frames of 0.5
+            // game seconds give 1.0 here.
+            float deltaTimeGameTemp = SettingsManager.Instance.m_gameSettings.m_scatteredUpdate ? deltaTimeGame * 2 : deltaTimeGame;
 
             // Spartan halves growth for all needs, and sleeping in hospital drops it to 0.1 for
             // patients. These checks run before the loop, and the loop can overwrite the value.
@@ -94,15 +94,17 @@ namespace Solrelix
                 discomfortActivityModifier = 0.1f;
             }
 
+            float baseDiscomfortActivityModifier = discomfortActivityModifier;
+
             // Prochazi vsechny potreby entity a vychystava nove hodnoty.
             foreach (Need need in m_state.m_needs)
             {
                 // Uschova si aktualni hodnotu, potrebuje ji pro porovnani s novou a zaroven se modifikovat
                 float currentValue = need.m_currentValue;
 
-                // The modifier is not reset between needs, so a value set for rest or hunger
-                // carries over to every need after it in the list. The order of the needs
-                // therefore changes the result.
+                // The modifier is reset to the base value for each need, so a value set for rest
+                // or hunger applies only to that need.
+                discomfortActivityModifier = baseDiscomfortActivityModifier;
                 if (restResistance && need.m_gameDBNeed.Entry == needRest)
                 {
                     discomfortActivityModifier = 0.5f;
@@ -268,8 +270,8 @@ namespace Solrelix
         
         public void AddSatisfactionModifier(string satisfactionModifierDatabaseID)
         {
-            // Satisfaction bands are 20 wide, e.g. 45 is band 2. Both bands are read from the
-            // cached total, so a change only shows after UpdateTotalSatisfaction.
+            // Satisfaction bands are 20 wide, e.g. 45 is band 2. The total is recomputed before
+            // the new band is read.
             int oldlevel = GetTotalSatisfaction()/20;
 
             GameDBSatisfactionModifier satmodifier = Database.Instance.GetEntry<GameDBSatisfactionModifier>(satisfactionModifierDatabaseID);
@@ -282,6 +284,7 @@ namespace Solrelix
                 m_state.m_satisfactionModifiers.Add(satmodifier);
             }
 
+            UpdateTotalSatisfaction();
             int newlevel = GetTotalSatisfaction()/20;
 
             // A speech bubble is shown only for bands below 5, when no other bubble is active.
@@ -289,8 +292,6 @@ namespace Solrelix
             {
                 m_entity.GetComponent<SpeechComponent>().SetBubble(20-newlevel, 5);
             }
-
-            UpdateTotalSatisfaction();
         }
 
         public void RemoveSatisfactionModifier(string satisfactionModifierDatabaseID)
@@ -430,10 +431,13 @@ namespace Solrelix
         {
             int totalDiscomfort = GetTotalDiscomfort();
 
-            // The comfortable and discomfortable modifiers are never removed when switching
-            // directly between the two bands, so both can be present at once.
+            // When switching directly between the two bands, the opposite modifier is removed.
             if (totalDiscomfort > 80)
             {
+                if (m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_DISCOMFORTABLE"))
+                {
+                    m_entity.GetComponent<MoodComponent>().RemoveSatisfactionModifier("SAT_MOD_DISCOMFORTABLE");
+                }
                 if (! m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_COMFORTABLE"))
                 {
                     m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_COMFORTABLE");
@@ -441,6 +445,10 @@ namespace Solrelix
             }
             else if (totalDiscomfort < 40)
             {
+                if (m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_COMFORTABLE"))
+                {
+                    m_entity.GetComponent<MoodComponent>().RemoveSatisfactionModifier("SAT_MOD_COMFORTABLE");
+                }
                 if (!m_entity.GetComponent<MoodComponent>().HasSatisfactionModifier("SAT_MOD_DISCOMFORTABLE"))
                 {
                     m_entity.GetComponent<MoodComponent>().AddSatisfactionModifier("SAT_MOD_DISCOMFORTABLE");
