@@ -107,11 +107,11 @@ namespace Solrelix
             }
 
             Floor floor = Hospital.Instance.GetCurrentFloor();
-            if (m_persistentData.m_tileObjects.Count > 0)
+            if (m_persistentData.m_tileObjects.Count > 0 && m_persistentData.m_tileObjects[0].CheckEntity())
             {
                 // The floor is taken from the first tile object rather than the current floor, so
                 // removal of doors and objects happens on the floor the prefab was placed on.
-                // GetEntity is called without a check here, unlike the loops that use CheckEntity.
+                // When that object is missing, the current floor is kept.
                 floor = Hospital.Instance.m_floors[m_persistentData.m_tileObjects[0].GetEntity().GetFloorIndex()];
             }
 
