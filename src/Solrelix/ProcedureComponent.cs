@@ -785,7 +785,7 @@ namespace Solrelix
 
                 Department department = examination.Entry.Procedure.DetachedDepartmentRef == null ? m_entity.GetComponent<BehaviorPatient>().m_state.m_department.GetEntity() : MapScriptInterface.Instance.GetDepartmentOfType(examination.Entry.Procedure.DetachedDepartmentRef.Entry);
 
-                if (!department.GetDepartmentType().CanHaveAnyRoom(examination.Entry.Procedure.RequiredRoomTypes))
+                if (department == null || !department.GetDepartmentType().CanHaveAnyRoom(examination.Entry.Procedure.RequiredRoomTypes))
                 {
                     m_state.m_procedureQueue.m_plannedExaminations.RemoveAt(i);
                 }
@@ -1202,7 +1202,7 @@ namespace Solrelix
                         department = MapScriptInterface.Instance.GetDepartmentOfType(Database.Instance.GetEntry<GameDBDepartment>("DPT_ICU"));
                     }
 
-                    ProcedureSceneAvailability availability = department.CanHospitalize(treatment.Procedure);
+                    ProcedureSceneAvailability availability = department == null ? ProcedureSceneAvailability.STAFF_UNAVAILABLE : department.CanHospitalize(treatment.Procedure);
                     GameDBTreatment currentHospitalization = m_entity.GetComponent<HospitalizationComponent>().GetHospitalizationTreatment();
                     // The current hospitalization at the same or a higher level blocks this one.
                     // Observation is also blocked while in trauma.
