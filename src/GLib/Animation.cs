@@ -115,7 +115,7 @@ namespace GLib
         public void sortKeyFrames()
         {
             m_keyFrames.Sort(delegate(KeyFrame keyFrame, KeyFrame keyFrame2)
-            { return keyFrame.m_fTime < keyFrame2.m_fTime ? -1 : 1; });
+            { return keyFrame.m_fTime.CompareTo(keyFrame2.m_fTime); });
         }
 
         /// <summary>

@@ -329,7 +329,7 @@ namespace Solrelix
 			// Departments are sorted by DisplayIndex, so m_departments[0] is the lowest-indexed
 			// type. The opening check in Update and DeleteDepartment depend on that first entry.
 			m_departments.Sort(delegate(Department department1, Department department2) {
-				return department1.GetDepartmentType().DisplayIndex < department2.GetDepartmentType().DisplayIndex ? -1 : 1;
+				return department1.GetDepartmentType().DisplayIndex.CompareTo(department2.GetDepartmentType().DisplayIndex);
 			});
 			
 			m_defaultDepartment.Validate();

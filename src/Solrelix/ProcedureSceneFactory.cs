@@ -588,9 +588,8 @@ namespace Solrelix
 				float num = (r1PositionBySelf.x - patientPosition3D.x) * (r1PositionBySelf.x - patientPosition3D.x) + (r1PositionBySelf.y - patientPosition3D.y) * (r1PositionBySelf.y - patientPosition3D.y) + (100f * r1PositionBySelf.z - 100f * patientPosition3D.z) * (100f * r1PositionBySelf.z - 100f * patientPosition3D.z);
 				Vector3 r2PositionBySelf = new Vector3(room2.m_roomPersistentData.m_positionBottom.m_x, room2.m_roomPersistentData.m_positionBottom.m_y, room2.GetFloorIndex());
 				float num2 = (r2PositionBySelf.x - patientPosition3D.x) * (r2PositionBySelf.x - patientPosition3D.x) + (r2PositionBySelf.y - patientPosition3D.y) * (r2PositionBySelf.y - patientPosition3D.y) + (100f * r2PositionBySelf.z - 100f * patientPosition3D.z) * (100f * r2PositionBySelf.z - 100f * patientPosition3D.z);
-				// The comparer never returns 0, and it returns 1 when a room is compared with
-				// itself. List.Sort may reject an inconsistent comparer like this.
-				return (!(num < num2)) ? 1 : (-1);
+				// Rooms at equal distance, or a room compared with itself, compare as equal.
+				return num.CompareTo(num2);
 			});
 		}
 
