@@ -983,7 +983,9 @@ namespace Solrelix
 
 
                 SendMessage(m_stateData.m_procedureScene.m_indistinctEmployees[0].GetEntity(), new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
-
+            }
+            if (GetParam(PARAM_EMPLOYEE_ONE_FOUND) > 0 && GetEquipment(DEFIBRILATOR) == null)
+            {
                 // The defibrillator search starts from where the patient is heading, which is the
                 // target bed, and stays within the procedure room.
                 TileObject defibrilatorFound = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(patientEntity, this, patientEntity.GetComponent<WalkComponent>().GetDestinationTile(), m_stateData.m_procedureScene.m_room.GetEntity(), "defibrillator", AccessRights.STAFF, false);
@@ -1015,7 +1017,7 @@ namespace Solrelix
             }
             if (GetParam(PARAM_EMPLOYEE_ONE_FOUND) > 0)
             {
-                if (!m_stateData.m_procedureScene.m_indistinctEmployees[0].GetEntity().GetComponent<WalkComponent>().IsBusy() && GetParam(PARAM_EMPLOYEE_ONE_CHECK) < 1)
+                if (GetEquipment(DEFIBRILATOR) != null && !m_stateData.m_procedureScene.m_indistinctEmployees[0].GetEntity().GetComponent<WalkComponent>().IsBusy() && GetParam(PARAM_EMPLOYEE_ONE_CHECK) < 1)
                 {
                     SetParam(PARAM_EMPLOYEE_ONE_CHECK, 1);
 
@@ -1315,7 +1317,7 @@ namespace Solrelix
             // Both levels are read before either parameter is written, so the order of the two
             // SetParam calls does not matter.
             float nurseLevel = m_stateData.m_procedureScene.m_indistinctEmployees[1].GetEntity().GetComponent<EmployeeComponent>().GetFirstQualificationLevel();
-            float doctorLevel = m_stateData.m_procedureScene.m_indistinctEmployees[1].GetEntity().GetComponent<EmployeeComponent>().GetFirstQualificationLevel();
+            float doctorLevel = m_stateData.m_procedureScene.m_indistinctEmployees[0].GetEntity().GetComponent<EmployeeComponent>().GetFirstQualificationLevel();
 
 
             // The pause between shocks shrinks as the qualification level rises. Level 3 gives 8 -
