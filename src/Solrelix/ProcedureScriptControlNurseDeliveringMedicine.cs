@@ -89,6 +89,7 @@ namespace Solrelix
 						this.SwitchState("GOING_TO_OBJECT");
 						return;
 					}
+					this.m_stateData.m_procedureScene.m_equipment[0].GetEntity().Owner.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState = HospitalizationState.InBed;
 					this.m_stateData.m_procedureScene.m_room.GetEntity().m_roomPersistentData.m_reservedByCharacter = null;
 					this.SendMessage(mainCharacter, new Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
 					this.SwitchState("IDLE");
@@ -173,6 +174,7 @@ namespace Solrelix
 				}
 				else
 				{
+					this.m_stateData.m_procedureScene.m_equipment[0].GetEntity().Owner.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState = HospitalizationState.InBed;
 					this.m_stateData.m_procedureScene.m_room.GetEntity().m_roomPersistentData.m_reservedByCharacter = null;
 					this.SendMessage(mainCharacter, new Message(Messages.CANCEL_OVERRIDE_BY_PROCEDURE_SCRIPT));
 					this.SwitchState("IDLE");
