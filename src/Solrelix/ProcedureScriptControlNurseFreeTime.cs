@@ -288,7 +288,7 @@ namespace Solrelix
 			// the session ends.
 			if(m_stateData.m_timeInState > 1.0f)
 			{
-				if(GetParam(PARAM_SECONDS) > 5f || employeeEntity.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity().HasAnyWaitingPatients())
+				if(GetParam(PARAM_SECONDS) > 5f || employeeEntity.GetComponent<EmployeeComponent>().m_state.m_department == null || employeeEntity.GetComponent<EmployeeComponent>().m_state.m_department.GetEntity().HasAnyWaitingPatients())
 				{
 					if(employeeEntity.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_SPARTAN"))
 						employeeEntity.GetComponent<PerkComponent>().m_perkSet.RevealPerk("PERK_SPARTAN");
