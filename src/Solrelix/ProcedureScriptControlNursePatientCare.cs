@@ -57,8 +57,8 @@ namespace Solrelix
 
 			GLib.Entity nurseEntity = m_stateData.m_procedureScene.MainCharacter;
 			// Takes control of the nurse from her behavior, and FreeNurseAndPatient hands it back.
-			// If the room is null or has no patient, the script stays in its initial state without
-			// sending the cancel message.
+			// The nurse's behavior claims the patient before the start. If the room is null or has no
+			// patient, the nurse is handed back at once.
 			SendMessage(nurseEntity, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
 
 			Room roomEntity = m_stateData.m_procedureScene.m_room.GetEntity();
@@ -79,7 +79,13 @@ namespace Solrelix
 						FreeNurseAndPatient();
 					}
 
+				} else
+				{
+					FreeNurseAndPatient();
 				}
+			} else
+			{
+				FreeNurseAndPatient();
 			}
 		}
 
