@@ -303,9 +303,9 @@ namespace Solrelix
 			{
 				if (employee.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_COMFORTING"))
 				{
-					// Reads BehaviorLabSpecialist directly, unlike Activate, which allows for an
-					// employee without it.
-					employee.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", employee.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
+					// Like Activate, allows for an employee without BehaviorLabSpecialist.
+					BehaviorLabSpecialist labSpecialist = employee.GetComponent<BehaviorLabSpecialist>();
+					employee.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING", labSpecialist != null && labSpecialist.m_state.m_bookmarked);
 				}
 			}
 			else
