@@ -263,10 +263,21 @@ namespace Solrelix
         {
             Entity employee = m_stateData.m_procedureScene.EmployeeCharacter;
             TileObject employeeDesk = employee.GetComponent<EmployeeComponent>().GetWorkChair();
-            // With no work chair this state never advances, and the employee stays here.
-            if (employee.GetComponent<AnimModelComponent>().IsIdle() && employeeDesk != null)
+            // With no work chair the employee walks to the work desk instead.
+            if (employee.GetComponent<AnimModelComponent>().IsIdle())
             {
-                employee.GetComponent<WalkComponent>().GoSit(employeeDesk, MovementType.WALKING);
+                if (employeeDesk != null)
+                {
+                    employee.GetComponent<WalkComponent>().GoSit(employeeDesk, MovementType.WALKING);
+                }
+                else
+                {
+                    TileObject workDesk = employee.GetComponent<EmployeeComponent>().m_state.m_workDesk.GetEntity();
+                    if (workDesk != null)
+                    {
+                        employee.GetComponent<WalkComponent>().SetDestination(workDesk.GetDefaultUsePosition(), workDesk.GetFloorIndex(), MovementType.WALKING);
+                    }
+                }
                 SwitchState(STATE_EMPLOYEE_GOING_TO_PC);
             }
         }
@@ -528,7 +539,7 @@ namespace Solrelix
                 if (employee.GetComponent<PerkComponent>().m_perkSet.HasHiddenPerk("PERK_COMFORTING"))
                 {
                     employee.GetComponent<PerkComponent>().RevealPerk("PERK_COMFORTING",
-                        employee.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
+                        employee.GetComponent<BehaviorLabSpecialist>() != null && employee.GetComponent<BehaviorLabSpecialist>().m_state.m_bookmarked);
                 }
             }
             else
