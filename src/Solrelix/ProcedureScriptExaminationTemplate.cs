@@ -14,7 +14,7 @@ namespace Solrelix {
 
 			// Fixed five second delay; no behavior override is sent, so none is cancelled.
 			if ( m_stateData.m_timeInState > 5f ) {		
-				m_stateData.m_procedureScene.EmployeeCharacter.GetComponent<SpeechComponent>().HideBubble();
+				m_stateData.m_procedureScene.Doctor.GetEntity().GetComponent<SpeechComponent>().HideBubble();
 				SwitchState( ProcedureScriptExaminationTemplate.STATE_IDLE );
 			}
 		}
