@@ -133,8 +133,9 @@ namespace Solrelix
 				}
 				else if( eatingStation != null )
 				{
-					// On this path the eating station is not reserved, unlike the one taken after
+					// On this path the eating station is reserved, like the one taken after
 					// coffee.
+					mainCharacter.GetComponent<UseComponent>().ReserveObject( eatingStation );
 					mainCharacter.GetComponent<WalkComponent>().GoSit( eatingStation, MovementType.WALKING );
 					SwitchState( STATE_GOING_TO_CHAIR );
 				}
