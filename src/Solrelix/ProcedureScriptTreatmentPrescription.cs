@@ -100,7 +100,7 @@ namespace Solrelix
 					walkComp.SetDestination(doctorEmployeeComp.m_state.m_workDesk.GetEntity().GetDefaultUsePosition(), 
 					                                                                doctorEmployeeComp.m_state.m_workDesk.GetEntity().GetFloorIndex(), MovementType.WALKING);
 				}
-				else if(doctorEmployeeComp.m_state.m_workPlacePosition != GetComponent<WalkComponent>().GetCurrentTile())
+				else if(doctorEmployeeComp.m_state.m_workPlacePosition != walkComp.GetCurrentTile())
 				{
 					walkComp.SetDestination(doctorEmployeeComp.m_state.m_workPlacePosition, doctorEmployeeComp.m_state.m_workPlaceFloorIndex, MovementType.WALKING);
 				}
