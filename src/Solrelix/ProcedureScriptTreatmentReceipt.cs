@@ -201,7 +201,7 @@ namespace Solrelix {
 
 			} else if (doctorComp.m_state.m_workDesk != null) {
 				doctorWalker.SetDestination(doctorComp.m_state.m_workDesk.GetEntity().GetDefaultUsePosition(), doctorComp.m_state.m_workDesk.GetEntity().GetFloorIndex(), MovementType.WALKING);
-			} else if ( doctorComp.m_state.m_workPlacePosition != this.GetComponent<WalkComponent>().GetCurrentTile() ) {
+			} else if ( doctorComp.m_state.m_workPlacePosition != doctorWalker.GetCurrentTile() ) {
 
 				doctorWalker.SetDestination(doctorComp.m_state.m_workPlacePosition, doctorComp.m_state.m_workPlaceFloorIndex, MovementType.WALKING);
 			}
