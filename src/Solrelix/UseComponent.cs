@@ -148,9 +148,9 @@ namespace Solrelix
                         m_state.m_currentAnimationIndex = 0;
                         m_state.m_currentAnimationTime = 0.0f;
 
-                        // The loop restarts only when end animations exist; without them it falls
+                        // The loop restarts only when use animations exist; without them it falls
                         // back to stand_idle and warns on every pass.
-                        if (m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseEndAnimations != null && m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseEndAnimations.Length > 0)
+                        if (m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations != null && m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations.Length > 0)
                         {
                             PlayAnimation(m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations[m_state.m_currentAnimationIndex]);
                         }
@@ -158,7 +158,7 @@ namespace Solrelix
                         {
                             // replace with idle
                             PlayAnimation("stand_idle");
-                            m_entity.LogWarning("Using object " + m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DatabaseID + " with no use END animation set");
+                            m_entity.LogWarning("Using object " + m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DatabaseID + " with no use animation set");
                         }
                     }
                 }
@@ -245,8 +245,7 @@ namespace Solrelix
 
                 GameDBObject gameDBObject = m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry;
                 // With start animations the object plays FORWARDS during STARTING; otherwise use
-                // begins at once. DefaultUseAnimations must hold at least one entry here, since an
-                // empty non-null array would fail at index 0.
+                // begins at once. A missing or empty DefaultUseAnimations falls back to stand_idle.
                 if (gameDBObject.DefaultUseStartAnimations != null &&
                     gameDBObject.DefaultUseStartAnimations.Length > 0)
                 {
@@ -261,7 +260,7 @@ namespace Solrelix
                 }
                 else
                 {
-                    if (gameDBObject.DefaultUseAnimations != null)
+                    if (gameDBObject.DefaultUseAnimations != null && gameDBObject.DefaultUseAnimations.Length > 0)
                     {
                         PlayAnimation(m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseAnimations[0]);
                     }
@@ -330,6 +329,11 @@ namespace Solrelix
         {
             if (m_state.m_useComponentState != UseComponentState.IDLE)
             {
+                if (m_state.m_object != null)
+                {
+                    m_state.m_object.GetEntity().PlayEndUseSound();
+                }
+
                 if (m_state.m_object != null && m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseEndAnimations != null &&
                     m_state.m_object.GetEntity().m_state.m_gameDBObject.Entry.DefaultUseEndAnimations.Length > 0)
                 {
@@ -342,9 +346,6 @@ namespace Solrelix
                     // just deactivate
                     Deactivate();
                 }
-
-                // Runs after a possible Deactivate, which has already nulled m_object.
-                m_state.m_object.GetEntity().PlayEndUseSound();
             }
 
             if (m_state.m_object == null)
