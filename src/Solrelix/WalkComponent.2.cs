@@ -135,6 +135,9 @@ namespace Solrelix {
 			}
 			m_state.m_destination = new Vector2f(destinationTile.m_x, destinationTile.m_y);
 			m_state.m_destinationFloor = floorIndex;
+			if (m_state.m_objectToSitOn != null && m_state.m_objectToSitOn.CheckEntity()) {
+				m_state.m_objectToSitOn.GetEntity().User = null;
+			}
 			m_state.m_objectToSitOn = null;
 			m_state.m_lying = false;
 			m_state.m_movementType = movementType;
@@ -435,6 +438,9 @@ namespace Solrelix {
 						SwitchState(WalkState.LookingForPathFallback);
 					} else {
 						SwitchState(WalkState.NoPath);
+						if (m_state.m_objectToSitOn != null && m_state.m_objectToSitOn.CheckEntity()) {
+							m_state.m_objectToSitOn.GetEntity().User = null;
+						}
 						m_state.m_objectToSitOn = null;
 
 						m_pathfinderJob.Abort();

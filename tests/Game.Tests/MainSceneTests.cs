@@ -120,6 +120,19 @@ public class MainSceneTests : ErrorCapture
         Assert.True(Hospital.Instance.m_state.m_budget.m_currentBalance > balance);
     }
 
+    // A character sent elsewhere on the way to a chair gives the chair up, so that another can sit on it.
+    [Fact]
+    public void ADoctorSentElsewhereOnTheWayToAChairLeavesItFree()
+    {
+        StartSandbox();
+        Entity doctor = BuildClinic();
+        TileObject chair = Hospital.Instance.GetGroundFloor().m_tileObjects[8, 5].m_centerObject;
+        doctor.GetComponent<WalkComponent>().GoSit(chair);
+        Assert.Same(doctor, chair.User);
+        doctor.GetComponent<WalkComponent>().SetDestination(new Vector2i(12, 12), 0);
+        Assert.Null(chair.User);
+    }
+
     [Fact]
     public void PauseStopsTheClockAndASingleStepAdvancesItOnce()
     {
