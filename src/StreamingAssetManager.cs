@@ -154,7 +154,7 @@ public class StreamingAssetManager : MonoBehaviour
 
     /// <summary>
     /// Throws away every loaded texture and loads them again, e.g. after the low/high resolution
-    /// switch. IsReady is false from here on, and this path never sets it back.
+    /// switch. IsReady is false until the textures are loaded again and dependents are rebuilt.
     /// </summary>
     public void ReloadTextures()
     {
@@ -182,6 +182,7 @@ public class StreamingAssetManager : MonoBehaviour
         MapEditorUIController.Instance.Reload();
         IconManager.Instance.LateInit();
         SelectDepartmentIconPanelController.Instance.CreateButtons();
+        m_ready = true;
     }
 
     /// <summary>
