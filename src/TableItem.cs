@@ -232,6 +232,7 @@ public class TableItemIconList : TableItem
             // Icons are laid out every 22 units from the left.
             icon.GetComponent<RectTransform>().anchoredPosition = new Vector2(22 * i, 0f);
             m_icons[i] = icon;
+            icon.SetActive(false);
         }
     }
 
