@@ -57,10 +57,12 @@ public class TitleScreenMenuController : MonoBehaviour
             UIManager.UpdateFont(buttonLoad);
             UIManager.UpdateFont(headerText);
             // Picking a file in the list and pressing Ok both run StartLoad. The Ok and Back
-            // listeners are added again on every click of Load, so after several opens one press
-            // runs them several times.
+            // listeners are cleared and added again on every click of Load, so one press runs
+            // them once.
             m_loadScreen.GetComponentInChildren<FileList>().SetFileListDelegate(new FileList.FileListDelegate(StartLoad));
+            buttonLoad.GetComponent<Button>().onClick.RemoveAllListeners();
             buttonLoad.GetComponent<Button>().onClick.AddListener(StartLoad);
+            buttonCancel.GetComponent<Button>().onClick.RemoveAllListeners();
             buttonCancel.GetComponent<Button>().onClick.AddListener(() => {
                 UISoundManager.sm_instance.PlaySoundEvent("SFX_MEDICAL_BEEP", 1.0f);
                 m_loadScreen.SetActive(false);
