@@ -34,7 +34,8 @@ namespace UnityHeapEx
             foreach (var field in type.GetFields
                 (BindingFlags.Instance |
                  BindingFlags.Public |
-                 BindingFlags.NonPublic))
+                 BindingFlags.NonPublic |
+                 BindingFlags.DeclaredOnly))
             {
                 yield return field;
             }
