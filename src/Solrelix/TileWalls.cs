@@ -121,99 +121,99 @@ namespace Solrelix
 		/// </summary>
 		public void ReadXml(XmlReader reader)
 		{
-			string attribute = reader.GetAttribute("WallSW");
-			if (attribute != null)
+			string wallSW = reader.GetAttribute("WallSW");
+			if (wallSW != null)
 			{
-				this.m_wallSW = Database.Instance.GetEntry<GameDBWall>(attribute);
-				string attribute2 = reader.GetAttribute("WallColorSWR");
-				string attribute3 = reader.GetAttribute("WallColorSWG");
-				string attribute4 = reader.GetAttribute("WallColorSWB");
-				if (attribute2 != null && attribute3 != null && attribute4 != null)
+				this.m_wallSW = Database.Instance.GetEntry<GameDBWall>(wallSW);
+				string wallColorSWR = reader.GetAttribute("WallColorSWR");
+				string wallColorSWG = reader.GetAttribute("WallColorSWG");
+				string wallColorSWB = reader.GetAttribute("WallColorSWB");
+				if (wallColorSWR != null && wallColorSWG != null && wallColorSWB != null)
 				{
 					// Goes through the property so the HSV copy is rebuilt too.
-					this.WallColorSW = new Color(float.Parse(attribute2, CultureInfo.InvariantCulture), float.Parse(attribute3, CultureInfo.InvariantCulture), float.Parse(attribute4, CultureInfo.InvariantCulture));
+					this.WallColorSW = new Color(float.Parse(wallColorSWR, CultureInfo.InvariantCulture), float.Parse(wallColorSWG, CultureInfo.InvariantCulture), float.Parse(wallColorSWB, CultureInfo.InvariantCulture));
 				}
 				// Doors are read only under an existing wall on the same side.
-				string attribute5 = reader.GetAttribute("DoorSW");
-				if (attribute5 != null)
+				string doorSW = reader.GetAttribute("DoorSW");
+				if (doorSW != null)
 				{
-					string attribute6 = reader.GetAttribute("DoorSWOrientation");
+					string doorSWOrientation = reader.GetAttribute("DoorSWOrientation");
 					// A missing or "None" orientation falls back to SW. Any other value must name
 					// a Direction member, or Enum.Parse throws.
-					if (attribute6 == null || attribute6 == "None")
+					if (doorSWOrientation == null || doorSWOrientation == "None")
 					{
-						this.m_doorSW = new Door(Database.Instance.GetEntry<GameDBDoor>(attribute5), this.m_position, Direction.SW, 0, this, null);
+						this.m_doorSW = new Door(Database.Instance.GetEntry<GameDBDoor>(doorSW), this.m_position, Direction.SW, 0, this, null);
 					}
 					else
 					{
-						this.m_doorSW = new Door(Database.Instance.GetEntry<GameDBDoor>(attribute5), this.m_position, (Direction)Enum.Parse(typeof(Direction), attribute6), 0, this, null);
+						this.m_doorSW = new Door(Database.Instance.GetEntry<GameDBDoor>(doorSW), this.m_position, (Direction)Enum.Parse(typeof(Direction), doorSWOrientation), 0, this, null);
 					}
-					string attribute7 = reader.GetAttribute("DoorColorSWR");
-					string attribute8 = reader.GetAttribute("DoorColorSWG");
-					string attribute9 = reader.GetAttribute("DoorColorSWB");
-					if (attribute7 != null && attribute8 != null && attribute9 != null)
+					string doorColorSWR = reader.GetAttribute("DoorColorSWR");
+					string doorColorSWG = reader.GetAttribute("DoorColorSWG");
+					string doorColorSWB = reader.GetAttribute("DoorColorSWB");
+					if (doorColorSWR != null && doorColorSWG != null && doorColorSWB != null)
 					{
-						this.m_doorSW.Color = new Color(float.Parse(attribute7, CultureInfo.InvariantCulture), float.Parse(attribute8, CultureInfo.InvariantCulture), float.Parse(attribute9, CultureInfo.InvariantCulture));
+						this.m_doorSW.Color = new Color(float.Parse(doorColorSWR, CultureInfo.InvariantCulture), float.Parse(doorColorSWG, CultureInfo.InvariantCulture), float.Parse(doorColorSWB, CultureInfo.InvariantCulture));
 					}
 				}
 			}
-			string attribute10 = reader.GetAttribute("WallSE");
-			if (attribute10 != null)
+			string wallSE = reader.GetAttribute("WallSE");
+			if (wallSE != null)
 			{
-				this.m_wallSE = Database.Instance.GetEntry<GameDBWall>(attribute10);
-				string attribute11 = reader.GetAttribute("WallColorSER");
-				string attribute12 = reader.GetAttribute("WallColorSEG");
-				string attribute13 = reader.GetAttribute("WallColorSEB");
-				if (attribute11 != null && attribute12 != null && attribute13 != null)
+				this.m_wallSE = Database.Instance.GetEntry<GameDBWall>(wallSE);
+				string wallColorSER = reader.GetAttribute("WallColorSER");
+				string wallColorSEG = reader.GetAttribute("WallColorSEG");
+				string wallColorSEB = reader.GetAttribute("WallColorSEB");
+				if (wallColorSER != null && wallColorSEG != null && wallColorSEB != null)
 				{
-					this.WallColorSE = new Color(float.Parse(attribute11, CultureInfo.InvariantCulture), float.Parse(attribute12, CultureInfo.InvariantCulture), float.Parse(attribute13, CultureInfo.InvariantCulture));
+					this.WallColorSE = new Color(float.Parse(wallColorSER, CultureInfo.InvariantCulture), float.Parse(wallColorSEG, CultureInfo.InvariantCulture), float.Parse(wallColorSEB, CultureInfo.InvariantCulture));
 				}
-				string attribute14 = reader.GetAttribute("DoorSE");
-				if (attribute14 != null)
+				string doorSE = reader.GetAttribute("DoorSE");
+				if (doorSE != null)
 				{
-					string attribute15 = reader.GetAttribute("DoorSEOrientation");
-					if (attribute15 == null || attribute15 == "None")
+					string doorSEOrientation = reader.GetAttribute("DoorSEOrientation");
+					if (doorSEOrientation == null || doorSEOrientation == "None")
 					{
 						// The SE door's fallback orientation is also SW.
-						this.m_doorSE = new Door(Database.Instance.GetEntry<GameDBDoor>(attribute14), this.m_position, Direction.SW, 0, this, null);
+						this.m_doorSE = new Door(Database.Instance.GetEntry<GameDBDoor>(doorSE), this.m_position, Direction.SW, 0, this, null);
 					}
 					else
 					{
-						this.m_doorSE = new Door(Database.Instance.GetEntry<GameDBDoor>(attribute14), this.m_position, (Direction)Enum.Parse(typeof(Direction), attribute15), 0, this, null);
+						this.m_doorSE = new Door(Database.Instance.GetEntry<GameDBDoor>(doorSE), this.m_position, (Direction)Enum.Parse(typeof(Direction), doorSEOrientation), 0, this, null);
 					}
-					string attribute16 = reader.GetAttribute("DoorColorSER");
-					string attribute17 = reader.GetAttribute("DoorColorSEG");
-					string attribute18 = reader.GetAttribute("DoorColorSEB");
-					if (attribute16 != null && attribute17 != null && attribute18 != null)
+					string doorColorSER = reader.GetAttribute("DoorColorSER");
+					string doorColorSEG = reader.GetAttribute("DoorColorSEG");
+					string doorColorSEB = reader.GetAttribute("DoorColorSEB");
+					if (doorColorSER != null && doorColorSEG != null && doorColorSEB != null)
 					{
-						this.m_doorSE.Color = new Color(float.Parse(attribute16, CultureInfo.InvariantCulture), float.Parse(attribute17, CultureInfo.InvariantCulture), float.Parse(attribute18, CultureInfo.InvariantCulture));
+						this.m_doorSE.Color = new Color(float.Parse(doorColorSER, CultureInfo.InvariantCulture), float.Parse(doorColorSEG, CultureInfo.InvariantCulture), float.Parse(doorColorSEB, CultureInfo.InvariantCulture));
 					}
 				}
 			}
-			string attribute19 = reader.GetAttribute("WallSWOpposite");
-			if (attribute19 != null)
+			string wallSWOpposite = reader.GetAttribute("WallSWOpposite");
+			if (wallSWOpposite != null)
 			{
-				this.m_wallSWOpposite = Database.Instance.GetEntry<GameDBWall>(attribute19);
-				string attribute20 = reader.GetAttribute("WallColorSWOppositeR");
-				string attribute21 = reader.GetAttribute("WallColorSWOppositeG");
-				string attribute22 = reader.GetAttribute("WallColorSWOppositeB");
-				if (attribute20 != null && attribute21 != null && attribute22 != null)
+				this.m_wallSWOpposite = Database.Instance.GetEntry<GameDBWall>(wallSWOpposite);
+				string wallColorSWOppositeR = reader.GetAttribute("WallColorSWOppositeR");
+				string wallColorSWOppositeG = reader.GetAttribute("WallColorSWOppositeG");
+				string wallColorSWOppositeB = reader.GetAttribute("WallColorSWOppositeB");
+				if (wallColorSWOppositeR != null && wallColorSWOppositeG != null && wallColorSWOppositeB != null)
 				{
 					// Opposite wall colours have no HSV copy, so they are set on the field
 					// directly.
-					this.m_wallColorSWOpposite = new Color(float.Parse(attribute20, CultureInfo.InvariantCulture), float.Parse(attribute21, CultureInfo.InvariantCulture), float.Parse(attribute22, CultureInfo.InvariantCulture));
+					this.m_wallColorSWOpposite = new Color(float.Parse(wallColorSWOppositeR, CultureInfo.InvariantCulture), float.Parse(wallColorSWOppositeG, CultureInfo.InvariantCulture), float.Parse(wallColorSWOppositeB, CultureInfo.InvariantCulture));
 				}
 			}
-			string attribute23 = reader.GetAttribute("WallSEOpposite");
-			if (attribute23 != null)
+			string wallSEOpposite = reader.GetAttribute("WallSEOpposite");
+			if (wallSEOpposite != null)
 			{
-				this.m_wallSEOpposite = Database.Instance.GetEntry<GameDBWall>(attribute23);
-				string attribute24 = reader.GetAttribute("WallColorSEOppositeR");
-				string attribute25 = reader.GetAttribute("WallColorSEOppositeG");
-				string attribute26 = reader.GetAttribute("WallColorSEOppositeB");
-				if (attribute24 != null && attribute25 != null && attribute26 != null)
+				this.m_wallSEOpposite = Database.Instance.GetEntry<GameDBWall>(wallSEOpposite);
+				string wallColorSEOppositeR = reader.GetAttribute("WallColorSEOppositeR");
+				string wallColorSEOppositeG = reader.GetAttribute("WallColorSEOppositeG");
+				string wallColorSEOppositeB = reader.GetAttribute("WallColorSEOppositeB");
+				if (wallColorSEOppositeR != null && wallColorSEOppositeG != null && wallColorSEOppositeB != null)
 				{
-					this.m_wallColorSEOpposite = new Color(float.Parse(attribute24, CultureInfo.InvariantCulture), float.Parse(attribute25, CultureInfo.InvariantCulture), float.Parse(attribute26, CultureInfo.InvariantCulture));
+					this.m_wallColorSEOpposite = new Color(float.Parse(wallColorSEOppositeR, CultureInfo.InvariantCulture), float.Parse(wallColorSEOppositeG, CultureInfo.InvariantCulture), float.Parse(wallColorSEOppositeB, CultureInfo.InvariantCulture));
 				}
 			}
 		}
