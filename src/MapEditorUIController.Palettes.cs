@@ -283,34 +283,34 @@ public partial class MapEditorUIController : MonoBehaviour
 		else if (BuildingPanelController.Instance.m_mainCategory == BuildingModeCategories.FLOORS || BuildingPanelController.Instance.m_mainCategory == BuildingModeCategories.FLOORS_OUTDOORS)
 		{
 			// Only floor types visible in the UI take a slot on a page.
-			int num = 0;
+			int visibleFloorCount = 0;
 
 			foreach (GameDBFloorType floor in Database.Instance.GetEntries<GameDBFloorType>())
 			{
 				if (!floor.HiddenInUI)
 				{
-					num++;
+					visibleFloorCount++;
 				}
 			}
 
 			// Floors are paged with the per-page object count.
-			this.m_pageCount = 1 + (num - 1) / UISettings.Instance.BULIDING_MODE_OBJECTS_PER_PAGE;
+			this.m_pageCount = 1 + (visibleFloorCount - 1) / UISettings.Instance.BULIDING_MODE_OBJECTS_PER_PAGE;
 			this.m_page = Math.Min(this.m_page, this.m_pageCount - 1);
 			this.UpdateFloorButtons();
 		}
 		else if (BuildingPanelController.Instance.m_mainCategory == BuildingModeCategories.WALLS || BuildingPanelController.Instance.m_mainCategory == BuildingModeCategories.WALLS_RECTANGLE || BuildingPanelController.Instance.m_mainCategory == BuildingModeCategories.FOUNDATIONS_DELETE_WALLS)
 		{
 			// Hidden walls are excluded from the page count.
-			int num2 = 0;
+			int visibleWallCount = 0;
 
 			foreach (GameDBWall database in Database.Instance.GetEntries<GameDBWall>())
 			{
 				if (!database.Hidden)
 				{
-					num2++;
+					visibleWallCount++;
 				}
 			}
-			this.m_pageCount = 1 + (num2 - 1) / UISettings.Instance.BULIDING_MODE_OBJECTS_PER_PAGE;
+			this.m_pageCount = 1 + (visibleWallCount - 1) / UISettings.Instance.BULIDING_MODE_OBJECTS_PER_PAGE;
 			this.m_page = Math.Min(this.m_page, this.m_pageCount - 1);
 			this.UpdateWallButtons();
 		}
@@ -322,7 +322,7 @@ public partial class MapEditorUIController : MonoBehaviour
 	/// </summary>
 	private void CreateFloorPalette()
 	{
-		int num = 0;
+		int colorIndex = 0;
 
 		foreach (GameObject floorColorButton in this.m_floorColorButtons)
 		{
@@ -335,19 +335,19 @@ public partial class MapEditorUIController : MonoBehaviour
 		{
 			// The palette is laid out in rows of 5. Colour 7, for example, goes to column 2 of row
 			// 1.
-			int num2 = num % 5;
-			int num3 = num / 5;
+			int columnIndex = colorIndex % 5;
+			int rowIndex = colorIndex / 5;
 
 			// Channels are divided by 256, so 255 maps to about 0.996 rather than 1.
 			Color color = new Color((float)(int)colorPreset.R / 256f, (float)(int)colorPreset.G / 256f, (float)(int)colorPreset.B / 256f);
-			CreateColorButton(this.m_tileColorsPanel.transform, new Vector3(num2 * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -num3 * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), color, this.m_floorColorButtons, BuildingModeItemType.FLOOR, -1);
-			num++;
+			CreateColorButton(this.m_tileColorsPanel.transform, new Vector3(columnIndex * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -rowIndex * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), color, this.m_floorColorButtons, BuildingModeItemType.FLOOR, -1);
+			colorIndex++;
 		}
 	}
 
 	private void CreateWallPalette()
 	{
-		int num = 0;
+		int colorIndex = 0;
 
 		foreach (GameObject wallColorButton in this.m_wallColorButtons)
 		{
@@ -358,18 +358,18 @@ public partial class MapEditorUIController : MonoBehaviour
 
 		foreach (GameDBColor colorPreset in Database.Instance.GetEntry<GameDBColorSet>("COLOR_SET_BUILDING_WALLS").Colors)
 		{
-			int num2 = num % 5;
-			int num3 = num / 5;
+			int columnIndex = colorIndex % 5;
+			int rowIndex = colorIndex / 5;
 
 			Color color = new Color((float)(int)colorPreset.R / 256f, (float)(int)colorPreset.G / 256f, (float)(int)colorPreset.B / 256f);
-			CreateColorButton(this.m_wallColorsPanel.transform, new Vector3(num2 * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -num3 * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), color, this.m_wallColorButtons, BuildingModeItemType.WALL, -1);
-			num++;
+			CreateColorButton(this.m_wallColorsPanel.transform, new Vector3(columnIndex * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -rowIndex * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), color, this.m_wallColorButtons, BuildingModeItemType.WALL, -1);
+			colorIndex++;
 		}
 	}
 
 	private void CreateDoorPalette()
 	{
-		int num = 0;
+		int colorIndex = 0;
 
 		foreach (GameObject doorColorButton in this.m_doorColorButtons)
 		{
@@ -380,12 +380,12 @@ public partial class MapEditorUIController : MonoBehaviour
 
 		foreach (GameDBColor colorPreset in Database.Instance.GetEntry<GameDBColorSet>("COLOR_SET_BUILDING_DOORS").Colors)
 		{
-			int num2 = num % 5;
-			int num3 = num / 5;
+			int columnIndex = colorIndex % 5;
+			int rowIndex = colorIndex / 5;
 
 			Color color = new Color((float)(int)colorPreset.R / 256f, (float)(int)colorPreset.G / 256f, (float)(int)colorPreset.B / 256f);
-			CreateColorButton(this.m_doorColorsPanel.transform, new Vector3(num2 * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -num3 * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), color, this.m_doorColorButtons, BuildingModeItemType.DOOR, -1);
-			num++;
+			CreateColorButton(this.m_doorColorsPanel.transform, new Vector3(columnIndex * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X, -rowIndex * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f), IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM), color, this.m_doorColorButtons, BuildingModeItemType.DOOR, -1);
+			colorIndex++;
 		}
 
 		// The door set chosen here is the default until UpdateDoorPalette picks a door-specific
@@ -415,25 +415,25 @@ public partial class MapEditorUIController : MonoBehaviour
                 gameDBColorSet = gameDBPrefab.ColorSetRef.Entry;
             }
 
-            int num = 0;
+            int colorIndex = 0;
             foreach (GameDBColor colorPreset in gameDBColorSet.Colors)
             {
-                // The loop counter is copied so each listener keeps its own index. Capturing num
+                // The loop counter is copied so each listener keeps its own index. Capturing colorIndex
                 // directly would give every button the final count.
-                int colorCallbackIndex = num;
+                int colorCallbackIndex = colorIndex;
                 Color tileColor = new Color((float)(int)colorPreset.R / 256f, (float)(int)colorPreset.G / 256f, (float)(int)colorPreset.B /
                                                                                                                 256f);
                 // The door palette must have at least as many buttons as the chosen set has
                 // colours, or this indexing fails.
-                this.m_doorColorButtons[num].SetActive(value: true);
-                this.m_doorColorButtons[num].GetComponentsInChildren<Image>()[1].color = tileColor;
-                this.m_doorColorButtons[num].GetComponent<Button>().onClick.RemoveAllListeners();
-                this.m_doorColorButtons[num].GetComponent<Button>().onClick.AddListener(delegate
+                this.m_doorColorButtons[colorIndex].SetActive(value: true);
+                this.m_doorColorButtons[colorIndex].GetComponentsInChildren<Image>()[1].color = tileColor;
+                this.m_doorColorButtons[colorIndex].GetComponent<Button>().onClick.RemoveAllListeners();
+                this.m_doorColorButtons[colorIndex].GetComponent<Button>().onClick.AddListener(delegate
                 {
                     OnColorAction(colorCallbackIndex, BuildingModeItemType.DOOR);
                 }
                 );
-                num++;
+                colorIndex++;
             }
             // Buttons past the end of the set are hidden, so a shorter set never shows stale
             // colours.
@@ -454,7 +454,7 @@ public partial class MapEditorUIController : MonoBehaviour
 	/// </summary>
 	private void CreateObjectPalette()
 	{
-        int num = 0;
+        int buttonIndex = 0;
         foreach (GameObject objectColorButton in this.m_objectColorButtons)
         {
             DestroyImmediate(objectColorButton);
@@ -462,18 +462,18 @@ public partial class MapEditorUIController : MonoBehaviour
 
         this.m_objectColorButtons.Clear();
 
-        for (int num2 = 0; num2 < 5; num2++)
+        for (int colorIndex = 0; colorIndex < 5; colorIndex++)
         {
-            int num3 = num % 5;
-            int num4 = num / 5;
+            int columnIndex = buttonIndex % 5;
+            int rowIndex = buttonIndex / 5;
 
             CreateColorButton(m_objectColorsPanel.transform,
-                new Vector3(num3 * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X,
-                    -num4 * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f),
+                new Vector3(columnIndex * UISettings.Instance.BUILDING_MODE_SPACING_X_PALETTE + UISettings.Instance.BUILDING_MODE_BORDER_X,
+                    -rowIndex * UISettings.Instance.BUILDING_MODE_SPACING_Y_PALETTE, 1000f), new Vector2(32f, 32f),
                 IconManager.Instance.GetIcon(IconManager.ICON_PALETTE_ITEM),
                 Color.gray, this.m_objectColorButtons,
-                BuildingModeItemType.OBJECT, num2);
-            num++;
+                BuildingModeItemType.OBJECT, colorIndex);
+            buttonIndex++;
         }
 
         m_currentColorSetObjects = Database.Instance.GetEntry<GameDBColorSet>("COLOR_SET_BUILDING_OBJECTS_DEFAULT");
@@ -484,7 +484,7 @@ public partial class MapEditorUIController : MonoBehaviour
 		GameDBObject objectEntry = Database.Instance.GetEntry<GameDBObject>(MapEditorController.sm_instance.m_currentObjectDatabaseID);
 		GameDBCompositeObject compositeObjectEntry = Database.Instance.GetEntry<GameDBCompositeObject>(MapEditorController.sm_instance.m_currentObjectDatabaseID);
 		GameDBPrefabObject gameDBPrefab = Database.Instance.GetEntry<GameDBPrefabObject>(MapEditorController.sm_instance.m_currentObjectDatabaseID);
-		int num = 0;
+		int colorIndex = 0;
 
 		if (objectEntry != null || compositeObjectEntry != null || gameDBPrefab != null)
 		{
@@ -505,20 +505,20 @@ public partial class MapEditorUIController : MonoBehaviour
 
 			foreach (GameDBColor colorPreset in gameDBColorSet.Colors)
 			{
-				int colorCallbackIndex = num;
+				int colorCallbackIndex = colorIndex;
 				Color tileColor = new Color((float)(int)colorPreset.R / 256f, (float)(int)colorPreset.G / 256f, (float)(int)colorPreset.B /
 					256f);
-				this.m_objectColorButtons[num].SetActive(value: true);
+				this.m_objectColorButtons[colorIndex].SetActive(value: true);
 				// The second Image in the children is the colour swatch. The first belongs to the
 				// button itself.
-				this.m_objectColorButtons[num].GetComponentsInChildren<Image>()[1].color = tileColor;
-				this.m_objectColorButtons[num].GetComponent<Button>().onClick.RemoveAllListeners();
-				this.m_objectColorButtons[num].GetComponent<Button>().onClick.AddListener(delegate
+				this.m_objectColorButtons[colorIndex].GetComponentsInChildren<Image>()[1].color = tileColor;
+				this.m_objectColorButtons[colorIndex].GetComponent<Button>().onClick.RemoveAllListeners();
+				this.m_objectColorButtons[colorIndex].GetComponent<Button>().onClick.AddListener(delegate
 				{
 					this.OnColorAction(colorCallbackIndex, BuildingModeItemType.OBJECT);
 				}
 				);
-				num++;
+				colorIndex++;
 			}
 			for (int j = 0; j < this.m_objectColorButtons.Count; j++)
 			{
@@ -531,8 +531,8 @@ public partial class MapEditorUIController : MonoBehaviour
 		this.UpdateObjectPaletteBackground();
 		// The palette is shown only when there is more than one colour to choose from. The bottom
 		// panel moves down 74 units to make room for it.
-		this.m_objectColorsPanel.SetActive(num > 1);
-		this.m_objectBottomPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, (num > 1) ? (-74) : 0);
+		this.m_objectColorsPanel.SetActive(colorIndex > 1);
+		this.m_objectBottomPanel.GetComponent<RectTransform>().anchoredPosition = new Vector2(0f, (colorIndex > 1) ? (-74) : 0);
 	}
 
     /// <summary>
