@@ -85,7 +85,7 @@ namespace Solrelix
         {
             this.m_state.m_timeInState += deltaTime;
             this.m_state.m_timeCounter += deltaTime;
-            bool flag = true;
+            bool activeThisFrame = true;
             switch (this.m_state.m_doctorState)
             {
                 case DoctorState.Idle:
@@ -113,7 +113,7 @@ namespace Solrelix
                     this.UpdateStateAtHome();
                     // AtHome is the only dispatched state that does not mark the hospital as
                     // having active characters this frame.
-                    flag = false;
+                    activeThisFrame = false;
                     break;
                 case DoctorState.Commuting:
                     this.UpdateStateCommuting();
@@ -122,7 +122,7 @@ namespace Solrelix
                     this.UpdateFinishedProcedure();
                     break;
             }
-            if (!flag)
+            if (!activeThisFrame)
                 return;
             Hospital.Instance.hadAnyActiveCharactersThisFrame = true;
         }
@@ -268,28 +268,28 @@ namespace Solrelix
                         }
                     }
                     Department department = this.GetDepartment();
-                    // flag1 and flag2: no work for a clinic doctor without waiting patients, or
+                    // The next two mean no work: for a clinic doctor without waiting patients, or
                     // for a non-clinic doctor without critical patients.
-                    bool flag1 = !this.GetDepartment().HasAnyWaitingPatients() && this.GetComponent<EmployeeComponent>().IsClinicEmployee();
-                    bool flag2 = !this.GetDepartment().HasAnyCriticalPatients() && !this.GetComponent<EmployeeComponent>().IsClinicEmployee();
-                    bool flag3 = !component.IsIdleEmployee() && this.GetDepartment().HasAnyCriticalPatients() && !this.GetComponent<EmployeeComponent>().IsClinicEmployee();
-                    // flag4 only holds during the first in-game hour in Idle, so scheduled
+                    bool clinicDoctorWithoutWaitingPatients = !this.GetDepartment().HasAnyWaitingPatients() && this.GetComponent<EmployeeComponent>().IsClinicEmployee();
+                    bool nonClinicDoctorWithoutCriticalPatients = !this.GetDepartment().HasAnyCriticalPatients() && !this.GetComponent<EmployeeComponent>().IsClinicEmployee();
+                    bool criticalPatientsNeedDoctor = !component.IsIdleEmployee() && this.GetDepartment().HasAnyCriticalPatients() && !this.GetComponent<EmployeeComponent>().IsClinicEmployee();
+                    // The next one only holds during the first in-game hour in Idle, so scheduled
                     // procedures delay needs and free time for at most that long.
-                    bool flag4 = !component.IsIdleEmployee() && this.GetDepartment().HasAnyHospitalizedPatientsWithScheduledProcedures() && (!this.GetComponent<EmployeeComponent>().IsClinicEmployee() && (double)this.m_state.m_timeInState < (double)DayTime.Instance.IngameTimeHoursToRealTimeSeconds(1f));
-                    GameDBEmployeeRole entry1 = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY");
-                    GameDBEmployeeRole entry2 = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY_ANESTHESIOLOGY");
-                    GameDBEmployeeRole entry3 = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY_ASSIST");
-                    // flag5 keeps surgery staff available when the department has valid surgery
+                    bool scheduledProceduresInFirstHour = !component.IsIdleEmployee() && this.GetDepartment().HasAnyHospitalizedPatientsWithScheduledProcedures() && (!this.GetComponent<EmployeeComponent>().IsClinicEmployee() && (double)this.m_state.m_timeInState < (double)DayTime.Instance.IngameTimeHoursToRealTimeSeconds(1f));
+                    GameDBEmployeeRole surgeryRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY");
+                    GameDBEmployeeRole anesthesiologyRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY_ANESTHESIOLOGY");
+                    GameDBEmployeeRole surgeryAssistRole = Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_SURGERY_ASSIST");
+                    // The next one keeps surgery staff available when the department has valid surgery
                     // staff for their shift and a surgery is scheduled.
-                    bool flag5 = (component.HasRole(entry1) || component.HasRole(entry2) || component.HasRole(entry3)) && (department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && component.m_state.m_shift == Shift.DAY || department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight && component.m_state.m_shift == Shift.NIGHT) && ((!component.IsIdleEmployee() && this.GetDepartment().HasSurgeryScheduled()) && !this.GetComponent<EmployeeComponent>().IsClinicEmployee());
+                    bool surgeryStaffOnDuty = (component.HasRole(surgeryRole) || component.HasRole(anesthesiologyRole) || component.HasRole(surgeryAssistRole)) && (department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && component.m_state.m_shift == Shift.DAY || department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight && component.m_state.m_shift == Shift.NIGHT) && ((!component.IsIdleEmployee() && this.GetDepartment().HasSurgeryScheduled()) && !this.GetComponent<EmployeeComponent>().IsClinicEmployee());
                     // Needs are served only when no critical, surgery or scheduled-procedure work
                     // keeps the doctor at the desk.
-                    if (!flag3 && !flag5 && (!flag4 && this.CheckNeeds(AccessRights.STAFF)))
+                    if (!criticalPatientsNeedDoctor && !surgeryStaffOnDuty && (!scheduledProceduresInFirstHour && this.CheckNeeds(AccessRights.STAFF)))
                     {
                         this.CancelBrowsing();
                         this.SwitchState(DoctorState.FulfilingNeeds);
                     }
-                    else if (!flag3 && !flag5 && !flag4 && (flag1 || flag2 || component.IsIdleEmployee()))
+                    else if (!criticalPatientsNeedDoctor && !surgeryStaffOnDuty && !scheduledProceduresInFirstHour && (clinicDoctorWithoutWaitingPatients || nonClinicDoctorWithoutCriticalPatients || component.IsIdleEmployee()))
                     {
                         // Reports filed one per pass; the counter drops only when the procedure
                         // actually starts.
@@ -528,8 +528,8 @@ namespace Solrelix
         public void SelectNextDiagnosticApproach(float certainty)
         {
             float skillLevel = this.GetComponent<EmployeeComponent>().GetSkillLevel("SKILL_DOC_QUALIF_DIAGNOSIS") + (this.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_DIAGNOSTIC_GENIUS") ? 1f : 0.0f);
-            float num = (4f - skillLevel) * 10f;
-            if ((float)UnityEngine.Random.Range(0, 100) < num)
+            float guessChancePercent = (4f - skillLevel) * 10f;
+            if ((float)UnityEngine.Random.Range(0, 100) < guessChancePercent)
             {
                 // At certainty up to 33 the guess is random, up to 66.7 the first (most likely)
                 // diagnosis, above that ambiguous.
