@@ -348,28 +348,28 @@ namespace Solrelix
     private void UpdateStateNursesGoingToWashHands()
     {
       Entity nurse1 = this.GetNurse(0);
-      WalkComponent component1 = nurse1.GetComponent<WalkComponent>();
-      UseComponent component2 = nurse1.GetComponent<UseComponent>();
+      WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       Entity nurse2 = this.GetNurse(1);
-      WalkComponent component3 = nurse2.GetComponent<WalkComponent>();
-      UseComponent component4 = nurse2.GetComponent<UseComponent>();
+      WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       // Params 7 and 8 are reused as one-shot flags for nurse 0 and nurse 1, so Activate is called
       // only once per arrival. They are reset to 0 before the state changes because later states
       // reuse the same slots.
-      if (!component1.IsBusy() && !component2.IsUsing() && (double) this.GetParam(7) < 1.0)
+      if (!nurse1Walk.IsBusy() && !nurse1Use.IsUsing() && (double) this.GetParam(7) < 1.0)
       {
         this.SetParam(7, 1f);
-        component2.Activate(UseComponentMode.SINGLE_USE);
+        nurse1Use.Activate(UseComponentMode.SINGLE_USE);
       }
-      if (!component3.IsBusy() && !component4.IsUsing() && (double) this.GetParam(8) < 1.0)
+      if (!nurse2Walk.IsBusy() && !nurse2Use.IsUsing() && (double) this.GetParam(8) < 1.0)
       {
         this.SetParam(8, 1f);
-        component4.Activate(UseComponentMode.SINGLE_USE);
+        nurse2Use.Activate(UseComponentMode.SINGLE_USE);
       }
       this.NursesIdleStateCheck();
       // The state advances only once both nurses have stopped walking. The use that was started
       // keeps running into the washing state.
-      if (component1.IsBusy() || component3.IsBusy())
+      if (nurse1Walk.IsBusy() || nurse2Walk.IsBusy())
         return;
       this.SetParam(7, 0.0f);
       this.SetParam(8, 0.0f);
@@ -383,11 +383,11 @@ namespace Solrelix
     private void UpdateStateNursesWashingHands()
     {
       Entity nurse1 = this.GetNurse(0);
-      UseComponent component1 = nurse1.GetComponent<UseComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       Entity nurse2 = this.GetNurse(1);
-      UseComponent component2 = nurse2.GetComponent<UseComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       this.NursesIdleStateCheck();
-      if (component1.IsBusy() || component2.IsBusy())
+      if (nurse1Use.IsBusy() || nurse2Use.IsBusy())
         return;
       TileObject equipment1 = this.GetEquipment(5);
       TileObject equipment2 = this.GetEquipment(6);
@@ -401,17 +401,17 @@ namespace Solrelix
     private void UpdateStateNursesGoingToPrepare()
     {
       Entity nurse1 = this.GetNurse(0);
-      WalkComponent component1 = nurse1.GetComponent<WalkComponent>();
-      UseComponent component2 = nurse1.GetComponent<UseComponent>();
+      WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       Entity nurse2 = this.GetNurse(1);
-      WalkComponent component3 = nurse2.GetComponent<WalkComponent>();
-      UseComponent component4 = nurse2.GetComponent<UseComponent>();
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.SINGLE_USE);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.SINGLE_USE);
+      WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
+      if (!nurse1Walk.IsBusy() && !nurse1Use.IsUsing())
+        nurse1Use.Activate(UseComponentMode.SINGLE_USE);
+      if (!nurse2Walk.IsBusy() && !nurse2Use.IsUsing())
+        nurse2Use.Activate(UseComponentMode.SINGLE_USE);
       this.NursesIdleStateCheck();
-      if (component1.IsBusy() || component3.IsBusy())
+      if (nurse1Walk.IsBusy() || nurse2Walk.IsBusy())
         return;
       this.SwitchState("NURSES_PPEPARIRNG");
     }
@@ -419,13 +419,13 @@ namespace Solrelix
     private void UpdateStateNursesPreparing()
     {
       Entity nurse1 = this.GetNurse(0);
-      UseComponent component1 = nurse1.GetComponent<UseComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       Entity nurse2 = this.GetNurse(1);
-      UseComponent component2 = nurse2.GetComponent<UseComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       this.NursesIdleStateCheck();
       // IsUsing is checked here instead of IsBusy, so the state waits until the shelf use is over
       // before clothes are forced.
-      if (component1.IsUsing() || component2.IsUsing())
+      if (nurse1Use.IsUsing() || nurse2Use.IsUsing())
         return;
       // Nurse 0 goes to the equipment cabinet and nurse 1 to the warming cabinet.
       TileObject equipment1 = this.GetEquipment(9);
@@ -445,17 +445,17 @@ namespace Solrelix
     private void UpdateStateNursesGoingToPreparePatient()
     {
       Entity nurse1 = this.GetNurse(0);
-      WalkComponent component1 = nurse1.GetComponent<WalkComponent>();
-      UseComponent component2 = nurse1.GetComponent<UseComponent>();
+      WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       Entity nurse2 = this.GetNurse(1);
-      WalkComponent component3 = nurse2.GetComponent<WalkComponent>();
-      UseComponent component4 = nurse2.GetComponent<UseComponent>();
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.SINGLE_USE);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.SINGLE_USE);
+      WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
+      if (!nurse1Walk.IsBusy() && !nurse1Use.IsUsing())
+        nurse1Use.Activate(UseComponentMode.SINGLE_USE);
+      if (!nurse2Walk.IsBusy() && !nurse2Use.IsUsing())
+        nurse2Use.Activate(UseComponentMode.SINGLE_USE);
       this.NursesIdleStateCheck();
-      if (component1.IsBusy() || component3.IsBusy())
+      if (nurse1Walk.IsBusy() || nurse2Walk.IsBusy())
         return;
       this.SwitchState("NURSES_PPEPARIRNG_PATIENT");
     }
@@ -463,11 +463,11 @@ namespace Solrelix
     private void UpdateStateNursesPreparingPatient()
     {
       Entity nurse1 = this.GetNurse(0);
-      UseComponent component1 = nurse1.GetComponent<UseComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       Entity nurse2 = this.GetNurse(1);
-      UseComponent component2 = nurse2.GetComponent<UseComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       this.NursesIdleStateCheck();
-      if (component1.IsUsing() || component2.IsUsing())
+      if (nurse1Use.IsUsing() || nurse2Use.IsUsing())
         return;
       // The doctors are called only after the nurses are ready. Nurse 0 reserves the surgery
       // instruments, and nurse 1 walks to the main surgeon's bed position to receive the patient.
@@ -503,37 +503,37 @@ namespace Solrelix
     {
       this.CheckAsistantNursePreparingPatient();
       Entity doctor1 = this.GetDoctor(0);
-      WalkComponent component1 = doctor1.GetComponent<WalkComponent>();
-      UseComponent component2 = doctor1.GetComponent<UseComponent>();
+      WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
+      UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
       Entity doctor2 = this.GetDoctor(2);
-      WalkComponent component3 = doctor2.GetComponent<WalkComponent>();
-      UseComponent component4 = doctor2.GetComponent<UseComponent>();
+      WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
+      UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
       Entity doctor3 = this.GetDoctor(1);
-      WalkComponent component5 = doctor3.GetComponent<WalkComponent>();
-      UseComponent component6 = doctor3.GetComponent<UseComponent>();
+      WalkComponent doctor3Walk = doctor3.GetComponent<WalkComponent>();
+      UseComponent doctor3Use = doctor3.GetComponent<UseComponent>();
       Entity nurse = this.GetNurse(0);
-      WalkComponent component7 = nurse.GetComponent<WalkComponent>();
-      UseComponent component8 = nurse.GetComponent<UseComponent>();
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       // UNTIL_INTERRUPTED keeps the doctors at the sinks and nurse 0 at the instruments until a
       // later state calls Interrupt. The length of each stay is set by the state timers, not by
       // the objects.
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component5.IsBusy() && !component6.IsUsing())
-        component6.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component7.IsBusy() && !component8.IsUsing())
-        component8.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      Entity entity = this.m_stateData.m_procedureScene.m_patient.GetEntity();
-      HospitalizationComponent component9 = entity.GetComponent<HospitalizationComponent>();
+      if (!doctor1Walk.IsBusy() && !doctor1Use.IsUsing())
+        doctor1Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!doctor2Walk.IsBusy() && !doctor2Use.IsUsing())
+        doctor2Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!doctor3Walk.IsBusy() && !doctor3Use.IsUsing())
+        doctor3Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!nurseWalk.IsBusy() && !nurseUse.IsUsing())
+        nurseUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      Entity patient = this.m_stateData.m_procedureScene.m_patient.GetEntity();
+      HospitalizationComponent patientHospitalization = patient.GetComponent<HospitalizationComponent>();
       // Besides everyone arriving, the patient must already be BeingTreated. Until then nurse 1
       // keeps waiting at the table through CheckAsistantNursePreparingPatient.
-      if (component1.IsBusy() || component3.IsBusy() || (component5.IsBusy() || component7.IsBusy()) || component9.m_state.m_hospitalizationState != HospitalizationState.BeingTreated)
+      if (doctor1Walk.IsBusy() || doctor2Walk.IsBusy() || (doctor3Walk.IsBusy() || nurseWalk.IsBusy()) || patientHospitalization.m_state.m_hospitalizationState != HospitalizationState.BeingTreated)
         return;
-      Entity entity1 = this.GetNurse(1);
-      AnimModelComponent component10 = entity1.GetComponent<AnimModelComponent>();
-      component10.QueueAnimation("cover_patient", false, true);
+      Entity assistantNurse = this.GetNurse(1);
+      AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
+      assistantNurseAnimModel.QueueAnimation("cover_patient", false, true);
       this.SwitchState("DOCTORS_WASHING_HANDS");
     }
 
@@ -545,13 +545,13 @@ namespace Solrelix
     private void UpdateStateDoctorsWashingHands()
     {
       Entity nurse = this.GetNurse(1);
-      AnimModelComponent component = nurse.GetComponent<AnimModelComponent>();
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       // IsIdle can stay true on later frames, but PlayAnimation with a looping idle makes it false
       // after the first run, so the surgeon is redirected once.
-      if (component.IsIdle())
+      if (nurseAnimModel.IsIdle())
       {
         this.CoverPatient();
-        component.PlayAnimation("stand_look_idle", true);
+        nurseAnimModel.PlayAnimation("stand_look_idle", true);
         Entity doctor = this.GetDoctor(0);
         doctor.GetComponent<UseComponent>().Interrupt();
         TileObject equipment = this.GetEquipment(5);
@@ -576,32 +576,32 @@ namespace Solrelix
     private void UpdateStateDoctorsGoingToDress()
     {
       Entity nurse = this.GetNurse(0);
-      UseComponent component1 = nurse.GetComponent<UseComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       TileObject equipment = this.GetEquipment(10);
       // Nurse 0 is pulled off the instrument table here, and its animated frame is set to 1 to
       // show it prepared.
-      if (component1.IsUsing(equipment))
+      if (nurseUse.IsUsing(equipment))
       {
-        component1.Interrupt();
+        nurseUse.Interrupt();
         equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
         nurse.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
       }
       Entity doctor1 = this.GetDoctor(0);
-      WalkComponent component2 = doctor1.GetComponent<WalkComponent>();
-      UseComponent component3 = doctor1.GetComponent<UseComponent>();
+      WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
+      UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
       Entity doctor2 = this.GetDoctor(2);
-      WalkComponent component4 = doctor2.GetComponent<WalkComponent>();
-      UseComponent component5 = doctor2.GetComponent<UseComponent>();
+      WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
+      UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
       Entity doctor3 = this.GetDoctor(1);
-      WalkComponent component6 = doctor3.GetComponent<WalkComponent>();
-      UseComponent component7 = doctor3.GetComponent<UseComponent>();
-      if (!component2.IsBusy() && !component3.IsUsing())
-        component3.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component4.IsBusy() && !component5.IsUsing())
-        component5.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component6.IsBusy() && !component7.IsUsing())
-        component7.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (component2.IsBusy() || component4.IsBusy() || component6.IsBusy())
+      WalkComponent doctor3Walk = doctor3.GetComponent<WalkComponent>();
+      UseComponent doctor3Use = doctor3.GetComponent<UseComponent>();
+      if (!doctor1Walk.IsBusy() && !doctor1Use.IsUsing())
+        doctor1Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!doctor2Walk.IsBusy() && !doctor2Use.IsUsing())
+        doctor2Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!doctor3Walk.IsBusy() && !doctor3Use.IsUsing())
+        doctor3Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (doctor1Walk.IsBusy() || doctor2Walk.IsBusy() || doctor3Walk.IsBusy())
         return;
       this.SwitchState("DOCTORS_DRESSING_UP");
     }
@@ -625,8 +625,8 @@ namespace Solrelix
       doctor1.GetComponent<AnimModelComponent>().ForceClothingStyle(new string[2]{ "CLTHSTL_FEMALE_SURGEON", "CLTHSTL_MALE_SURGEON" }, dressCode);
       doctor2.GetComponent<AnimModelComponent>().ForceClothingStyle(new string[2]{ "CLTHSTL_FEMALE_SURGEON", "CLTHSTL_MALE_SURGEON" }, dressCode);
       doctor3.GetComponent<AnimModelComponent>().ForceClothingStyle(new string[2]{ "CLTHSTL_FEMALE_SCRUBS", "CLTHSTL_MALE_SCRUBS" }, dressCode);
-      Entity entity = this.GetNurse(1);
-      WalkComponent component1 = entity.GetComponent<WalkComponent>();
+      Entity assistantNurse = this.GetNurse(1);
+      WalkComponent assistantNurseWalk = assistantNurse.GetComponent<WalkComponent>();
       TileObject equipment1 = this.GetEquipment(14);
       TileObject equipment2 = this.GetEquipment(12);
       doctor1.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
@@ -636,59 +636,59 @@ namespace Solrelix
       doctor3.GetComponent<UseComponent>().ReserveObject(equipment2);
       doctor3.GetComponent<WalkComponent>().GoSit(equipment2, MovementType.WALKING);
       nurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.SurgeryNursePosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
-      component1.SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
-      entity.GetComponent<UseComponent>().ReserveObject(equipment1);
+      assistantNurseWalk.SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
+      assistantNurse.GetComponent<UseComponent>().ReserveObject(equipment1);
       this.SwitchState("STAFF_GOING_TO_POSITIONS");
     }
 
     private void UpdateStateStaffGoingToPositions()
     {
       Entity doctor1 = this.GetDoctor(0);
-      WalkComponent component1 = doctor1.GetComponent<WalkComponent>();
+      WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
       Entity doctor2 = this.GetDoctor(2);
-      WalkComponent component2 = doctor2.GetComponent<WalkComponent>();
+      WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
       Entity doctor3 = this.GetDoctor(1);
-      WalkComponent component3 = doctor3.GetComponent<WalkComponent>();
+      WalkComponent doctor3Walk = doctor3.GetComponent<WalkComponent>();
       Entity nurse1 = this.GetNurse(0);
-      WalkComponent component4 = nurse1.GetComponent<WalkComponent>();
+      WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
       Entity nurse2 = this.GetNurse(1);
-      WalkComponent component5 = nurse2.GetComponent<WalkComponent>();
-      UseComponent component6 = nurse2.GetComponent<UseComponent>();
+      WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       // Params 4 to 7 make sure each person's arrival pose is applied once. Only nurse 1 has no
       // flag, because its IsUsing check serves the same purpose.
-      if (!component1.IsBusy() && (double) this.GetParam(4) < 1.0)
+      if (!doctor1Walk.IsBusy() && (double) this.GetParam(4) < 1.0)
       {
         this.SetParam(4, 1f);
         doctor1.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle_surgery", true);
         doctor1.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
       }
-      if (!component2.IsBusy() && (double) this.GetParam(5) < 1.0)
+      if (!doctor2Walk.IsBusy() && (double) this.GetParam(5) < 1.0)
       {
         this.SetParam(5, 1f);
         doctor2.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle_surgery", true);
         doctor2.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.SurgeonAsistantPosition));
       }
-      if (!component3.IsBusy() && (double) this.GetParam(6) < 1.0)
+      if (!doctor3Walk.IsBusy() && (double) this.GetParam(6) < 1.0)
       {
         this.SetParam(6, 1f);
         doctor3.GetComponent<AnimModelComponent>().QueueAnimation("sit_type_in", false, true);
         doctor3.GetComponent<AnimModelComponent>().QueueAnimation("sit_type_idle", true, false);
       }
-      if (!component4.IsBusy() && (double) this.GetParam(7) < 1.0)
+      if (!nurse1Walk.IsBusy() && (double) this.GetParam(7) < 1.0)
       {
         this.SetParam(7, 1f);
         nurse1.GetComponent<AnimModelComponent>().PlayAnimation("stand_idle", true);
         nurse1.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.SurgeryNursePosition));
       }
-      if (!component5.IsBusy() && !component6.IsUsing())
+      if (!nurse2Walk.IsBusy() && !nurse2Use.IsUsing())
       {
         TileObject equipment = this.GetEquipment(14);
         // Frame 1 on the defibrillator is set each time nurse 1 starts using it.
         // UpdateStateAnestheziologyPatientPrepare resets it to 0 when the nurse leaves.
         equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
-        component6.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+        nurse2Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
       }
-      if (component1.IsBusy() || component4.IsBusy() || (component2.IsBusy() || component3.IsBusy()) || component5.IsBusy())
+      if (doctor1Walk.IsBusy() || nurse1Walk.IsBusy() || (doctor2Walk.IsBusy() || doctor3Walk.IsBusy()) || nurse2Walk.IsBusy())
         return;
       this.SwitchState("ANESTHEZIOLOGY_MACHINE_PREPARE");
     }
@@ -709,10 +709,10 @@ namespace Solrelix
     private void UpdateStateAnestheziologyMachineStart()
     {
       Entity doctor = this.GetDoctor(1);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       // This waits for "sit_type_out" to end. ForceSittingDirection keeps the seated facing before
       // further seated animations are queued.
-      if (!component.IsIdle())
+      if (!doctorAnimModel.IsIdle())
         return;
       doctor.GetComponent<WalkComponent>().ForceSittingDirection(doctor.GetComponent<AnimModelComponent>().m_state.m_direction);
       doctor.GetComponent<AnimModelComponent>().QueueAnimation("sit_relax_pc_in", false, true);
@@ -733,42 +733,42 @@ namespace Solrelix
       List<TileObject> objectWithTags = MapScriptInterface.Instance.FindAllObjectWithTags(MapScriptInterface.Instance.GetRoomAt(this.m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<WalkComponent>()), new string[1]{ "operating_room_lights" }, AccessRights.PATIENT_PROCEDURE, false);
       foreach (TileObject tileObject in objectWithTags)
         tileObject.SetLightEnabled(true);
-      Entity entity = this.GetNurse(1);
-      UseComponent component1 = entity.GetComponent<UseComponent>();
-      WalkComponent component2 = entity.GetComponent<WalkComponent>();
-      component1.Interrupt();
+      Entity assistantNurse = this.GetNurse(1);
+      UseComponent assistantNurseUse = assistantNurse.GetComponent<UseComponent>();
+      WalkComponent assistantNurseWalk = assistantNurse.GetComponent<WalkComponent>();
+      assistantNurseUse.Interrupt();
       TileObject equipment1 = this.GetEquipment(14);
       equipment1.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
       TileObject equipment2 = this.GetEquipment(11);
-      component2.SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
-      component1.ReserveObject(equipment2);
+      assistantNurseWalk.SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
+      assistantNurseUse.ReserveObject(equipment2);
       // Params 8 and 9 are cleared for reuse by CheckAsistantNurseWalk during the elec pen run of
       // nurse 1.
       this.SetParam(8, 0.0f);
       this.SetParam(9, 0.0f);
       Entity doctor2 = this.GetDoctor(0);
-      AnimModelComponent component3 = doctor2.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctor2AnimModel = doctor2.GetComponent<AnimModelComponent>();
       Entity nurse = this.GetNurse(0);
-      AnimModelComponent component4 = nurse.GetComponent<AnimModelComponent>();
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       // The scalpel handover is started here and not in its own state. UpdateStateGivingScalpel
       // only waits for both animations to end.
       this.SpeakCharacter(doctor2, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_SCALPEL_PLEASE", 2f);
-      component4.PlayAnimation("pass_item_side_right", false);
-      component3.PlayAnimation("take_item_side_left", false);
+      nurseAnimModel.PlayAnimation("pass_item_side_right", false);
+      doctor2AnimModel.PlayAnimation("take_item_side_left", false);
       this.SwitchState("GIVING_SCALPEL_IN");
     }
 
     private void UpdateStateGivingScalpel()
     {
       Entity doctor1 = this.GetDoctor(0);
-      AnimModelComponent component1 = doctor1.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctor1AnimModel = doctor1.GetComponent<AnimModelComponent>();
       Entity nurse = this.GetNurse(0);
-      AnimModelComponent component2 = nurse.GetComponent<AnimModelComponent>();
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       this.CheckAsistantNurseWalk();
-      if (!component2.IsIdle() || !component1.IsIdle())
+      if (!nurseAnimModel.IsIdle() || !doctor1AnimModel.IsIdle())
         return;
-      component1.PlayAnimation("stand_idle_surgery", true);
-      component2.PlayAnimation("stand_idle", true);
+      doctor1AnimModel.PlayAnimation("stand_idle_surgery", true);
+      nurseAnimModel.PlayAnimation("stand_idle", true);
       Entity doctor2 = this.GetDoctor(2);
       this.SpeakCharacter(doctor2, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_ELEC_PEN_PLEASE", 2f);
       this.SwitchState("GOING_FOR_ELEC_PEN");
@@ -785,15 +785,15 @@ namespace Solrelix
 
     private void UpdateStateUsingElecPenMachine()
     {
-      Entity entity = this.GetNurse(1);
-      UseComponent component = entity.GetComponent<UseComponent>();
+      Entity assistantNurse = this.GetNurse(1);
+      UseComponent assistantNurseUse = assistantNurse.GetComponent<UseComponent>();
       // Any animation event on nurse 1 switches the electro machine to frame 1. This is repeated
       // every frame while the event is present.
-      if (entity.GetComponent<AnimModelComponent>().GetFirstEvent(0) != null)
+      if (assistantNurse.GetComponent<AnimModelComponent>().GetFirstEvent(0) != null)
         this.GetEquipment(11).GetComponent<AnimatedObjectComponent>().ForceFrame(1);
-      if (component.IsBusy())
+      if (assistantNurseUse.IsBusy())
         return;
-      entity.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
+      assistantNurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       this.AnesteziologistPatientCheck();
       this.SwitchState("GOING_WITH_ELEC_PEN");
     }
@@ -803,30 +803,30 @@ namespace Solrelix
       Entity nurse = this.GetNurse(1);
       if (nurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      Entity entity = this.GetDoctor(2);
-      AnimModelComponent component1 = entity.GetComponent<AnimModelComponent>();
-      AnimModelComponent component2 = nurse.GetComponent<AnimModelComponent>();
-      component2.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition));
-      component2.PlayAnimation("pass_equipment_side_left", false);
-      component1.PlayAnimation("take_item_side_right", false);
+      Entity assistantSurgeon = this.GetDoctor(2);
+      AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
+      nurseAnimModel.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition));
+      nurseAnimModel.PlayAnimation("pass_equipment_side_left", false);
+      assistantSurgeonAnimModel.PlayAnimation("take_item_side_right", false);
       this.SwitchState("GIVING_ELEC_PEN");
     }
 
     private void UpdateStateGivingElecPen()
     {
-      Entity entity1 = this.GetDoctor(2);
-      AnimModelComponent component1 = entity1.GetComponent<AnimModelComponent>();
+      Entity assistantSurgeon = this.GetDoctor(2);
+      AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
       Entity nurse = this.GetNurse(1);
       // The assistant must be idle after "take_item_side_right" and nurse 1 must have stopped
       // walking before the next request.
-      if (nurse.GetComponent<WalkComponent>().IsBusy() || !component1.IsIdle())
+      if (nurse.GetComponent<WalkComponent>().IsBusy() || !assistantSurgeonAnimModel.IsIdle())
         return;
-      component1.PlayAnimation("stand_idle_surgery", true);
-      this.SpeakCharacter(entity1, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_SUCCION_PEN_PLEASE", 2f);
+      assistantSurgeonAnimModel.PlayAnimation("stand_idle_surgery", true);
+      this.SpeakCharacter(assistantSurgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_SUCCION_PEN_PLEASE", 2f);
       TileObject equipment = this.GetEquipment(15);
       nurse.GetComponent<WalkComponent>().SetDestination(equipment.GetDefaultUsePosition(), equipment.GetFloorIndex(), MovementType.WALKING);
-      UseComponent component2 = nurse.GetComponent<UseComponent>();
-      component2.ReserveObject(equipment);
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
+      nurseUse.ReserveObject(equipment);
       // Param 8 is cleared so CheckAsistantNurseWalk can fire again once nurse 1 stops.
       this.SetParam(8, 0.0f);
       this.SwitchState("GOING_FOR_SUCTION_PEN");
@@ -855,29 +855,29 @@ namespace Solrelix
 
     private void UpdateStateGoingWithSuctionPen()
     {
-      Entity entity1 = this.GetNurse(1);
-      if (entity1.GetComponent<WalkComponent>().IsBusy())
+      Entity assistantNurse = this.GetNurse(1);
+      if (assistantNurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      AnimModelComponent component1 = entity1.GetComponent<AnimModelComponent>();
-      component1.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition));
-      Entity entity2 = this.GetDoctor(2);
-      AnimModelComponent component2 = entity2.GetComponent<AnimModelComponent>();
-      component1.PlayAnimation("pass_equipment_side_left", false);
-      component2.PlayAnimation("take_item_side_right", false);
+      AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
+      assistantNurseAnimModel.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition));
+      Entity assistantSurgeon = this.GetDoctor(2);
+      AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
+      assistantNurseAnimModel.PlayAnimation("pass_equipment_side_left", false);
+      assistantSurgeonAnimModel.PlayAnimation("take_item_side_right", false);
       this.SwitchState("GIVING_SUCTION_PEN");
     }
 
     private void UpdateStateGivingSuctionPen()
     {
-      Entity entity1 = this.GetDoctor(2);
-      AnimModelComponent component1 = entity1.GetComponent<AnimModelComponent>();
+      Entity assistantSurgeon = this.GetDoctor(2);
+      AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
       Entity nurse = this.GetNurse(1);
-      AnimModelComponent component2 = nurse.GetComponent<AnimModelComponent>();
-      if (!component2.IsIdle() || !component1.IsIdle())
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
+      if (!nurseAnimModel.IsIdle() || !assistantSurgeonAnimModel.IsIdle())
         return;
       this.AnesteziologistPatientCheck();
-      component2.PlayAnimation("stand_idle", true);
-      component1.PlayAnimation("stand_idle_surgery", true);
+      nurseAnimModel.PlayAnimation("stand_idle", true);
+      assistantSurgeonAnimModel.PlayAnimation("stand_idle_surgery", true);
       this.SwitchState("USING_SCALPEL");
     }
 
@@ -888,23 +888,23 @@ namespace Solrelix
     private void UpdateStateUsingScalpel()
     {
       Entity doctor = this.GetDoctor(0);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       this.SpeakCharacter(doctor, (string) null, "BUBBLE_SCALPEL_USE", 2f);
-      component.QueueAnimation("surgery_chest_in", false, true);
-      component.QueueAnimation("surgery_chest_idle", true, false);
+      doctorAnimModel.QueueAnimation("surgery_chest_in", false, true);
+      doctorAnimModel.QueueAnimation("surgery_chest_idle", true, false);
       this.SwitchState("CUTTING_PATIENT");
     }
 
     private void UpdateStateCuttingPatient()
     {
       Entity doctor = this.GetDoctor(0);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       // The main surgeon cuts for param 14 units. The same duration is reused for each instrument
       // use and for closing up.
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(14))
         return;
-      component.QueueAnimation("surgery_chest_out", false, true);
-      component.QueueAnimation("stand_idle_surgery", true, false);
+      doctorAnimModel.QueueAnimation("surgery_chest_out", false, true);
+      doctorAnimModel.QueueAnimation("stand_idle_surgery", true, false);
       // Param 13 guards the opening of the patient, so the second cut in the loop reaches this
       // point without calling MakeHoleInPatient again. MakeRandomMess sits inside the same guard,
       // so that cut also adds no blood here.
@@ -914,11 +914,11 @@ namespace Solrelix
         this.MakeHoleInPatient();
         this.MakeRandomMess();
       }
-      Entity entity = this.GetDoctor(2);
-      AnimModelComponent component1 = entity.GetComponent<AnimModelComponent>();
-      component1.QueueAnimation("surgery_assistant_chest_in", false, true);
-      component1.QueueAnimation("surgery_assistant_chest_idle", true, false);
-      this.SpeakCharacter(entity, (string) null, "BUBBLE_ELEC_PEN_USE", 2f);
+      Entity assistantSurgeon = this.GetDoctor(2);
+      AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
+      assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_in", false, true);
+      assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_idle", true, false);
+      this.SpeakCharacter(assistantSurgeon, (string) null, "BUBBLE_ELEC_PEN_USE", 2f);
       this.SwitchState("USING_PEN");
     }
 
@@ -928,9 +928,9 @@ namespace Solrelix
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(15))
         return;
       Entity doctor = this.GetDoctor(2);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
-      component.QueueAnimation("surgery_assistant_chest_out", false, true);
-      component.QueueAnimation("stand_idle_surgery", true, false);
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
+      doctorAnimModel.QueueAnimation("surgery_assistant_chest_out", false, true);
+      doctorAnimModel.QueueAnimation("stand_idle_surgery", true, false);
       // On the first pass param 11 is still 0, so the instrument loop starts. The second time this
       // state is reached it has been set to 1 by UpdateStateUsingPenAgain, so the patient is
       // closed instead.
@@ -943,10 +943,10 @@ namespace Solrelix
     private void NextSurgeryStep()
     {
       Entity doctor = this.GetDoctor(0);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       Entity nurse = this.GetNurse(0);
       nurse.GetComponent<AnimModelComponent>().PlayAnimation("pass_item_side_right", false);
-      component.PlayAnimation("take_item_side_left", false);
+      doctorAnimModel.PlayAnimation("take_item_side_left", false);
       // The request and use bubbles come from the procedure data (SpeechBubbleRefPlease and
       // SpeechBubbleRefUse), so the same script can show different instruments.
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_SURGEON_TOOL", this.m_stateData.GetProcedure().SpeechBubbleRefPlease, 2f);
@@ -956,24 +956,24 @@ namespace Solrelix
     private void UpdateStateGivingInstrument()
     {
       Entity nurse = this.GetNurse(0);
-      AnimModelComponent component1 = nurse.GetComponent<AnimModelComponent>();
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       Entity doctor = this.GetDoctor(0);
-      AnimModelComponent component2 = doctor.GetComponent<AnimModelComponent>();
-      if (!component2.IsIdle() || !component1.IsIdle())
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
+      if (!doctorAnimModel.IsIdle() || !nurseAnimModel.IsIdle())
         return;
       // Only nurse 0 gets an idle animation here. StartUsingInstrument immediately queues new
       // animations for the surgeon.
-      component1.PlayAnimation("stand_idle_surgery", true);
+      nurseAnimModel.PlayAnimation("stand_idle_surgery", true);
       this.StartUsingInstrument();
     }
 
     private void StartUsingInstrument()
     {
       Entity doctor = this.GetDoctor(0);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_SURGEON_TOOL", this.m_stateData.GetProcedure().SpeechBubbleRefUse, 2f);
-      component.QueueAnimation("surgery_chest_in", false, true);
-      component.QueueAnimation("surgery_chest_idle", true, false);
+      doctorAnimModel.QueueAnimation("surgery_chest_in", false, true);
+      doctorAnimModel.QueueAnimation("surgery_chest_idle", true, false);
       this.AnesteziologistMachineCheck();
       this.SwitchState("SUSING_HACKSAW_DRILL_PROSTHESIS");
     }
@@ -983,28 +983,28 @@ namespace Solrelix
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(14))
         return;
       Entity doctor = this.GetDoctor(0);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
-      component.QueueAnimation("surgery_chest_out", false, true);
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
+      doctorAnimModel.QueueAnimation("surgery_chest_out", false, true);
       // PlayAnimation follows the queued "surgery_chest_out".
-      component.PlayAnimation("stand_idle_surgery", true);
+      doctorAnimModel.PlayAnimation("stand_idle_surgery", true);
       this.MakeRandomMess();
-      Entity entity = this.GetDoctor(2);
-      AnimModelComponent component1 = entity.GetComponent<AnimModelComponent>();
-      component1.QueueAnimation("surgery_assistant_chest_in", false, true);
-      component1.QueueAnimation("surgery_assistant_chest_idle", true, false);
+      Entity assistantSurgeon = this.GetDoctor(2);
+      AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
+      assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_in", false, true);
+      assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_idle", true, false);
       // Param 11 toggles here on each instrument use. The first use sets it to 1, the second
       // resets it to 0. The branches differ only in the bubble shown, so both go to the same pen
       // state.
       if ((double) this.GetParam(11) < 1.0)
       {
         this.SetParam(11, 1f);
-        this.SpeakCharacter(entity, (string) null, "BUBBLE_ELEC_PEN_USE", 2f);
+        this.SpeakCharacter(assistantSurgeon, (string) null, "BUBBLE_ELEC_PEN_USE", 2f);
         this.SwitchState("USING_ELEC_PEN_AGAIN");
       }
       else
       {
         this.SetParam(11, 0.0f);
-        this.SpeakCharacter(entity, (string) null, "BUBBLE_SUCCION_PEN_USE", 2f);
+        this.SpeakCharacter(assistantSurgeon, (string) null, "BUBBLE_SUCCION_PEN_USE", 2f);
         this.SwitchState("USING_ELEC_PEN_AGAIN");
       }
     }
@@ -1016,9 +1016,9 @@ namespace Solrelix
       this.AnesteziologistPatientCheck();
       this.MakeRandomMess();
       Entity doctor = this.GetDoctor(2);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
-      component.QueueAnimation("surgery_assistant_chest_out", false, true);
-      component.QueueAnimation("stand_idle_surgery", true, false);
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
+      doctorAnimModel.QueueAnimation("surgery_assistant_chest_out", false, true);
+      doctorAnimModel.QueueAnimation("stand_idle_surgery", true, false);
       // When param 11 is 0 here, both instrument uses are done. It is set to 1 so that
       // UpdateStateUsingPen will close up afterwards, and the scalpel step is called directly in
       // this same frame rather than through ScriptUpdate.
@@ -1042,9 +1042,9 @@ namespace Solrelix
     {
       Entity doctor = this.GetDoctor(0);
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_CLOSING_UP", 2f);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
-      component.QueueAnimation("surgery_chest_in", false, true);
-      component.QueueAnimation("surgery_chest_idle", true, false);
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
+      doctorAnimModel.QueueAnimation("surgery_chest_in", false, true);
+      doctorAnimModel.QueueAnimation("surgery_chest_idle", true, false);
       Entity nurse = this.GetNurse(0);
       TileObject equipment = this.GetEquipment(10);
       nurse.GetComponent<WalkComponent>().SetDestination(equipment.GetDefaultUsePosition(), equipment.GetFloorIndex(), MovementType.WALKING);
@@ -1089,8 +1089,8 @@ namespace Solrelix
         return;
       Entity doctor1 = this.GetDoctor(0);
       Entity doctor2 = this.GetDoctor(2);
-      Entity entity1 = this.GetNurse(0);
-      Entity entity2 = this.GetNurse(1);
+      Entity surgeryNurse = this.GetNurse(0);
+      Entity assistantNurse = this.GetNurse(1);
       List<TileObject> objectWithTags = MapScriptInterface.Instance.FindAllObjectWithTags(MapScriptInterface.Instance.GetRoomAt(this.m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<WalkComponent>()), new string[1]{ "operating_room_lights" }, AccessRights.PATIENT_PROCEDURE, false);
       foreach (TileObject tileObject in objectWithTags)
         tileObject.SetLightEnabled(false);
@@ -1104,10 +1104,10 @@ namespace Solrelix
       doctor1.GetComponent<UseComponent>().ReserveObject(equipment1);
       doctor2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
       doctor2.GetComponent<UseComponent>().ReserveObject(equipment2);
-      entity1.GetComponent<WalkComponent>().SetDestination(equipment3.GetDefaultUsePosition(), equipment3.GetFloorIndex(), MovementType.WALKING);
-      entity1.GetComponent<UseComponent>().ReserveObject(equipment3);
-      entity2.GetComponent<WalkComponent>().SetDestination(equipment4.GetDefaultUsePosition(), equipment4.GetFloorIndex(), MovementType.WALKING);
-      entity2.GetComponent<UseComponent>().ReserveObject(equipment4);
+      surgeryNurse.GetComponent<WalkComponent>().SetDestination(equipment3.GetDefaultUsePosition(), equipment3.GetFloorIndex(), MovementType.WALKING);
+      surgeryNurse.GetComponent<UseComponent>().ReserveObject(equipment3);
+      assistantNurse.GetComponent<WalkComponent>().SetDestination(equipment4.GetDefaultUsePosition(), equipment4.GetFloorIndex(), MovementType.WALKING);
+      assistantNurse.GetComponent<UseComponent>().ReserveObject(equipment4);
       this.SetParam(8, 0.0f);
       this.SwitchState("PART_STAFF_GOING_TO_UNDRESS");
     }
@@ -1115,22 +1115,22 @@ namespace Solrelix
     private void UpdateStatePartStaffGoingToUndress()
     {
       Entity doctor1 = this.GetDoctor(0);
-      WalkComponent component1 = doctor1.GetComponent<WalkComponent>();
-      UseComponent component2 = doctor1.GetComponent<UseComponent>();
+      WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
+      UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
       Entity doctor2 = this.GetDoctor(2);
-      WalkComponent component3 = doctor2.GetComponent<WalkComponent>();
-      UseComponent component4 = doctor2.GetComponent<UseComponent>();
+      WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
+      UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
       Entity nurse = this.GetNurse(0);
-      WalkComponent component5 = nurse.GetComponent<WalkComponent>();
-      UseComponent component6 = nurse.GetComponent<UseComponent>();
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       this.CheckAsistantNurseWalk();
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component5.IsBusy() && !component6.IsUsing())
-        component6.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (component1.IsBusy() || component3.IsBusy() || component5.IsBusy())
+      if (!doctor1Walk.IsBusy() && !doctor1Use.IsUsing())
+        doctor1Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!doctor2Walk.IsBusy() && !doctor2Use.IsUsing())
+        doctor2Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!nurseWalk.IsBusy() && !nurseUse.IsUsing())
+        nurseUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (doctor1Walk.IsBusy() || doctor2Walk.IsBusy() || nurseWalk.IsBusy())
         return;
       this.SwitchState("PART_STAFF_UNDRESSING_UP");
     }
@@ -1147,12 +1147,12 @@ namespace Solrelix
       doctor1.GetComponent<UseComponent>().Interrupt();
       Entity doctor2 = this.GetDoctor(2);
       doctor2.GetComponent<UseComponent>().Interrupt();
-      Entity entity = this.GetNurse(0);
-      entity.GetComponent<UseComponent>().Interrupt();
+      Entity surgeryNurse = this.GetNurse(0);
+      surgeryNurse.GetComponent<UseComponent>().Interrupt();
       // Staff revert to their default clothes and then wash again at the sinks.
       doctor1.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
       doctor2.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
-      entity.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
+      surgeryNurse.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
       TileObject equipment1 = this.GetEquipment(2);
       TileObject equipment2 = this.GetEquipment(3);
       TileObject equipment3 = this.GetEquipment(4);
@@ -1160,8 +1160,8 @@ namespace Solrelix
       doctor1.GetComponent<UseComponent>().ReserveObject(equipment1);
       doctor2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
       doctor2.GetComponent<UseComponent>().ReserveObject(equipment2);
-      entity.GetComponent<WalkComponent>().SetDestination(equipment3.GetDefaultUsePosition(), equipment3.GetFloorIndex(), MovementType.WALKING);
-      entity.GetComponent<UseComponent>().ReserveObject(equipment3);
+      surgeryNurse.GetComponent<WalkComponent>().SetDestination(equipment3.GetDefaultUsePosition(), equipment3.GetFloorIndex(), MovementType.WALKING);
+      surgeryNurse.GetComponent<UseComponent>().ReserveObject(equipment3);
       nurse.GetComponent<UseComponent>().Activate(UseComponentMode.UNTIL_INTERRUPTED);
       this.SwitchState("PART_STAFF_GOING_TO_WASH");
     }
@@ -1169,33 +1169,33 @@ namespace Solrelix
     private void UpdateStatePartStaffGoingToWash()
     {
       Entity doctor1 = this.GetDoctor(0);
-      WalkComponent component1 = doctor1.GetComponent<WalkComponent>();
-      UseComponent component2 = doctor1.GetComponent<UseComponent>();
+      WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
+      UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
       Entity doctor2 = this.GetDoctor(2);
-      WalkComponent component3 = doctor2.GetComponent<WalkComponent>();
-      UseComponent component4 = doctor2.GetComponent<UseComponent>();
+      WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
+      UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
       Entity nurse = this.GetNurse(0);
-      WalkComponent component5 = nurse.GetComponent<WalkComponent>();
-      UseComponent component6 = nurse.GetComponent<UseComponent>();
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component5.IsBusy() && !component6.IsUsing())
-        component6.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (component1.IsBusy() || component3.IsBusy() || component5.IsBusy())
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
+      if (!doctor1Walk.IsBusy() && !doctor1Use.IsUsing())
+        doctor1Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!doctor2Walk.IsBusy() && !doctor2Use.IsUsing())
+        doctor2Use.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!nurseWalk.IsBusy() && !nurseUse.IsUsing())
+        nurseUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (doctor1Walk.IsBusy() || doctor2Walk.IsBusy() || nurseWalk.IsBusy())
         return;
       // While the others walk to the sinks, nurse 1 stops at the suction machine, resets it to
       // frame 0 and carries the elec pen back to the electro machine.
       this.AnesteziologistMachineCheck();
-      Entity entity = this.GetNurse(1);
-      UseComponent component7 = entity.GetComponent<UseComponent>();
-      component7.Interrupt();
+      Entity assistantNurse = this.GetNurse(1);
+      UseComponent assistantNurseUse = assistantNurse.GetComponent<UseComponent>();
+      assistantNurseUse.Interrupt();
       TileObject equipment1 = this.GetEquipment(15);
       equipment1.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
       TileObject equipment2 = this.GetEquipment(11);
-      entity.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
-      entity.GetComponent<UseComponent>().ReserveObject(equipment2);
+      assistantNurse.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
+      assistantNurse.GetComponent<UseComponent>().ReserveObject(equipment2);
       this.SetParam(8, 0.0f);
       this.SwitchState("PART_STAFF_WASHING");
     }
@@ -1212,8 +1212,8 @@ namespace Solrelix
       doctor2.GetComponent<UseComponent>().Interrupt();
       Entity doctor3 = this.GetDoctor(1);
       doctor3.GetComponent<UseComponent>().Interrupt();
-      Entity entity = this.GetNurse(0);
-      entity.GetComponent<UseComponent>().Interrupt();
+      Entity surgeryNurse = this.GetNurse(0);
+      surgeryNurse.GetComponent<UseComponent>().Interrupt();
       // This state releases the surgeon, the assistant and nurse 0 and awards their skill points.
       // The anesthesiologist is also interrupted, but stays part of the scene until the rest-staff
       // sequence.
@@ -1222,23 +1222,23 @@ namespace Solrelix
       // the same qualification indexes as Activate.
       doctor1.GetComponent<EmployeeComponent>().AddSkillPoints(this.m_stateData.GetProcedure().RequiredDoctorQualifications[0].Entry.DatabaseID.ToString(), 30);
       doctor2.GetComponent<EmployeeComponent>().AddSkillPoints(this.m_stateData.GetProcedure().RequiredDoctorQualifications[2].Entry.DatabaseID.ToString(), 30);
-      entity.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_NURSE_SPEC_MEDICAL_SURGERY", 30);
+      surgeryNurse.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_NURSE_SPEC_MEDICAL_SURGERY", 30);
       this.SendMessage(doctor1, new Message(Messages.DOCTOR_FINISHED_PROCEDURE));
       this.SendMessage(doctor2, new Message(Messages.DOCTOR_FINISHED_PROCEDURE));
-      this.SendMessage(entity, new Message(Messages.NURSE_FINISHED_PROCEDURE));
+      this.SendMessage(surgeryNurse, new Message(Messages.NURSE_FINISHED_PROCEDURE));
       this.SwitchState("WAKE_UP_PATIENT");
     }
 
     private void UpdateStateWakeUpPatient()
     {
-      Entity entity = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(1);
       // This waits until nurse 1's single use of the electro machine is done, then resets the
       // machine to frame 0.
-      if (entity.GetComponent<UseComponent>().IsBusy())
+      if (assistantNurse.GetComponent<UseComponent>().IsBusy())
         return;
       TileObject equipment = this.GetEquipment(11);
       equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
-      entity.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
+      assistantNurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       Entity doctor = this.GetDoctor(1);
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_WAKE_UP", 2f);
       // Waking up removes the respirator pose. The covers stay in place until UnCoverPatient.
@@ -1249,24 +1249,24 @@ namespace Solrelix
 
     private void UpdateStateGoingToUncoverPatient()
     {
-      Entity entity = this.GetNurse(1);
-      if (entity.GetComponent<WalkComponent>().IsBusy())
+      Entity assistantNurse = this.GetNurse(1);
+      if (assistantNurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      entity.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
+      assistantNurse.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
       this.SpeakCharacter(this.m_stateData.m_procedureScene.m_patient.GetEntity(), "DIALOGUE_PATIENT_STATEMENT_BARELY_AUDIBLE", "BUBBLE_THUMB_UP", 2f);
-      AnimModelComponent component = entity.GetComponent<AnimModelComponent>();
+      AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
       // Uncovering reuses the "cover_patient" animation. The cover frames are changed when it
       // ends.
-      component.QueueAnimation("cover_patient", false, true);
+      assistantNurseAnimModel.QueueAnimation("cover_patient", false, true);
       this.SwitchState("UNCOVER_PATIENT");
     }
 
     private void UpdateStateUncoverPatient()
     {
-      Entity entity = this.GetNurse(1);
-      if (!entity.GetComponent<AnimModelComponent>().IsIdle())
+      Entity assistantNurse = this.GetNurse(1);
+      if (!assistantNurse.GetComponent<AnimModelComponent>().IsIdle())
         return;
-      entity.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
+      assistantNurse.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
       this.AnesteziologistMachineCheck();
       this.UnCoverPatient();
       this.SwitchState("TURN_OFF_ANESTEZIOLOGY_MACHINE");
@@ -1281,31 +1281,31 @@ namespace Solrelix
         return;
       TileObject equipment = this.GetEquipment(13);
       equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
-      Entity entity1 = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(1);
       // The anesthesiologist and nurse 1 use scrubs shelves one and two, which the other staff
       // have already left.
       TileObject equipment1 = this.GetEquipment(5);
       TileObject equipment2 = this.GetEquipment(6);
       doctor.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor.GetComponent<UseComponent>().ReserveObject(equipment1);
-      entity1.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
-      entity1.GetComponent<UseComponent>().ReserveObject(equipment2);
+      assistantNurse.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
+      assistantNurse.GetComponent<UseComponent>().ReserveObject(equipment2);
       this.SwitchState("REST_STAFF_GOING_TO_UNDRESS");
     }
 
     private void UpdateStateRestStaffGoingToUndress()
     {
       Entity doctor = this.GetDoctor(1);
-      WalkComponent component1 = doctor.GetComponent<WalkComponent>();
-      UseComponent component2 = doctor.GetComponent<UseComponent>();
+      WalkComponent doctorWalk = doctor.GetComponent<WalkComponent>();
+      UseComponent doctorUse = doctor.GetComponent<UseComponent>();
       Entity nurse = this.GetNurse(1);
-      WalkComponent component3 = nurse.GetComponent<WalkComponent>();
-      UseComponent component4 = nurse.GetComponent<UseComponent>();
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (component1.IsBusy() || component3.IsBusy())
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
+      if (!doctorWalk.IsBusy() && !doctorUse.IsUsing())
+        doctorUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!nurseWalk.IsBusy() && !nurseUse.IsUsing())
+        nurseUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (doctorWalk.IsBusy() || nurseWalk.IsBusy())
         return;
       this.SwitchState("REST_STAFF_UNDRESSING_UP");
     }
@@ -1333,16 +1333,16 @@ namespace Solrelix
     private void UpdateStateRestStaffGoingToWash()
     {
       Entity doctor = this.GetDoctor(1);
-      WalkComponent component1 = doctor.GetComponent<WalkComponent>();
-      UseComponent component2 = doctor.GetComponent<UseComponent>();
+      WalkComponent doctorWalk = doctor.GetComponent<WalkComponent>();
+      UseComponent doctorUse = doctor.GetComponent<UseComponent>();
       Entity nurse = this.GetNurse(1);
-      WalkComponent component3 = nurse.GetComponent<WalkComponent>();
-      UseComponent component4 = nurse.GetComponent<UseComponent>();
-      if (!component1.IsBusy() && !component2.IsUsing())
-        component2.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (!component3.IsBusy() && !component4.IsUsing())
-        component4.Activate(UseComponentMode.UNTIL_INTERRUPTED);
-      if (component1.IsBusy() || component3.IsBusy())
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
+      if (!doctorWalk.IsBusy() && !doctorUse.IsUsing())
+        doctorUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (!nurseWalk.IsBusy() && !nurseUse.IsUsing())
+        nurseUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      if (doctorWalk.IsBusy() || nurseWalk.IsBusy())
         return;
       this.SwitchState("STATE_REST_STAFF_WASHING");
     }
@@ -1357,19 +1357,19 @@ namespace Solrelix
       // is sent back to the table to watch the patient.
       doctor.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_DOC_SPEC_ANESTHESIOLOGY", 30);
       this.SendMessage(doctor, new Message(Messages.DOCTOR_FINISHED_PROCEDURE));
-      Entity entity = this.GetNurse(1);
-      entity.GetComponent<UseComponent>().Interrupt();
-      entity.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
+      Entity assistantNurse = this.GetNurse(1);
+      assistantNurse.GetComponent<UseComponent>().Interrupt();
+      assistantNurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       this.SwitchState("ASSISTANT_NURSE_GOING_TO_WAIT");
     }
 
     private void UpdateStateAssistanNurseGoingToWait()
     {
-      Entity entity = this.GetNurse(1);
-      if (entity.GetComponent<WalkComponent>().IsBusy())
+      Entity assistantNurse = this.GetNurse(1);
+      if (assistantNurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      entity.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
-      entity.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
+      assistantNurse.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
+      assistantNurse.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
       this.SwitchState("PROCEDURE_FINISHED");
     }
 
@@ -1447,18 +1447,18 @@ namespace Solrelix
     private void NursesIdleStateCheck()
     {
       Entity nurse1 = this.GetNurse(0);
-      WalkComponent component1 = nurse1.GetComponent<WalkComponent>();
-      UseComponent component2 = nurse1.GetComponent<UseComponent>();
-      AnimModelComponent component3 = nurse1.GetComponent<AnimModelComponent>();
+      WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
+      UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
+      AnimModelComponent nurse1AnimModel = nurse1.GetComponent<AnimModelComponent>();
       Entity nurse2 = this.GetNurse(1);
-      UseComponent component4 = nurse2.GetComponent<UseComponent>();
-      AnimModelComponent component5 = nurse2.GetComponent<AnimModelComponent>();
-      WalkComponent component6 = nurse2.GetComponent<WalkComponent>();
-      if (!component1.IsBusy() && !component2.IsBusy() && component3.IsIdle())
-        component3.PlayAnimation("stand_idle", true);
-      if (component6.IsBusy() || component4.IsBusy() || !component5.IsIdle())
+      UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
+      AnimModelComponent nurse2AnimModel = nurse2.GetComponent<AnimModelComponent>();
+      WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
+      if (!nurse1Walk.IsBusy() && !nurse1Use.IsBusy() && nurse1AnimModel.IsIdle())
+        nurse1AnimModel.PlayAnimation("stand_idle", true);
+      if (nurse2Walk.IsBusy() || nurse2Use.IsBusy() || !nurse2AnimModel.IsIdle())
         return;
-      component5.PlayAnimation("stand_idle", true);
+      nurse2AnimModel.PlayAnimation("stand_idle", true);
     }
 
     /// <summary>
@@ -1467,20 +1467,20 @@ namespace Solrelix
     /// </summary>
     private void CheckAsistantNursePreparingPatient()
     {
-      Entity entity = this.GetNurse(1);
-      WalkComponent component1 = entity.GetComponent<WalkComponent>();
-      AnimModelComponent component2 = entity.GetComponent<AnimModelComponent>();
-      if (!component1.IsBusy() && (double) this.GetParam(8) < 1.0)
+      Entity assistantNurse = this.GetNurse(1);
+      WalkComponent assistantNurseWalk = assistantNurse.GetComponent<WalkComponent>();
+      AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
+      if (!assistantNurseWalk.IsBusy() && (double) this.GetParam(8) < 1.0)
       {
         this.SetParam(8, 1f);
-        component2.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
-        component2.PlayAnimation("stand_idle", true);
+        assistantNurseAnimModel.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
+        assistantNurseAnimModel.PlayAnimation("stand_idle", true);
       }
-      Entity entity1 = this.m_stateData.m_procedureScene.m_patient.GetEntity();
-      if (component1.IsBusy() || entity1.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState != HospitalizationState.BeingTreated || (double) this.GetParam(9) >= 1.0)
+      Entity patient = this.m_stateData.m_procedureScene.m_patient.GetEntity();
+      if (assistantNurseWalk.IsBusy() || patient.GetComponent<HospitalizationComponent>().m_state.m_hospitalizationState != HospitalizationState.BeingTreated || (double) this.GetParam(9) >= 1.0)
         return;
       this.SetParam(9, 1f);
-      this.SpeakCharacter(entity, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_EXCLAMATION", 2f);
+      this.SpeakCharacter(assistantNurse, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_EXCLAMATION", 2f);
     }
 
     /// <summary>
@@ -1490,12 +1490,12 @@ namespace Solrelix
     private void CheckAsistantNurseWalk()
     {
       Entity nurse = this.GetNurse(1);
-      WalkComponent component1 = nurse.GetComponent<WalkComponent>();
-      AnimModelComponent component2 = nurse.GetComponent<AnimModelComponent>();
-      if (component1.IsBusy() || !((double) this.GetParam(8) < 1.0))
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
+      if (nurseWalk.IsBusy() || !((double) this.GetParam(8) < 1.0))
         return;
       this.SetParam(8, 1f);
-      component2.PlayAnimation("stand_idle", true);
+      nurseAnimModel.PlayAnimation("stand_idle", true);
     }
 
     /// <summary>
@@ -1505,11 +1505,11 @@ namespace Solrelix
     private void CheckSurgeryNurseInstruments()
     {
       Entity nurse = this.GetNurse(0);
-      WalkComponent component1 = nurse.GetComponent<WalkComponent>();
-      UseComponent component2 = nurse.GetComponent<UseComponent>();
-      if (component1.IsBusy() || component2.IsUsing())
+      WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
+      UseComponent nurseUse = nurse.GetComponent<UseComponent>();
+      if (nurseWalk.IsBusy() || nurseUse.IsUsing())
         return;
-      component2.Activate(UseComponentMode.UNTIL_INTERRUPTED);
+      nurseUse.Activate(UseComponentMode.UNTIL_INTERRUPTED);
     }
 
     /// <summary>
@@ -1519,21 +1519,21 @@ namespace Solrelix
     private void AnesteziologistMachineCheck()
     {
       Entity doctor = this.GetDoctor(1);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctor.GetComponent<WalkComponent>().ForceSittingDirection(doctor.GetComponent<AnimModelComponent>().m_state.m_direction);
-      component.QueueAnimation("sit_type_in", false, true);
-      component.QueueAnimation("sit_type_idle", false, false);
-      component.QueueAnimation("sit_type_out", false, false);
+      doctorAnimModel.QueueAnimation("sit_type_in", false, true);
+      doctorAnimModel.QueueAnimation("sit_type_idle", false, false);
+      doctorAnimModel.QueueAnimation("sit_type_out", false, false);
     }
 
     private void AnesteziologistPatientCheck()
     {
       Entity doctor = this.GetDoctor(1);
-      AnimModelComponent component = doctor.GetComponent<AnimModelComponent>();
+      AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctor.GetComponent<WalkComponent>().ForceSittingDirection(doctor.GetComponent<AnimModelComponent>().m_state.m_direction);
-      component.QueueAnimation("sit_relax_pc_in", false, true);
-      component.QueueAnimation("sit_relax_pc_idle", false, false);
-      component.QueueAnimation("sit_relax_pc_out", false, false);
+      doctorAnimModel.QueueAnimation("sit_relax_pc_in", false, true);
+      doctorAnimModel.QueueAnimation("sit_relax_pc_idle", false, false);
+      doctorAnimModel.QueueAnimation("sit_relax_pc_out", false, false);
     }
 
     private void MakeRandomMess()
