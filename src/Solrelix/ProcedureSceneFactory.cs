@@ -203,14 +203,14 @@ namespace Solrelix
 				GameDBRoomType roomType = staffSelectionRules == StaffSelectionRules.DEFAULT_ROOMS || procedure.RequiredRoomTypes == null || procedure.RequiredRoomTypes.Length == 0
 					? Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_NURSES_STATION")
 					: procedure.RequiredRoomTypes[0].Entry;
-				int index2 = 0;
+				int nurseIndex = 0;
 				DatabaseEntryRef<GameDBSkill>[] requiredNurseQualifications = procedure.RequiredNurseQualifications;
 				foreach (DatabaseEntryRef<GameDBSkill> nurseQualification in requiredNurseQualifications)
 				{
 					// RequiredNurseRoles, when present, is indexed in step with the
-					// qualifications. index2 is advanced only on success, because every failure
+					// qualifications. nurseIndex is advanced only on success, because every failure
 					// breaks out of the loop.
-					GameDBEmployeeRole nurseRole = procedure.RequiredNurseRoles == null ? Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PATIENT_CARE") : procedure.RequiredNurseRoles[index2].Entry;
+					GameDBEmployeeRole nurseRole = procedure.RequiredNurseRoles == null ? Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_PATIENT_CARE") : procedure.RequiredNurseRoles[nurseIndex].Entry;
 					Entity nurse = MapScriptInterface.Instance.FindClosestNurseWithQualification(
 						nurseQualification.Entry,
 						department,
@@ -231,7 +231,7 @@ namespace Solrelix
 					if (availableNurse != null)
 					{
 						procedureScene.m_nurses.Add((EntityIDPointer<Entity>)availableNurse);
-						index2++;
+						nurseIndex++;
 						continue;
 					}
 					if (nurse != null)
@@ -260,14 +260,14 @@ namespace Solrelix
 					DatabaseEntryRef<GameDBRoomType>[] requiredRoomTypes2 = procedure.RequiredRoomTypes;
 					foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in requiredRoomTypes2)
 					{
-						GameDBRoomType roomType2 = roomTypeRef.Entry;
+						GameDBRoomType roomType = roomTypeRef.Entry;
 						// The first pass asks for a free specialist on the current shift. The
 						// second pass, run only if that fails, takes any specialist on any shift,
 						// which is reported as busy.
 						availableLabSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomType(
 							patient,
 							department,
-							roomType2,
+							roomType,
 							procedure.RequiredStatLabQualificationRef.Entry,
 							labRole,
 							true,
@@ -280,13 +280,13 @@ namespace Solrelix
 					if (!(availableLabSpecialist != null))
 					{
 						DatabaseEntryRef<GameDBRoomType>[] requiredRoomTypes3 = procedure.RequiredRoomTypes;
-						foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef2 in requiredRoomTypes3)
+						foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in requiredRoomTypes3)
 						{
-							GameDBRoomType roomType3 = roomTypeRef2.Entry;
+							GameDBRoomType roomType = roomTypeRef.Entry;
 							busyLabSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomType(
 								patient,
 								department,
-								roomType3,
+								roomType,
 								procedure.RequiredStatLabQualificationRef.Entry,
 								labRole,
 								false,
@@ -300,11 +300,11 @@ namespace Solrelix
 				}
 				else
 				{
-					GameDBRoomType roomType4 = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_STAT_LAB");
+					GameDBRoomType roomType = Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_STAT_LAB");
 					availableLabSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomType(
 						patient,
 						department,
-						roomType4,
+						roomType,
 						procedure.RequiredStatLabQualificationRef.Entry,
 						labRole,
 						true,
@@ -357,9 +357,9 @@ namespace Solrelix
 			{
 				bool isClinicPatient = true;
 				DatabaseEntryRef<GameDBRoomType>[] requiredRoomTypes4 = procedure.RequiredRoomTypes;
-				foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef3 in requiredRoomTypes4)
+				foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in requiredRoomTypes4)
 				{
-					if (!roomTypeRef3.Entry.AcceptsOutpatients)
+					if (!roomTypeRef.Entry.AcceptsOutpatients)
 					{
 						isClinicPatient = false;
 						break;
@@ -373,7 +373,7 @@ namespace Solrelix
 			// ONLY_FREE_SAME_FLOOR has its own branch below, and IGNORE skips equipment entirely.
 			if (procedure.RequiredEquipment != null && equipmentListRules != EquipmentListRules.IGNORE && equipmentListRules != EquipmentListRules.ONLY_FREE_SAME_FLOOR)
 			{
-				int index3 = 0;
+				int equipmentIndex = 0;
 				Room roomWithEquipment = null;
 				// Room choice, in order: the patient's room, then the room found for the doctors.
 				// A lab specialist's home room overrides both.
@@ -394,8 +394,8 @@ namespace Solrelix
 					RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
 					foreach (RequiredEquipment requiredTool in requiredEquipment)
 					{
-						TileObject equipmentObject4 = null;
-						equipmentObject4 = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(
+						TileObject equipmentObject = null;
+						equipmentObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(
 							patient,
 							patient,
 							patient.GetComponent<WalkComponent>().GetCurrentTile(),
@@ -406,13 +406,13 @@ namespace Solrelix
 							((procedure.RequiredRoomTypes == null) ? null : procedure.RequiredRoomTypes),
 							procedure.AllowedOutsideOfRoom);
 						// Under ANY, a busy object is accepted when no free one exists.
-						if (equipmentObject4 == null && equipmentListRules == EquipmentListRules.ANY)
+						if (equipmentObject == null && equipmentListRules == EquipmentListRules.ANY)
 						{
-							equipmentObject4 = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), roomWithEquipment, new string[1] { requiredTool.Tag });
+							equipmentObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), roomWithEquipment, new string[1] { requiredTool.Tag });
 						}
-						if (equipmentObject4 != null)
+						if (equipmentObject != null)
 						{
-							AddObjectToScene(equipmentListRules, department, equipmentObject4, patient, procedureScene, index3);
+							AddObjectToScene(equipmentListRules, department, equipmentObject, patient, procedureScene, equipmentIndex);
 						}
 						else
 						{
@@ -422,33 +422,33 @@ namespace Solrelix
 								procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool.Tag);
 							}
 						}
-						index3++;
+						equipmentIndex++;
 					}
 				}
 				else if (procedure.RequiredRoomTypes == null)
 				{
 					RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-					foreach (RequiredEquipment requiredTool2 in requiredEquipment)
+					foreach (RequiredEquipment requiredTool in requiredEquipment)
 					{
-						TileObject equipmentObject3 = null;
-						equipmentObject3 = MapScriptInterface.Instance.FindClosestObjectWithTag(patient.GetComponent<WalkComponent>().GetCurrentTile(), patient.GetComponent<WalkComponent>().GetFloorIndex(), department, requiredTool2.Tag, accessRights, null, procedure.AllowedOutsideOfRoom, true, patient.GetComponent<HospitalizationComponent>() != null && patient.GetComponent<HospitalizationComponent>().IsHospitalized());
-						if (equipmentObject3 == null && equipmentListRules == EquipmentListRules.ANY)
+						TileObject equipmentObject = null;
+						equipmentObject = MapScriptInterface.Instance.FindClosestObjectWithTag(patient.GetComponent<WalkComponent>().GetCurrentTile(), patient.GetComponent<WalkComponent>().GetFloorIndex(), department, requiredTool.Tag, accessRights, null, procedure.AllowedOutsideOfRoom, true, patient.GetComponent<HospitalizationComponent>() != null && patient.GetComponent<HospitalizationComponent>().IsHospitalized());
+						if (equipmentObject == null && equipmentListRules == EquipmentListRules.ANY)
 						{
-							equipmentObject3 = MapScriptInterface.Instance.FindClosestObjectWithTag(patient.GetComponent<WalkComponent>().GetCurrentTile(), patient.GetComponent<WalkComponent>().GetFloorIndex(), department, requiredTool2.Tag, accessRights, null, procedure.AllowedOutsideOfRoom, false, patient.GetComponent<HospitalizationComponent>() != null && patient.GetComponent<HospitalizationComponent>().IsHospitalized());
+							equipmentObject = MapScriptInterface.Instance.FindClosestObjectWithTag(patient.GetComponent<WalkComponent>().GetCurrentTile(), patient.GetComponent<WalkComponent>().GetFloorIndex(), department, requiredTool.Tag, accessRights, null, procedure.AllowedOutsideOfRoom, false, patient.GetComponent<HospitalizationComponent>() != null && patient.GetComponent<HospitalizationComponent>().IsHospitalized());
 						}
-						if (equipmentObject3 != null)
+						if (equipmentObject != null)
 						{
-							AddObjectToScene(equipmentListRules, department, equipmentObject3, patient, procedureScene, index3);
+							AddObjectToScene(equipmentListRules, department, equipmentObject, patient, procedureScene, equipmentIndex);
 						}
 						else
 						{
 							procedureScene.m_availability |= ProcedureSceneAvailability.EQUIPMENT_UNAVAILABLE;
 							if (Application.isEditor)
 							{
-								procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool2.Tag);
+								procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool.Tag);
 							}
 						}
-						index3++;
+						equipmentIndex++;
 					}
 				}
 				else
@@ -470,7 +470,7 @@ namespace Solrelix
 						SortRooms(availableRooms, patient);
 						foreach (Room availableRoom in availableRooms)
 						{
-							index3 = 0;
+							equipmentIndex = 0;
 							// Equipment taken from a room that was rejected earlier is dropped
 							// before the next room is tried.
 							procedureScene.ClearEquipment();
@@ -480,31 +480,31 @@ namespace Solrelix
 							}
 							bool valid = true;
 							RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-							foreach (RequiredEquipment requiredTool3 in requiredEquipment)
+							foreach (RequiredEquipment requiredTool in requiredEquipment)
 							{
-								TileObject equipmentObject2 = null;
+								TileObject equipmentObject = null;
 								if (equipmentListRules == EquipmentListRules.ONLY_FREE)
 								{
-									equipmentObject2 = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(patient, patient, patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, new string[1] { requiredTool3.Tag }, AccessRights.PATIENT_PROCEDURE, true, null, false);
+									equipmentObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(patient, patient, patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, new string[1] { requiredTool.Tag }, AccessRights.PATIENT_PROCEDURE, true, null, false);
 								}
 								else
 								{
-									equipmentObject2 = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, new string[1] { requiredTool3.Tag });
+									equipmentObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), availableRoom, new string[1] { requiredTool.Tag });
 								}
-								if (equipmentObject2 != null)
+								if (equipmentObject != null)
 								{
-									AddObjectToScene(equipmentListRules, department, equipmentObject2, patient, procedureScene, index3);
+									AddObjectToScene(equipmentListRules, department, equipmentObject, patient, procedureScene, equipmentIndex);
 								}
 								else
 								{
 									valid = false;
 									if (Application.isEditor)
 									{
-										procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool3.Tag);
+										procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool.Tag);
 									}
 									break;
 								}
-								index3++;
+								equipmentIndex++;
 							}
 							if (valid)
 							{
@@ -521,33 +521,33 @@ namespace Solrelix
 			}
 			else if (procedure.RequiredEquipment != null && equipmentListRules == EquipmentListRules.ONLY_FREE_SAME_FLOOR)
 			{
-				int index4 = 0;
+				int equipmentIndex = 0;
 				RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-				foreach (RequiredEquipment requiredTool4 in requiredEquipment)
+				foreach (RequiredEquipment requiredTool in requiredEquipment)
 				{
 					TileObject equipmentObject = null;
 					equipmentObject = MapScriptInterface.Instance.FindClosestCenterObjectWithTag(
 						patient.GetComponent<WalkComponent>().GetCurrentTile(),
 						patient.GetComponent<WalkComponent>().GetFloorIndex(),
-						requiredTool4.Tag,
+						requiredTool.Tag,
 						accessRights,
 						null,
 						false,
 						true);
 					if (equipmentObject != null)
 					{
-						AddObjectToScene(equipmentListRules, department, equipmentObject, patient, procedureScene, index4);
+						AddObjectToScene(equipmentListRules, department, equipmentObject, patient, procedureScene, equipmentIndex);
 					}
 					else
 					{
 						procedureScene.m_availability |= ProcedureSceneAvailability.EQUIPMENT_UNAVAILABLE;
 						if (Application.isEditor)
 						{
-							procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool4.Tag);
+							procedureScene.m_DEBUGmissingObjectTags.Add(requiredTool.Tag);
 						}
 						break;
 					}
-					index4++;
+					equipmentIndex++;
 				}
 			}
 			// Objects claimed for the department during the search are released again unless the
@@ -585,11 +585,11 @@ namespace Solrelix
 			availableRooms.Sort((Room room1, Room room2) =>
 			{
 				Vector3 r1PositionBySelf = new Vector3(room1.m_roomPersistentData.m_positionBottom.m_x, room1.m_roomPersistentData.m_positionBottom.m_y, room1.GetFloorIndex());
-				float num = (r1PositionBySelf.x - patientPosition3D.x) * (r1PositionBySelf.x - patientPosition3D.x) + (r1PositionBySelf.y - patientPosition3D.y) * (r1PositionBySelf.y - patientPosition3D.y) + (100f * r1PositionBySelf.z - 100f * patientPosition3D.z) * (100f * r1PositionBySelf.z - 100f * patientPosition3D.z);
+				float room1SquaredDistance = (r1PositionBySelf.x - patientPosition3D.x) * (r1PositionBySelf.x - patientPosition3D.x) + (r1PositionBySelf.y - patientPosition3D.y) * (r1PositionBySelf.y - patientPosition3D.y) + (100f * r1PositionBySelf.z - 100f * patientPosition3D.z) * (100f * r1PositionBySelf.z - 100f * patientPosition3D.z);
 				Vector3 r2PositionBySelf = new Vector3(room2.m_roomPersistentData.m_positionBottom.m_x, room2.m_roomPersistentData.m_positionBottom.m_y, room2.GetFloorIndex());
-				float num2 = (r2PositionBySelf.x - patientPosition3D.x) * (r2PositionBySelf.x - patientPosition3D.x) + (r2PositionBySelf.y - patientPosition3D.y) * (r2PositionBySelf.y - patientPosition3D.y) + (100f * r2PositionBySelf.z - 100f * patientPosition3D.z) * (100f * r2PositionBySelf.z - 100f * patientPosition3D.z);
+				float room2SquaredDistance = (r2PositionBySelf.x - patientPosition3D.x) * (r2PositionBySelf.x - patientPosition3D.x) + (r2PositionBySelf.y - patientPosition3D.y) * (r2PositionBySelf.y - patientPosition3D.y) + (100f * r2PositionBySelf.z - 100f * patientPosition3D.z) * (100f * r2PositionBySelf.z - 100f * patientPosition3D.z);
 				// Rooms at equal distance, or a room compared with itself, compare as equal.
-				return num.CompareTo(num2);
+				return room1SquaredDistance.CompareTo(room2SquaredDistance);
 			});
 		}
 
@@ -717,7 +717,7 @@ namespace Solrelix
 
 			if (procedure.RequiredEquipment != null && equipmentListRules != EquipmentListRules.IGNORE)
 			{
-				int index3 = 0;
+				int equipmentIndex = 0;
 				Room roomWithEquipment = room;
 				if (room == null)
 				{
@@ -747,8 +747,8 @@ namespace Solrelix
 				{
 					if (roomWithEquipment != null && equipmentListRules == EquipmentListRules.ONLY_FREE)
 					{
-						TileObject equipmentObject2 = null;
-						equipmentObject2 = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(
+						TileObject equipmentObject = null;
+						equipmentObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTags(
 							patient,
 							patient,
 							patient.GetComponent<WalkComponent>().GetCurrentTile(),
@@ -758,10 +758,10 @@ namespace Solrelix
 							true,
 							((procedure.RequiredRoomTypes == null) ? null : procedure.RequiredRoomTypes),
 							procedure.AllowedOutsideOfRoom);
-						if (equipmentObject2 != null)
+						if (equipmentObject != null)
 						{
 							// m_equipment is indexed by the tool's position, with no bounds check.
-							procedureScene.m_equipment[index3] = (EntityIDPointer<TileObject>)equipmentObject2;
+							procedureScene.m_equipment[equipmentIndex] = (EntityIDPointer<TileObject>)equipmentObject;
 						}
 						else
 						{
@@ -770,11 +770,11 @@ namespace Solrelix
 					}
 					else if (roomWithEquipment != null && equipmentListRules == EquipmentListRules.ANY)
 					{
-						TileObject equipmentObject2 = null;
-						equipmentObject2 = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), roomWithEquipment, new string[1] { requiredTool.Tag });
-						if (equipmentObject2 != null)
+						TileObject equipmentObject = null;
+						equipmentObject = MapScriptInterface.Instance.FindClosestObjectWithTags(patient.GetComponent<WalkComponent>().GetCurrentTile(), roomWithEquipment, new string[1] { requiredTool.Tag });
+						if (equipmentObject != null)
 						{
-							procedureScene.m_equipment[index3] = (EntityIDPointer<TileObject>)equipmentObject2;
+							procedureScene.m_equipment[equipmentIndex] = (EntityIDPointer<TileObject>)equipmentObject;
 						}
 						else
 						{
@@ -788,7 +788,7 @@ namespace Solrelix
 						patient.LogWarning("Trying to start procedure outside of all rooms");
 						procedureScene.m_availability = ProcedureSceneAvailability.NO_ROOM;
 					}
-					index3++;
+					equipmentIndex++;
 				}
 			}
 			return procedureScene;
