@@ -204,8 +204,7 @@ namespace Solrelix
 					? Database.Instance.GetEntry<GameDBRoomType>("ROOM_TYPE_NURSES_STATION")
 					: procedure.RequiredRoomTypes[0].Entry;
 				int nurseIndex = 0;
-				DatabaseEntryRef<GameDBSkill>[] requiredNurseQualifications = procedure.RequiredNurseQualifications;
-				foreach (DatabaseEntryRef<GameDBSkill> nurseQualification in requiredNurseQualifications)
+				foreach (DatabaseEntryRef<GameDBSkill> nurseQualification in procedure.RequiredNurseQualifications)
 				{
 					// RequiredNurseRoles, when present, is indexed in step with the
 					// qualifications. nurseIndex is advanced only on success, because every failure
@@ -257,8 +256,7 @@ namespace Solrelix
 				GameDBEmployeeRole labRole = patient.GetComponent<HospitalizationComponent>().IsHospitalized() ? Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB_FOR_HOSPITALIZED") : Database.Instance.GetEntry<GameDBEmployeeRole>("EMPL_ROLE_LAB");
 				if (procedure.RequiredRoomTypes != null && procedure.RequiredRoomTypes.Length > 0)
 				{
-					DatabaseEntryRef<GameDBRoomType>[] requiredRoomTypes2 = procedure.RequiredRoomTypes;
-					foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in requiredRoomTypes2)
+					foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in procedure.RequiredRoomTypes)
 					{
 						GameDBRoomType roomType = roomTypeRef.Entry;
 						// The first pass asks for a free specialist on the current shift. The
@@ -279,8 +277,7 @@ namespace Solrelix
 					}
 					if (!(availableLabSpecialist != null))
 					{
-						DatabaseEntryRef<GameDBRoomType>[] requiredRoomTypes3 = procedure.RequiredRoomTypes;
-						foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in requiredRoomTypes3)
+						foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in procedure.RequiredRoomTypes)
 						{
 							GameDBRoomType roomType = roomTypeRef.Entry;
 							busyLabSpecialist = MapScriptInterface.Instance.FindLabSpecialistAssingedToARoomType(
@@ -356,8 +353,7 @@ namespace Solrelix
 			if (patient != null && patient.GetComponent<HospitalizationComponent>() != null && patient.GetComponent<HospitalizationComponent>().IsHospitalized() && procedure.RequiredRoomTypes != null)
 			{
 				bool isClinicPatient = true;
-				DatabaseEntryRef<GameDBRoomType>[] requiredRoomTypes4 = procedure.RequiredRoomTypes;
-				foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in requiredRoomTypes4)
+				foreach (DatabaseEntryRef<GameDBRoomType> roomTypeRef in procedure.RequiredRoomTypes)
 				{
 					if (!roomTypeRef.Entry.AcceptsOutpatients)
 					{
@@ -391,8 +387,7 @@ namespace Solrelix
 				}
 				if (roomWithEquipment != null)
 				{
-					RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-					foreach (RequiredEquipment requiredTool in requiredEquipment)
+					foreach (RequiredEquipment requiredTool in procedure.RequiredEquipment)
 					{
 						TileObject equipmentObject = null;
 						equipmentObject = MapScriptInterface.Instance.FindClosestFreeObjectWithTag(
@@ -427,8 +422,7 @@ namespace Solrelix
 				}
 				else if (procedure.RequiredRoomTypes == null)
 				{
-					RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-					foreach (RequiredEquipment requiredTool in requiredEquipment)
+					foreach (RequiredEquipment requiredTool in procedure.RequiredEquipment)
 					{
 						TileObject equipmentObject = null;
 						equipmentObject = MapScriptInterface.Instance.FindClosestObjectWithTag(patient.GetComponent<WalkComponent>().GetCurrentTile(), patient.GetComponent<WalkComponent>().GetFloorIndex(), department, requiredTool.Tag, accessRights, null, procedure.AllowedOutsideOfRoom, true, patient.GetComponent<HospitalizationComponent>() != null && patient.GetComponent<HospitalizationComponent>().IsHospitalized());
@@ -479,8 +473,7 @@ namespace Solrelix
 								procedureScene.m_DEBUGmissingObjectTags.Clear();
 							}
 							bool valid = true;
-							RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-							foreach (RequiredEquipment requiredTool in requiredEquipment)
+							foreach (RequiredEquipment requiredTool in procedure.RequiredEquipment)
 							{
 								TileObject equipmentObject = null;
 								if (equipmentListRules == EquipmentListRules.ONLY_FREE)
@@ -522,8 +515,7 @@ namespace Solrelix
 			else if (procedure.RequiredEquipment != null && equipmentListRules == EquipmentListRules.ONLY_FREE_SAME_FLOOR)
 			{
 				int equipmentIndex = 0;
-				RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-				foreach (RequiredEquipment requiredTool in requiredEquipment)
+				foreach (RequiredEquipment requiredTool in procedure.RequiredEquipment)
 				{
 					TileObject equipmentObject = null;
 					equipmentObject = MapScriptInterface.Instance.FindClosestCenterObjectWithTag(
@@ -742,8 +734,7 @@ namespace Solrelix
 					}
 				}
 
-				RequiredEquipment[] requiredEquipment = procedure.RequiredEquipment;
-				foreach (RequiredEquipment requiredTool in requiredEquipment)
+				foreach (RequiredEquipment requiredTool in procedure.RequiredEquipment)
 				{
 					if (roomWithEquipment != null && equipmentListRules == EquipmentListRules.ONLY_FREE)
 					{
