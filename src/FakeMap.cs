@@ -48,9 +48,9 @@ public class FakeMap<T1, T2>
     {
         // Check if key already exists.
         int index = 0;
-        foreach (T1 value1 in m_keys)
+        foreach (T1 storedKey in m_keys)
         {
-            if (value1.Equals(key))
+            if (storedKey.Equals(key))
             {
                 // An existing key keeps its position; only the value is replaced and Count is
                 // unchanged.
@@ -70,9 +70,9 @@ public class FakeMap<T1, T2>
         // Check if key already exists.
         int index = 0;
         int remove_key = -1;
-        foreach (T1 value1 in m_keys)
+        foreach (T1 storedKey in m_keys)
         {
-            if (value1.Equals(key))
+            if (storedKey.Equals(key))
             {
                 remove_key = index;
                 break;

@@ -87,24 +87,24 @@ public class GameDBPrefabObject : DatabaseEntry
 	/// </summary>
 	public int GetLayers()
 	{
-		int num = 0;
+		int layers = 0;
 		if (LayerFloors)
 		{
-			num |= 8;
+			layers |= 8;
 		}
 		if (LayerDoors)
 		{
-			num |= 4;
+			layers |= 4;
 		}
 		if (LayerWalls)
 		{
-			num |= 2;
+			layers |= 2;
 		}
 		if (LayerObjects)
 		{
-			num |= 1;
+			layers |= 1;
 		}
-		return num;
+		return layers;
 	}
 
 	/// <summary>

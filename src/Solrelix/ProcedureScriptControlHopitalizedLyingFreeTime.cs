@@ -91,8 +91,8 @@ namespace Solrelix
 			this.SetParam(1, (float)UnityEngine.Random.Range(10, 0x19));
 			// Roll from 0 to 99 inclusive, since the upper bound is excluded. Only a roll of 0
 			// leads to playing, which is a 1 in 100 chance.
-			int num = UnityEngine.Random.Range(0, 100);
-			if (num < 1)
+			int roll = UnityEngine.Random.Range(0, 100);
+			if (roll < 1)
 			{
 				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_GAME", 5f);
 				if (mainCharacter.GetComponent<PerkComponent>().m_perkSet.HasPerk("PERK_GAMER"))
@@ -103,7 +103,7 @@ namespace Solrelix
 				}
 				this.SwitchState("PLAYING");
 			}
-			else if (num > 0x63)
+			else if (roll > 0x63)
 			{
 				mainCharacter.GetComponent<SpeechComponent>().SetBubble("BUBBLE_FREETIME", 5f);
 				this.SwitchState("RESTING");
