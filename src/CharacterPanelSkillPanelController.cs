@@ -190,19 +190,19 @@ public class CharacterPanelSkillPanelController : MonoBehaviour {
 
             // The level also indexes the localization ID table, so it must stay within that
             // table's bounds for the role.
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( (int)employeeComponent.m_state.m_level, 5);
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsDoctor[(int)employeeComponent.m_state.m_level] );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( employeeComponent.m_state.m_level, 5);
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsDoctor[employeeComponent.m_state.m_level] );
 
             // At the top level there is no next threshold, so the gauge is shown full (100/100)
             // instead of asking for points to the next level.
-            if ((int)employeeComponent.m_state.m_level == 5) {
+            if (employeeComponent.m_state.m_level == 5) {
                 m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(100, 100,
-                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsDoctor[(int)employeeComponent.m_state.m_level] ) );
+                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsDoctor[employeeComponent.m_state.m_level] ) );
             } else {
                 // Shows progress as points earned against the points needed for the next level.
                 // For example, 40 of 120 fills the gauge to one third.
-                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues((int)employeeComponent.m_state.m_points, (int)employeeComponent.GetPointsNeededForNextLevel(), 
-                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsDoctor[(int)employeeComponent.m_state.m_level] ) );
+                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(employeeComponent.m_state.m_points, employeeComponent.GetPointsNeededForNextLevel(), 
+                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsDoctor[employeeComponent.m_state.m_level] ) );
             }
 
             if (m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<HoverTooltipDelay>( 0 ).ShouldShowToolTip() ) {
@@ -216,16 +216,16 @@ public class CharacterPanelSkillPanelController : MonoBehaviour {
                 m_levelSegmentStatic.GetComponent<SegmentController>().SwitchType(SegmentItemType.CHARACTER_LEVEL_NURSE);
             }
 
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( (int)employeeComponent.m_state.m_level, 3 );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( employeeComponent.m_state.m_level, 3 );
 
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsNurse[(int)employeeComponent.m_state.m_level] );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsNurse[employeeComponent.m_state.m_level] );
 
-            if ((int)employeeComponent.m_state.m_level == 3) {
+            if (employeeComponent.m_state.m_level == 3) {
                 m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(100, 100,
-                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsNurse[(int)employeeComponent.m_state.m_level] ) );
+                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsNurse[employeeComponent.m_state.m_level] ) );
             } else {
-                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues((int)employeeComponent.m_state.m_points, (int)employeeComponent.GetPointsNeededForNextLevel(), 
-                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsNurse[(int)employeeComponent.m_state.m_level] ) );
+                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(employeeComponent.m_state.m_points, employeeComponent.GetPointsNeededForNextLevel(), 
+                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsNurse[employeeComponent.m_state.m_level] ) );
             }
 
             if (m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<HoverTooltipDelay>( 0 ).ShouldShowToolTip() ) {
@@ -239,16 +239,16 @@ public class CharacterPanelSkillPanelController : MonoBehaviour {
                 m_levelSegmentStatic.GetComponent<SegmentController>().SwitchType(SegmentItemType.CHARACTER_LEVEL_LAB_SPECIALIST);
             }
 
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( (int)employeeComponent.m_state.m_level, 3 );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( employeeComponent.m_state.m_level, 3 );
 
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsLabSpecialist[(int)employeeComponent.m_state.m_level] );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsLabSpecialist[employeeComponent.m_state.m_level] );
 
-            if ((int)employeeComponent.m_state.m_level == 3) {
+            if (employeeComponent.m_state.m_level == 3) {
                 m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(100, 100,
-                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsLabSpecialist[(int)employeeComponent.m_state.m_level] ) );
+                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsLabSpecialist[employeeComponent.m_state.m_level] ) );
             } else {
-                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues((int)employeeComponent.m_state.m_points, (int)employeeComponent.GetPointsNeededForNextLevel(), 
-                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsLabSpecialist[(int)employeeComponent.m_state.m_level] ) );
+                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(employeeComponent.m_state.m_points, employeeComponent.GetPointsNeededForNextLevel(), 
+                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsLabSpecialist[employeeComponent.m_state.m_level] ) );
             }
 
             if (m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<HoverTooltipDelay>( 0 ).ShouldShowToolTip() ) {
@@ -261,16 +261,16 @@ public class CharacterPanelSkillPanelController : MonoBehaviour {
                 m_levelSegmentStatic.GetComponent<SegmentController>().SwitchType(SegmentItemType.CHARACTER_LEVEL_JANITOR);
             }
 
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( (int)employeeComponent.m_state.m_level, 3 );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( employeeComponent.m_state.m_level, 3 );
 
-            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsJanitor[(int)employeeComponent.m_state.m_level] );
+            m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>( 0 ).text = StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsJanitor[employeeComponent.m_state.m_level] );
 
-            if ((int)employeeComponent.m_state.m_level == 3) {
+            if (employeeComponent.m_state.m_level == 3) {
                 m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(100, 100,
-                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsJanitor[(int)employeeComponent.m_state.m_level] ) );
+                    StringTable.GetInstance().GetLocalizedText(EmployeeComponent.sm_levelLocalizationIDsJanitor[employeeComponent.m_state.m_level] ) );
             } else {
-                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues((int)employeeComponent.m_state.m_points, (int)employeeComponent.GetPointsNeededForNextLevel(), 
-                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsJanitor[(int)employeeComponent.m_state.m_level] ) );
+                m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeController>( 0 ).SetValues(employeeComponent.m_state.m_points, employeeComponent.GetPointsNeededForNextLevel(), 
+                    StringTable.GetInstance().GetLocalizedText( EmployeeComponent.sm_levelLocalizationIDsJanitor[employeeComponent.m_state.m_level] ) );
             }
 
             if (m_levelSegmentStatic.GetComponent<SegmentController>().GetItemComponent<HoverTooltipDelay>( 0 ).ShouldShowToolTip() ) {

@@ -56,9 +56,9 @@ public class CharacterPanelWorkPanelController : MonoBehaviour {
             }
 
             if (newSupervisorType == SegmentItemType.PORTRAIT_DOCTOR) {
-                m_supervisorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( (int)supervisorEntity.GetComponent<EmployeeComponent>().m_state.m_level, 5 );
+                m_supervisorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( supervisorEntity.GetComponent<EmployeeComponent>().m_state.m_level, 5 );
             } else {
-                m_supervisorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( (int)supervisorEntity.GetComponent<EmployeeComponent>().m_state.m_level, 3 );
+                m_supervisorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>( 0 ).SetValues( supervisorEntity.GetComponent<EmployeeComponent>().m_state.m_level, 3 );
             }
 
         }

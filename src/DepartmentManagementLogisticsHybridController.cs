@@ -1144,7 +1144,7 @@ public class DepartmentManagementLogisticsHybridController : MonoBehaviour
             m_chiefDoctorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<Text>(0).text = department.m_departmentPersistentData.m_chiefDoctor.GetEntity().GetComponent<CharacterPersonalInfoComponent>().m_personalInfo.GetFullName();
             m_chiefDoctorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<RawImage>(0).texture = PortraitManager.Instance.GetSlot(department.m_departmentPersistentData.m_chiefDoctor.GetEntity()).GetTexture();
             // The level is shown on a gauge with 5 as its maximum.
-            m_chiefDoctorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>(0).SetValues((int)department.m_departmentPersistentData.m_chiefDoctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_level, 5);
+            m_chiefDoctorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<GaugeIconsController>(0).SetValues(department.m_departmentPersistentData.m_chiefDoctor.GetEntity().GetComponent<EmployeeComponent>().m_state.m_level, 5);
             if (m_chiefDoctorSegmentStatic.GetComponent<SegmentController>().GetItemComponent<HoverTooltipDelay>(0).ShouldShowToolTip())
             {
                 TooltipManager.Instance.GetTooltipComponent<TooltipStaff>().UpdateData(department.m_departmentPersistentData.m_chiefDoctor.GetEntity());

@@ -388,7 +388,7 @@ public class MapEditorController :  MonoBehaviour{
 						}
 						f.m_mapPersistentData.m_tiles[x,y].FloorType = floorType;
 						f.m_mapPersistentData.m_tiles[x,y].Color = MapEditorUIController.Instance.m_materialColorFloors;
-						f.m_mapPersistentData.m_tiles[x,y].m_textureVariation = (int)MapEditorUIController.Instance.m_floorTypeVariationIndex[floorType];
+						f.m_mapPersistentData.m_tiles[x,y].m_textureVariation = MapEditorUIController.Instance.m_floorTypeVariationIndex[floorType];
 					} else {
 						if (f.m_mapPersistentData.m_tiles[x,y].FloorType != floorType) {
 							cost++;

@@ -71,7 +71,7 @@ namespace Solrelix
 
 			// specialist goes to the same tile as the current patient
 			// examination bubble
-			var examIconIndex = (int)patient.GetComponent<ProcedureComponent> ().m_state.m_procedureQueue.m_labProcedures[0].GetEntity().m_state.m_examination.Entry.IconIndex;
+			var examIconIndex = patient.GetComponent<ProcedureComponent> ().m_state.m_procedureQueue.m_labProcedures[0].GetEntity().m_state.m_examination.Entry.IconIndex;
 			labSpecialist.GetComponent<SpeechComponent>().SetBubble ("BUBBLE_EMPTY", examIconIndex, 4.0f);
 
 			labSpecialist.GetComponent<WalkComponent>().SetDestination (patient.GetComponent<WalkComponent>().GetCurrentTile (), patient.GetComponent<WalkComponent>().GetFloorIndex(), MovementType.WALKING);
@@ -143,7 +143,7 @@ namespace Solrelix
 				var patient = m_stateData.m_procedureScene.m_patient.GetEntity ();
 
 				// next examination bubble
-				var examIconIndex = (int)patient.GetComponent<ProcedureComponent> ().m_state.m_procedureQueue.m_labProcedures[0].GetEntity().m_state.m_examination.Entry.IconIndex;
+				var examIconIndex = patient.GetComponent<ProcedureComponent> ().m_state.m_procedureQueue.m_labProcedures[0].GetEntity().m_state.m_examination.Entry.IconIndex;
 				patient.GetComponent<SpeechComponent>().SetBubble ("BUBBLE_EMPTY", examIconIndex, 4.0f);
 
 				// patient goes to the specialist
