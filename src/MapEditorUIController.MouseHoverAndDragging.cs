@@ -97,7 +97,7 @@ public partial class MapEditorUIController : MonoBehaviour
         for (int i=0; i<colorSet.Colors.Length; i++)
         {
             GameDBColor c = colorSet.Colors[i];
-            float diff = Math.Abs((float)c.R/255f - color.r) + System.Math.Abs((float)c.G / 255f - color.g) + System.Math.Abs((float)c.B / 255f - color.b);
+            float diff = Math.Abs(c.R/255f - color.r) + System.Math.Abs(c.G / 255f - color.g) + System.Math.Abs(c.B / 255f - color.b);
             if (diff < bestDifference)
             {
                 bestDifference = diff;

@@ -752,7 +752,7 @@ public class MapRenderer
 				{
 					// Only alpha is written here, and it is set to SELECTION_FIXED_Z (0). The RGB
 					// parts of the dirt vertex colours are left as they were.
-					colors[numTiles * 4 + k].a = (float)SELECTION_FIXED_Z;
+					colors[numTiles * 4 + k].a = SELECTION_FIXED_Z;
 				}
 
 				numTiles++;

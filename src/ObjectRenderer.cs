@@ -764,7 +764,7 @@ public class ObjectRenderer
                 {
                     // Sliding objects take their move position but keep their base orientation,
                     // unlike moving objects.
-                    objectData.m_worldPosition = new Vector2f((float) tileObject.m_state.m_movePosition.m_x, (float) tileObject.m_state.m_movePosition.m_y);
+                    objectData.m_worldPosition = new Vector2f(tileObject.m_state.m_movePosition.m_x, tileObject.m_state.m_movePosition.m_y);
                 } else 
                 {
                     objectData.m_worldPosition = new Vector2f((float) tileObject.m_state.m_position.m_x, (float) tileObject.m_state.m_position.m_y);

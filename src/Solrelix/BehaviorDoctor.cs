@@ -462,7 +462,7 @@ namespace Solrelix
         {
             // Commute lasts m_commuteTime in-game hours; e.g. 2 means waiting two in-game hours
             // converted to real seconds.
-            if ((double)this.m_state.m_timeInState <= (double)DayTime.Instance.IngameTimeHoursToRealTimeSeconds((float)this.GetComponent<EmployeeComponent>().m_state.m_commuteTime))
+            if ((double)this.m_state.m_timeInState <= (double)DayTime.Instance.IngameTimeHoursToRealTimeSeconds(this.GetComponent<EmployeeComponent>().m_state.m_commuteTime))
                 return;
             if (!this.GetDepartment().IsClosed())
             {

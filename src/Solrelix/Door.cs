@@ -188,7 +188,7 @@ namespace Solrelix
                 }
             }
             // Pitch steps with speed: updateCount 1 or 2 gives 1, 4 gives 2, 8 gives 3.
-            this.GetComponent<SoundSourceComponent>().SetPitchMultiplier((int)(Mathf.Floor((float)(1.0f + (float)updateCount * 0.25f))));
+            this.GetComponent<SoundSourceComponent>().SetPitchMultiplier((int)(Mathf.Floor(1.0f + (float)updateCount * 0.25f)));
         }
 
         public int GetAnimationFrame()

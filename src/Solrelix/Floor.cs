@@ -3273,7 +3273,7 @@ namespace Solrelix
                 {
                     for (var j = 0; j < m_size.m_y; j++)
                     {
-                        m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] = (byte)(m_mapPersistentData.m_tiles[i, j].FloorType.Outdoors ? Hospital.FLOOR_GRASS : Hospital.FLOOR_FOUNDATIONS);
+                        m_mapPersistentData.m_foundationsLayer.m_foundations[i, j] = m_mapPersistentData.m_tiles[i, j].FloorType.Outdoors ? Hospital.FLOOR_GRASS : Hospital.FLOOR_FOUNDATIONS;
                     }
                 }
                 // Foundations are rebuilt from outdoor floor types, then filled. See

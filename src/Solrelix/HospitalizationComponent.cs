@@ -575,7 +575,7 @@ namespace Solrelix
 				m_entity.GetComponent<SpeechComponent>().SetBubble("BUBBLE_FOOD", -1f);
 				SwitchState(HospitalizationState.Eating);
 			}
-			else if (m_state.m_timeInState > (float)m_state.m_sleepTime)
+			else if (m_state.m_timeInState > m_state.m_sleepTime)
 			{
 				m_entity.GetComponent<SpeechComponent>().HideBubble();
 				if (IsAllowedToWalk())

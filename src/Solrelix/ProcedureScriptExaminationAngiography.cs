@@ -106,7 +106,7 @@ namespace Solrelix
 
 			// Duration is derived from a base of 20 scaled by skill; when the employee has no
 			// BehaviorLabSpecialist the skill stays 1.0 and PARAM_EMPLOYEE_SKILL is never set.
-			float procedureDurationTime = (float)GetActionTime(employee, 20, skillParameter);
+			float procedureDurationTime = GetActionTime(employee, 20, skillParameter);
 			SetParam(PARAM_PROCEDURE_TIME, procedureDurationTime);
 			// A walking patient is sent to sit on the bed now; a hospitalized one arrives by
 			// stretcher, so the script waits for the stretcher to go idle before the shared

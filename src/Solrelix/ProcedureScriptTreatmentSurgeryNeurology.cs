@@ -329,9 +329,9 @@ namespace Solrelix
       // Params 14 to 16 hold per-role action durations, from base values of 10, 8 and 8 adjusted
       // by GetActionTime for each doctor's skill. The cutting, pen and anesthetic-machine states
       // wait until m_timeInState exceeds them.
-      this.SetParam(14, (float) this.GetActionTime(doctor1, 10, skillLevel1));
-      this.SetParam(15, (float) this.GetActionTime(doctor2, 8, skillLevel2));
-      this.SetParam(16, (float) this.GetActionTime(doctor3, 8, skillLevel3));
+      this.SetParam(14, this.GetActionTime(doctor1, 10, skillLevel1));
+      this.SetParam(15, this.GetActionTime(doctor2, 8, skillLevel2));
+      this.SetParam(16, this.GetActionTime(doctor3, 8, skillLevel3));
       // A main surgeon with skill above 3.0 gets 2 in param 10, anyone else 4.
       if ((double) skillLevel1 > 3.0)
         this.SetParam(10, 2f);
