@@ -32,7 +32,7 @@ public abstract class DatabaseItem
             // than on first access.
             if (pt.IsGenericType && (pt.GetGenericTypeDefinition() == typeof(DatabaseEntryRef<>)))
             {
-                object val = (object)propertyInfo.GetValue(this, null);
+                object val = propertyInfo.GetValue(this, null);
                 if (val != null)
                 {
                     System.Reflection.MethodInfo method = pt.GetMethod("CacheEntry");
@@ -43,7 +43,7 @@ public abstract class DatabaseItem
             {
                 // A null array fails the "as" cast and is skipped. Exceptions here are not caught,
                 // unlike the List branch.
-                object val = (object)propertyInfo.GetValue(this, null);
+                object val = propertyInfo.GetValue(this, null);
                 System.Collections.IEnumerable enumerable = val as System.Collections.IEnumerable;
                 if (enumerable != null)
                 {
@@ -67,7 +67,7 @@ public abstract class DatabaseItem
                 // remaining properties are still visited.
                 try
                 {
-                    object val = (object)propertyInfo.GetValue(this, null);
+                    object val = propertyInfo.GetValue(this, null);
                     if (val != null)
                     {
                         System.Collections.IEnumerable list = (System.Collections.IEnumerable)val;

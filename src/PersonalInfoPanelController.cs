@@ -67,7 +67,7 @@ public class PersonalInfoPanelController : MonoBehaviour {
     public void FillPersonalInfo(GLib.Entity character) {
         m_character = character;
 
-        string name = ((string)(character.GetComponent<Solrelix.CharacterPersonalInfoComponent>().m_personalInfo.m_firstName + " " + character.GetComponent<Solrelix.CharacterPersonalInfoComponent>().m_personalInfo.m_lastName));
+        string name = character.GetComponent<Solrelix.CharacterPersonalInfoComponent>().m_personalInfo.m_firstName + " " + character.GetComponent<Solrelix.CharacterPersonalInfoComponent>().m_personalInfo.m_lastName;
         m_nameText.GetComponent<Text>().text = name;
         UIManager.UpdateFont(m_nameText);
         

@@ -636,8 +636,8 @@ public class TutorialController : MonoBehaviour
 
 			if(item != TutorialUIElements.None)
 			{
-				this.ShowUIElement((TutorialUIElements) item);
-				this.ChangeIElementColor((TutorialUIElements) item, UISettings.Instance.TUTORIAL_COLOR_INFO);
+				this.ShowUIElement(item);
+				this.ChangeIElementColor(item, UISettings.Instance.TUTORIAL_COLOR_INFO);
 			}
 
 			m_ingameTutorialTextBoxPreviousButton.SetActive(m_state.m_ingameTutorialPage > 0);
@@ -661,7 +661,7 @@ public class TutorialController : MonoBehaviour
 
 			if(item != TutorialUIElements.None)
 			{
-				this.HideUIElement((TutorialUIElements) item);
+				this.HideUIElement(item);
 			}
 		}
 	}
@@ -866,7 +866,7 @@ public class TutorialController : MonoBehaviour
 		m_tutorialTextBox.GetComponentInChildren<Text>().text = StringTable.GetInstance().GetLocalizedText(textLocID);
 		m_tutorialTextBoxName.GetComponentInChildren<Text>().text = character.GetComponent<Solrelix.CharacterPersonalInfoComponent>().m_personalInfo.GetFullName();
 		m_tutorialTextBoxIcon.SetActive(false);
-		m_tutorialTextBoxPortrait.GetComponent<RawImage>().texture = PortraitManager.Instance.GetSlot((Entity) character).GetTexture();
+		m_tutorialTextBoxPortrait.GetComponent<RawImage>().texture = PortraitManager.Instance.GetSlot(character).GetTexture();
 		m_tutorialTextBoxPortrait.SetActive(true);
 		m_tutorialTextBoxName.SetActive(true);
 		m_tutorialTextBoxIcon.SetActive(false);

@@ -115,7 +115,7 @@ namespace GLib
                 Debug.LogWarning("Broken pointer to entity ID " + m_entityID);
             }
 
-            return (T)(entity);
+            return entity;
         }
 
         /// <summary>

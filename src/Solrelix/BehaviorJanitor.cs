@@ -27,7 +27,7 @@ namespace Solrelix
 		{
 			EmployeeComponent employeeComponent = GetComponent<EmployeeComponent>();
 
-			employeeComponent.m_state.m_department = (Department)MapScriptInterface.Instance.GetActiveDepartment();
+			employeeComponent.m_state.m_department = MapScriptInterface.Instance.GetActiveDepartment();
 			employeeComponent.m_state.m_startDay = DayTime.Instance.GetDay();
 
 			if (employeeComponent.m_state.m_department.GetEntity().m_departmentPersistentData.m_chiefDoctor != null)

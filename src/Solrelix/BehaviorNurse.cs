@@ -38,7 +38,7 @@ public class BehaviorNurse : Behavior
 
 				if ( workplace != null )
 				{
-					employeeComponent.SetWorkplace( workplace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, (Shift) employeeComponent.m_state.m_shift, null );
+					employeeComponent.SetWorkplace( workplace.m_state.m_position, Hospital.Instance.GetCurrentFloor().m_floorIndex, employeeComponent.m_state.m_shift, null );
 				}
 				else // No workplace. 
 				{
@@ -355,7 +355,7 @@ public class BehaviorNurse : Behavior
 
 				bool hasCriticalPatients = !employeeComponent.IsIdleEmployee() && GetDepartment().HasAnyCriticalPatients() && !GetComponent<EmployeeComponent>().IsClinicEmployee();
 				GameDBEmployeeRole surgeryNurseRole = Database.Instance.GetEntry<GameDBEmployeeRole>( "EMPL_ROLE_SURGERY_NURSE" );
-				bool isWorkingSurgery = employeeComponent.HasRole( surgeryNurseRole ) && ( ( department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && ( (Shift) employeeComponent.m_state.m_shift == Shift.DAY ) ) || ( department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight && employeeComponent.m_state.m_shift == Shift.NIGHT ) ) && ( !employeeComponent.IsIdleEmployee() && GetDepartment().HasSurgeryScheduled() ) && !GetComponent<EmployeeComponent>().IsClinicEmployee(); 
+				bool isWorkingSurgery = employeeComponent.HasRole( surgeryNurseRole ) && ( ( department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaff && ( employeeComponent.m_state.m_shift == Shift.DAY ) ) || ( department.m_departmentPersistentData.m_departmentValidity.m_surgeryStaffNight && employeeComponent.m_state.m_shift == Shift.NIGHT ) ) && ( !employeeComponent.IsIdleEmployee() && GetDepartment().HasSurgeryScheduled() ) && !GetComponent<EmployeeComponent>().IsClinicEmployee(); 
 				// This only holds during the first in-game hour after entering Idle, but
 				// m_timeInState is reset to 0 every pass, so in practice it stays true while such
 				// patients exist.

@@ -218,9 +218,9 @@ namespace Solrelix {
 					
 					if (freeObject != null)
 					{
-						m_stateData.m_procedureScene.m_equipment[MOBILE_WORKSTATION] = (TileObject)freeObject;
+						m_stateData.m_procedureScene.m_equipment[MOBILE_WORKSTATION] = freeObject;
 						doctorCharacter.GetComponent<WalkComponent>().SetDestination(freeObject.GetDefaultUsePosition(), freeObject.GetFloorIndex(), MovementType.WALKING);
-						doctorCharacter.GetComponent<UseComponent>().ReserveObject((TileObject)freeObject);
+						doctorCharacter.GetComponent<UseComponent>().ReserveObject(freeObject);
 					}
 					else // If there is no free mobile workstation, use the equipment
 					{
