@@ -299,18 +299,18 @@ namespace Solrelix
     /// </summary>
     public override void Activate()
     {
-      Entity doctor1 = this.GetDoctor(0);
-      Entity doctor2 = this.GetDoctor(2);
-      Entity doctor3 = this.GetDoctor(1);
+      Entity doctor1 = this.GetDoctor(SURGEON);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
       this.SendMessage(doctor1, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
       this.SendMessage(doctor2, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
       this.SendMessage(doctor3, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
-      Entity nurse1 = this.GetNurse(0);
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       this.SendMessage(nurse1, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
       this.SendMessage(nurse2, new Message(Messages.OVERRIDE_BY_PROCEDURE_SCRIPT));
-      TileObject equipment1 = this.GetEquipment(2);
-      TileObject equipment2 = this.GetEquipment(3);
+      TileObject equipment1 = this.GetEquipment(SINK_ONE);
+      TileObject equipment2 = this.GetEquipment(SINK_TWO);
       nurse1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       nurse1.GetComponent<UseComponent>().ReserveObject(equipment1);
       nurse2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -347,10 +347,10 @@ namespace Solrelix
 
     private void UpdateStateNursesGoingToWashHands()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       // Params 7 and 8 are reused as one-shot flags for nurse 0 and nurse 1, so Activate is called
@@ -382,15 +382,15 @@ namespace Solrelix
     /// </summary>
     private void UpdateStateNursesWashingHands()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       this.NursesIdleStateCheck();
       if (nurse1Use.IsBusy() || nurse2Use.IsBusy())
         return;
-      TileObject equipment1 = this.GetEquipment(5);
-      TileObject equipment2 = this.GetEquipment(6);
+      TileObject equipment1 = this.GetEquipment(SCRUBS_SHELF_ONE);
+      TileObject equipment2 = this.GetEquipment(SCRUBS_SHELF_TWO);
       nurse1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       nurse1.GetComponent<UseComponent>().ReserveObject(equipment1);
       nurse2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -400,10 +400,10 @@ namespace Solrelix
 
     private void UpdateStateNursesGoingToPrepare()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       if (!nurse1Walk.IsBusy() && !nurse1Use.IsUsing())
@@ -418,9 +418,9 @@ namespace Solrelix
 
     private void UpdateStateNursesPreparing()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       this.NursesIdleStateCheck();
       // IsUsing is checked here instead of IsBusy, so the state waits until the shelf use is over
@@ -428,8 +428,8 @@ namespace Solrelix
       if (nurse1Use.IsUsing() || nurse2Use.IsUsing())
         return;
       // Nurse 0 goes to the equipment cabinet and nurse 1 to the warming cabinet.
-      TileObject equipment1 = this.GetEquipment(9);
-      TileObject equipment2 = this.GetEquipment(8);
+      TileObject equipment1 = this.GetEquipment(EQUIPMENT_CABINET);
+      TileObject equipment2 = this.GetEquipment(WARMING_CABINET);
       nurse1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       nurse1.GetComponent<UseComponent>().ReserveObject(equipment1);
       // The surgery dress code colour comes from nurse 0's department and is applied to both
@@ -444,10 +444,10 @@ namespace Solrelix
 
     private void UpdateStateNursesGoingToPreparePatient()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       if (!nurse1Walk.IsBusy() && !nurse1Use.IsUsing())
@@ -462,9 +462,9 @@ namespace Solrelix
 
     private void UpdateStateNursesPreparingPatient()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       this.NursesIdleStateCheck();
       if (nurse1Use.IsUsing() || nurse2Use.IsUsing())
@@ -472,7 +472,7 @@ namespace Solrelix
       // The doctors are called only after the nurses are ready. Nurse 0 reserves the surgery
       // instruments, and nurse 1 walks to the main surgeon's bed position to receive the patient.
       this.CallDoctors();
-      TileObject equipment = this.GetEquipment(10);
+      TileObject equipment = this.GetEquipment(SURGERY_INSTRUMENTS);
       nurse1.GetComponent<WalkComponent>().SetDestination(equipment.GetDefaultUsePosition(), equipment.GetFloorIndex(), MovementType.WALKING);
       nurse1.GetComponent<UseComponent>().ReserveObject(equipment);
       nurse2.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
@@ -485,12 +485,12 @@ namespace Solrelix
     /// </summary>
     private void CallDoctors()
     {
-      Entity doctor1 = this.GetDoctor(0);
-      Entity doctor2 = this.GetDoctor(2);
-      Entity doctor3 = this.GetDoctor(1);
-      TileObject equipment1 = this.GetEquipment(2);
-      TileObject equipment2 = this.GetEquipment(3);
-      TileObject equipment3 = this.GetEquipment(4);
+      Entity doctor1 = this.GetDoctor(SURGEON);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
+      TileObject equipment1 = this.GetEquipment(SINK_ONE);
+      TileObject equipment2 = this.GetEquipment(SINK_TWO);
+      TileObject equipment3 = this.GetEquipment(SINK_THREE);
       doctor1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor1.GetComponent<UseComponent>().ReserveObject(equipment1);
       doctor2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -502,16 +502,16 @@ namespace Solrelix
     private void UpdateStateDoctorsGoingToWashHands()
     {
       this.CheckAsistantNursePreparingPatient();
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
       UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
       UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
-      Entity doctor3 = this.GetDoctor(1);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
       WalkComponent doctor3Walk = doctor3.GetComponent<WalkComponent>();
       UseComponent doctor3Use = doctor3.GetComponent<UseComponent>();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       // UNTIL_INTERRUPTED keeps the doctors at the sinks and nurse 0 at the instruments until a
@@ -531,7 +531,7 @@ namespace Solrelix
       // keeps waiting at the table through CheckAsistantNursePreparingPatient.
       if (doctor1Walk.IsBusy() || doctor2Walk.IsBusy() || (doctor3Walk.IsBusy() || nurseWalk.IsBusy()) || patientHospitalization.m_state.m_hospitalizationState != HospitalizationState.BeingTreated)
         return;
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
       assistantNurseAnimModel.QueueAnimation("cover_patient", false, true);
       this.SwitchState("DOCTORS_WASHING_HANDS");
@@ -544,7 +544,7 @@ namespace Solrelix
     /// </summary>
     private void UpdateStateDoctorsWashingHands()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       // IsIdle can stay true on later frames, but PlayAnimation with a looping idle makes it false
       // after the first run, so the surgeon is redirected once.
@@ -552,20 +552,20 @@ namespace Solrelix
       {
         this.CoverPatient();
         nurseAnimModel.PlayAnimation("stand_look_idle", true);
-        Entity doctor = this.GetDoctor(0);
+        Entity doctor = this.GetDoctor(SURGEON);
         doctor.GetComponent<UseComponent>().Interrupt();
-        TileObject equipment = this.GetEquipment(5);
+        TileObject equipment = this.GetEquipment(SCRUBS_SHELF_ONE);
         doctor.GetComponent<WalkComponent>().SetDestination(equipment.GetDefaultUsePosition(), equipment.GetFloorIndex(), MovementType.WALKING);
         doctor.GetComponent<UseComponent>().ReserveObject(equipment);
       }
       if ((double) this.m_stateData.m_timeInState <= 3.0)
         return;
-      Entity doctor1 = this.GetDoctor(2);
+      Entity doctor1 = this.GetDoctor(ASSISTANT);
       doctor1.GetComponent<UseComponent>().Interrupt();
-      Entity doctor2 = this.GetDoctor(1);
+      Entity doctor2 = this.GetDoctor(ANESTHESIOLOGIST);
       doctor2.GetComponent<UseComponent>().Interrupt();
-      TileObject equipment1 = this.GetEquipment(6);
-      TileObject equipment2 = this.GetEquipment(7);
+      TileObject equipment1 = this.GetEquipment(SCRUBS_SHELF_TWO);
+      TileObject equipment2 = this.GetEquipment(SCRUBS_SHELF_THREE);
       doctor1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor1.GetComponent<UseComponent>().ReserveObject(equipment1);
       doctor2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -575,9 +575,9 @@ namespace Solrelix
 
     private void UpdateStateDoctorsGoingToDress()
     {
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
-      TileObject equipment = this.GetEquipment(10);
+      TileObject equipment = this.GetEquipment(SURGERY_INSTRUMENTS);
       // Nurse 0 is pulled off the instrument table here, and its animated frame is set to 1 to
       // show it prepared.
       if (nurseUse.IsUsing(equipment))
@@ -586,13 +586,13 @@ namespace Solrelix
         equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
         nurse.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
       }
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
       UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
       UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
-      Entity doctor3 = this.GetDoctor(1);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
       WalkComponent doctor3Walk = doctor3.GetComponent<WalkComponent>();
       UseComponent doctor3Use = doctor3.GetComponent<UseComponent>();
       if (!doctor1Walk.IsBusy() && !doctor1Use.IsUsing())
@@ -612,23 +612,23 @@ namespace Solrelix
       // interrupted and their clothing is forced.
       if ((double) this.m_stateData.m_timeInState <= 3.0)
         return;
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       doctor1.GetComponent<UseComponent>().Interrupt();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       doctor2.GetComponent<UseComponent>().Interrupt();
-      Entity doctor3 = this.GetDoctor(1);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
       doctor3.GetComponent<UseComponent>().Interrupt();
       // The dress code colour is read from nurse 0's department and reused for the doctors, so all
       // staff match.
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       GameDBColor dressCode = nurse.GetComponent<Behavior>().GetDepartment().m_departmentPersistentData.m_dressCodes[DressCodeCategories.DRESS_CODE_SURGERY];
       doctor1.GetComponent<AnimModelComponent>().ForceClothingStyle(new string[2]{ "CLTHSTL_FEMALE_SURGEON", "CLTHSTL_MALE_SURGEON" }, dressCode);
       doctor2.GetComponent<AnimModelComponent>().ForceClothingStyle(new string[2]{ "CLTHSTL_FEMALE_SURGEON", "CLTHSTL_MALE_SURGEON" }, dressCode);
       doctor3.GetComponent<AnimModelComponent>().ForceClothingStyle(new string[2]{ "CLTHSTL_FEMALE_SCRUBS", "CLTHSTL_MALE_SCRUBS" }, dressCode);
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent assistantNurseWalk = assistantNurse.GetComponent<WalkComponent>();
-      TileObject equipment1 = this.GetEquipment(14);
-      TileObject equipment2 = this.GetEquipment(12);
+      TileObject equipment1 = this.GetEquipment(DEFIBBRILATOR);
+      TileObject equipment2 = this.GetEquipment(STOOL);
       doctor1.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       doctor2.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.SurgeonAsistantPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       // The anesthesiologist reserves the stool before GoSit so the seat is held while walking.
@@ -643,15 +643,15 @@ namespace Solrelix
 
     private void UpdateStateStaffGoingToPositions()
     {
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
-      Entity doctor3 = this.GetDoctor(1);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
       WalkComponent doctor3Walk = doctor3.GetComponent<WalkComponent>();
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       // Params 4 to 7 make sure each person's arrival pose is applied once. Only nurse 1 has no
@@ -682,7 +682,7 @@ namespace Solrelix
       }
       if (!nurse2Walk.IsBusy() && !nurse2Use.IsUsing())
       {
-        TileObject equipment = this.GetEquipment(14);
+        TileObject equipment = this.GetEquipment(DEFIBBRILATOR);
         // Frame 1 on the defibrillator is set each time nurse 1 starts using it.
         // UpdateStateAnestheziologyPatientPrepare resets it to 0 when the nurse leaves.
         equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
@@ -699,16 +699,16 @@ namespace Solrelix
       // switched on.
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(16))
         return;
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       doctor.GetComponent<AnimModelComponent>().QueueAnimation("sit_type_out", false, true);
-      TileObject equipment = this.GetEquipment(13);
+      TileObject equipment = this.GetEquipment(ANESTHETIC_MACHINE);
       equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
       this.SwitchState("ANESTHEZIOLOGY_MACHINE_START");
     }
 
     private void UpdateStateAnestheziologyMachineStart()
     {
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       // This waits for "sit_type_out" to end. ForceSittingDirection keeps the seated facing before
       // further seated animations are queued.
@@ -723,7 +723,7 @@ namespace Solrelix
 
     private void UpdateStateAnestheziologyPatientPrepare()
     {
-      Entity doctor1 = this.GetDoctor(1);
+      Entity doctor1 = this.GetDoctor(ANESTHESIOLOGIST);
       if (!doctor1.GetComponent<AnimModelComponent>().IsIdle())
         return;
       // Sedation: the patient switches to the respirator pose and the operating room lights are
@@ -733,22 +733,22 @@ namespace Solrelix
       List<TileObject> objectWithTags = MapScriptInterface.Instance.FindAllObjectWithTags(MapScriptInterface.Instance.GetRoomAt(this.m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<WalkComponent>()), new string[1]{ "operating_room_lights" }, AccessRights.PATIENT_PROCEDURE, false);
       foreach (TileObject tileObject in objectWithTags)
         tileObject.SetLightEnabled(true);
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       UseComponent assistantNurseUse = assistantNurse.GetComponent<UseComponent>();
       WalkComponent assistantNurseWalk = assistantNurse.GetComponent<WalkComponent>();
       assistantNurseUse.Interrupt();
-      TileObject equipment1 = this.GetEquipment(14);
+      TileObject equipment1 = this.GetEquipment(DEFIBBRILATOR);
       equipment1.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
-      TileObject equipment2 = this.GetEquipment(11);
+      TileObject equipment2 = this.GetEquipment(ELECTRO_MACHINE);
       assistantNurseWalk.SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
       assistantNurseUse.ReserveObject(equipment2);
       // Params 8 and 9 are cleared for reuse by CheckAsistantNurseWalk during the elec pen run of
       // nurse 1.
       this.SetParam(8, 0.0f);
       this.SetParam(9, 0.0f);
-      Entity doctor2 = this.GetDoctor(0);
+      Entity doctor2 = this.GetDoctor(SURGEON);
       AnimModelComponent doctor2AnimModel = doctor2.GetComponent<AnimModelComponent>();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       // The scalpel handover is started here and not in its own state. UpdateStateGivingScalpel
       // only waits for both animations to end.
@@ -760,23 +760,23 @@ namespace Solrelix
 
     private void UpdateStateGivingScalpel()
     {
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       AnimModelComponent doctor1AnimModel = doctor1.GetComponent<AnimModelComponent>();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       this.CheckAsistantNurseWalk();
       if (!nurseAnimModel.IsIdle() || !doctor1AnimModel.IsIdle())
         return;
       doctor1AnimModel.PlayAnimation("stand_idle_surgery", true);
       nurseAnimModel.PlayAnimation("stand_idle", true);
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       this.SpeakCharacter(doctor2, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_ELEC_PEN_PLEASE", 2f);
       this.SwitchState("GOING_FOR_ELEC_PEN");
     }
 
     private void UpdateStateGoingForElecPen()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       if (nurse.GetComponent<WalkComponent>().IsBusy())
         return;
       nurse.GetComponent<UseComponent>().Activate(UseComponentMode.SINGLE_USE);
@@ -785,12 +785,12 @@ namespace Solrelix
 
     private void UpdateStateUsingElecPenMachine()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       UseComponent assistantNurseUse = assistantNurse.GetComponent<UseComponent>();
       // Any animation event on nurse 1 switches the electro machine to frame 1. This is repeated
       // every frame while the event is present.
       if (assistantNurse.GetComponent<AnimModelComponent>().GetFirstEvent(0) != null)
-        this.GetEquipment(11).GetComponent<AnimatedObjectComponent>().ForceFrame(1);
+        this.GetEquipment(ELECTRO_MACHINE).GetComponent<AnimatedObjectComponent>().ForceFrame(1);
       if (assistantNurseUse.IsBusy())
         return;
       assistantNurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
@@ -800,10 +800,10 @@ namespace Solrelix
 
     private void UpdateStateGoingWithElecPen()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       if (nurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      Entity assistantSurgeon = this.GetDoctor(2);
+      Entity assistantSurgeon = this.GetDoctor(ASSISTANT);
       AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       nurseAnimModel.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition));
@@ -814,16 +814,16 @@ namespace Solrelix
 
     private void UpdateStateGivingElecPen()
     {
-      Entity assistantSurgeon = this.GetDoctor(2);
+      Entity assistantSurgeon = this.GetDoctor(ASSISTANT);
       AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       // The assistant must be idle after "take_item_side_right" and nurse 1 must have stopped
       // walking before the next request.
       if (nurse.GetComponent<WalkComponent>().IsBusy() || !assistantSurgeonAnimModel.IsIdle())
         return;
       assistantSurgeonAnimModel.PlayAnimation("stand_idle_surgery", true);
       this.SpeakCharacter(assistantSurgeon, "DIALOGUE_STAFF_SURGEON_TOOL", "BUBBLE_SUCCION_PEN_PLEASE", 2f);
-      TileObject equipment = this.GetEquipment(15);
+      TileObject equipment = this.GetEquipment(SUCTION_MACHINE);
       nurse.GetComponent<WalkComponent>().SetDestination(equipment.GetDefaultUsePosition(), equipment.GetFloorIndex(), MovementType.WALKING);
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       nurseUse.ReserveObject(equipment);
@@ -834,7 +834,7 @@ namespace Solrelix
 
     private void UpdateStateGoingForSuctionPen()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       if (nurse.GetComponent<WalkComponent>().IsBusy())
         return;
       this.AnesteziologistMachineCheck();
@@ -844,10 +844,10 @@ namespace Solrelix
 
     private void UpdateStateUsingSuctionPenMachine()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       if (nurse.GetComponent<UseComponent>().IsBusy())
         return;
-      TileObject equipment = this.GetEquipment(15);
+      TileObject equipment = this.GetEquipment(SUCTION_MACHINE);
       equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(1);
       nurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       this.SwitchState("GOING_WITH_SUCTION_PEN");
@@ -855,12 +855,12 @@ namespace Solrelix
 
     private void UpdateStateGoingWithSuctionPen()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       if (assistantNurse.GetComponent<WalkComponent>().IsBusy())
         return;
       AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
       assistantNurseAnimModel.SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.AssistantNursePosition));
-      Entity assistantSurgeon = this.GetDoctor(2);
+      Entity assistantSurgeon = this.GetDoctor(ASSISTANT);
       AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
       assistantNurseAnimModel.PlayAnimation("pass_equipment_side_left", false);
       assistantSurgeonAnimModel.PlayAnimation("take_item_side_right", false);
@@ -869,9 +869,9 @@ namespace Solrelix
 
     private void UpdateStateGivingSuctionPen()
     {
-      Entity assistantSurgeon = this.GetDoctor(2);
+      Entity assistantSurgeon = this.GetDoctor(ASSISTANT);
       AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       if (!nurseAnimModel.IsIdle() || !assistantSurgeonAnimModel.IsIdle())
         return;
@@ -887,7 +887,7 @@ namespace Solrelix
     /// </summary>
     private void UpdateStateUsingScalpel()
     {
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       this.SpeakCharacter(doctor, (string) null, "BUBBLE_SCALPEL_USE", 2f);
       doctorAnimModel.QueueAnimation("surgery_chest_in", false, true);
@@ -897,7 +897,7 @@ namespace Solrelix
 
     private void UpdateStateCuttingPatient()
     {
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       // The main surgeon cuts for param 14 units. The same duration is reused for each instrument
       // use and for closing up.
@@ -914,7 +914,7 @@ namespace Solrelix
         this.MakeHoleInPatient();
         this.MakeRandomMess();
       }
-      Entity assistantSurgeon = this.GetDoctor(2);
+      Entity assistantSurgeon = this.GetDoctor(ASSISTANT);
       AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
       assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_in", false, true);
       assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_idle", true, false);
@@ -927,7 +927,7 @@ namespace Solrelix
       // The assistant's pen work lasts param 15 units, both here and in UpdateStateUsingPenAgain.
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(15))
         return;
-      Entity doctor = this.GetDoctor(2);
+      Entity doctor = this.GetDoctor(ASSISTANT);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctorAnimModel.QueueAnimation("surgery_assistant_chest_out", false, true);
       doctorAnimModel.QueueAnimation("stand_idle_surgery", true, false);
@@ -942,9 +942,9 @@ namespace Solrelix
 
     private void NextSurgeryStep()
     {
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       nurse.GetComponent<AnimModelComponent>().PlayAnimation("pass_item_side_right", false);
       doctorAnimModel.PlayAnimation("take_item_side_left", false);
       // The request and use bubbles come from the procedure data (SpeechBubbleRefPlease and
@@ -955,9 +955,9 @@ namespace Solrelix
 
     private void UpdateStateGivingInstrument()
     {
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       if (!doctorAnimModel.IsIdle() || !nurseAnimModel.IsIdle())
         return;
@@ -969,7 +969,7 @@ namespace Solrelix
 
     private void StartUsingInstrument()
     {
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_SURGEON_TOOL", this.m_stateData.GetProcedure().SpeechBubbleRefUse, 2f);
       doctorAnimModel.QueueAnimation("surgery_chest_in", false, true);
@@ -982,13 +982,13 @@ namespace Solrelix
     {
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(14))
         return;
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctorAnimModel.QueueAnimation("surgery_chest_out", false, true);
       // PlayAnimation follows the queued "surgery_chest_out".
       doctorAnimModel.PlayAnimation("stand_idle_surgery", true);
       this.MakeRandomMess();
-      Entity assistantSurgeon = this.GetDoctor(2);
+      Entity assistantSurgeon = this.GetDoctor(ASSISTANT);
       AnimModelComponent assistantSurgeonAnimModel = assistantSurgeon.GetComponent<AnimModelComponent>();
       assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_in", false, true);
       assistantSurgeonAnimModel.QueueAnimation("surgery_assistant_chest_idle", true, false);
@@ -1015,7 +1015,7 @@ namespace Solrelix
         return;
       this.AnesteziologistPatientCheck();
       this.MakeRandomMess();
-      Entity doctor = this.GetDoctor(2);
+      Entity doctor = this.GetDoctor(ASSISTANT);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctorAnimModel.QueueAnimation("surgery_assistant_chest_out", false, true);
       doctorAnimModel.QueueAnimation("stand_idle_surgery", true, false);
@@ -1040,13 +1040,13 @@ namespace Solrelix
     /// </summary>
     private void PrepareToCloseUpPatient()
     {
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_ORDER_PATIENT", "BUBBLE_CLOSING_UP", 2f);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctorAnimModel.QueueAnimation("surgery_chest_in", false, true);
       doctorAnimModel.QueueAnimation("surgery_chest_idle", true, false);
-      Entity nurse = this.GetNurse(0);
-      TileObject equipment = this.GetEquipment(10);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
+      TileObject equipment = this.GetEquipment(SURGERY_INSTRUMENTS);
       nurse.GetComponent<WalkComponent>().SetDestination(equipment.GetDefaultUsePosition(), equipment.GetFloorIndex(), MovementType.WALKING);
       nurse.GetComponent<UseComponent>().ReserveObject(equipment);
       this.SwitchState("CLOSING_UP_PATIENT");
@@ -1055,16 +1055,16 @@ namespace Solrelix
     private void UpdateStateClosingUpPatient()
     {
       this.CheckSurgeryNurseInstruments();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       // Closing needs both param 14 elapsed and nurse 0 actively using something. If the nurse
       // never starts using, this state keeps waiting.
       if ((double) this.m_stateData.m_timeInState <= (double) this.GetParam(14) || !nurse.GetComponent<UseComponent>().IsUsing())
         return;
       this.AnesteziologistMachineCheck();
-      Entity doctor = this.GetDoctor(0);
+      Entity doctor = this.GetDoctor(SURGEON);
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_THUMB_UP", 2f);
       this.CloseUpPatient();
-      TileObject equipment = this.GetEquipment(10);
+      TileObject equipment = this.GetEquipment(SURGERY_INSTRUMENTS);
       // If nurse 0 is using something other than the instrument table at this point, the table is
       // freed by clearing its User directly and an error is logged.
       if (nurse.GetComponent<UseComponent>().IsUsing(equipment))
@@ -1087,19 +1087,19 @@ namespace Solrelix
       // There is a pause of more than 2 units after closing before anyone leaves the table.
       if ((double) this.m_stateData.m_timeInState <= 2.0)
         return;
-      Entity doctor1 = this.GetDoctor(0);
-      Entity doctor2 = this.GetDoctor(2);
-      Entity surgeryNurse = this.GetNurse(0);
-      Entity assistantNurse = this.GetNurse(1);
+      Entity doctor1 = this.GetDoctor(SURGEON);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
+      Entity surgeryNurse = this.GetNurse(SURGERY_NURSE);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       List<TileObject> objectWithTags = MapScriptInterface.Instance.FindAllObjectWithTags(MapScriptInterface.Instance.GetRoomAt(this.m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<WalkComponent>()), new string[1]{ "operating_room_lights" }, AccessRights.PATIENT_PROCEDURE, false);
       foreach (TileObject tileObject in objectWithTags)
         tileObject.SetLightEnabled(false);
       // The surgeon, the assistant and nurse 0 each take one scrubs shelf to undress. Nurse 1 goes
       // to the suction machine to return the pen.
-      TileObject equipment1 = this.GetEquipment(5);
-      TileObject equipment2 = this.GetEquipment(6);
-      TileObject equipment3 = this.GetEquipment(7);
-      TileObject equipment4 = this.GetEquipment(15);
+      TileObject equipment1 = this.GetEquipment(SCRUBS_SHELF_ONE);
+      TileObject equipment2 = this.GetEquipment(SCRUBS_SHELF_TWO);
+      TileObject equipment3 = this.GetEquipment(SCRUBS_SHELF_THREE);
+      TileObject equipment4 = this.GetEquipment(SUCTION_MACHINE);
       doctor1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor1.GetComponent<UseComponent>().ReserveObject(equipment1);
       doctor2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -1114,13 +1114,13 @@ namespace Solrelix
 
     private void UpdateStatePartStaffGoingToUndress()
     {
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
       UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
       UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       this.CheckAsistantNurseWalk();
@@ -1138,24 +1138,24 @@ namespace Solrelix
     private void UpdateStatePartStaffUndressingUp()
     {
       this.CheckAsistantNurseWalk();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       // Undressing ends only after more than 3 units and once nurse 1 has reached the suction
       // machine. Nurse 1's use is started here, at the same moment.
       if ((double) this.m_stateData.m_timeInState <= 3.0 || nurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       doctor1.GetComponent<UseComponent>().Interrupt();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       doctor2.GetComponent<UseComponent>().Interrupt();
-      Entity surgeryNurse = this.GetNurse(0);
+      Entity surgeryNurse = this.GetNurse(SURGERY_NURSE);
       surgeryNurse.GetComponent<UseComponent>().Interrupt();
       // Staff revert to their default clothes and then wash again at the sinks.
       doctor1.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
       doctor2.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
       surgeryNurse.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
-      TileObject equipment1 = this.GetEquipment(2);
-      TileObject equipment2 = this.GetEquipment(3);
-      TileObject equipment3 = this.GetEquipment(4);
+      TileObject equipment1 = this.GetEquipment(SINK_ONE);
+      TileObject equipment2 = this.GetEquipment(SINK_TWO);
+      TileObject equipment3 = this.GetEquipment(SINK_THREE);
       doctor1.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor1.GetComponent<UseComponent>().ReserveObject(equipment1);
       doctor2.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -1168,13 +1168,13 @@ namespace Solrelix
 
     private void UpdateStatePartStaffGoingToWash()
     {
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       WalkComponent doctor1Walk = doctor1.GetComponent<WalkComponent>();
       UseComponent doctor1Use = doctor1.GetComponent<UseComponent>();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       WalkComponent doctor2Walk = doctor2.GetComponent<WalkComponent>();
       UseComponent doctor2Use = doctor2.GetComponent<UseComponent>();
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       if (!doctor1Walk.IsBusy() && !doctor1Use.IsUsing())
@@ -1188,12 +1188,12 @@ namespace Solrelix
       // While the others walk to the sinks, nurse 1 stops at the suction machine, resets it to
       // frame 0 and carries the elec pen back to the electro machine.
       this.AnesteziologistMachineCheck();
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       UseComponent assistantNurseUse = assistantNurse.GetComponent<UseComponent>();
       assistantNurseUse.Interrupt();
-      TileObject equipment1 = this.GetEquipment(15);
+      TileObject equipment1 = this.GetEquipment(SUCTION_MACHINE);
       equipment1.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
-      TileObject equipment2 = this.GetEquipment(11);
+      TileObject equipment2 = this.GetEquipment(ELECTRO_MACHINE);
       assistantNurse.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
       assistantNurse.GetComponent<UseComponent>().ReserveObject(equipment2);
       this.SetParam(8, 0.0f);
@@ -1203,16 +1203,16 @@ namespace Solrelix
     private void UpdateStatePartStaffWashing()
     {
       this.CheckAsistantNurseWalk();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       if ((double) this.m_stateData.m_timeInState <= 3.0 || nurse.GetComponent<WalkComponent>().IsBusy())
         return;
-      Entity doctor1 = this.GetDoctor(0);
+      Entity doctor1 = this.GetDoctor(SURGEON);
       doctor1.GetComponent<UseComponent>().Interrupt();
-      Entity doctor2 = this.GetDoctor(2);
+      Entity doctor2 = this.GetDoctor(ASSISTANT);
       doctor2.GetComponent<UseComponent>().Interrupt();
-      Entity doctor3 = this.GetDoctor(1);
+      Entity doctor3 = this.GetDoctor(ANESTHESIOLOGIST);
       doctor3.GetComponent<UseComponent>().Interrupt();
-      Entity surgeryNurse = this.GetNurse(0);
+      Entity surgeryNurse = this.GetNurse(SURGERY_NURSE);
       surgeryNurse.GetComponent<UseComponent>().Interrupt();
       // This state releases the surgeon, the assistant and nurse 0 and awards their skill points.
       // The anesthesiologist is also interrupted, but stays part of the scene until the rest-staff
@@ -1231,15 +1231,15 @@ namespace Solrelix
 
     private void UpdateStateWakeUpPatient()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       // This waits until nurse 1's single use of the electro machine is done, then resets the
       // machine to frame 0.
       if (assistantNurse.GetComponent<UseComponent>().IsBusy())
         return;
-      TileObject equipment = this.GetEquipment(11);
+      TileObject equipment = this.GetEquipment(ELECTRO_MACHINE);
       equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
       assistantNurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       this.SpeakCharacter(doctor, "DIALOGUE_STAFF_STATEMENT", "BUBBLE_WAKE_UP", 2f);
       // Waking up removes the respirator pose. The covers stay in place until UnCoverPatient.
       this.m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<AnimModelComponent>().PlayLyingAnimation("lie_op_table_head", true);
@@ -1249,7 +1249,7 @@ namespace Solrelix
 
     private void UpdateStateGoingToUncoverPatient()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       if (assistantNurse.GetComponent<WalkComponent>().IsBusy())
         return;
       assistantNurse.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
@@ -1263,7 +1263,7 @@ namespace Solrelix
 
     private void UpdateStateUncoverPatient()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       if (!assistantNurse.GetComponent<AnimModelComponent>().IsIdle())
         return;
       assistantNurse.GetComponent<AnimModelComponent>().PlayAnimation("stand_look_idle", true);
@@ -1274,18 +1274,18 @@ namespace Solrelix
 
     private void UpdateStateTurnOffAnesteziologyMachine()
     {
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       // The anesthesiologist must have finished the queued typing animations from
       // AnesteziologistMachineCheck before the machine is turned off.
       if (!doctor.GetComponent<AnimModelComponent>().IsIdle())
         return;
-      TileObject equipment = this.GetEquipment(13);
+      TileObject equipment = this.GetEquipment(ANESTHETIC_MACHINE);
       equipment.GetComponent<AnimatedObjectComponent>().ForceFrame(0);
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       // The anesthesiologist and nurse 1 use scrubs shelves one and two, which the other staff
       // have already left.
-      TileObject equipment1 = this.GetEquipment(5);
-      TileObject equipment2 = this.GetEquipment(6);
+      TileObject equipment1 = this.GetEquipment(SCRUBS_SHELF_ONE);
+      TileObject equipment2 = this.GetEquipment(SCRUBS_SHELF_TWO);
       doctor.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor.GetComponent<UseComponent>().ReserveObject(equipment1);
       assistantNurse.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -1295,10 +1295,10 @@ namespace Solrelix
 
     private void UpdateStateRestStaffGoingToUndress()
     {
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       WalkComponent doctorWalk = doctor.GetComponent<WalkComponent>();
       UseComponent doctorUse = doctor.GetComponent<UseComponent>();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       if (!doctorWalk.IsBusy() && !doctorUse.IsUsing())
@@ -1314,15 +1314,15 @@ namespace Solrelix
     {
       if ((double) this.m_stateData.m_timeInState <= 3.0)
         return;
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       doctor.GetComponent<UseComponent>().Interrupt();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       nurse.GetComponent<UseComponent>().Interrupt();
       doctor.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
       nurse.GetComponent<AnimModelComponent>().RevertToDefaultClothes();
-      TileObject equipment1 = this.GetEquipment(2);
+      TileObject equipment1 = this.GetEquipment(SINK_ONE);
       // Both use the sinks at positions 2 and 4. Sink two is left free.
-      TileObject equipment2 = this.GetEquipment(4);
+      TileObject equipment2 = this.GetEquipment(SINK_THREE);
       doctor.GetComponent<WalkComponent>().SetDestination(equipment1.GetDefaultUsePosition(), equipment1.GetFloorIndex(), MovementType.WALKING);
       doctor.GetComponent<UseComponent>().ReserveObject(equipment1);
       nurse.GetComponent<WalkComponent>().SetDestination(equipment2.GetDefaultUsePosition(), equipment2.GetFloorIndex(), MovementType.WALKING);
@@ -1332,10 +1332,10 @@ namespace Solrelix
 
     private void UpdateStateRestStaffGoingToWash()
     {
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       WalkComponent doctorWalk = doctor.GetComponent<WalkComponent>();
       UseComponent doctorUse = doctor.GetComponent<UseComponent>();
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       if (!doctorWalk.IsBusy() && !doctorUse.IsUsing())
@@ -1351,13 +1351,13 @@ namespace Solrelix
     {
       if ((double) this.m_stateData.m_timeInState <= 3.0)
         return;
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       doctor.GetComponent<UseComponent>().Interrupt();
       // The anesthesiologist is released with 30 points in SKILL_DOC_SPEC_ANESTHESIOLOGY. Nurse 1
       // is sent back to the table to watch the patient.
       doctor.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_DOC_SPEC_ANESTHESIOLOGY", 30);
       this.SendMessage(doctor, new Message(Messages.DOCTOR_FINISHED_PROCEDURE));
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       assistantNurse.GetComponent<UseComponent>().Interrupt();
       assistantNurse.GetComponent<WalkComponent>().SetDestination(this.AsssignPosition(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition), this.GetEquipment(0).GetFloorIndex(), MovementType.WALKING);
       this.SwitchState("ASSISTANT_NURSE_GOING_TO_WAIT");
@@ -1365,7 +1365,7 @@ namespace Solrelix
 
     private void UpdateStateAssistanNurseGoingToWait()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       if (assistantNurse.GetComponent<WalkComponent>().IsBusy())
         return;
       assistantNurse.GetComponent<AnimModelComponent>().SetDirection(this.AsssignOrientation(this.m_stateData.GetProcedure().BedPositionsStaff.MainSurgeonPosition));
@@ -1379,7 +1379,7 @@ namespace Solrelix
     /// </summary>
     private void UpdateStateProcedureFinished()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       nurse.GetComponent<EmployeeComponent>().AddSkillPoints("SKILL_NURSE_QUALIF_PATIENT_CARE", 30);
       this.SendMessage(nurse, new Message(Messages.NURSE_FINISHED_PROCEDURE_WAIT_WITH_PATIENT));
       this.m_stateData.m_procedureScene.m_patient.GetEntity().GetComponent<BehaviorPatient>().m_state.m_watchingNurse = (EntityIDPointer<Entity>) nurse;
@@ -1446,11 +1446,11 @@ namespace Solrelix
     /// </summary>
     private void NursesIdleStateCheck()
     {
-      Entity nurse1 = this.GetNurse(0);
+      Entity nurse1 = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurse1Walk = nurse1.GetComponent<WalkComponent>();
       UseComponent nurse1Use = nurse1.GetComponent<UseComponent>();
       AnimModelComponent nurse1AnimModel = nurse1.GetComponent<AnimModelComponent>();
-      Entity nurse2 = this.GetNurse(1);
+      Entity nurse2 = this.GetNurse(ASSISTANT_NURSE);
       UseComponent nurse2Use = nurse2.GetComponent<UseComponent>();
       AnimModelComponent nurse2AnimModel = nurse2.GetComponent<AnimModelComponent>();
       WalkComponent nurse2Walk = nurse2.GetComponent<WalkComponent>();
@@ -1467,7 +1467,7 @@ namespace Solrelix
     /// </summary>
     private void CheckAsistantNursePreparingPatient()
     {
-      Entity assistantNurse = this.GetNurse(1);
+      Entity assistantNurse = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent assistantNurseWalk = assistantNurse.GetComponent<WalkComponent>();
       AnimModelComponent assistantNurseAnimModel = assistantNurse.GetComponent<AnimModelComponent>();
       if (!assistantNurseWalk.IsBusy() && (double) this.GetParam(8) < 1.0)
@@ -1489,7 +1489,7 @@ namespace Solrelix
     /// </summary>
     private void CheckAsistantNurseWalk()
     {
-      Entity nurse = this.GetNurse(1);
+      Entity nurse = this.GetNurse(ASSISTANT_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       AnimModelComponent nurseAnimModel = nurse.GetComponent<AnimModelComponent>();
       if (nurseWalk.IsBusy() || !((double) this.GetParam(8) < 1.0))
@@ -1504,7 +1504,7 @@ namespace Solrelix
     /// </summary>
     private void CheckSurgeryNurseInstruments()
     {
-      Entity nurse = this.GetNurse(0);
+      Entity nurse = this.GetNurse(SURGERY_NURSE);
       WalkComponent nurseWalk = nurse.GetComponent<WalkComponent>();
       UseComponent nurseUse = nurse.GetComponent<UseComponent>();
       if (nurseWalk.IsBusy() || nurseUse.IsUsing())
@@ -1518,7 +1518,7 @@ namespace Solrelix
     /// </summary>
     private void AnesteziologistMachineCheck()
     {
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctor.GetComponent<WalkComponent>().ForceSittingDirection(doctor.GetComponent<AnimModelComponent>().m_state.m_direction);
       doctorAnimModel.QueueAnimation("sit_type_in", false, true);
@@ -1528,7 +1528,7 @@ namespace Solrelix
 
     private void AnesteziologistPatientCheck()
     {
-      Entity doctor = this.GetDoctor(1);
+      Entity doctor = this.GetDoctor(ANESTHESIOLOGIST);
       AnimModelComponent doctorAnimModel = doctor.GetComponent<AnimModelComponent>();
       doctor.GetComponent<WalkComponent>().ForceSittingDirection(doctor.GetComponent<AnimModelComponent>().m_state.m_direction);
       doctorAnimModel.QueueAnimation("sit_relax_pc_in", false, true);
