@@ -80,13 +80,12 @@ public class AnimatedModelRenderer
     {
         MeshData meshData = rendererObject.m_meshData;
 
-        // A mesh with fewer than MAX_SLICES quads cannot take the index writes below, so a
-        // full-size replacement object is built and written to instead; the caller's object is not
-        // updated.
+        // A mesh with fewer than MAX_SLICES quads cannot take the index writes below, so the
+        // caller's object is grown to MAX_SLICES first.
         if (rendererObject.m_meshData.m_capacity < MAX_SLICES)
         {
             Debug.LogWarning("Added mesh for " + rendererObject.m_gameObject.name);
-            rendererObject = new RendererObject("name", portrait ? "Materials/character_portrait" : "Materials/character_animated", null, MAX_SLICES, false, true);
+            rendererObject.Reserve(MAX_SLICES);
             meshData = rendererObject.m_meshData;
         }
 
