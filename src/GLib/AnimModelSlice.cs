@@ -30,11 +30,13 @@ namespace GLib
             // invariant one; a missing attribute throws.
             m_zOffset = int.Parse(reader.GetAttribute("ZPriority"));
             m_rotation = float.Parse(reader.GetAttribute("DefaultRotation"),CultureInfo.InvariantCulture);
-            m_pivot = AnimModelXML.readVector2f("Pivot", reader);
-            m_textureCoordsTopLeft = AnimModelXML.readVector2f("TextureTopLeft", reader);
-            m_textureCoordsBottomRight = AnimModelXML.readVector2f("TextureBottomRight", reader);
-            m_textureStep = AnimModelXML.readVector2f("TextureStep", reader);
-            m_offset = AnimModelXML.readVector2f(AnimModelXML.KEYWORD_DEFAULT_OFFSET, reader);
+            // One reader per lookup, so a missing optional node leaves the later ones readable.
+            XmlNode sliceNode = new XmlDocument().ReadNode(reader);
+            m_pivot = AnimModelXML.readVector2f("Pivot", new XmlNodeReader(sliceNode));
+            m_textureCoordsTopLeft = AnimModelXML.readVector2f("TextureTopLeft", new XmlNodeReader(sliceNode));
+            m_textureCoordsBottomRight = AnimModelXML.readVector2f("TextureBottomRight", new XmlNodeReader(sliceNode));
+            m_textureStep = AnimModelXML.readVector2f("TextureStep", new XmlNodeReader(sliceNode));
+            m_offset = AnimModelXML.readVector2f(AnimModelXML.KEYWORD_DEFAULT_OFFSET, new XmlNodeReader(sliceNode));
             updateMatrix();
         }
 
