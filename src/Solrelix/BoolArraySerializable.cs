@@ -143,7 +143,8 @@ namespace Solrelix
 		/// <summary>
 		/// Picks the start cell whose grown rectangle has the largest shorter side, so a 3x3 block
 		/// beats a 2x8 strip. Ties keep the first cell found, scanning x then y. The end corner is
-		/// exclusive: size 3x2 at (1,4) gives (1,4) to (4,6).
+		/// exclusive: size 3x2 at (1,4) gives (1,4) to (4,6). An all-false grid gives the empty
+		/// range at (0,0).
 		/// </summary>
 		public Range2i GetBiggestArea()
 		{
@@ -158,9 +159,12 @@ namespace Solrelix
 			{
 				for(int y = 0; y < m_sizeY; y++)
 				{
+					// GetArea checks only the cells it grows into, so a false cell starts no area.
+					if(!m_data[x, y])
+					{
+						continue;
+					}
 					Vector2i area = GetArea(x, y);
-					// The start cell itself is never checked, so a false cell still yields at
-					// least 1x1.
 					int areaSize = Math.Min(area.m_x, area.m_y);
 					if(areaSize > maxAreaSize)
 					{

@@ -76,6 +76,21 @@ public class BuildingTests
     }
 
     [Fact]
+    public void ARoomWithACornerTakenByAnotherRoomKeepsItsBiggestAreaOnItsOwnTiles()
+    {
+        StartSandbox();
+        LayFoundations();
+        Run("click Canvas/GameModePanel/ButtonLogistics", "click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)");
+        Drag(5, 13, 8, 16);
+        // A doctor's office on (4, 12)-(5, 13) takes the reception's corner tile (5, 13).
+        Run("click Canvas/LogisticsPanel/RoomPanelClinic/SegmentItemIconTextText(Clone)#3");
+        Drag(4, 12, 5, 13);
+        Room reception = Ground.m_rooms.Single(r => r.m_roomPersistentData.m_roomType.Entry.DatabaseID.ToString() == "ROOM_TYPE_RECEPTION");
+        Assert.False(reception.IsPositionInRoom(new Vector2i(5, 13)));
+        Assert.Equal((new Vector2i(5, 14), new Vector2i(9, 17)), (reception.GetBiggestAreaSegment().m_start, reception.GetBiggestAreaSegment().m_end));
+    }
+
+    [Fact]
     public void ObjectsArePlacedRefusedWhereTheyDoNotFitMovedRotatedRecolouredAndDeletedForARefund()
     {
         StartSandbox();
